@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace SelvaNex
+{
+    public partial class PartyMode : MonoBehaviour, IHallMode
+    {
+    }
+}

@@ -1,0 +1,2 @@
+using UnityEngine;
+namespace SelvaNex{public class TwoHandGrip:MonoBehaviour{}}
