@@ -117,14 +117,14 @@ namespace SelvaNex
             // Drops writes outside the 16x16 grid, so shapes can be drawn near the edges without
             // bounds checks.
             System.Action<int, int, Color> P = (x, y, c) => { if (x >= 0 && y >= 0 && x < 16 && y < 16) px[y * 16 + x] = c; };
-            var handle = new Color(.55f, .38f, .22f), handleDk = new Color(.36f, .24f, .13f);
+            Color handle = new Color(.55f, .38f, .22f), handleDk = new Color(.36f, .24f, .13f);
             if (b == Stick)
             {   // graveto na diagonal
                 for (int i = 2; i < 14; i++) { P(i, i, handle); P(i + 1, i, handleDk); }
             }
             else if (b == IronIngot)
             {   // lingote: barrinha com brilho
-                var hi = new Color(.86f, .87f, .92f), sh = new Color(.55f, .56f, .62f), sp = Color.white;
+                Color hi = new Color(.86f, .87f, .92f), sh = new Color(.55f, .56f, .62f), sp = Color.white;
                 for (int y = 4; y < 10; y++)
                     for (int x = 2 + ((y - 4) / 2); x < 14 - ((y - 4) / 2); x++) P(x, y, y == 9 ? sp : (y == 4 ? sh : hi));
             }
@@ -132,7 +132,7 @@ namespace SelvaNex
             {
                 int kind = ToolKind(b);
                 var head = TierColor(ToolTier(b)); head.a = 1;
-                var headDk = Color.Lerp(head, Color.black, .35f), headHi = Color.Lerp(head, Color.white, .45f);
+                Color headDk = Color.Lerp(head, Color.black, .35f), headHi = Color.Lerp(head, Color.white, .45f);
                 for (int i = 1; i < 12; i++) { P(i, i, handle); P(i + 1, i, handleDk); }   // cabo na diagonal
                 if (kind == 0)
                 {   // picareta: cabeça em V no topo

@@ -10,7 +10,6 @@ namespace SelvaNex
 {
 	public partial class BravanixMode : MonoBehaviour
 	{
-		bool vmSwinging;
 
 		// Itens soltos no chão: o item é lançado, cai, fica flutuando e magnetiza pro inventário ao andar por cima.
 		void SpawnDrop(Vector3 at, byte b, int n)

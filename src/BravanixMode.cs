@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Unity.Netcode;
 using Unity.Services.Multiplayer;
 using UnityEngine;
-using SelvaNex.UI;
 
 namespace SelvaNex
 {

@@ -182,7 +182,7 @@ namespace SelvaNex
         public static Color A(Color c, float a) { c.a = a; return c; }
         public static Color Mul(Color c, float k) { return new Color(c.r * k, c.g * k, c.b * k, c.a); }
 
-        static float F(System.Random rd) { return (float)rd.NextDouble(); }
+        internal static float F(System.Random rd) { return (float)rd.NextDouble(); }
         static Color Var(Color c, System.Random rd, float amt) { return Mul(c, 1f + (F(rd) - 0.5f) * 2f * amt); }
 
         // Materiais compartilhados (um por tema, criados UMA vez e reusados); as cores

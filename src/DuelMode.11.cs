@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Unity.Netcode;
 using UnityEngine;
-using AVKey = UnityEngine.InputSystem.Key;
 
 namespace SelvaNex
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SelvaNex;
-using SelvaNex.Net;
 using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;

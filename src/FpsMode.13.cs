@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Fronte.Maps;
-using Fronte.UI;
 using Newtonsoft.Json;
 using Unity.Netcode;
 using UnityEngine;

@@ -278,15 +278,15 @@ namespace SelvaNex
             float vVest = hl != null && hl.gear[1] != null ? 0.07f : 0f, vW = hl != null && hl.gear[1] != null ? 1.22f : 1f;
             // peito: placa + etiqueta de time; mochila adiciona volume.
             if (s.m.torso != null)
-            { VoxelFactory.Cube(s.m.torso, new Vector3(0f, 0.28f, 0.20f + vVest), new Vector3(0.30f, 0.42f, 0.04f), sm, cast: false, tpOnly: true);
-              VoxelFactory.Cube(s.m.torso, new Vector3(0f, 0.42f, 0.225f + vVest), new Vector3(0.10f, 0.10f, 0.03f), Color.Lerp(sm, Color.white, 0.6f), cast: true, tpOnly: true);
-              VoxelFactory.Cube(s.m.torso, new Vector3(0f, 0.12f, 0f), new Vector3(0.58f, 0.07f, 0.40f), H("#33302d"), cast: false, tpOnly: true);   // mochila
-              VoxelFactory.Cube(s.m.torso, new Vector3(0.18f, 0.12f, 0.21f), new Vector3(0.10f, 0.12f, 0.06f), H("#33302d"), cast: false, tpOnly: true); }   // tira
+            { VoxelFactory.Cube(s.m.torso, new Vector3(0f, 0.28f, 0.20f + vVest), new Vector3(0.30f, 0.42f, 0.04f), sm, cast: false);
+              VoxelFactory.Cube(s.m.torso, new Vector3(0f, 0.42f, 0.225f + vVest), new Vector3(0.10f, 0.10f, 0.03f), Color.Lerp(sm, Color.white, 0.6f), cast: true);
+              VoxelFactory.Cube(s.m.torso, new Vector3(0f, 0.12f, 0f), new Vector3(0.58f, 0.07f, 0.40f), H("#33302d"), cast: false);   // mochila
+              VoxelFactory.Cube(s.m.torso, new Vector3(0.18f, 0.12f, 0.21f), new Vector3(0.10f, 0.12f, 0.06f), H("#33302d"), cast: false); }   // tira
             foreach (Transform tr in new[] { s.m.armL, s.m.armR })
                 if (tr != null)
                 {   // ombreiras
-                    VoxelFactory.Cube(tr, new Vector3(0f, 0.04f, 0f), new Vector3(0.30f * vW, 0.14f, 0.30f * vW), sm, cast: false, tpOnly: true);
-                    VoxelFactory.Cube(tr, new Vector3(0f, 0.12f, 0f), new Vector3(0.24f * vW, 0.05f, 0.24f * vW), Color.Lerp(sm, Color.white, 0.35f), cast: false, tpOnly: true);
+                    VoxelFactory.Cube(tr, new Vector3(0f, 0.04f, 0f), new Vector3(0.30f * vW, 0.14f, 0.30f * vW), sm, cast: false);
+                    VoxelFactory.Cube(tr, new Vector3(0f, 0.12f, 0f), new Vector3(0.24f * vW, 0.05f, 0.24f * vW), Color.Lerp(sm, Color.white, 0.35f), cast: false);
                 }
             // remove os colliders dos blocos — só o collider do soldado conta
             foreach (Collider c in s.vis.GetComponentsInChildren<Collider>(true)) UnityEngine.Object.Destroy(c);

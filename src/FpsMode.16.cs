@@ -2,7 +2,7 @@ using UnityEngine.InputSystem;
 using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
-using WorldGen;
+using static SelvaNex.WorldGen;
 namespace SelvaNex {
 public partial class FpsMode : MonoBehaviour, IHallMode {
         VmParts BuildWeaponMesh(Transform parent, int wid, bool fp, VmParts parts) {

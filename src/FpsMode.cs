@@ -27,7 +27,7 @@ namespace SelvaNex
         static Material tracerMat;
         int markNext;
         Transform vmFxRoot;
-        float vmHeat, vmSpinA, vmSpinV, vmCoreFlare, vmSmokeT;
+        float vmHeat, vmSpinA, vmSmokeT;
 
         // =====================================================================  posição
         bool hallMode;
@@ -72,7 +72,7 @@ namespace SelvaNex
         public System.Action onExit;
 
         St st;
-        bool running, paused;
+        bool running;
         Transform root;
         Camera cam;
         public const int MaxSoldiers = 12;

@@ -737,7 +737,7 @@ namespace SelvaNex
             go.AddComponent<MeshRenderer>().sharedMaterial = Mat();
             return go;
         }
-        static Color Dk(Color c, float k) => Color.Lerp(c, Color.black, k);
+        internal static Color Dk(Color c, float k) => Color.Lerp(c, Color.black, k);
         static Color Lt(Color c, float k) => Color.Lerp(c, Color.white, k);
         static readonly Color Gold = new Color(0.9f, 0.72f, 0.28f);
 

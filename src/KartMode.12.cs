@@ -1,5 +1,5 @@
 using UnityEngine;
-using WorldGen;
+using static SelvaNex.WorldGen;
 
 namespace SelvaNex
 {

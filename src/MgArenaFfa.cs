@@ -258,7 +258,7 @@ namespace SelvaNex
                 {
                     float ang = i / 8f * Mathf.PI * 2f;
                     VoxelFactory.Cube(wt, new Vector3(Mathf.Cos(ang) * PadR, 0f, Mathf.Sin(ang) * PadR),
-                        new Vector3(0.22f, 0.08f, 0.22f), i % 2 == 0 ? Color.white : glow, true, cast: false, collide: false, colTag: PropTag.Visual);
+                        new Vector3(0.22f, 0.08f, 0.22f), i % 2 == 0 ? Color.white : glow, true, cast: false, collide: false);
                 }
                 // padT is spun and bobbed in Tick. A null entry is simply skipped there.
                 padT[k] = wt;
@@ -1005,15 +1005,15 @@ namespace SelvaNex
                 var d = new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a));
                 // Each block is rotated to follow the circle.
                 VoxelFactory.Cube(m.tr, d * BoltR, new Vector3(0.4f, 0.06f, 0.4f),
-                    k % 2 == 0 ? col : VoxelFactory.Hex("ffb23a"), true, cast: false, collide: false, colTag: PropTag.Visual).transform.localRotation = Quaternion.Euler(0f, -a * Mathf.Rad2Deg, 0f);
+                    k % 2 == 0 ? col : VoxelFactory.Hex("ffb23a"), true, cast: false, collide: false).transform.localRotation = Quaternion.Euler(0f, -a * Mathf.Rad2Deg, 0f);
             }
             VoxelFactory.Cube(m.tr, Vector3.zero, new Vector3(3.22f, 0.04f, 0.14f), col, true,
-                cast: false, collide: false, colTag: PropTag.Visual);
+                cast: false, collide: false);
             VoxelFactory.Cube(m.tr, Vector3.zero, new Vector3(0.14f, 0.04f, 3.22f), col, true,
-                cast: false, collide: false, colTag: PropTag.Visual);
+                cast: false, collide: false);
             m.fill = VoxelFactory.Pivot(m.tr, Vector3.zero, "Enche");
             VoxelFactory.Cube(m.fill, Vector3.zero, new Vector3(3.45f, 0.03f, 3.45f),
-                VoxelFactory.Hex("ff8a3a"), true, cast: false, collide: false, colTag: PropTag.Visual);
+                VoxelFactory.Hex("ff8a3a"), true, cast: false, collide: false);
             // The fill starts at 5% scale and grows toward full size in Tick as the fuse runs out.
             m.fill.localScale = new Vector3(0.05f, 1f, 0.05f);
             marks.Add(m);

@@ -1,4 +1,4 @@
-using HiVoxel;
+using static SelvaNex.HiVoxel;
 using UnityEngine;
 
 namespace SelvaNex
@@ -196,6 +196,6 @@ namespace SelvaNex
 
         // model-scale helpers
         internal static UnityEngine.GameObject mmo(UnityEngine.Transform t, float x, float y, float z, float sx, float sy, float sz, UnityEngine.Color c, bool lit = false) { return B(t, new Vector3(x, y, z) * 0.78f, new Vector3(sx, sy, sz) * 0.78f, c, lit); }
-        internal static UnityEngine.GameObject mmr(UnityEngine.Transform tr, float x, float y, float z, float sx, float sy, float sz, UnityEngine.Color c, bool lit = false) { return B(tr, new Vector3(x, y, z) * 0.82f, new Vector3(sx, sy, sz) * 0.82f, c, lit); }
+        internal static UnityEngine.GameObject mmr(UnityEngine.Transform tr, float x, float y, float z, float sx, float sy, float sz, UnityEngine.Color c, bool glow = false) { return B(tr, new Vector3(x, y, z) * 0.82f, new Vector3(sx, sy, sz) * 0.82f, c, glow); }
     }
 }

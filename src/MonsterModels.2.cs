@@ -1,4 +1,4 @@
-using System; using UnityEngine; using HiVoxel;
+using System; using UnityEngine; using static SelvaNex.HiVoxel;
 namespace SelvaNex
 {
     public static partial class MonsterModels

@@ -1,5 +1,5 @@
 using System;
-using HiVoxel;
+using static SelvaNex.HiVoxel;
 using UnityEngine;
 
 namespace SelvaNex
@@ -24,7 +24,7 @@ namespace SelvaNex
         }
 
         // ---------- STAG / RHINO BEETLE ----------
-        sealed class Beetle
+        sealed partial class Beetle
         {
             public Color under, shellD, shell, shellL, memb, dust, tipC;
             public bool desert;

@@ -1,4 +1,4 @@
-using HiVoxel;
+using static SelvaNex.HiVoxel;
 using UnityEngine;
 
 namespace SelvaNex

@@ -1,5 +1,5 @@
 using System;
-using HiVoxel;
+using static SelvaNex.HiVoxel;
 using UnityEngine;
 
 namespace SelvaNex

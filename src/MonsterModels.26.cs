@@ -1,5 +1,5 @@
 using System;
-using HiVoxel;
+using static SelvaNex.HiVoxel;
 using UnityEngine;
 namespace SelvaNex{public static partial class MonsterModels{
     private sealed partial class cef{
@@ -25,7 +25,7 @@ namespace SelvaNex{public static partial class MonsterModels{
             return Col(C(""));
         }
     }
-    private sealed class Beetle{
+    private sealed partial class Beetle{
         public MonsterDef d;
         public Color mark,body,dark,fangC;
         // 壳体 shell
@@ -57,16 +57,6 @@ namespace SelvaNex{public static partial class MonsterModels{
                 if(Mathf.Abs(i.x)<.03f&&i.y>.1f) return Col(Sculpt.Dk(body,.35f));
                 return Col(Sculpt.Speckle(i.y>.05f?Sculpt.Dk(body,.12f):Sculpt.Dk(body,.3f),q));
             });
-        }
-        internal void Mandibles(HiVoxel.VG g){
-            foreach(float s in new[]{-1f,1f}){
-                g.Capsule(new Vector3(s*.07f,-.02f,.02f),new Vector3(s*.075f,-.16f,.1f),.065f,.05f,(q,t)=>Col(Sculpt.Grain(dark,q)),1);
-                Vector3[] pts={new Vector3(s*.075f,-.17f,.11f),new Vector3(s*.06f,-.27f,.13f),new Vector3(s*.02f,-.31f,.09f)};
-                Sculpt.Chain(g,pts,new[]{.035f,.022f,.01f},(q,t)=>Col(t>.7f?C("090806"):fangC));
-                // 触角 antenna
-                Vector3[] as1={new Vector3(s*.16f,-.05f,0),new Vector3(s*.22f,.02f,.14f),new Vector3(s*.19f,-.14f,.22f)};
-                Sculpt.Chain(g,as1,new[]{.03f,.026f,.02f},(q,t)=>Col(t>.85f?mark:Sculpt.Grain(dark,q)));
-            }
         }
     }
     private sealed class BeetleLegs{

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using HiVoxel;
+using static SelvaNex.HiVoxel;
 
 namespace SelvaNex
 {

@@ -389,7 +389,7 @@ namespace SelvaNex
             float a = Wind(.35f);
             for (int i = 0; i < n; i++)
                 Telegraph.Circle(pts[i], r, a + .9f + i * .08f, TC(), owner);
-            WarnUp(a, big: false);
+            WarnUp(a, strong: false);
             Sfx.Play(Snd.Rune, .5f * MobVol, 1.3f);
             yield return W(a);
 
@@ -489,7 +489,7 @@ namespace SelvaNex
             float r = 3f * Mathf.Max(1f, S * .6f);
             float a = Wind(.8f);
             Telegraph.Circle(dest, r, a, TC(), owner);
-            WarnUp(a, big: false);
+            WarnUp(a, strong: false);
             Fx.MobBurst(Chest, d.fx, 12, 4f, .16f, .6f, -1, .6f);
             Sfx.Play(Snd.Glug, .6f * MobVol, .6f);
             yield return W(a);

@@ -48,7 +48,7 @@ namespace SelvaNex
 
         // telegrafos dos agressores pintados por cima (grandes) + som de aviso localizado.
         Color TC(bool heavy) => !Big ? Telegraph.Soft : (heavy ? Telegraph.Heavy : Telegraph.Danger);
-        void WarnUp(float seconds, bool strong)
+        void WarnUp(float seconds, bool strong = false)
         {
             if (!Big)
             {

@@ -9,27 +9,6 @@ namespace SelvaNex
         // ============================================================
         partial class TowerGoal : IPartyGoal
         {
-            class Tower
-            {
-                public int seat = -1;
-                public Transform plot;
-                public System.Collections.Generic.List<byte> blocks = new System.Collections.Generic.List<byte>();
-                public int built;
-                // animação nos clientes (por evento, todo mundo sincronizado)
-                public int animFrom = -1;
-                public float animT;
-                public bool shield;
-                public Transform shieldT;
-                public Transform demo;
-                public float demoT = -1f, demoY;
-                public int Height { get { return blocks.Count; } }
-                /// <summary>
-                /// BuiltHeight counts only blocks already placed on the tower; Height also counts
-                /// blocks earned but still pending, so the two differ between a gain and the next
-                /// BuildAll.
-                /// </summary>
-                public int BuiltHeight { get { return built; } }
-            }
 
             void StartDuelArena(int a, int d, int wa, int wd, int seed)
             {

@@ -12,8 +12,8 @@ using Rect = UnityEngine.Rect;
 using Color = UnityEngine.Color;
 using Quaternion = UnityEngine.Quaternion;
 using Vector3 = UnityEngine.Vector3;
-using WorldGen;
-using MB = WorldGen.MB;
+using static SelvaNex.WorldGen;
+using MB = SelvaNex.WorldGen.MB;
 using Unity.Services.Multiplayer;
 using Unity.Services.Leaderboards;
 

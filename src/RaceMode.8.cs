@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Unity.Netcode;
 using Unity.Services.Multiplayer;
 using UnityEngine;
-using WorldGen;
+using static SelvaNex.WorldGen;
 
 namespace SelvaNex
 {

@@ -475,7 +475,7 @@ namespace SelvaNex {
       // not z-fight with them.
       foreach (float sx in new float[]{-1,1}) { float z=sx*0.106f;
         foreach (var seg in segs) { // meia escala: símbolo no quadrado -0.5..0.5
-          var aa = seg.Key*0.5f, bb = seg.Value*0.5f; var c = (aa+bb)*0.5f; float L2=(bb-aa).magnitude, ang = Mathf.Atan2(bb.y-aa.y,bb.x-aa.x)*Mathf.Rad2Deg;
+          Vector2 aa = seg.Key*0.5f, bb = seg.Value*0.5f; var c = (aa+bb)*0.5f; float L2=(bb-aa).magnitude, ang = Mathf.Atan2(bb.y-aa.y,bb.x-aa.x)*Mathf.Rad2Deg;
           VoxelFactory.Cube(pivot, new Vector3(c.x,c.y,z), new Vector3(L2+0.05f, 0.05f, 0.016f), glint, rar>=1, false, false, "v").transform.localRotation=Quaternion.Euler(0,0,ang);
           // The shadow sits 0.004 behind the symbol and is twice as thick, so it shows as a dark
           // halo around the line.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using UnityEngine;
-using HiVoxel;
+using static SelvaNex.HiVoxel;
 
 namespace SelvaNex
 {

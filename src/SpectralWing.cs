@@ -49,7 +49,7 @@ namespace SelvaNex
         public static Transform GCube(Transform parent, Vector3 pos, Vector3 scale, Color c)
         {
             GameObject go = VoxelFactory.Cube(parent, pos, scale, c,
-                shadow: true, collider: false, register: false);
+                shadow: true, collider: false);
             MeshRenderer mr = go.GetComponent<MeshRenderer>();
             if (mr != null) mr.sharedMaterial = Ghost(c);
             return go.transform;

@@ -339,7 +339,6 @@ namespace SelvaNex
             { paused = false; Exit(); }
         }
 
-        string endClock, endKills, endLevel, endChests, endCombo, endSub; int endKey = -1;
         void EndTexts()
         {
             // The key mixes every stat shown with different multipliers so the strings are rebuilt

@@ -58,11 +58,11 @@ namespace SelvaNex
                 {
                     float a = i / 5f * Mathf.PI * 2f;
                     var sp = VoxelFactory.Cube(crown, new Vector3(Mathf.Cos(a) * .2f, .08f, Mathf.Sin(a) * .2f),
-                        new Vector3(.07f, .22f + (i % 2) * .1f, .07f), MiniCol, shadow: true, col: false, bob: false, tag: "v");
+                        new Vector3(.07f, .22f + (i % 2) * .1f, .07f), MiniCol, shadow: true, col: false, tag: "v");
                     sp.transform.localRotation = Quaternion.Euler(Mathf.Sin(a) * 18f, 0f, -Mathf.Cos(a) * 18f);
                 }
                 VoxelFactory.Cube(crown, Vector3.zero, new Vector3(.48f, .06f, .48f),
-                    VoxelFactory.Hex("e8b84a"), shadow: false, col: false, bob: false, tag: "v");
+                    VoxelFactory.Hex("e8b84a"), shadow: false, col: false, tag: "v");
             }
             // anel de quem manda rodando no chão (gira junto com o minichefe)
             Transform ring = VoxelFactory.Pivot(f.transform, new Vector3(0f, .08f, 0f), "AnelDoMinichefe");
@@ -71,7 +71,7 @@ namespace SelvaNex
                 float a = i / 12f * Mathf.PI * 2f;
                 VoxelFactory.Cube(ring, new Vector3(Mathf.Cos(a) * 1.4f, 0f, Mathf.Sin(a) * 1.4f),
                     new Vector3(.22f, .06f, .22f), i % 3 == 0 ? Color.white : MiniCol,
-                    shadow: true, col: false, bob: false, tag: "v");
+                    shadow: true, col: false, tag: "v");
             }
             // o anel gira sozinho
             ring.gameObject.AddComponent<SurvSpin>().speed = 70f;

@@ -235,8 +235,15 @@ namespace SelvaNex
         // Adds a resizable cube voxel under parent and returns it.
         public static GameObject Cube(Transform parent, Vector3 localPos, Vector3 scale,
                                       Color color, bool unlit = false, bool collider = false,
-                                      bool shadows = true, string name = "v")
+                                      bool shadows = true, string name = "v",
+                                      bool emissive = false, bool glow = false, bool emit = false, bool emitIt = false,
+                                      bool collide = false, bool col = false, bool solid = false,
+                                      bool cast = true, bool shadow = true, bool noShadows = false,
+                                      string tag = null, string fx = null)
         {
+            // Os outros nomes que os chamadores usam para brilho, colisor, sombra e nome.
+            unlit |= emissive || glow || emit || emitIt; collider |= collide || col || solid;
+            shadows &= cast && shadow && !noShadows; name = tag ?? fx ?? name;
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent, false);
             go.transform.localPosition = localPos;

@@ -13,7 +13,7 @@ namespace SelvaNex
             // Length is padded by half the thickness so neighbouring bars overlap at shared joints
             // without gaps.
             var bar = VoxelFactory.Cube(p, (a + b) * 0.5f, new Vector3(thick, thick, len + thick * 0.5f), c,
-                                        unlit: unlit, shadows: false, outline: !unlit);
+                                        unlit: unlit, shadows: false);
             // A zero-length bar keeps its default rotation, avoiding a divide by zero in the
             // direction.
             if (len > 1e-4f)

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Guitar;
+using static SelvaNex.Guitar;
 using UnityEngine;
 
 namespace SelvaNex

@@ -323,8 +323,12 @@ namespace SelvaNex
 					t.fl[t.Local(wx, wz)] |= 4;
 		}
 
-		void Cube(float cx, float y0, float cz, float sx, float sy, float sz, Color col, bool collide = true, bool glow = false, bool nightOnly = false)
+		void Cube(float cx, float y0, float cz, float sx, float sy, float sz, Color c, bool collide = true, bool glow = false, bool nightOnly = false,
+			bool col = true, bool floor = false, bool emit = false, bool light = false, bool castShadow = true)
 		{
+			// Outros nomes dos chamadores: col e floor (sólido), emit (brilho), light (lanterna acesa só à noite).
+			// A sombra é da malha do chunk: caixa sólida projeta, folhagem pequena que balança não; castShadow não muda isso.
+			collide = collide && col || floor; glow |= emit; nightOnly |= light;
 			// When heroK is not 1, the position, base height and size are all scaled about heroC,
 			// so the piece keeps its shape relative to the hero centre.
 			if (heroK != 1f)
@@ -338,8 +342,8 @@ namespace SelvaNex
 				sz *= heroK;
 			}
 			// Glow boxes use alpha as a mode flag: 0.6 means night only and 1 means always.
-			if (glow) col.a = nightOnly ? 0.6f : 1f;
-			AddBox(new Vector3(cx - sx / 2f, y0, cz - sz / 2f), new Vector3(cx + sx / 2f, y0 + sy, cz + sz / 2f), col, collide, glow);
+			if (glow) c.a = nightOnly ? 0.6f : 1f;
+			AddBox(new Vector3(cx - sx / 2f, y0, cz - sz / 2f), new Vector3(cx + sx / 2f, y0 + sy, cz + sz / 2f), c, collide, glow);
 		}
 
 		static Color Sw(Color c, float sway = 0.5f)

@@ -74,7 +74,7 @@ namespace SelvaNex
                     {
                         float mx = x + Mathf.Cos(a) * rr * 2.1f, mz = z + Mathf.Sin(a) * rr * 2.1f;
                         Cube(mx, g, mz, .18f, .35f, .18f, C(""));
-                        Cube(mx, g + .35f, mz, .5f, .16f, .5f, ForestCap(k / 6f), impact: true);
+                        Cube(mx, g + .35f, mz, .5f, .16f, .5f, ForestCap(k / 6f));
                     }
                 }
             }
@@ -86,7 +86,7 @@ namespace SelvaNex
                 {
                     float a = k * Mathf.PI * .5f + 0.4f, rr = tw * .5f + .03f, ca = Mathf.Cos(a), sa = Mathf.Sin(a);
                     float th2 = g + V * s + k * .9f * s;
-                    Cube(x + ca * rr, th2, z + sa * rr, .18f + Mathf.Abs(sa) * .5f, .7f, .18f + Mathf.Abs(ca) * .5f, C("26342a"), impact: true);
+                    Cube(x + ca * rr, th2, z + sa * rr, .18f + Mathf.Abs(sa) * .5f, .7f, .18f + Mathf.Abs(ca) * .5f, C("26342a"));
                 }
             }
             if (kind == 6)
@@ -154,7 +154,7 @@ namespace SelvaNex
                 float a = i / 14f * Mathf.PI * 2 + s * 3;
                 float dr = (i % 2 == 0 ? 6f : 3.5f) * s, fs = (7f + (i % 3) * 2f) * s;
                 Cube(x + Mathf.Cos(a) * dr, top - 1.5f * s + (i % 4) * 1.1f * s, z + Mathf.Sin(a) * dr,
-                    fs, fs * .6f, fs, Sw(i % 3 == 0 ? fr : i % 2 == 0 ? leaf : leaf2, .3f), impact: kind == 4 && i % 5 == 0);
+                    fs, fs * .6f, fs, Sw(i % 3 == 0 ? fr : i % 2 == 0 ? leaf : leaf2, .3f));
             }
             Cube(x, top + 3.5f * s, z, 10 * s, 4f * s, 10 * s, Sw(leaf2, .3f));
             if (kind == 7)
@@ -163,14 +163,14 @@ namespace SelvaNex
                 {
                     float ka = k / 10f * Mathf.PI * 2 + .3f, kr = (4f + (k % 3) * 2f) * s, kf = (1.2f + (k % 4) * .8f) * s;
                     Cube(x + Mathf.Cos(ka) * kr, top - 1.5f * s - kf, z + Mathf.Sin(ka) * kr, .12f, kf, .12f, Sw(leaf, .7f));
-                    Cube(x + Mathf.Cos(ka) * kr, top - 1.5f * s - kf - .6f * s, z + Mathf.Sin(ka) * kr, .6f * s, .6f * s, .6f * s, fr, impact: true);
+                    Cube(x + Mathf.Cos(ka) * kr, top - 1.5f * s - kf - .6f * s, z + Mathf.Sin(ka) * kr, .6f * s, .6f * s, .6f * s, fr);
                 }
                 for (int k = 0; k < 6; k++) { float a = k / 6f * Mathf.PI * 2 + s, rr = tw * .75f;
-                    Cube(x + Mathf.Cos(a) * rr, g + 1.6f * s, z + Mathf.Sin(a) * rr, .5f * s, .08f, .5f * s, leaf2, impact: true); }
+                    Cube(x + Mathf.Cos(a) * rr, g + 1.6f * s, z + Mathf.Sin(a) * rr, .5f * s, .08f, .5f * s, leaf2); }
             }
             if (kind == 3)
                 for (int i = 0; i < 6; i++)
-                    Cube(x + (i - 2.5f) * 2.4f * s, top - 2.2f * s, z + ((i * 7 % 5) - 2) * 2f * s, .7f, .7f, .7f, C("ffe0ef"), impact: true);
+                    Cube(x + (i - 2.5f) * 2.4f * s, top - 2.2f * s, z + ((i * 7 % 5) - 2) * 2f * s, .7f, .7f, .7f, C("ffe0ef"));
         }
 
         void JungleTree(float x, float g, float z, float s)

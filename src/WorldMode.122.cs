@@ -1,6 +1,5 @@
 using Unity.Netcode;
 using UnityEngine;
-using SelvaNex.Audio;
 
 namespace SelvaNex
 {

@@ -3,13 +3,6 @@ using System.Collections.Generic;
 
 namespace SelvaNex {
     public partial class WorldMode : MonoBehaviour {
-        class FloatTreasure {
-            public Transform t;
-            public Vector3 pos;
-            public float until;
-            public bool rich;
-            public Interactable it;
-        }
         void ManageSeaLife(Vector3 pp) {
             int fish = 0, whales = 0, gulls = 0, civ = 0;
             for (int i = sea.Count - 1; i >= 0; i--) {

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelvaNex.Professions;
-using SelvaNex.Quests;
 
 namespace SelvaNex
 {

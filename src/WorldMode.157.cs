@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using SelvaNex.Net;
-using SelvaNex.V2;
 using Unity.Netcode;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SelvaNex.Net;
 using Unity.Netcode;
 using UnityEngine;
 
@@ -328,7 +327,7 @@ namespace SelvaNex
                 var txCur = Loc.T(s.title);
                 var subCur = Loc.T(s.sub);
                 Loc.Suspend = lp;
-                var pw = Mathf.Max(90f * sc, txCur.Length * ps * 0.66f + 28f * sc), ph = 34f * sc;
+                float pw = Mathf.Max(90f * sc, txCur.Length * ps * 0.66f + 28f * sc), ph = 34f * sc;
                 var pill = new Rect(sx - pw / 2f, dest.yMax + 6f * sc, pw, ph);
                 Gui.RoundRect(pill, new Color(0.06f, 0.06f, 0.12f, 0.72f * vis), ph / 2f);
                 Gui.RoundFrame(pill, new Color(s.col.r, s.col.g, s.col.b, 0.80f * vis), 1.5f, ph / 2f);

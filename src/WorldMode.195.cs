@@ -20,7 +20,7 @@ namespace SelvaNex
             /// Holds 96 points: the start plus 95 integrated steps, so path[sI + 1] with sI capped
             /// at 94 stays in range.
             /// </summary>
-            public Vector3[] path;                         // 相对 windAnchor 的路径点，间距 ds
+            public Vector3[] path = new Vector3[96];                       // 相对 windAnchor 的路径点，间距 ds
             public float ds, head, age, vis, speed, alpha, width;
             public bool on;
             public Gradient grad = new();

@@ -331,9 +331,6 @@ namespace SelvaNex
         int impPrevKind = -1;
         readonly List<Mesh> impPrevMeshes = new List<Mesh>();
         int impRenderFrame = -1;
-        readonly Dictionary<int, int> impInv = new Dictionary<int, int>();
-        float impInvAskT = -99f;
-        int impBuyPending = -1;
         readonly Dictionary<string, ImpVis> impVis = new Dictionary<string, ImpVis>();
         readonly HashSet<string> impSeen = new HashSet<string>();
         readonly HashSet<string> impKnown = new HashSet<string>();

@@ -8,6 +8,9 @@ namespace SelvaNex
     {
         private sealed partial class CGen
         {
+            // índice da célula (x, z) na grade da caverna: o mesmo de CI
+            static int I(int x, int z) => CI(x, z);
+
             /// <summary>
             /// Seeds floor and ceiling cracks for one hall: random fissures across the floor, pairs
             /// of cracks across the hall path, radial cracks around each arena in this hall, and

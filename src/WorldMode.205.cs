@@ -451,7 +451,7 @@ namespace SelvaNex
             }
         }
 
-        partial class byq : IEnumerator<object>, IEnumerator, IDisposable
+        partial class byq : IDisposable
         {
             private int lum;
             private object lun;

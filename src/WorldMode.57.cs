@@ -18,10 +18,6 @@ namespace SelvaNex
         /// </summary>
         private const int PPolished = 23;
 
-        private const float AltarTopR = 18f;
-        private const float AltarStepRise = 0.25f;
-        private const float RiftClose = 0.85f;
-        private const float CorruptDonutOuter = 40f;
 
         /// <summary>
         /// The seven colour tables are indexed by icon kind, so each must keep exactly seven
@@ -109,26 +105,17 @@ namespace SelvaNex
         // Altura do chão sob cada célula; só existe no mapa aberto.
         float[] cGround;
 
-        const float TunnelCeil = 14f;
         const float CathGarden = 58f;
-        const float RollTime = 0.7f;
         const int ItemPond = 53;
 
-        const float HouseFloorY = 0.34f;
-        const float NarrOut = 0.3f;
-        const float NarrIn = 0.45f;
 
         public static WorldMode I;
 
         const float LairRSafe = 38f;
         const float QdHold = 4.8f;
         const float TrSpeed = 34f;
-        const float TrSitHeight = 0.86f;
-        const float RippleSpeed = 3.6f;
 
-        const float RuneTrigger = 2.2f;
 
-        float dungeonFloorY;
 
         /// <summary>
         /// Twelve thorns, one every 30°, offset by 15° so none points straight up, down or

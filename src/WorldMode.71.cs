@@ -379,13 +379,13 @@ namespace SelvaNex
                     }
                     case ElfSvc.Anvil:
                     {
-                        var at = s.pos, face = s.pos + Quaternion.Euler(0f, s.yaw, 0f) * Vector3.forward * 1.35f;
+                        Vector3 at = s.pos, face = s.pos + Quaternion.Euler(0f, s.yaw, 0f) * Vector3.forward * 1.35f;
                         interactables.Add(new Interactable { pos = at, radius = 1.9f, prompt = "Bigorna: forjar armas e armaduras", use = () => EnterSvcSubmode(owner => owner.svcSub = new AnvilSub(owner, at, face)) });
                         break;
                     }
                     case ElfSvc.RuneTable:
                     {
-                        var at = s.pos, face = s.pos + Quaternion.Euler(0f, s.yaw, 0f) * Vector3.forward * 1.45f;
+                        Vector3 at = s.pos, face = s.pos + Quaternion.Euler(0f, s.yaw, 0f) * Vector3.forward * 1.45f;
                         interactables.Add(new Interactable { pos = at, radius = 2.3f, prompt = "Mesa rúnica: gravar runas", use = () => EnterSvcSubmode(owner => owner.svcSub = new RuneSub(owner, at, face)) });
                         SvcCrystal(elfRoot, at + Vector3.up * 2f, NarrIn, C("7fe0ff"), C("eaffff"));
                         break;

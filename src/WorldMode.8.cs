@@ -4,7 +4,7 @@ using Unity.Collections;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.InputSystem;
-using WorldGen;
+using static SelvaNex.WorldGen;
 
 namespace SelvaNex
 {

@@ -1,4 +1,3 @@
-using SelvaNex.Net;
 using Unity.Netcode;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using SelvaNex.Net;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;

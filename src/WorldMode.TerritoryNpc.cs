@@ -11,29 +11,6 @@ namespace SelvaNex
         // tipos: 0 guerreiro circula em volta da praça, 1 lojista vai e volta
         // entre a loja e os postes, 2 mestre de artes, 3 arquiteto imperial que
         // percorre a obra, 4 a 7 da guilda (estrategista, engenheiro, armeiro, agricultor)
-        private sealed class TerrNpcActor
-        {
-            public int type, idx;
-            public float speed;
-            public Vector3 home;
-            public Vector3 target;
-            public float wait;
-            public int leg;                    // 0 a caminho do poste, 1 de volta à loja
-            public bool moving, working;
-            public Npc npc;
-            public Interactable inter;
-        }
-
-        private sealed class TerrNpcSite
-        {
-            public int terr;
-            public Vector3 core;               // centro do território
-            public GameObject root;            // conjunto da réplica
-            public Vector3 store;              // loja do lojista
-            public List<Vector3> nodes = new List<Vector3>();   // postes visitados pelo lojista
-            public List<Vector3> spots = new List<Vector3>();
-            public List<TerrNpcActor> actors;
-        }
 
         // ângulo da praça: a direção do santuário; sem santuário, um ângulo fixo por id
         private float TerrPlazaAngle(int id)

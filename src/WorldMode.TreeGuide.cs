@@ -1,13 +1,5 @@
 using UnityEngine;
 using Unity.Netcode;
-using SelvaNex.Systems;
-using SelvaNex.Voxel;
-using SelvaNex.Network;
-using SelvaNex.UI;
-using SelvaNex.Player;
-using SelvaNex.Weapons;
-using SelvaNex.Buildings;
-using SelvaNex.AI;
 
 namespace SelvaNex
 {

@@ -41,12 +41,6 @@ namespace SelvaNex {
             public Vector3 pos; public float height; public Transform go; public MagicCircle circle, inner;
             public Transform under; public float glow, cd, wispT;
         }
-        private class WindRibbon {
-            public readonly Vector3[] path = new Vector3[96];
-            public LineRenderer lr; public Gradient grad; public GradientAlphaKey[] ak;
-            public float head, speed, vis, age, alpha, width, ds;
-            public bool on;
-        }
         [System.Serializable] private sealed class SharedLambdas {
             public bool StripedFloorCell(float x, float z, float r, out float y0, out float y1, out Color c) { y0 = -1.2f; y1 = TrSitBack; c = Mathf.FloorToInt(r / 8f) % 2 == 0 ? C("4a5068") : C("3c4258"); return true; }
             public bool IsGroundAltar(CorruptAltar a) { return !a.sky; }

@@ -1,4 +1,3 @@
-using RareSpawn;
 using System;
 using UnityEngine;
 using UnityEngine.Rendering;

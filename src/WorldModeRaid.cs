@@ -138,12 +138,12 @@ namespace SelvaNex
                         {
                             // Heroic passes the boolean flag for the first three pieces. The
                             // normal branch passes it for the first two.
-                            ItemGen.Rarity r = HeroRarity(ilvl, i < 3, true);
+                            Rarity r = HeroRarity(ilvl, i < 3, true);
                             DropItem(ItemGen.Equipment(rng, ilvl, r, null, false, false), chestPos);
                         }
                         else
                         {
-                            ItemGen.Rarity r = ItemGen.RollRarity(rng, ilvl, i < 2, true, false);
+                            Rarity r = ItemGen.RollRarity(rng, ilvl, i < 2, true, false);
                             DropItem(ItemGen.Equipment(rng, ilvl, r, null, false, false), chestPos);
                         }
                     }

@@ -13,6 +13,7 @@ namespace SelvaNex
     using System.Security.Cryptography;
     using Newtonsoft.Json.Linq;
     using UnityEngine;
+    using Debug = UnityEngine.Debug;
     /// <summary>Servidor do mundo: um único processo que todos os jogadores conectados dividem.
     /// Aqui ele só encaminha e a autoridade de cada corpo é o próprio jogador. As conexões chegam
     /// por uma thread própria e as mensagens passam pela fila inbox, drenada no Update.</summary>

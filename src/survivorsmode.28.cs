@@ -130,7 +130,7 @@ namespace SelvaNex
         static string[] BagRuneNames, BagRuneEffects, BagCrystalNames;
         static List<int> shopList = new List<int>();
         public static SurvivorsCharacter[] BagChars;
-        public static BagItemDef[] BagItems;
+        static BagItemDef[] BagItems;
 
         static Dictionary<int, Material> bagPurpleMats = new Dictionary<int, Material>();
 
@@ -187,7 +187,7 @@ namespace SelvaNex
         static readonly Color DmgGold = new Color(1f, 0.82f, 0.35f), DmgSilver = new Color(0.82f, 0.88f, 0.96f), DmgBronze = new Color(0.9f, UltPerHit, 0.38f);
         static readonly int[] CapCost = { 250, 600, 1300, 2500 };
         static readonly int[] GainCost = { 120, 250, 450, 800, 1300 };
-        public static readonly ForgeLine[] Forge = new[] {
+        static readonly ForgeLine[] Forge = new[] {
             new ForgeLine { id = "armas", name = "Armas", glyph = "swords", col = new Color(1f, 0.72f, 0.35f), cost = CapCost, effect = n => CapText(n) },
             new ForgeLine { id = "runas", name = "Runas Mágicas", glyph = "rune", col = new Color(0.65f, 0.55f, 1f), cost = CapCost, effect = n => CapText(n) },
             new ForgeLine { id = "cristais", name = "Cristais de Poder", glyph = "gem", col = new Color(1f, 0.55f, 0.85f), cost = CapCost, effect = n => CapText(n) },
@@ -197,7 +197,7 @@ namespace SelvaNex
 
         static readonly Color EssenceCol = new Color(0.62f, 0.85f, 1f);
         static readonly Color[] FountainCols = { new Color(0.45f, 0.85f, 1f), new Color(0.75f, 0.5f, 1f), new Color(1f, 0.5f, 0.8f), new Color(0.45f, 1f, 0.75f) };
-        public static readonly GearDef[] Gears = new[] {
+        static readonly GearDef[] Gears = new[] {
             new GearDef("Peitoral de Ferro", true, "+12% de vida máxima", "heart", "c8d0dc"),
             new GearDef("Elmo do Guardião", true, "-6% de dano recebido", "shield", "9ab8e8"),
             new GearDef("Botas Aladas", true, "+5% de velocidade", "boot", "8ae0c0"),

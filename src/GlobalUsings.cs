@@ -1,0 +1,2 @@
+// Apelido das teclas do Input System, o mesmo para todo o projeto.
+global using AVKey = UnityEngine.InputSystem.Key;
