@@ -92,7 +92,7 @@ namespace SelvaNex
                         C(wingT, new Vector3(side * (0.18f + u * 0.18f), wt.y - bh / 2f - 0.03f, -0.04f), new Vector3(0.08f, 0.08f, 0.045f), wg, gl);
                     }
                     C(wingT, new Vector3(side * 0.48f, 0.36f, -0.04f), new Vector3(0.86f, 0.07f, 0.06f), wg, gl && kind == ArcLegs0);
-                    if (kind == MythicLegs) { var sp = C(wingT, new Vector3(side * 0.06f, 0.36f, -0.06f), new Vector3(0.16f, 0.16f, 0.05f), wg, false); sp.transform.localRotation = Quaternion.Euler(0, 0, 45); sp.AddComponent<Spin>(); }
+                    if (kind == MythicLegs) { var sp = C(wingT, new Vector3(side * 0.06f, 0.36f, -0.06f), new Vector3(0.16f, 0.16f, 0.05f), wg, false); sp.transform.localRotation = Quaternion.Euler(0, 0, 45); sp.AddComponent<Spinner>(); }
                     // WingFlap's side must match this pivot's mirroring.
                     wingT.gameObject.AddComponent<WingFlap>().side = side;
                 }

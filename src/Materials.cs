@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace SelvaNex
@@ -90,6 +91,16 @@ namespace SelvaNex
         // Entregas de vilarejo: fragmento corrupto e orbe dimensional
         public const int CorruptShard = 28;
         public const int VoidOrb = 29;
+
+        // Nomes de cada id (mesma ordem de Names)
+        public const int Goo = 0, Leather = 1, Fang = 2, MagicDust = 3, Spore = 4, IceCrystal = 5,
+            RunicShard = 6, Scale = 7, Obsidian = 8, Prism = 9, Resin = 10, Coin = 11,
+            Adamantite = Adamant, DarkEssence = ShadowEssence, RunePowder = RuneDust,
+            WdOak = Oak, WdPine = Pine, WdEbony = DarkWood, WdElf = ElfWood, WdPalm = PalmWood, WdMagma = EmberWood,
+            CorruptedShard = CorruptShard, DimOrb = VoidOrb;
+
+        /// <summary>Todos os materiais, com id e nome.</summary>
+        public static IEnumerable<(int id, string name)> All { get { for (int i = 0; i < Count; i++) yield return (i, Names[i]); } }
 
         public static int Count => Names.Length;
         /// <summary>Verdadeiro pra qualquer minério de refino (cobre…celestium).</summary>

@@ -269,9 +269,9 @@ namespace SelvaNex
                     if (I.boss2Clip != null) bosses.Add(I.boss2Clip);
                     if (bosses.Count > 0) clip = bosses[UnityEngine.Random.Range(0, bosses.Count)];
                     trackVol = I.bossClip != null ? 0.85f : 1f; break;
-                case Music.BossDungeon: clip = I.bossClip != null ? I.bossClip : I.battleClip; trackVol = 0.85f; break;
-                case Music.BossRaid: clip = I.boss2Clip != null ? I.boss2Clip : I.bossClip != null ? I.bossClip : I.battleClip; trackVol = 0.85f; break;
-                case Music.World: clip = I.fieldsClip != null ? I.fieldsClip : I.ambientClip; trackVol = I.fieldsClip != null ? 0.8f : 0.9f; break;
+                case Music.Ember: case Music.BossDungeon: clip = I.bossClip != null ? I.bossClip : I.battleClip; trackVol = 0.85f; break;
+                case Music.Star: case Music.BossRaid: clip = I.boss2Clip != null ? I.boss2Clip : I.bossClip != null ? I.bossClip : I.battleClip; trackVol = 0.85f; break;
+                case Music.Plains: case Music.World: clip = I.fieldsClip != null ? I.fieldsClip : I.ambientClip; trackVol = I.fieldsClip != null ? 0.8f : 0.9f; break;
                 case Music.Menu: clip = I.loginClip != null ? I.loginClip : I.ambientClip; trackVol = I.loginClip != null ? 0.85f : 0.75f; break;
                 case Music.Forgotten: clip = I.horizonClip != null ? I.horizonClip : I.loginClip; trackVol = 0.85f; break;
                 case Music.Sky: clip = I.skyClip != null ? I.skyClip : I.ambientClip; trackVol = 0.8f; break;
@@ -281,16 +281,18 @@ namespace SelvaNex
                 case Music.Ice: clip = I.iceClip != null ? I.iceClip : I.fieldsClip; trackVol = 0.8f; break;
                 case Music.Alps: clip = I.alpsClip != null ? I.alpsClip : I.iceClip != null ? I.iceClip : I.fieldsClip; trackVol = 0.8f; break;
                 case Music.Aurivantus: clip = I.auriClip != null ? I.auriClip : I.skyClip != null ? I.skyClip : I.fieldsClip; trackVol = 0.85f; break;
-                case Music.Colossus: clip = I.colossusClip != null ? I.colossusClip : I.bossClip; trackVol = 0.85f; break;
-                case Music.Ruins: clip = I.ruinsClip != null ? I.ruinsClip : I.bossClip; trackVol = 0.8f; break;
+                case Music.Megalith: case Music.Colossus: clip = I.colossusClip != null ? I.colossusClip : I.bossClip; trackVol = 0.85f; break;
+                case Music.DungeonR: case Music.Ruins: clip = I.ruinsClip != null ? I.ruinsClip : I.bossClip; trackVol = 0.8f; break;
                 case Music.Desert: clip = I.desertClip != null ? I.desertClip : I.fieldsClip; trackVol = 0.8f; break;
                 case Music.Forest: clip = I.forestClip != null ? I.forestClip : I.fieldsClip; trackVol = 0.8f; break;
                 case Music.Elf: clip = I.elfClip != null ? I.elfClip : I.forestClip != null ? I.forestClip : I.fieldsClip; trackVol = 0.8f; break; // território dos elfos
                 case Music.Swamp: clip = I.swampClip != null ? I.swampClip : I.fieldsClip; trackVol = 0.8f; break;
                 case Music.Survival: clip = I.NextSurvival(); trackVol = 0.8f; break;
-                case Music.Party: clip = I.partyClip != null ? I.partyClip : I.tavernClip; if (I.party2Clip != null && UnityEngine.Random.value < .5f) clip = I.party2Clip; trackVol = 0.8f; break;
-                case Music.Race: clip = I.raceClip != null ? I.raceClip : I.arenaClip; trackVol = 0.85f; break;
+                case Music.MgCoins: case Music.Party: clip = I.partyClip != null ? I.partyClip : I.tavernClip; if (I.party2Clip != null && UnityEngine.Random.value < .5f) clip = I.party2Clip; trackVol = 0.8f; break;
+                case Music.Theme2: case Music.Race: clip = I.raceClip != null ? I.raceClip : I.arenaClip; trackVol = 0.85f; break;
                 case Music.Meadow: clip = I.meadowClip != null ? I.meadowClip : I.fieldsClip; trackVol = 0.8f; break;
+                case Music.Battle: clip = I.battleClip; trackVol = 1f; break;
+                case Music.Ambient: clip = I.ambientClip; trackVol = 0.9f; break;
                 default: clip = null; trackVol = 0f; break;
             }
             (I.music, I.musicB) = (I.musicB, I.music);

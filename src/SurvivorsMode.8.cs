@@ -324,7 +324,7 @@ static bool HitFxBudget()
 
             int budget = PerfTier.Level >= 2 ? 2 : (PerfTier.Level == 1 ? 4 : 7);
 
-            if (Graphics.GfxPrefs.Particles <= 0) budget = 1;   // partículas desligadas: explosões só simples
+            if (GfxPrefs.Particles <= 0) budget = 1;   // partículas desligadas: explosões só simples
 
             return ++hitFxCount <= budget;
 

@@ -20,7 +20,7 @@ namespace SelvaNex
         // Entrada do menu de diálogo. "reopen" volta para o menu anterior (Voltar).
         void CartInfoDialog(System.Action reopen)
         {
-            Dialog d = new Dialog { title = "Carrinho do Mercador  -  habilidade de comércio", color = Gui.Gold };
+            Dialog d = new Dialog { title = "Carrinho do Mercador  -  habilidade de comércio", color = Gui.Accent };
             d.text = "Ganha um <b>carrinho</b> que te segue (customizável nas Coleções), com espaço próprio para guardar itens.\n" +
                      "Na aba <b>Carrinho</b> do inventário você põe preço nos itens e <b>abre a sua loja</b>: venda parado na cidade ou andando por aí, sem taxa.\n" +
                      "<b>Z</b> puxa e guarda o carrinho.\n<color=#c8d0e0>Quem chega perto do seu carrinho aperta Y para ver a loja e comprar.</color>\n\n" +
@@ -36,12 +36,12 @@ namespace SelvaNex
             if (Save.cartLearned) return;
             if (Save.level < 10)
             {
-                Toast("Ainda não", "o carrinho libera no nível 10", Gui.Gold);
+                Toast("Ainda não", "o carrinho libera no nível 10", Gui.Accent);
                 return;
             }
             if (Save.gold < CartPrice)
             {
-                Toast("Faltam Ygras", "o carrinho custa " + CartPrice.ToString("N0") + " Ygras", Gui.Gold);
+                Toast("Faltam Ygras", "o carrinho custa " + CartPrice.ToString("N0") + " Ygras", Gui.Accent);
                 return;
             }
             Save.gold -= CartPrice;
@@ -53,13 +53,13 @@ namespace SelvaNex
             if (player)
             {
                 Vector3 p = player.transform.position;
-                Fx.Ring(p, 0.4f, Gui.Gold, 48, 9f, 0.25f, 0.25f, 0.7f);
-                Fx.Burst(p + Vector3.up, Gui.Gold, 16, 4f, 0.12f, 0.7f);
+                Fx.Ring(p, 0.4f, Gui.Accent, 48, 9f, 0.25f, 0.25f, 0.7f);
+                Fx.Burst(p + Vector3.up, Gui.Accent, 16, 4f, 0.12f, 0.7f);
             }
             Sfx.Play(Snd.Loot, 0.7f, 1.1f);
             // O aviso mostra o atalho da habilidade (Z) para o jogador não
             // precisar descobrir no escuro: o carrinho agora SAI TE SEGUINDO.
-            Fx.Banner("CARRINHO DO MERCADOR", "Z puxa e guarda o carrinho  •  aba Carrinho no inventário para abrir a loja", Gui.Gold, 3.4f);
+            Fx.Banner("CARRINHO DO MERCADOR", "Z puxa e guarda o carrinho  •  aba Carrinho no inventário para abrir a loja", Gui.Accent, 3.4f);
         }
 
         // True se "s" é um estilo de carrinho que este jogador já pode usar.
@@ -196,7 +196,7 @@ namespace SelvaNex
             if (!rc.open && showShopView && shopViewOf == from)
             {
                 showShopView = false;
-                Toast("Loja fechada", RemoteName(from) + " fechou a loja", Gui.Gold);
+                Toast("Loja fechada", RemoteName(from) + " fechou a loja", Gui.Accent);
             }
         }
 
@@ -260,10 +260,10 @@ namespace SelvaNex
                         ShopPack pk = new ShopPack(); pk.items.Add(it); pk.prices.Add(gold);
                         string json = JsonUtility.ToJson(pk);
                         WorldNet.I?.SendRelay(from, Pack(77, w => { w.Write(true); w.Write(json); }));
-                        AddChat("Loja", RemoteName(from) + " comprou " + it.name + " por " + gold.ToString("N0") + " Ygras!", Gui.Gold);
-                        Toast("Venda!", it.name + "  +" + gold.ToString("N0") + " Ygras", Gui.Gold);
+                        AddChat("Loja", RemoteName(from) + " comprou " + it.name + " por " + gold.ToString("N0") + " Ygras!", Gui.Accent);
+                        Toast("Venda!", it.name + "  +" + gold.ToString("N0") + " Ygras", Gui.Accent);
                         Sfx.Play(Snd.Coin, 0.8f, 1.1f);
-                        if (player) Fx.Burst(player.transform.position + Vector3.up * 1.6f, Gui.Gold, 14, 4f, 0.1f, 0.7f, 6f);
+                        if (player) Fx.Burst(player.transform.position + Vector3.up * 1.6f, Gui.Accent, 14, 4f, 0.1f, 0.7f, 6f);
                         WorldSave.Save();
                         if (WorldNet.Online) WorldNet.I.FlushSave();
                         break;
@@ -272,7 +272,7 @@ namespace SelvaNex
                     {
                         shopBuyPendingT = 0f;
                         if (!r.ReadBoolean())
-                        { Toast("Não deu para comprar", r.ReadString(), Gui.Gold); Sfx.Play(Snd.Beep, 0.6f, 0.7f); }
+                        { Toast("Não deu para comprar", r.ReadString(), Gui.Accent); Sfx.Play(Snd.Beep, 0.6f, 0.7f); }
                         else
                         {
                             ShopPack pk = JsonUtility.FromJson<ShopPack>(r.ReadString());
@@ -291,7 +291,7 @@ namespace SelvaNex
                                 Save.gold = Mathf.Max(0, Save.gold - gold);
                                 Save.AddItem(it);
                                 UnlockIfNew(it);
-                                Toast("Comprado!", it.name + "  -" + gold.ToString("N0") + " Ygras", Gui.Gold);
+                                Toast("Comprado!", it.name + "  -" + gold.ToString("N0") + " Ygras", Gui.Accent);
                                 Sfx.Play(Snd.Loot, 0.8f, 1.1f);
                                 WorldSave.Save();
                                 if (WorldNet.Online) WorldNet.I.FlushSave();
@@ -339,7 +339,7 @@ namespace SelvaNex
 
         void DrawCartPanel()
         {
-            Color gold = Gui.Gold;
+            Color gold = Gui.Accent;
             Rect pn = new Rect(Gui.W / 2f - 660f, 80f, 1320f, 860f);
             Gui.Box(pn, new Color(0.06f, 0.05f, 0.09f, 0.97f), gold);
             Gui.Text(new Rect(pn.x + 30f, pn.y + 16f, 600f, 44f), "CARRINHO DO MERCADOR", 34, gold, TextAnchor.UpperLeft, 2);
@@ -371,7 +371,7 @@ namespace SelvaNex
                      open ? new Color(0.5f, 0.15f, 0.12f) : Color.Lerp(gold, Color.black, 0.4f), 20, open))
             {
                 if (open) { shopOpen = false; Sfx.Play(Snd.Click, 0.6f, 0.8f); }
-                else if (why != null) { Toast("Loja", why, Gui.Gold); Sfx.Play(Snd.Beep, 0.6f, 0.7f); }
+                else if (why != null) { Toast("Loja", why, Gui.Accent); Sfx.Play(Snd.Beep, 0.6f, 0.7f); }
                 else
                 {
                     shopOpen = true;
@@ -395,9 +395,9 @@ namespace SelvaNex
 
             if (StorageList(left, "MOCHILA  " + bag.Count + "/" + Save.bagSize, bag, ref cartScrollL, out Item mov))
             {
-                if (open) { Toast("Loja aberta", "feche a loja para mudar os itens", Gui.Gold); Sfx.Play(Snd.Beep, 0.6f, 0.6f); }
+                if (open) { Toast("Loja aberta", "feche a loja para mudar os itens", Gui.Accent); Sfx.Play(Snd.Beep, 0.6f, 0.6f); }
                 else if (Save.cart.Count >= Save.cartSize)
-                { Toast("Carrinho cheio", "tire algo de lá primeiro", Gui.Gold); Sfx.Play(Snd.Beep, 0.6f, 0.6f); }
+                { Toast("Carrinho cheio", "tire algo de lá primeiro", Gui.Accent); Sfx.Play(Snd.Beep, 0.6f, 0.6f); }
                 else
                 {
                     ReleaseRunes(mov, true);
@@ -417,7 +417,7 @@ namespace SelvaNex
         void DrawCartStylePicker(Rect area)
         {
             Gui.RoundRect(area, new Color(1f, 1f, 1f, 0.04f), 12f);
-            Gui.Text(new Rect(area.x + 16f, area.y + 6f, 220f, 24f), "VISUAL DO CARRINHO", 15, Gui.Gold, TextAnchor.MiddleLeft);
+            Gui.Text(new Rect(area.x + 16f, area.y + 6f, 220f, 24f), "VISUAL DO CARRINHO", 15, Gui.Accent, TextAnchor.MiddleLeft);
             Gui.Text(new Rect(area.x + 16f, area.y + 32f, 220f, 24f), shopOpen ? "feche a loja para trocar" : "clique para trocar",
                      12, new Color(1f, 1f, 1f, 0.5f), TextAnchor.MiddleLeft);
             int n = CartStyleNames.Length;
@@ -441,10 +441,10 @@ namespace SelvaNex
                 if (hov && !ok) { tip = CartStyleReq[p]; tipR = r; }
                 if (GUI.Button(r, GUIContent.none, GUIStyle.none))
                 {
-                    if (!ok) { Toast(CartStyleNames[p], CartStyleReq[p], Gui.Gold); Sfx.Play(Snd.Beep, 0.5f, 0.8f); }
+                    if (!ok) { Toast(CartStyleNames[p], CartStyleReq[p], Gui.Accent); Sfx.Play(Snd.Beep, 0.5f, 0.8f); }
                     else if (!sel)
                     {
-                        if (shopOpen) { Toast("Loja aberta", "feche a loja para trocar o carrinho", Gui.Gold); Sfx.Play(Snd.Beep, 0.5f, 0.7f); }
+                        if (shopOpen) { Toast("Loja aberta", "feche a loja para trocar o carrinho", Gui.Accent); Sfx.Play(Snd.Beep, 0.5f, 0.7f); }
                         else
                         {
                             Save.cartStyle = p;

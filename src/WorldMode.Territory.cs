@@ -438,9 +438,9 @@ namespace SelvaNex
                     if (to.sqrMagnitude > 0.01f) s.architect.model.root.rotation = Quaternion.LookRotation(to.normalized);
                     // painel no peito com a insígnia, faixa na cabeça e alça da pasta na mão direita
                     var m = s.architect.model;
-                    if (m.torso != null) { VoxelFactory.Cube(m.torso, new Vector3(0f, 0.1f, 0.21f), new Vector3(0.52f, 0.66f, 0.04f), C(Gui.Panel), false, false, true, "v"); VoxelFactory.Cube(m.torso, new Vector3(0f, GlBallR, 0.235f), new Vector3(0.12f, 0.12f, 0.02f), C(Gui.Gold), false, false, true, "v"); }
+                    if (m.torso != null) { VoxelFactory.Cube(m.torso, new Vector3(0f, 0.1f, 0.21f), new Vector3(0.52f, 0.66f, 0.04f), Gui.Panel, false, false, true, "v"); VoxelFactory.Cube(m.torso, new Vector3(0f, GlBallR, 0.235f), new Vector3(0.12f, 0.12f, 0.02f), Gui.Accent, false, false, true, "v"); }
                     if (m.head != null) VoxelFactory.Cube(m.head, new Vector3(0f, GlBallR, 0f), new Vector3(0.66f, 0.14f, 0.66f), a, false, false, true, "v");
-                    if (m.handR != null) VoxelFactory.Cube(m.handR, new Vector3(0f, 0.12f, 0.08f), new Vector3(0.08f, 0.5f, 0.08f), C(Gui.Panel), false, false, true, "v");
+                    if (m.handR != null) VoxelFactory.Cube(m.handR, new Vector3(0f, 0.12f, 0.08f), new Vector3(0.08f, 0.5f, 0.08f), Gui.Panel, false, false, true, "v");
                 }
             }
 

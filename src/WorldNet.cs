@@ -607,6 +607,48 @@ namespace SelvaNex
             peer.Send(WorldProto.Build(19, w => w.Write((byte)slot)));
         }
 
+        /// <summary>Subtipos sociais da construção, como o servidor os manda (WorldProto.SoBuild*).</summary>
+        public enum S : byte
+        {
+            BuildState = WorldProto.SoBuildData, BuildLeave = WorldProto.SoBuildUnsub, BuildOps = WorldProto.SoBuildOps,
+            BuildErr = WorldProto.SoBuildReject, RemotePressed = WorldProto.SoIslandPeekData,
+        }
+
+        /// <summary>Corpo de uma ação da Ilha do Lar (ação, objeto, argumento, faixa e reino), sem o tipo
+        /// da mensagem: quem manda decide por onde vai.</summary>
+        public static byte[] BuildHomeAction(HomeAction action, int id, int arg, float z, int realm)
+        {
+            using (var ms = new MemoryStream())
+            using (var w = new BinaryWriter(ms))
+            {
+                w.Write((byte)action); w.Write(id); w.Write(arg); w.Write(z); w.Write(realm);
+                w.Flush();
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>Jogadores online que este cliente conhece, eu incluído.</summary>
+        public static int OnlineCount(Vector3 near) => Online ? OnlineNames(near).Count + 1 : 0;
+
+        /// <summary>Nomes dos outros jogadores online, dos mais perto de near aos mais longe.</summary>
+        public static List<string> OnlineNames(Vector3 near)
+        {
+            var list = new List<KeyValuePair<float, string>>();
+            if (Online)
+                foreach (var rm in I.remotes.Values)
+                {
+                    if (string.IsNullOrEmpty(rm.name) || rm.name == "?") continue;
+                    float d = float.MaxValue;
+                    if (rm.state != null && rm.state.Length >= 14)
+                        d = (new Vector3(BitConverter.ToSingle(rm.state, 2), BitConverter.ToSingle(rm.state, 6), BitConverter.ToSingle(rm.state, 10)) - near).sqrMagnitude;
+                    list.Add(new KeyValuePair<float, string>(d, rm.name));
+                }
+            list.Sort((a, b) => a.Key.CompareTo(b.Key));
+            var names = new List<string>(list.Count);
+            foreach (var kv in list) names.Add(kv.Value);
+            return names;
+        }
+
         public static bool IsAdmin; // vem do servidor no login
         public static string AccessKind = ""; // ECE-059: vem do servidor no login
         public static string AccessKey = ""; // ECE-056: vem do servidor no login

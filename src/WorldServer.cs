@@ -511,7 +511,7 @@ namespace SelvaNex
                     using (var ar = new BinaryReader(new MemoryStream(c.app))) c.name = Clean(ar.ReadString(), 20);
                     var app = WorldProto.Build(6, w =>
                     {
-                        w.Write(c.id); w.Write(c.realm);
+                        w.Write(c.id);
                         w.Write(c.app.Length); w.Write(c.app); WriteShopExtras(w, c);
                     });
                     foreach (var o in clients.Values)

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace SelvaNex
+{
+    // Cais do mundo: onde o jogador desembarca e onde o barco fica.
+    public class Dock
+    {
+        public string name;
+        public Vector3 land;   // ponta do cais em terra (no chão)
+        public Vector3 boat;   // onde o barco atraca (na água)
+        public float yaw;
+    }
+}
