@@ -157,6 +157,22 @@ namespace SelvaNex
             int v = Mathf.Max(0, Mathf.CeilToInt(s));
             return (v / 60) + ":" + (v % 60).ToString("00");
         }
+
+        public const float RoundSeconds = RoundTime;                      // duração do round
+        public const float RingStartSeconds = RoundTime - SuddenDeath;    // quando o anel começa a fechar
+        /// <summary>Depuração: todas as classes clássicas no nível de ascensão e ascendidas, no save atual.</summary>
+        public static void DebugAscendAll(Fighter player, Fighter boss)
+        {
+            var s = WorldSave.Current;
+            if (s == null) return;
+            foreach (int w in WeaponRegistry.ClassicAll)
+            {
+                while (s.WeaponLevel(w) < AscensionTree.MaxPoints) s.weaponXp[w] += WorldSave.WeaponXpFor(s.WeaponLevel(w));
+                s.SetAscBit(w);
+            }
+            AscensionTree.Migrate(s);
+            WorldSave.Save();
+        }
     }
 
     /// <summary>
@@ -338,5 +354,8 @@ namespace SelvaNex
             }
             return s;
         }
+
+        // fases da partida com os nomes usados no mundo
+        public const byte Wait = ArenaPvp.PLoad, Prep = ArenaPvp.PPrep, Fight = ArenaPvp.PFight, Between = ArenaPvp.PRoundEnd, Done = ArenaPvp.PEnded;
     }
 }

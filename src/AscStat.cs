@@ -1,12 +1,12 @@
 namespace SelvaNex
 {
     /// <summary>
-    /// Atributos da ascensão. Os valores 0-15 indexam os totais de AscensionTree (float[16]),
-    /// por isso ficam num enum próprio, na ordem em que aparecem em PStat.
+    /// Atributos da ascensão, na ordem de StatNodeName e StatIcon (AscensionTree). Os valores 0-15
+    /// indexam os totais da ascensão (float[16]), por isso não são os de PStat.
     /// </summary>
     public enum AscStat : byte
     {
-        Dmg, Hp, Taken, Cdr, Move, Crit, CritMult, Execute, UltGain,
-        Lifesteal, Regen, Chain, Knock, SkillDmg, UltDmg, AtkSpd
+        Dmg, Hp, Crit, CritMult, AtkSpd, Cdr, Taken, Lifesteal,
+        Move, Regen, Execute, UltGain, SkillDmg, UltDmg, Chain, Knock
     }
 }

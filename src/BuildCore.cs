@@ -165,6 +165,8 @@ namespace SelvaNex
         public BuildOp(byte k, int a, int b = 0, int c = 0) { this.k = k; this.a = a; this.b = b; this.c = c; }
         public void Write(BinaryWriter w) { w.Write(k); w.Write(a); w.Write(b); w.Write(c); }
         public static BuildOp Read(BinaryReader r) { return new BuildOp(r.ReadByte(), r.ReadInt32(), r.ReadInt32(), r.ReadInt32()); }
+        public const byte KPlace = BuildCore.OpSet, KErase = BuildCore.OpClear, KDig = BuildCore.OpDig, KSpawn = BuildCore.OpAddObj, KUnspawn = BuildCore.OpDelObj, KCrop = BuildCore.OpPlant,
+            KWater = BuildCore.OpWater, KSeedMark = BuildCore.OpHarvest, KSize = BuildCore.OpSize, KWinter = BuildCore.OpTheme, KMove = BuildCore.OpMoveObj, KSpell = BuildCore.OpPenAdd;
     }
 
     public class BuildObj

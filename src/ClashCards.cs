@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 
 namespace SelvaNex
 {
-    public enum MgFormat : byte { FreeForAll, Teams }
+    public enum MgFormat : byte { FreeForAll, Teams, VsMany }
 
     /// <summary>
     /// Small packed event: byte fields t, p and q, short fields a, b and d, and an int c.

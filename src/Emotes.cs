@@ -703,5 +703,8 @@ namespace SelvaNex
             }
             return true;
         }
+
+        /// <summary>Raridades pelos nomes usados na interface.</summary>
+        public static class Rarity { public const EmoteRarity Common = EmoteRarity.Comum; }
     }
 }

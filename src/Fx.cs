@@ -77,6 +77,7 @@ namespace SelvaNex
 
         float shakeAmp, shakeT, shakeDur, hitStopT, hitStopScale = 0.05f, slowT;
         bool timeOwned;
+        float timeBefore = 1f;
         int extraSpent;
 
         Mesh addMesh, blendMesh;
@@ -154,14 +155,15 @@ namespace SelvaNex
         {
             float udt = Time.unscaledDeltaTime, dt = Time.deltaTime;
             extraSpent = 0;
-            // tempo: pausa, congelamento do golpe e câmera lenta; sem nenhum deles o tempo volta a 1 uma vez só
+            // tempo: pausa, congelamento do golpe e câmera lenta; quando acabam, volta a escala de antes (uma vez só)
             hitStopT -= udt; slowT -= udt;
             if (paused || hitStopT > 0f || slowT > 0f)
             {
+                if (!timeOwned) timeBefore = Time.timeScale;
                 Time.timeScale = paused ? 0f : hitStopT > 0f ? hitStopScale : 0.3f;
                 timeOwned = true;
             }
-            else if (timeOwned) { Time.timeScale = 1f; timeOwned = false; }
+            else if (timeOwned) { Time.timeScale = timeBefore; timeOwned = false; }
 
             if (shakeT > 0f) { shakeT -= udt; shake = shakeT > 0f ? shakeAmp * shakeT / shakeDur : 0f; if (shakeT <= 0f) shakeAmp = 0f; }
             flashAlpha = Mathf.Max(0f, flashAlpha - udt * 1.6f);
@@ -264,7 +266,7 @@ namespace SelvaNex
         void OnDestroy()
         {
             if (I == this) I = null;
-            if (timeOwned) Time.timeScale = 1f;
+            if (timeOwned) Time.timeScale = timeBefore;
         }
 
         // ---------- orçamento ----------

@@ -122,6 +122,36 @@ namespace SelvaNex
             }
         }
 
+        /// <summary>Cria os wisps: counts[i] em volta de cada âncora, no raio dado, flutuando acima de floorY.</summary>
+        public void Init(System.Collections.Generic.List<Vector3> anchors, System.Collections.Generic.List<float> radii,
+            System.Collections.Generic.List<int> counts, float floor, Sprite sprite, Material mat, uint rngSeed)
+        {
+            floorY = floor;
+            n = 0;
+            for (int a = 0; a < anchors.Count && a < counts.Count; a++) n += Mathf.Max(0, counts[a]);
+            halo = new Transform[n]; core = new Transform[n]; trail = new Transform[n, Trail];
+            haloR = new SpriteRenderer[n]; coreR = new SpriteRenderer[n]; trailR = new SpriteRenderer[n, Trail];
+            anchor = new Vector3[n]; pos = new Vector3[n]; push = new Vector3[n]; hist = new Vector3[n, Trail];
+            rad = new float[n]; seed = new float[n]; speed = new float[n]; baseA = new float[n]; col = new Color[n];
+            var st = new LcgState { lcg = rngSeed };
+            Color iceA = new Color(0.62f, 0.88f, 1f), iceB = new Color(0.86f, 0.96f, 1f);
+            int i = 0;
+            for (int a = 0; a < anchors.Count && a < counts.Count; a++)
+                for (int k = 0; k < counts[a]; k++, i++)
+                {
+                    float r = a < radii.Count ? radii[a] : 4f;
+                    anchor[i] = anchors[a] + new Vector3((NextFloat(ref st) - 0.5f) * r, 0f, (NextFloat(ref st) - 0.5f) * r);
+                    rad[i] = r * (0.35f + NextFloat(ref st) * 0.5f);
+                    seed[i] = NextFloat(ref st) * 100f;
+                    speed[i] = 0.25f + NextFloat(ref st) * 0.35f;
+                    baseA[i] = 0.55f + NextFloat(ref st) * 0.4f;
+                    col[i] = Color.Lerp(iceA, iceB, NextFloat(ref st));
+                    halo[i] = Make("WispHalo" + i, sprite, mat, 1.6f, out haloR[i]);
+                    core[i] = Make("WispCore" + i, sprite, mat, 0.45f, out coreR[i]);
+                    for (int t = 0; t < Trail; t++) trail[i, t] = Make("WispTrail" + i + "_" + t, sprite, mat, 0.5f - t * 0.1f, out trailR[i, t]);
+                }
+        }
+
         private struct LcgState
         {
             public uint lcg;

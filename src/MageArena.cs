@@ -110,6 +110,7 @@ namespace SelvaNex
         public bool live;
         public Transform tr;
         public float trailT;
+        public const int SpellBit = 256;   // fonte de dano: magia (somada ao tipo do projétil), acima dos ids de arma
     }
 
     public class MgPickup

@@ -22,6 +22,9 @@ namespace SelvaNex
         public const int DragonSwoop = 9, DragonRise = 10, SpectralLance = 11;
         /// <summary>fogo de dragão em linha e em área.</summary>
         public const int DragonFireLine = 12, DragonFireArea = 13;
+        /// <summary>círculo de invocação no chão, com acento escuro.</summary>
+        public const int DemonCircle = 14;
+        public const float TAU = Mathf.PI * 2f;
 
         public readonly static Color Purple   = new(.66f, .42f, 1f);
         public readonly static Color Arcane   = new(.45f, .74f, 1f);
@@ -98,6 +101,7 @@ namespace SelvaNex
                 case SpectralLance:    SpectralLanceFx.Create(pos, dir, size, dur); break;
                 case DragonFireLine: DragonFire.Line(pos, dir, size, dur); break;
                 case DragonFireArea: DragonFire.Area(pos, size, dur); break;
+                case DemonCircle: { Vector3 gp = pos; gp.y = Ground(pos)+.06f; MagicCircle.Create(gp, Lying(dir), size, c, Color.Lerp(c, Color.black, .45f), dur); } break;
             }
         }
 

@@ -18,5 +18,5 @@ namespace SelvaNex
     /// <summary>
     /// Byte-backed node kinds.
     /// </summary>
-    public enum PNodeKind : byte { Start, Minor, Notable, Keystone, Entry, Skill, Buff }
+    public enum PNodeKind : byte { Start, Minor, Notable, Keystone, Entry, Skill, Buff, Major, Mastery, Ascendancy, Origin = Start }
 }

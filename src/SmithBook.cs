@@ -205,6 +205,7 @@ namespace SelvaNex
         public const float AdornSize = 0.06f;
         public const int AdornPerRarity = 2;
         public const float AdornAtkCap = 0.15f, AdornCritCap = 0.05f;
+        public const float AdornCapDmg = AdornAtkCap, AdornCapCrit = AdornCritCap;
         /// <summary>Highest adorn tier whose level the forge level reaches.</summary>
         public static int AdornTier(int smithLv)
         {

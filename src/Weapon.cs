@@ -96,6 +96,8 @@ namespace SelvaNex
                 cooldown[i] = PoolCooldowns && slots[i] >= 0 && slots[i] < PoolMax ? poolCd[slots[i]] : Mathf.Max(0f, cooldown[i] - dt);
             if (rCooldown > 0f) rCooldown = Mathf.Max(0f, rCooldown - dt);
             if (supremeCd > 0f) supremeCd = Mathf.Max(0f, supremeCd - dt);
+            // Suprema que venceu sem a arma fechar: os atributos voltam mesmo assim.
+            if (supremeEnd > 0f && !SupremeActive) EndSupremeState();
             OnTick(dt);
         }
 

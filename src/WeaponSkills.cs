@@ -16,6 +16,7 @@ namespace SelvaNex
         public int count;
         public bool party;
         public Color? color;
+        public float speed = 40f;   // velocidade dos virotes/projéteis do golpe (a mesma dos virotes da besta)
     }
 
     // A fixed, hand-crafted skill kit for every weapon, plus an ascension

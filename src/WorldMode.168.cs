@@ -438,12 +438,12 @@ namespace SelvaNex
         }
 
         /// <summary>Caixa (altura relativa ao chão celeste), empilhando na lista da torre.</summary>
-        void SB(float cx, float y0, float cz, float sx, float sy, float sz, Color col, bool collide = true, bool glow = false)
+        void SB(float cx, float y0, float cz, float sx, float sy, float sz, Color col, bool collide = true, bool glow = false, bool sand = false, bool lit = false)
             => (collide ? skyBoxes : (canopyTarget ?? skyDeco)).Add(new WorldGen.Box
             {
                 min = new Vector3(cx - sx / 2f, 170f + y0, cz - sz / 2f),
                 max = new Vector3(cx + sx / 2f, 170f + y0 + sy, cz + sz / 2f),
-                col = col, collide = collide, glow = glow
+                col = col, collide = collide, glow = glow || lit
             });
 
         void SBList(List<WorldGen.Box> list, float cx, float y0, float cz, float sx, float sy, float sz, Color col, bool glow = false, bool collide = true)

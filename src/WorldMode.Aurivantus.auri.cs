@@ -162,8 +162,9 @@ namespace SelvaNex
                 (66f + (AuriEdge(Mathf.PI * .5f) - 4f - 14f)) * 0.5f);
 
         void AB(float x0, float y0, float z0, float x1, float y1, float z1, Color c,
-            bool col = true, float glow = 0f, bool far = false)
+            bool col = true, float glow = 0f, bool far = false, float em = 0f, bool tq = false, bool? solid = null, bool frame = false)
         {
+            if (solid.HasValue) col = solid.Value; glow = Mathf.Max(glow, em); far |= frame;
             // x/z relativos a AuriCenter; y relativo a auriY0
             var b = new WorldGen.Box
             {
@@ -183,9 +184,9 @@ namespace SelvaNex
             }
         }
         void AC(float cx, float cy, float cz, float hx, float hy, float hz, Color c,
-            bool col = true, float glow = 0f, bool far = false)
+            bool col = true, float glow = 0f, bool far = false, float em = 0f, bool tq = false)
         {
-            AB(cx - hx, cy - hy, cz - hz, cx + hx, cy + hy, cz + hz, c, col, glow, far);
+            AB(cx - hx, cy - hy, cz - hz, cx + hx, cy + hy, cz + hz, c, col, Mathf.Max(glow, em), far);
         }
         // relativo ao centro (x,z) e a auriY0 (y) → posição no mundo
         Vector3 AW(float x, float y, float z)
