@@ -343,5 +343,7 @@ namespace SelvaNex
             return true;
         }
         public readonly List<Transform> targets = new List<Transform>();
+        /// <summary>Liga ou desliga o olhar em 1ª pessoa.</summary>
+        public void SetFpsLook(bool on) { firstPerson = on; }
     }
 }

@@ -152,5 +152,11 @@ namespace SelvaNex
             // never stays switched on.
             try { a(); } finally { if (rec) NetSync.worldRec--; }
         }
+
+        /// <summary>Marca do pacote de buff sobre quem o recebeu.</summary>
+        public static void Buff(Fighter f, ClassFx fx)
+        {
+            if (fx != null) BuffMark(f, fx.stat, fx.v);
+        }
     }
 }

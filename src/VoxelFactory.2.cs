@@ -125,6 +125,7 @@ namespace SelvaNex
             // Race scale applies to the whole root.
             if (m.root != null) m.root.localScale = Vector3.one * RaceScale(look);
         }
+        static class R { public const int Human = 0, Elf = 1, Dwarf = 2; }   // valores de CharacterLook.race (2: primordial)
         // Dwarves scale from 1.3 to 2.0 of a human, by body height.
         public static float RaceScale(CharacterLook look)
         {

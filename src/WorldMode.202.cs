@@ -962,6 +962,7 @@ namespace SelvaNex
                 fKey = buttons.Count - 1;
                 return this;
             }
+            public Dialog Focus() => F();
         }
 
         private class NightLight

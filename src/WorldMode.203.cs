@@ -463,6 +463,18 @@ namespace SelvaNex {
       public float s;
       public Vector3 platform;
       public Interactable inter;
+      /// <summary>Meio do trecho alpino da linha, no chão.</summary>
+      public static Vector3 SummitPos {
+        get {
+          WorldGen.TrainLine(out var path, out _, out _, out _, out _);
+          int a = -1, b = -1;
+          for (int i = 0; path != null && i < path.Length; i++) if (WorldGen.AlpsW(path[i].x, path[i].y) > 0.3f) { if (a < 0) a = i; b = i; }
+          if (a < 0) return WorldGen.AlpsCityPos;
+          Vector2 p = path[(a + b) / 2];
+          var g = WorldMode.I != null ? WorldMode.I.gen : null;
+          return new Vector3(p.x, g != null ? g.SurfaceHeight(p.x, p.y) + 1f : WorldGen.AlpsCityPos.y, p.y);
+        }
+      }
     }
 
     private class TrainLeg {

@@ -545,7 +545,7 @@ namespace SelvaNex
                             var st0 = s;
                             // The station jump uses sky = true, so it moves the player to the sky
                             // layer first.
-                            DA(4, "Locomotiva Celestial", st0.name, "trem em " + ClockText(TrainEta(st0)), "train", () => DebugJump(() => st0.transform.position + new Vector3(6f, 0f, 0f), true));
+                            DA(4, "Locomotiva Celestial", st0.name, "trem em " + ClockText(TrainEta(st0)), "train", () => DebugJump(() => st0.platform + new Vector3(6f, 0f, 0f), true));
                         }
                     }
                     // The label names the other realm; both cases load the same scene.

@@ -33,15 +33,15 @@ namespace SelvaNex
         const float RuneR = 2.7f;
         const float GalHAz0 = -2.5f;
         const float GalHBx1 = -2.4f;
-        const float GalHAx1 = 4.6f;
+        const float GalHAx1 = 4.8f;
         const float KDrumZ = 5.4f;
-        const float SvReach = 5.6f;
+        const float SvReach = 5.65f;
         const float TrRibWide = 6.5f;
         public const float RWallH = 7.5f;
         const float GalHalfW = 8.5f;
-        const float GalCabinZ = -16.5f;
+        const float GalCabinZ = -17f;
         const float GalHoldZ0 = -20f;
-        const float MemR = 20f;
+        const float MemR = 19f;
         const float GhX = 82f;
         const float DomeUp = 126f;
         const float EgCell = 128f;
@@ -51,11 +51,11 @@ namespace SelvaNex
         const float ReviveWait = 600f;
 
         // ---- medidas de tela (px) ----
-        const float DomeDown = 76f;
+        const float DomeDown = 78f;
         const float RnSpacing = 96f;
         const float TravSpawnMin = 110f;
         const float SkyInner = 118f;
-        const float CoreHalfGap = 130f;
+        const float CoreHalfGap = 136f;
         const float HeroRaidDrop = 160f;
         const float TravHubR = 190f;
         const float SideBuildR = 220f;

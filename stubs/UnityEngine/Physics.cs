@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's physics (Unity can't be had here): colliders and bodies keep their settings,
-// every query answers "no hit", and CharacterController.Move moves its transform by the motion it is given.
+// every query answers "no hit"; CharacterController.Move moves its transform and only stops a fall on box and mesh colliders.
+using System.Collections.Generic;
 using System;
 
 namespace UnityEngine
@@ -59,6 +60,11 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
+        // Os colisores vivos, para o CharacterController pousar sobre caixas e malhas.
+        internal static readonly List<Collider> Live = new List<Collider>();
+        void Awake() => Live.Add(this);
+        void OnDestroy() => Live.Remove(this);
+        internal bool Solid => enabled && !isTrigger && this && gameObject.activeInHierarchy && !(this is CharacterController);
     }
 
     public class BoxCollider : Collider
@@ -94,19 +100,63 @@ namespace UnityEngine
         public float stepOffset { get; set; } = 0.3f;
         public float minMoveDistance { get; set; } = 0.001f;
         public Vector3 velocity { get; private set; }
-        // Sem chão para tocar, só fica "no chão" se o último Move tocou embaixo (nunca, aqui).
+        // "No chão" quando o último Move pousou sobre um colisor.
         public bool isGrounded => (last & CollisionFlags.Below) != 0;
 
-        // Nada bloqueia o movimento: o transform anda exatamente o pedido.
+        // Sem motor de física: o transform anda o pedido e só a queda é detida, pelo topo das caixas
+        // (BoxCollider) e das malhas (MeshCollider) sob a base da cápsula. Paredes não bloqueiam.
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled || !gameObject.activeInHierarchy) return CollisionFlags.None;
-            if (motion.sqrMagnitude >= minMoveDistance * minMoveDistance) transform.position += motion;
-            else motion = Vector3.zero;
-            float dt = Time.deltaTime;
-            velocity = dt > 0f ? motion / dt : Vector3.zero;
+            if (motion.sqrMagnitude < minMoveDistance * minMoveDistance) motion = Vector3.zero;
+            Vector3 start = transform.position;
+            Vector3 p = start + motion;
             last = CollisionFlags.None;
+            if (motion.y <= 0f)
+            {
+                float baseOff = center.y - height * 0.5f;
+                float feet = p.y + baseOff, from = start.y + baseOff + stepOffset, top = float.NegativeInfinity;
+                foreach (var c in Collider.Live)
+                    if (c.Solid && c.gameObject != gameObject) top = Mathf.Max(top, Floor(c, new Vector3(p.x, from, p.z), from - feet + skinWidth));
+                if (top > float.NegativeInfinity && top >= feet - skinWidth) { p.y = top - baseOff; last = CollisionFlags.Below; }
+            }
+            transform.position = p;
+            float dt = Time.deltaTime;
+            velocity = dt > 0f ? (p - start) / dt : Vector3.zero;
             return last;
+        }
+
+        // Altura do chão do colisor sob o ponto 'o', descendo até 'reach'; -infinito se não houver.
+        static float Floor(Collider c, Vector3 o, float reach)
+        {
+            var t = c.transform;
+            if (c is BoxCollider b)
+            {
+                Vector3 l = t.InverseTransformPoint(o) - b.center, h = b.size * 0.5f;
+                if (Mathf.Abs(l.x) > h.x || Mathf.Abs(l.z) > h.z) return float.NegativeInfinity;
+                float y = t.TransformPoint(b.center + new Vector3(l.x, h.y, l.z)).y;
+                return y <= o.y && y >= o.y - reach ? y : float.NegativeInfinity;
+            }
+            var m = (c as MeshCollider)?.sharedMesh;
+            if (m == null) return float.NegativeInfinity;
+            Vector3 lo = t.InverseTransformPoint(o), ld = t.InverseTransformVector(Vector3.down);
+            var bb = m.bounds;
+            if (lo.x < bb.min.x || lo.x > bb.max.x || lo.z < bb.min.z || lo.z > bb.max.z) return float.NegativeInfinity;
+            var v = m.vertices; var tri = m.triangles;
+            float best = float.NegativeInfinity;
+            for (int i = 0; i + 2 < tri.Length; i += 3)
+            {
+                Vector3 a = v[tri[i]], e1 = v[tri[i + 1]] - a, e2 = v[tri[i + 2]] - a, q = Vector3.Cross(ld, e2);
+                float det = Vector3.Dot(e1, q);
+                if (Mathf.Abs(det) < 1e-8f) continue;
+                Vector3 s = lo - a; float u = Vector3.Dot(s, q) / det;
+                if (u < 0f || u > 1f) continue;
+                Vector3 r = Vector3.Cross(s, e1); float w = Vector3.Dot(ld, r) / det;
+                if (w < 0f || u + w > 1f) continue;
+                float y = t.TransformPoint(lo + ld * (Vector3.Dot(e2, r) / det)).y;
+                if (y <= o.y && y >= o.y - reach) best = Mathf.Max(best, y);
+            }
+            return best;
         }
     }
 
