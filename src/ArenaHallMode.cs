@@ -124,7 +124,7 @@ namespace SelvaNex
             var mm = MatchManager.I;
             // Leaving mid-match counts as a collapse, while leaving from the lobby or match end
             // counts as a normal return.
-            bool matchLive = mm != null && mm.state != MatchManager.State.Lobby
+            bool matchLive = mm != null && mm.state != MatchManager.State.Idle
                                         && mm.state != MatchManager.State.MatchEnd;
             pending = matchLive ? 0 : 1;
         }

@@ -429,6 +429,8 @@ namespace SelvaNex
                 list.Add(new WorldGen.Box { min = min, max = max, col = col, collide = collide, glow = glow });
             }
 
+            // Caixa com as bandeiras usadas pelos construtores: top = sólida (pisável), pile = brilho.
+            public void Col(List<WorldGen.Box> list, Vector3 min, Vector3 max, Color col, bool top, bool pile) { Box(list, min, max, col, top, pile); }
             public void Deco(Vector3 min, Vector3 max, Color col, bool glow = false) { Box(deco, min, max, col, false, glow); }
             public void Hang(Vector3 min, Vector3 max, Color col, bool glow = false) { Box(hang, min, max, col, false, glow); }
             public void Post(float x, float z, float hx, float hz, float y0, float y1, Color col, bool glow = false)

@@ -233,8 +233,8 @@ namespace SelvaNex
 
         /// <summary>Cor a partir de um hex.</summary>
         public static Color H(string h) { return Hex(h); }
-        public static Color Dk(Color c, float k) { return new Color(c.r * (1 - k), c.g * (1 - k), c.b * (1 - k), c.a); }
-        public static Color Lt(Color c, float k) { return new Color(c.r + (1 - c.r) * k, c.g + (1 - c.g) * k, c.b + (1 - c.b) * k, c.a); }
+        public static Color Dk(Color c, float k = 0.2f) { return new Color(c.r * (1 - k), c.g * (1 - k), c.b * (1 - k), c.a); }
+        public static Color Lt(Color c, float k = 0.2f) { return new Color(c.r + (1 - c.r) * k, c.g + (1 - c.g) * k, c.b + (1 - c.b) * k, c.a); }
         public static Color A(Color c, float a) { return new Color(c.r, c.g, c.b, a); }
 
         static int Hash(int x, int y, int z)

@@ -337,7 +337,7 @@ namespace SelvaNex
             _ => null,
         };
 
-        static void Flame(DecoOut o, float cx, float cz, float y, float s, bool blue)
+        static void Flame(DecoOut o, float cx, float cz, float y, float s, bool blue = false)
         {
             o.T(cx - 1.2f * s, y, cz - 1.2f * s, cx + 1.2f * s, y + 2.4f * s, cz + 1.2f * s, blue ? FlameB : FlameO, 2);
             o.T(cx - 0.7f * s, y + 1.2f * s, cz - 0.7f * s, cx + 0.7f * s, y + 3.6f * s, cz + 0.7f * s, blue ? FlameBW : FlameY, 2);

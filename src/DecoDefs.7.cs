@@ -211,7 +211,7 @@ namespace SelvaNex
         }
 
         // colour of the current variant
-        private static Color VarC(DecoCtx c, string[] cols) { return H(cols[Mathf.Clamp(c.vr & 15, 0, cols.Length - 1)]); }
+        private static Color VarC(DecoCtx c, params string[] cols) { return H(cols[Mathf.Clamp(c.vr & 15, 0, cols.Length - 1)]); }
         private static bool IsRoof(int t) { return t >= RoofStraight && t <= Skylight; }
 
         private static void RegisterStructure()

@@ -207,7 +207,7 @@ namespace SelvaNex
         }
 
         /// <summary>emissive point light</summary>
-        public void L(float x, float y, float z, Color c, float range, float inten, float flicker)
+        public void L(float x, float y, float z, Color c, float range, float inten, float flicker = 0.2f)
         {
             // Lights are dropped in preview mode and when no light list is given. The position
             // uses the same sixteenth units and rotation as boxes.
@@ -224,7 +224,7 @@ namespace SelvaNex
         /// <summary>One row of glyphs; the palette returns null for glyphs to skip.
         /// Adjacent equal glyphs merge into one box; glassy rows draw through W
         /// with the given alpha.</summary>
-        public void PixelRow(string row, System.Func<char, Color?> pal, float x0, float y0, float px, float py, float z0, float z1, bool glassy, float alpha)
+        public void PixelRow(string row, System.Func<char, Color?> pal, float x0, float y0, float px, float py, float z0, float z1, bool glassy = false, float alpha = 1f)
         {
             int n = row.Length, i = 0;
             while (i < n)

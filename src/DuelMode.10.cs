@@ -73,7 +73,7 @@ namespace SelvaNex
 
             if (s < 0) // ---- dining room below, bedrooms above ----
             {
-                DiningTable(V(-49f, 0, -14f), LvR);
+                DiningTable(V(-49f, 0, -14f), LvR, true);
                 Fireplace(V(-66.3f, 0, -11f), Vector3.right);
                 Chandelier(V(-49f, 7.2f, -14f), 1.6f, far);
                 // piano with its bench

@@ -179,7 +179,7 @@ namespace SelvaNex
                 {
                     Fx.Ring(v.pos, 1.6f, Gui.Accent, 24, 6f, 0.9f, 0.2f, 0.4f);
                     if (v == me || a == me) Fx.Text("CONTRA-ATAQUE!", v.HeadC + Vector3.up * 0.6f, Gui.Accent, 1.1f, 1f);
-                    if (v == me) Toast("CONTRA-ATAQUE!", Gui.Accent);
+                    if (v == me) Toast("CONTRA-ATAQUE!", Gui.Accent, 1.2f);
                 }
                 else if (v == me || a == me)
                     Fx.Text("DEFESA", v.HeadC + Vector3.up * 0.5f, new Color(0.8f, 0.9f, 1f), 0.8f, 0.6f);

@@ -111,7 +111,7 @@ namespace SelvaNex
 
             // Waiting, joining and results screens take the whole overlay and return early, so no
             // in-match HUD is drawn under them.
-            if (st == St.Waiting || st == St.Joining) { DrawWaiting(); return; }
+            if (st == St.Idle || st == St.Joining) { DrawWaiting(); return; }
             if (st == St.Results)
             {
                 if (minigame) DrawMiniEnd();

@@ -1,9 +1,7 @@
 namespace SelvaNex
 {
-    // Tipos de material extra das peças de conjunto (usado com using static em EquipVisuals.9).
+    // Alvo do using static de EquipVisuals.9; o material Team que ele usa é MK.Team.
     public static class EquipMap
     {
-        // material da gema central abaixo do grau 2: o mesmo das garras
-        public const MK Team = MK.Claw;
     }
 }

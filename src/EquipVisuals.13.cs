@@ -151,7 +151,7 @@ public static partial class EquipVisuals {
     static void Rivets(Transform p, Vector3 from, Vector3 step, int n, Color c, float s = 0.035f) {
         for (int j = 0; j < n; j++) C(p, from + step * j, Vector3.one * s, c, false);
     }
-    static void Gem(Transform p, Vector3 pos, float s, Color c, bool glow) {
+    static void Gem(Transform p, Vector3 pos, float s, Color c, bool glow = false) {
         var g = C(p, pos, Vector3.one * s, c, glow); g.transform.localRotation = Quaternion.Euler(0, 0, 45);
     }
     static Color Leather { get { return VoxelFactory.Hex("6e4a30"); } }

@@ -68,7 +68,7 @@ namespace SelvaNex
                         Vector3 ce = V(0f, sg * 6f, sg * 14f);
                         Q(g, V(sg * rw * 0.5f, y, z), V(rw, 0.075f, 0.03f), leather ? (i % 2 == 0 ? p.leather : p.accent) : (i % 2 == 0 ? p.plate : p.plateHi), leather ? Under : Plate, ce);
                         if (t >= 1)
-                            Q(g, V(sg * rw * 0.5f, y - 0.042f, z + 0.004f), V(rw * 0.96f, 0.014f, 0.028f), p.trim, Trim, ce);
+                            Q(g, V(sg * rw * 0.5f, y - 0.042f, z + 0.004f), V(rw * 0.96f, 0.014f, 0.028f), p.trim, MK.Trim, ce);
                         // Glow lines only from tier 3, and only on the top row for angel sets or
                         // the top two rows otherwise.
                         if (t >= (3) && i < (angel ? 1 : 2))
@@ -85,7 +85,7 @@ namespace SelvaNex
                         float y = 0.42f - i * 0.15f;
                         Q(g, V(sg * (hw + 0.012f), y, 0f), V(0.03f, 0.12f, td * 0.85f),
                             leather ? p.accent : (i % 2 == 0 ? p.plate : p.plateDk), leather ? Under : Plate, V(0f, 0f, sg * -8f));
-                        Q(g, V(sg * (hw + 0.02f), y - 0.06f, 0f), V(0.02f, 0.016f, td * 0.8f), p.trim, Trim);
+                        Q(g, V(sg * (hw + 0.02f), y - 0.06f, 0f), V(0.02f, 0.016f, td * 0.8f), p.trim, MK.Trim);
                     }
 
             // Belt band around the waist line
@@ -95,11 +95,11 @@ namespace SelvaNex
             if (t == 0) Q(g, V(0f, 0.075f, F + 0.03f), V(0.08f, 0.07f, 0.025f), p.plateDk, Plate);
             else
             {
-                Q(g, V(0f, 0.075f, F + 0.035f), V(0.1f, 0.1f, 0.03f), p.trim, Trim, V(0f, 0f, 45f));
+                Q(g, V(0f, 0.075f, F + 0.035f), V(0.1f, 0.1f, 0.03f), p.trim, MK.Trim, V(0f, 0f, 45f));
                 if (t >= 2) Q(g, V(0f, 0.075f, F + 0.052f), V(0.05f, 0.05f, 0.02f), p.hot, Hot, V(0f, 0f, 45f));
                 foreach (float sg in Sd)
                     for (int i = 0; i < 2; i++)
-                        Q(g, V(sg * (0.15f + i * 0.1f), 0.075f, F + 0.03f), V(0.03f, 0.03f, 0.02f), p.trim, Trim);
+                        Q(g, V(sg * (0.15f + i * 0.1f), 0.075f, F + 0.03f), V(0.03f, 0.03f, 0.02f), p.trim, MK.Trim);
             }
 
             // Engraved framing plate on the back
@@ -112,7 +112,7 @@ namespace SelvaNex
             // Spine ridge on the back
             if (t >= 2)
             {
-                Q(g, V(0f, 0.37f, B - 0.03f), V(0.045f, 0.28f, 0.02f), p.trim, Trim);
+                Q(g, V(0f, 0.37f, B - 0.03f), V(0.045f, 0.28f, 0.02f), p.trim, MK.Trim);
             }
         }
 
@@ -142,14 +142,14 @@ namespace SelvaNex
                     // trim stripe
                     if (t >= 2)
                         Q(d, V(-s * 0.02f, 0.035f, faceZ + 0.004f), V(hw * 0.5f, 0.012f, 0.008f), t >= 3 ? p.trim : p.trimDk,
-                            Trim, V(0f, 0f, s * 20f));
+                            MK.Trim, V(0f, 0f, s * 20f));
                     // secondary trim band lower on the plate
                     if (t >= 3)
-                        Q(d, V(s * 0.05f, -0.005f, faceZ + 0.004f), V(hw * 0.3f, 0.012f, 0.008f), p.trim, Trim,
+                        Q(d, V(s * 0.05f, -0.005f, faceZ + 0.004f), V(hw * 0.3f, 0.012f, 0.008f), p.trim, MK.Trim,
                             V(0f, 0f, -s * 28f));
                 }
                 // edge stud
-                if (t >= 2) Q(d, V(-s * hw * 0.34f, 0.06f, faceZ + 0.004f), V(0.024f, 0.024f, 0.012f), p.trimDk, Trim);
+                if (t >= 2) Q(d, V(-s * hw * 0.34f, 0.06f, faceZ + 0.004f), V(0.024f, 0.024f, 0.012f), p.trimDk, MK.Trim);
                 // Placed relative to the plate itself rather than faceZ, along its lower edge.
                 if (t >= 3) Q(d, V(0f, -0.112f, 0.02f), V(hw * 0.78f, 0.01f, 0.02f), p.glow, Glow);
             }
@@ -173,7 +173,7 @@ namespace SelvaNex
                 foreach (float s in Sd)
                     for (int i = 0; i < 3; i++)
                         Q(g, V(s * hw * 0.75f, 0.52f - i * 0.12f, F + (s > 0f ? 0.036f : 0.03f)), V(0.026f, 0.026f, 0.012f),
-                            p.trim, Trim); // studs along the panels
+                            p.trim, MK.Trim); // studs along the panels
         }
 
         // Scale plate for the smith set: staggered rows of diamond scales, gold studs from tier 3
@@ -198,13 +198,13 @@ namespace SelvaNex
                     // Each row steps back 0.004 and each column forward 0.0015 so overlapping
                     // rotated scales get distinct depths and do not flicker where they cross.
                     Q(g, V(x, y, F + 0.03f - i * 0.004f + j * 0.0015f), V(pw * 0.72f, pw * 0.72f, 0.03f),
-                        c, t >= 3 && (j + i * 2) % 5 == 0 ? Trim : Plate, V(0f, 0f, 45f));
+                        c, t >= 3 && (j + i * 2) % 5 == 0 ? MK.Trim : Plate, V(0f, 0f, 45f));
                 }
             }
             // side trim bands
             if (t >= 1)
                 foreach (float s in Sd)
-                    Q(g, V(s * tw * 0.47f, 0.37f, F + 0.012f), V(0.03f, 0.4f, 0.03f), p.trim, Trim);
+                    Q(g, V(s * tw * 0.47f, 0.37f, F + 0.012f), V(0.03f, 0.4f, 0.03f), p.trim, MK.Trim);
         }
 
         // Chest emblem: sun, crown or cross, with a gem at the centre (hot from tier 2).
@@ -217,24 +217,24 @@ namespace SelvaNex
             // The border column is skipped on soft (vest) chests, where it would stand off the
             // thin leather.
             if (t >= 2 && !soft)
-                Q(g, V(0f, 0.37f, F + 0.06f), V(0.05f, 0.34f, 0.05f), p.trim, Trim); // engraved border column
+                Q(g, V(0f, 0.37f, F + 0.06f), V(0.05f, 0.34f, 0.05f), p.trim, MK.Trim); // engraved border column
             // Design picks 1 for angel sets and tier 3+, otherwise cycles through four looks by s
             // divided by LeaLegs0, so neighbouring s values within one block of LeaLegs0 share the
             // same emblem.
             int design = angel ? 1 : t >= 3 ? 1 : (s / LeaLegs0) % 4;
             if (design == 2) // crown
             {
-                Q(g, V(0f, ey + 0.01f, ez), V(0.12f, 0.1f, 0.035f), p.trim, Trim);
-                Q(g, V(0f, ey - 0.05f, ez), V(0.085f, 0.085f, 0.035f), p.trim, Trim, V(0f, 0f, 45f));
+                Q(g, V(0f, ey + 0.01f, ez), V(0.12f, 0.1f, 0.035f), p.trim, MK.Trim);
+                Q(g, V(0f, ey - 0.05f, ez), V(0.085f, 0.085f, 0.035f), p.trim, MK.Trim, V(0f, 0f, 45f));
             }
             else if (design == 3) // warrior cross
             {
-                Q(g, V(0f, ey, ez), V(0.035f, 0.16f, 0.035f), p.trim, Trim);
-                Q(g, V(0f, ey, ez), V(0.13f, 0.035f, 0.033f), p.trim, Trim);
+                Q(g, V(0f, ey, ez), V(0.035f, 0.16f, 0.035f), p.trim, MK.Trim);
+                Q(g, V(0f, ey, ez), V(0.13f, 0.035f, 0.033f), p.trim, MK.Trim);
             }
             else
             {
-                Q(g, V(0f, ey, ez), V(0.11f, 0.11f, 0.04f), p.trim, Trim, V(0f, 0f, 45f));
+                Q(g, V(0f, ey, ez), V(0.11f, 0.11f, 0.04f), p.trim, MK.Trim, V(0f, 0f, 45f));
                 // The ray loop declares its count r and index i together; angel sets get 8 rays
                 // alternating long and short, others 4 long rays turned 45 degrees.
                 if (design == 1)
@@ -244,10 +244,10 @@ namespace SelvaNex
                         bool big = (i % 2 == 0) || !angel;
                         float rr = big ? 0.11f : 0.092f;
                         Q(g, V(Mathf.Cos(a) * rr, ey + Mathf.Sin(a) * rr, ez - 0.005f),
-                            V(big ? 0.07f : 0.05f, 0.02f, 0.025f), p.trim, Trim, V(0f, 0f, a * Mathf.Rad2Deg));
+                            V(big ? 0.07f : 0.05f, 0.02f, 0.025f), p.trim, MK.Trim, V(0f, 0f, a * Mathf.Rad2Deg));
                     }
                 else if (t >= 2)
-                    Q(g, V(0f, ey, ez + 0.004f), V(0.17f, 0.03f, 0.03f), p.trimDk, Trim);
+                    Q(g, V(0f, ey, ez + 0.004f), V(0.17f, 0.03f, 0.03f), p.trimDk, MK.Trim);
             }
             // The centre gem is always drawn; below tier 2 it uses the claw colour with Team
             // material.
@@ -273,7 +273,7 @@ namespace SelvaNex
                     Transform ap = VoxelFactory.Pivot(h, V(s * 0.16f, -0.1f, F - 0.005f), "Aba");
                     ap.localRotation = Quaternion.Euler(-8f, 0f, s * -5f);
                     Q(ap, Vector3.zero, V(0.24f, 0.2f, 0.03f), s > 0f ? p.leather : p.accent, Under);
-                    if (t >= 1) Q(ap, V(0f, -0.095f, 0.004f), V(0.23f, 0.018f, 0.03f), p.trim, Trim);
+                    if (t >= 1) Q(ap, V(0f, -0.095f, 0.004f), V(0.23f, 0.018f, 0.03f), p.trim, MK.Trim);
                     Q(h, V(s * (tw * 0.5f + 0.015f), -0.09f, 0f), V(0.03f, 0.2f, 0.24f), p.accentDk, Under);
                     Q(h, V(s * 0.15f, -0.1f, -F + 0.005f), V(0.24f, 0.2f, 0.03f), p.accentDk, Under, V(8f, 0f, 0f));
                 }
@@ -285,9 +285,9 @@ namespace SelvaNex
                 Transform sa = VoxelFactory.Pivot(h, V(0f, 0.03f, F + 0.03f), "Tabardo");
                 sa.localRotation = Quaternion.Euler(-4f, 0f, 0f);
                 Q(sa, V(0f, -0.16f, 0f), V(0.13f, 0.32f, 0.02f), p.cloth, Cloth);
-                Q(sa, V(0f, -0.31f, 0.004f), V(0.135f, 0.03f, 0.024f), t >= 1 ? p.trim : p.clothDk, t >= 1 ? Trim : Cloth);
+                Q(sa, V(0f, -0.31f, 0.004f), V(0.135f, 0.03f, 0.024f), t >= 1 ? p.trim : p.clothDk, t >= 1 ? MK.Trim : Cloth);
                 if (t >= 2)
-                    Q(sa, V(0f, -0.13f, 0.012f), V(0.05f, 0.05f, 0.008f), angel ? p.glow : p.trim, angel ? Glow : Trim, V(0f, 0f, 45f));
+                    Q(sa, V(0f, -0.13f, 0.012f), V(0.05f, 0.05f, 0.008f), angel ? p.glow : p.trim, angel ? Glow : MK.Trim, V(0f, 0f, 45f));
             }
         }
 
@@ -302,30 +302,30 @@ namespace SelvaNex
                 // Rolled sleeve at the shoulder.
                 Q(ag, V(sx * 0.02f, 0.03f, 0f), V(aw + 0.13f, 0.09f, aw + 0.16f), p.leather, Under);
                 Q(ag, V(sx * 0.05f, -0.045f, 0f), V(aw + 0.11f, 0.07f, aw + 0.18f), p.accent, Under, V(0f, 0f, -sx * 16f));
-                if (t >= 1) Q(ag, V(sx * 0.02f, -0.012f, 0f), V(aw + 0.145f, 0.02f, aw + 0.175f), p.trim, Trim);
+                if (t >= 1) Q(ag, V(sx * 0.02f, -0.012f, 0f), V(aw + 0.145f, 0.02f, aw + 0.175f), p.trim, MK.Trim);
             }
             else
             {
                 // pauldron with overlapping plates and a filigree lower lip
                 Q(ag, V(sx * 0.02f, 0.04f, 0f), V(aw + 0.17f, 0.1f, aw + 0.2f), p.plate, Plate);
-                if (t >= 1) Q(ag, V(sx * 0.02f, -0.015f, 0f), V(aw + 0.19f, 0.025f, aw + 0.22f), p.trim, Trim);
+                if (t >= 1) Q(ag, V(sx * 0.02f, -0.015f, 0f), V(aw + 0.19f, 0.025f, aw + 0.22f), p.trim, MK.Trim);
                 if (angel)
                 {
                     // angel pauldron: feathers swept up off the shoulder
                     for (int f = 0; f < 3; f++)
                         GFeather(ag, V(sx * (aw * 0.5f + 0.05f), -0.01f - f * 0.012f, -0.075f + f * 0.075f),
-                            V(0f, 0f, sx * (50f + f * 12f)), f == 1 ? 0.2f : 0.16f, 0.085f, 0.03f, p.plateHi, Plate, p.trim, Trim);
+                            V(0f, 0f, sx * (50f + f * 12f)), f == 1 ? 0.2f : 0.16f, 0.085f, 0.03f, p.plateHi, Plate, p.trim, MK.Trim);
                 }
                 else
                 {
                     Q(ag, V(sx * 0.06f, -0.06f, 0f), V(aw + 0.15f, 0.08f, aw + 0.24f), p.plateHi, Plate, V(0f, 0f, -sx * 18f));
                     if (t >= 2)
                     {
-                        Q(ag, V(sx * 0.075f, -0.1f, 0f), V(aw + 0.13f, 0.02f, aw + 0.25f), p.trim, Trim, V(0f, 0f, -sx * 18f));
+                        Q(ag, V(sx * 0.075f, -0.1f, 0f), V(aw + 0.13f, 0.02f, aw + 0.25f), p.trim, MK.Trim, V(0f, 0f, -sx * 18f));
                         Q(ag, V(sx * 0.1f, -0.135f, 0f), V(aw + 0.08f, 0.07f, aw + 0.2f), p.plate, Plate, V(0f, 0f, -sx * 28f));
                     }
                 }
-                if (t >= 1 && !angel) Q(ag, V(sx * 0.04f, 0.1f, 0f), V(0.05f, 0.04f, aw + 0.14f), p.trim, Trim);
+                if (t >= 1 && !angel) Q(ag, V(sx * 0.04f, 0.1f, 0f), V(0.05f, 0.04f, aw + 0.14f), p.trim, MK.Trim);
                 if (t >= 2) // side gem mount on the pauldron
                 {
                     // Offset puts the gem mount just past the outer edge of the lower pauldron
@@ -333,7 +333,7 @@ namespace SelvaNex
                     // 0.005 clearance. Example: aw 0.2 gives 0.06 + 0.16625 + 0.005 = 0.23125
                     // times sx.
                     float ox = sx * (0.06f + ((aw + 0.15f) * 0.5f) * 0.95f + 0.005f);
-                    Q(ag, V(ox, -0.03f, 0f), V(0.03f, 0.1f, 0.1f), p.trim, Trim, V(45f, 0f, 0f));
+                    Q(ag, V(ox, -0.03f, 0f), V(0.03f, 0.1f, 0.1f), p.trim, MK.Trim, V(45f, 0f, 0f));
                     // The hot gem sits 0.017 further out than the 0.03-wide mount so it shows on
                     // the outer face rather than inside it.
                     Q(ag, V(ox + sx * 0.017f, -0.03f, 0f), V(0.02f, 0.05f, 0.05f), p.hot, Hot, V(45f, 0f, 0f));
@@ -344,7 +344,7 @@ namespace SelvaNex
                     Q(ag, V(sx * 0.02f, 0.04f, (aw + 0.2f) * 0.5f + 0.003f), V(aw + 0.1f, 0.012f, 0.008f), p.glow, Glow);
                     if (!angel)
                         Spike(ag, V(sx * (0.06f), 0.08f, -0.06f), V(-30f, 0f, -sx * 35f), 0.22f + (t - 3) * 0.04f,
-                            0.065f, p.trim, Trim, 3, p.plateHi, Plate); // flared spike with a filigree guard; never on the angel
+                            0.065f, p.trim, MK.Trim, 3, p.plateHi, Plate); // flared spike with a filigree guard; never on the angel
                 }
             }
 
@@ -353,7 +353,7 @@ namespace SelvaNex
             if (!leather)
                 Q(ag, V(sx * (aw * 0.5f + 0.014f), -0.27f, 0f), V(0.03f, 0.2f, aw + 0.02f), p.plate, Plate); // outer plate
             if (t >= 2 && !angel)
-                Q(ag, V(0f, -0.2f, 0f), V(aw + 0.04f, 0.025f, aw + 0.06f), p.trimDk, Trim); // elbow band
+                Q(ag, V(0f, -0.2f, 0f), V(aw + 0.04f, 0.025f, aw + 0.06f), p.trimDk, MK.Trim); // elbow band
 
             if (leather)
             {
@@ -361,20 +361,20 @@ namespace SelvaNex
                 Q(ag, V(0f, -0.44f, 0f), V(aw + 0.05f, 0.13f, aw + 0.07f), p.accent, Under);
                 Q(ag, V(0f, -0.41f, 0f), V(aw + 0.06f, 0.018f, aw + 0.08f), p.accentDk, Under);
                 Q(ag, V(0f, -0.47f, 0f), V(aw + 0.06f, 0.018f, aw + 0.08f), p.accentDk, Under);
-                if (t >= 1) Q(ag, V(sx * (aw * 0.5f + 0.03f), -0.44f, 0f), V(0.012f, 0.1f, 0.07f), p.trim, Trim);
+                if (t >= 1) Q(ag, V(sx * (aw * 0.5f + 0.03f), -0.44f, 0f), V(0.012f, 0.1f, 0.07f), p.trim, MK.Trim);
             }
             else
             {
                 // vambrace
                 Q(ag, V(0f, -0.41f, 0f), V(aw + 0.06f, 0.07f, aw + 0.08f), p.plate, Plate);
                 Q(ag, V(0f, -0.46f, 0f), V(aw + 0.07f, 0.05f, aw + 0.09f), p.plateHi, Plate);
-                Q(ag, V(0f, -0.49f, 0f), V(aw + 0.08f, 0.025f, aw + 0.1f), t >= 1 ? p.trim : p.plateDk, t >= 1 ? Trim : Plate);
+                Q(ag, V(0f, -0.49f, 0f), V(aw + 0.08f, 0.025f, aw + 0.1f), t >= 1 ? p.trim : p.plateDk, t >= 1 ? MK.Trim : Plate);
                 if (t >= 3)
                 {
                     Q(ag, V(0f, -0.405f, (aw + 0.08f) * 0.5f + 0.003f), V(aw * 0.6f, 0.01f, 0.008f), p.glow, Glow);
                     if (!angel)
                         Spike(ag, V(sx * (aw * 0.5f + 0.03f), -0.44f, -0.02f), V(-15f, 0f, -sx * 62f), 0.14f, 0.045f,
-                            p.plate, Plate, 2, p.trim, Trim); // wrist spike
+                            p.plate, Plate, 2, p.trim, MK.Trim); // wrist spike
                 }
             }
 
@@ -390,9 +390,9 @@ namespace SelvaNex
             // The glove sits forward by 0.02 so the knuckle band and thumb offsets are measured
             // from that shifted centre.
             Q(ag, V(0f, -0.6f, 0.02f), V(gw + 0.02f, 0.2f, gw + 0.06f), leather ? p.leather : p.plate, leather ? Under : Plate);
-            Q(ag, V(0f, -0.5f, 0.02f), V(gw + 0.05f, 0.04f, gw + 0.09f), t >= 1 ? p.trim : p.accentDk, t >= 1 ? Trim : Under); // cuff rim
+            Q(ag, V(0f, -0.5f, 0.02f), V(gw + 0.05f, 0.04f, gw + 0.09f), t >= 1 ? p.trim : p.accentDk, t >= 1 ? MK.Trim : Under); // cuff rim
             Q(ag, V(0f, -0.56f, gw * 0.5f + 0.06f), V(gw + 0.02f, 0.06f, 0.03f),
-                t >= 2 ? p.trim : leather ? p.accentDk : p.plateHi, t >= 2 ? Trim : leather ? Under : Plate); // knuckle band
+                t >= 2 ? p.trim : leather ? p.accentDk : p.plateHi, t >= 2 ? MK.Trim : leather ? Under : Plate); // knuckle band
             Q(ag, V(-sx * (gw * 0.5f + 0.02f), -0.6f, 0.06f), V(0.06f, 0.11f, 0.085f),
                 leather ? p.accent : p.plateHi, leather ? Under : Plate); // thumb
             if (!leather)
@@ -464,7 +464,7 @@ namespace SelvaNex
                     Q(g, V(0f, iy, F + 0.04f + i * 0.005f), V(lw * (0.92f - i * 0.04f), 0.12f, 0.04f),
                         (i % 2 == 0) ? p.plate : p.plateHi, Plate, th);
                     if (t >= 1) Q(g, V(0f, iy - 0.06f, F + 0.05f + i * 0.005f), V(lw * (0.9f - i * 0.04f), 0.018f, 0.03f),
-                        p.trim, Trim, th);
+                        p.trim, MK.Trim, th);
                 }
             }
 
@@ -476,7 +476,7 @@ namespace SelvaNex
             if (plated)
             {
                 Q(g, V(0f, -0.34f, F + 0.035f), V(lw * 0.7f, 0.1f, 0.04f), p.accentDk, Under); // laced knee band
-                if (t >= 1) Q(g, V(0f, -0.34f, F + 0.058f), V(0.03f, 0.03f, 0.012f), p.trim, Trim); // rivet on the band
+                if (t >= 1) Q(g, V(0f, -0.34f, F + 0.058f), V(0.03f, 0.03f, 0.012f), p.trim, MK.Trim); // rivet on the band
             }
             else if (t == 0)
             {
@@ -488,7 +488,7 @@ namespace SelvaNex
                     p.plate, Plate, p.trim, 0.014f);
                 // The kneecap gem sits on the framed plate's face; it turns hot from tier 3.
                 if (t >= 2) Q(kj, V(0f, 0f, FrontZ(0.05f) + 0.006f), V(0.04f, 0.04f, 0.014f),
-                    t >= 3 ? p.hot : p.trim, t >= 3 ? Hot : Trim, V(0f, 0f, 45f));
+                    t >= 3 ? p.hot : p.trim, t >= 3 ? Hot : MK.Trim, V(0f, 0f, 45f));
             }
 
             // shin plate
@@ -501,7 +501,7 @@ namespace SelvaNex
             else
             {
                 Q(g, V(0f, -0.48f, F + 0.035f), V(lw + 0.03f, 0.16f, 0.05f), p.plate, Plate);
-                if (t >= 1) Q(g, V(0f, -0.48f, F + 0.065f), V(0.035f, 0.15f, 0.03f), p.trim, Trim); // centre ridge
+                if (t >= 1) Q(g, V(0f, -0.48f, F + 0.065f), V(0.035f, 0.15f, 0.03f), p.trim, MK.Trim); // centre ridge
                 if (t >= 3) Q(g, V(sx * 0.06f, -0.47f, F + 0.062f), V(0.01f, 0.11f, 0.01f), p.glow, Glow); // side glow mark
             }
 
@@ -515,13 +515,13 @@ namespace SelvaNex
                 Q(g, V(0f, -0.67f, 0.04f), V(lw + 0.09f, 0.2f, lw + 0.14f), plated ? p.leather : p.plateDk, plated ? Under : Plate); // shoe
                 Q(g, V(0f, -0.74f, lw * 0.5f + 0.13f), V(lw + 0.06f, 0.1f, 0.09f), plated ? p.accent : p.plate, plated ? Under : Plate); // toe plate / toe rise
                 Q(g, V(0f, -0.575f, 0.04f), V(lw + 0.11f, 0.035f, lw + 0.16f), t >= 1 ? p.trim : p.accentDk,
-                    t >= 1 ? Trim : Under); // rim
+                    t >= 1 ? MK.Trim : Under); // rim
                 Q(g, V(0f, -0.79f, 0.06f), V(lw + 0.1f, 0.04f, lw + 0.22f), p.under, Under); // sole plate
             }
             if (angel) // angel feathers on the boots too
                 for (int f2 = 0; f2 < 2; f2++)
                     GFeather(g, V(sx * (lw * 0.5f + 0.05f), -0.6f - f2 * 0.03f, -0.02f - f2 * 0.03f), V(118f + f2 * 12f, 0f, sx * (18f + f2 * 6f)), 0.13f - f2 * 0.03f,
-                        0.05f, 0.022f, p.plateHi, Plate, p.trim, Trim);
+                        0.05f, 0.022f, p.plateHi, Plate, p.trim, MK.Trim);
         }
         static void GBack(CharacterModel m, Transform g, Item it, float back)
         {

@@ -656,7 +656,7 @@ namespace SelvaNex
             }
             var wdf = W(wid);
             s.fireFlash = 0.08f; s.lastShotT = Time.unscaledTime;
-            ShotFx(s, wdf, muzzle, fxEnds);
+            ShotFx(s, wdf, muzzle, fxEnds, null);
             ShotSound(s.pos, wdf);
         }
 

@@ -35,7 +35,7 @@ namespace SelvaNex
 					UnityEngine.Random.Range(0.006f, 0.013f),
 					UnityEngine.Random.Range(0.08f, 0.20f), 0f, 5f, true);
 			}
-			if (w.kind == WKind.Pistol || w.kind == WKind.Semi || w.kind == WKind.Shotgun)
+			if (w.id == W_Pistola || w.kind == WKind.Semi || w.kind == WKind.Shotgun)
 			{
 				// Casings come from the slide when there is one, otherwise from the body.
 				Vector3 eject = VmLocal(vp.slide != null ? vp.slide : vp.body, new Vector3(0.03f, 0.01f, 0f));
@@ -48,8 +48,8 @@ namespace SelvaNex
 			}
 			// Heat is capped at 1.5; smoke starts above 0.55, so a few fast shots are needed
 			// before the muzzle smokes.
-			vmHeat = Mathf.Min(1.5f, vmHeat + (w.kind == WKind.Pistol ? 0.07f : 0.2f));
-			vmSpinV += w.kind == WKind.Pistol ? 260f : 620f;
+			vmHeat = Mathf.Min(1.5f, vmHeat + (w.id == W_Pistola ? 0.07f : 0.2f));
+			vmSpinV += w.id == W_Pistola ? 260f : 620f;
 			vmCoreFlare = 1f;
 		}
 

@@ -153,12 +153,12 @@ public partial class FpsMode : MonoBehaviour, IHallMode
                 FBoxR(d, new Vector3(Mathf.Cos(a) * domR, 0.04f, Mathf.Sin(a) * domR), new Vector3(0.5f, 0.06f, 0.18f), Quaternion.Euler(0f, -a * Mathf.Rad2Deg, 0f), H(""), true);
             }
         }
-        domVis = MakePart(mapRoot, "Dominio", Vector3.zero, d, emit: false);
+        domVis = MakePart(mapRoot, "Dominio", Vector3.zero, d, shadows: false);
         domVis.position = domPos + Vector3.up * 0.03f;
         WorldGen.MB c = new WorldGen.MB();
         FBoxR(c, Vector3.zero, new Vector3(0.6f, 1.4f, 0.6f), Quaternion.Euler(0f, 45f, 0f), Color.white, true);
         FBoxR(c, new Vector3(0f, 0.9f, 0f), new Vector3(0.3f, 0.5f, 0.3f), Quaternion.Euler(0f, 45f, 0f), Color.white, true);
-        domCrystal = MakePart(mapRoot, "CristalDominio", Vector3.zero, c, emit: false);
+        domCrystal = MakePart(mapRoot, "CristalDominio", Vector3.zero, c, shadows: false);
         domCrystal.position = domPos + Vector3.up * RespawnDelay;
     }
 

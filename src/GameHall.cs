@@ -2663,7 +2663,7 @@ namespace SelvaNex
                     Gui.GlassHint, TextAnchor.UpperCenter, 0);
                 y += 30f;
                 if (Gui.MenuButton(new Rect(L.x, y, L.width, 44f), "RANKING", "crown", 2, 17) && !modal)
-                    GameRanking.Open("draz_arena");
+                    GameRanking.Open(GameRanking.Arena);
                 y += 52f;
             }
 

@@ -920,7 +920,7 @@ namespace SelvaNex
             if (Gui.MenuButton(new Rect(Gui.W - 360, yBot - 6, 300, 66), "JOGAR", "play2", 4, 28))
                 StartGame();
             if (Gui.MenuButton(new Rect(Gui.W - 680, yBot - 6, 300, 66), "ONLINE", "swords", 2, 26))
-            { if (net.phase == NetGame.Phase.None) net.arenaMap = config.arenaMap; screen = Screen2.Online; }
+            { if (net.phase == NetGame.Phase.Offline) net.arenaMap = config.arenaMap; screen = Screen2.Online; }
             if (Gui.MenuButton(new Rect(Gui.W - 920, yBot, 220, BtnH), "VISUAL DA ARENA", "palette", 0, 17))
             { customizeReturn = Screen2.Menu; screen = Screen2.Customize; }
             if (Gui.MenuButton(new Rect(Gui.W - 1160, yBot, 220, BtnH), "CONTROLES", "keys", 0, BtnF)) showControls = !showControls;
@@ -1206,7 +1206,7 @@ namespace SelvaNex
             Gui.Box(panel, Gui.Panel, Gui.Electric);
             float bx = panel.x + 28, y = panel.y + 24;
 
-            if (net.phase == NetGame.Phase.None || net.phase == NetGame.Phase.Connecting)
+            if (net.phase == NetGame.Phase.Offline || net.phase == NetGame.Phase.Connecting)
             {
                 bool busy = net.phase == NetGame.Phase.Connecting;
                 Gui.Text(new Rect(bx, y, 600, 34), "Seu nome: " + p.playerName, 24);
@@ -1296,7 +1296,7 @@ namespace SelvaNex
                 Gui.Text(new Rect(60, panel.yMax + 16, 1600, 40), net.status, 22, (net.status.StartsWith("Não") || net.status.StartsWith("A conexão")) ? new Color(1, 0.5f, 0.45f) : Gui.Electric);
 
             // Voltar
-            if (net.phase == NetGame.Phase.None && Gui.Button(new Rect(Gui.W - 380, Gui.H - 110, 320, 70), "VOLTAR", Gui.PanelLight, 28))
+            if (net.phase == NetGame.Phase.Offline && Gui.Button(new Rect(Gui.W - 380, Gui.H - 110, 320, 70), "VOLTAR", Gui.PanelLight, 28))
                 screen = Screen2.Menu;
         }
 

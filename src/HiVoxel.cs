@@ -181,6 +181,45 @@ namespace SelvaNex
                 }
             }
 
+            // ---- formas com cor por ponto ----
+            /// <summary>Cápsula ao longo de z, centrada em c: comprimento len, raio r0 numa ponta e r1 na outra, z esticado por 1 + k.</summary>
+            public void Capsule(Vector3 c, float len, float r0, float r1, float k, Func<Vector3, Color?> f)
+            {
+                Vector3 h = new Vector3(0f, 0f, len * 0.5f);
+                Capsule(c - h, c + h, r0, r1, (p, t) => f(p), 1f + k);
+            }
+            public void Capsule(Vector3 a, Vector3 b, float ra, float rb, float zScale, Func<Vector3, Color?> f) => Capsule(a, b, ra, rb, (p, t) => f(p), zScale);
+            /// <summary>Membro com desvio vertical (off) ao longo do comprimento.</summary>
+            public void Limb(Vector3 a, Vector3 b, Func<float, float> rad, Func<float, float> off, Func<Vector3, float, Color?> f, float zScale = 1f)
+                => Limb(a, b, rad, t => Vector3.up * off(t), f, zScale);
+            /// <summary>Cone da base (raio r0) na direção dir, comprimento len, até o raio r1.</summary>
+            public void Cone(Vector3 bas, Vector3 dir, float r0, float len, float r1, Func<Vector3, Color?> f)
+                => Capsule(bas, bas + dir.normalized * len, r0, r1, (p, t) => f(p));
+            /// <summary>Arco (costela, crista, cicatriz) de raio r em volta do eixo por c, dos ângulos a0 a a1 (rad).</summary>
+            public void Rib(Vector3 c, Vector3 axis, float r, float a0, float a1, Func<Vector3, Color?> f)
+            {
+                Vector3 n = axis.normalized;
+                Vector3 u = Vector3.Cross(n, Mathf.Abs(n.y) < 0.9f ? Vector3.up : Vector3.right).normalized, v = Vector3.Cross(n, u);
+                float th = Mathf.Max(this.c * 1.2f, r * 0.06f);
+                int segs = Mathf.Max(2, Mathf.CeilToInt(Mathf.Abs(a1 - a0) * r / (this.c * 2f)));
+                Vector3 prev = c + (u * Mathf.Cos(a0) + v * Mathf.Sin(a0)) * r;
+                for (int i = 1; i <= segs; i++)
+                {
+                    float a = Mathf.Lerp(a0, a1, i / (float)segs);
+                    Vector3 p1 = c + (u * Mathf.Cos(a) + v * Mathf.Sin(a)) * r;
+                    Capsule(prev, p1, th, th, (p, t) => f(p));
+                    prev = p1;
+                }
+            }
+            /// <summary>Crânio: caixa craniana r em c, arcada (brow), maxilar (jaw) e nuca (back) proporcionais.</summary>
+            public void Skull(Vector3 c, Vector3 r, float brow, float jaw, float back, Func<Vector3, Color?> f)
+            {
+                Ellipsoid(c, r, f);
+                Ellipsoid(c + new Vector3(0f, r.y * 0.4f, r.z * 0.45f), new Vector3(r.x * brow * 1.6f, r.y * 0.25f, r.z * 0.3f), f);
+                Ellipsoid(c + new Vector3(0f, -r.y * 0.45f, r.z * 0.3f), new Vector3(r.x * jaw, r.y * 0.35f, r.z * 0.6f), f);
+                Ellipsoid(c + new Vector3(0f, r.y * 0.1f, -r.z * 0.4f), r * back, f);
+            }
+
             public Mesh ToMesh(string name)
             {
                 var verts = new List<Vector3>(); var normals = new List<Vector3>(); var cols = new List<Color32>(); var tris = new List<int>();

@@ -344,8 +344,8 @@ void LateUpdate()
     if (!running) return;
     RenderSettings.fog = true;
     RenderSettings.fogMode = FogMode.Linear;
-    RenderSettings.fogStartDistance = theme.kind == Kind.Foundry ? 40 : 80;
-    RenderSettings.fogEndDistance = theme.kind == Kind.Foundry ? 170 : 300;
+    RenderSettings.fogStartDistance = theme.kind == 3 ? 40 : 80;
+    RenderSettings.fogEndDistance = theme.kind == 3 ? 170 : 300;
 }
 
 // ===================== helpers de veiculo =====================

@@ -194,7 +194,7 @@ public partial class KartMode : MonoBehaviour, IHallMode
                     raceIdx++;
                     HostStart(raceTracks[raceIdx]);
                 }
-                else if (kind == Kind.Grand)
+                else if (kind == Kind.GrandPrix)
                 {
                     NetSendAll(MPodium,
                         RoomService.Build(w => w.Write(true)),

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using Today = SelvaNex.Modes;
 
 namespace SelvaNex
 {

@@ -150,7 +150,7 @@ namespace SelvaNex
                 Weapon def = WeaponRegistry.Create(id);
                 // If HallLook builds the model, the generic weapon model is skipped. The off hand
                 // is only passed in for dual-wield ids.
-                if (HallLook.BuildWeapon(avLook, def, id, wPivot, WeaponRegistry.DualWield(id) ? wPivotL : null))
+                if (HallLook.BuildWeapon(avLook, def, id, wPivot, WeaponRegistry.DualWield(id) ? wPivotL : null, false))
                     return;
                 if (wPivot != null) def.BuildModel(wPivot, false);
                 // a arma dupla precisa das duas mãos, caso contrário a esquerda fica vazia

@@ -23,7 +23,7 @@ namespace SelvaNex {
     /// One note: t is the time it falls due and lane is the track it sits on.
     /// </summary>
     public struct KNote { public float t; public int lane; }
-    public enum MK { Plate, Dark, Trim, Under, Cloth, Glow, Hot, Blade, Claw, Gold, Leather = Under, Rim = Glow, Lava = Hot, Out = Dark }
+    public enum MK { Plate, Dark, Trim, Under, Cloth, Glow, Hot, Blade, Claw, Gold, Team, Leather = Under, Rim = Glow, Lava = Hot, Out = Dark }
     public enum Music { None, Menu, Arena, World, Boss, Tavern, Sky, Sea, Dungeon, Ice, Ruins, Desert, Forest, Swamp, Colossus, Meadow, Elf, Forgotten, BossDungeon, BossRaid, Alps, Aurivantus, Race, Party, Survival,
         Plains, MgCoins, Theme2, Battle, Ambient, Star, Ember, DungeonR, Megalith }
     /// <summary>

@@ -353,7 +353,7 @@ namespace SelvaNex
             {
                 Color bc = (i % 2 == 0) ? body : bodyD;
                 Transform slab = B(torso, new Vector3(0, -0.12f - i * 0.15f, -0.02f * i),
-                    new Vector3(wid[i], 0.16f, wid[i] * 0.7f), bc);
+                    new Vector3(wid[i], 0.16f, wid[i] * 0.7f), bc).transform;
                 slab.localRotation = Quaternion.Euler(i * 4f, i * 9f, 0);
                 if (i >= 2)
                     B(torso, new Vector3((i - 3) * 0.15f, -0.14f - i * 0.15f, wid[i] * 0.36f),

@@ -98,9 +98,12 @@ namespace SelvaNex
         }
 
         static Color C(string h) { return VoxelFactory.Hex(h); }
-        static GameObject B(Transform p, Vector3 pos, Vector3 size, Color c, bool glow = false)
+        static GameObject B(Transform p, Vector3 pos, Vector3 size, Color c, bool glow = false, bool softColor = true)
         {
-            return VoxelFactory.Cube(p, pos, size, c, glow, false, true, "v");
+            var go = VoxelFactory.Cube(p, pos, size, c, glow, false, true, "v");
+            // softColor false: a caixa guarda a cor exata (o passe de esculpir pula caixas com filho)
+            if (!softColor) new GameObject("Nitido").transform.SetParent(go.transform, false);
+            return go;
         }
         static Transform P(Transform p, Vector3 pos, string n) { return VoxelFactory.Pivot(p, pos, n); }
 

@@ -137,7 +137,7 @@ namespace SelvaNex {
             return m;
         }
 
-        static void Eyes(Transform t, float y, float z, float spread, float size, Color c, bool glow=false){
+        static void Eyes(Transform t, float y, float z, float spread, float size, Color c, bool glow=false, bool moving=false){
             foreach(var side in new[]{-spread,spread}){
                 B(t,new Vector3(side,y,z),new Vector3(size,size*1.3f,0.04f),glow?c:C("15101c"),glow);
                 if(!glow) B(t,new Vector3(side-size*.2f,y+size*.25f,z+.02f),Vector3.one*size*.35f,Color.white,true);

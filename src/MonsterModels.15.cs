@@ -340,7 +340,7 @@ namespace SelvaNex
         // Legless blob with a stacked drop tip, cheeks, a sprig and orbiting drops.
         static CharacterModel Dew(Transform root, MonsterDef d)
         {
-            var m = Blob(root, d, legs: false);
+            var m = Blob(root, d, false);
             var t = m.torso;
             // Stacked drop tip on top
             Box(t, new Vector3(0f, 0.98f, 0f), new Vector3(0.50f, 0.24f, 0.50f), d.color);

@@ -187,7 +187,7 @@ namespace SelvaNex
 
         // A box placed at a local offset and turned by euler angles; B() without the rotation.
         static GameObject BR(Transform t, Vector3 pos, Vector3 size, Color c,
-                             float rx, float ry, float rz, bool glow = false)
+                             float rx, float ry = 0f, float rz = 0f, bool glow = false)
         {
             var o = B(t, pos, size, c, glow);
             o.transform.localRotation = Quaternion.Euler(rx, ry, rz);

@@ -14,7 +14,7 @@ namespace SelvaNex
         private static GameObject Sm(Transform t, float x, float y, float z, float sx, float sy, float sz, Color c, bool glow = false)
             => B(t, new Vector3(x, y, z) * smK, new Vector3(sx, sy, sz) * smK, c, glow);
 
-        private static GameObject SmR(Transform t, float x, float y, float z, float sx, float sy, float sz, Color c, float rx, float ry, float rz, bool glow = false)
+        private static GameObject SmR(Transform t, float x, float y, float z, float sx, float sy, float sz, Color c, float rx, float ry = 0f, float rz = 0f, bool glow = false)
         {
             var g = Sm(t, x, y, z, sx, sy, sz, c, glow);
             g.transform.localRotation = Quaternion.Euler(rx, ry, rz);

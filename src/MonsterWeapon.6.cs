@@ -47,7 +47,7 @@ namespace SelvaNex
         float Wind(float t) => t + (d.corruptBoss ? 0.45f : d.boss ? 0.25f : Big ? 0.15f : 0f);
 
         // telegrafos dos agressores pintados por cima (grandes) + som de aviso localizado.
-        Color TC(bool heavy) => !Big ? Telegraph.Soft : (heavy ? Telegraph.Heavy : Telegraph.Danger);
+        Color TC(bool heavy = false) => !Big ? Telegraph.Soft : (heavy ? Telegraph.Heavy : Telegraph.Danger);
         void WarnUp(float seconds, bool strong = false)
         {
             if (!Big)

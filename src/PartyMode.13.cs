@@ -77,7 +77,7 @@ System.Collections.IEnumerator MonsterHitFx(MapMon m,int seat,UnityEngine.Vector
  else if(m.kind==1){for(int i=0;i<6;i++)Fx.Mote(to+UnityEngine.Vector3.up*0.6f+UnityEngine.Random.insideUnitSphere*0.6f,UnityEngine.Vector3.zero,Hex("ffffff"),new UnityEngine.Color(1,1,1,0),0.25f,1.6f,0f);}
  Fx.Burst(to+UnityEngine.Vector3.up*0.8f,col,kind==1?8:ItSteal,6f,0.14f,0.6f,14f);Fx.Ring(to,0.9f,col,ItReverse,6f,0.15f,0.3f,0.45f);
  if(kind!=1){Fx.Shake(0.3f,0.25f);Fx.HitStop(0.06f,0.04f);}Sfx.Play(kind==1?Snd.Bonk:Snd.Hit,0.7f,0.9f);
- if(ValidSeat(seat)&&seats[seat].pawn!=null){seats[seat].pawn.stunT=UnityEngine.Mathf.Max(seats[seat].pawn.stunT,kind==1?0.3f:0.8f);seats[seat].pawn.pose=TP.Hurt;cheerUntil[seat]=UnityEngine.Time.time+1.4f;Fx.Text(MonNames[(int)m.kind]+" "+MonVerb[(int)m.kind]+"!",seats[seat].pawn.Head+UnityEngine.Vector3.up*0.5f,col,1.1f,1.6f);}
+ if(ValidSeat(seat)&&seats[seat].pawn!=null){seats[seat].pawn.stunT=UnityEngine.Mathf.Max(seats[seat].pawn.stunT,kind==1?0.3f:0.8f);seats[seat].pawn.pose=PartyPawn.Sad;cheerUntil[seat]=UnityEngine.Time.time+1.4f;Fx.Text(MonNames[(int)m.kind]+" "+MonVerb[(int)m.kind]+"!",seats[seat].pawn.Head+UnityEngine.Vector3.up*0.5f,col,1.1f,1.6f);}
 }
 
 /// <summary>

@@ -9,7 +9,6 @@ using Unity.Services.Multiplayer;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
-using Pose = SelvaNex.VoxelFactory.Pose;
 namespace SelvaNex {
     public partial class PartyMode : MonoBehaviour, IHallMode {
         void OpenOnline() {
@@ -409,6 +408,6 @@ namespace SelvaNex {
             // so seed 700 gives 100 % 6 = 4.
             return seed == PreviewSeed ? 0 : Mathf.Abs(seed / 7) % 6;     //  o seed manda (net): todos sorteiam o mesmo
         }
-        Music BoardMusic { get { return Music.Party; } }
+        static Music BoardMusic { get { return Music.Party; } }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using Vo = SelvaNex.VoxelFactory;
 
 namespace SelvaNex
 {

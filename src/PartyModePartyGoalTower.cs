@@ -54,7 +54,7 @@ namespace SelvaNex
                 m.EndDuelExt();
                 // The board atmosphere, camera and music are restored only if the party is still
                 // running.
-                if (m.running && m.gameOn) { m.ApplyAtmosphere(); m.SetupCamera(true); Sfx.PlayMusic(m.BoardMusic); }
+                if (m.running && m.gameOn) { m.ApplyAtmosphere(); m.SetupCamera(true); Sfx.PlayMusic(BoardMusic); }
             }
 
             public bool OnInput(int s, int kind, int a, int b) { return false; }

@@ -22,7 +22,7 @@ namespace SelvaNex
                 {
                     var lp = L(-side * (w * 0.5f + 0.45f), 0, z + 1);
                     VBox(lp + Vector3.up * 0.9f, new Vector3(0.25f, 1.8f, 0.25f), BRot, theme.post);
-                    VBox(lp + Vector3.up * 1.95f, new Vector3(0.45f, 0.45f, 0.45f), BRot, theme.glow, emit: true);
+                    VBox(lp + Vector3.up * 1.95f, new Vector3(0.45f, 0.45f, 0.45f), BRot, theme.glow, glow: true);
                 }
             }
         }
@@ -37,7 +37,7 @@ namespace SelvaNex
                 if (r < 0.65) { Mushroom(b, Rnd(1.6f, 3.4f)); return; }
                 VBox(b + Vector3.down * 0.8f, new Vector3(3f, 1.6f, 3f), yaw, Jit(theme.floor2, 0.06f));
                 VBox(b + Vector3.up * 0.6f, new Vector3(2f, 1.2f, 1.8f), yaw, Jit(H("c8a050"), 0.1f));
-                VBox(b + new Vector3(0.5f, 1.3f, 0.2f), Vector3.one * 0.3f, yaw, H("ff9ad8"), emit: true);
+                VBox(b + new Vector3(0.5f, 1.3f, 0.2f), Vector3.one * 0.3f, yaw, H("ff9ad8"), glow: true);
             }
             else if (theme.kind == 1) // DESERTO: palmeiras, esfinges, dunas
             {
@@ -94,7 +94,7 @@ namespace SelvaNex
             for (int k = 0; k < 4; k++)
             {
                 VBox(b + new Vector3(Rnd(-R, R), Rnd(1f, 8f), Rnd(-R, R)) * 1.05f, Vector3.one * 0.22f,
-                     Quaternion.identity, theme.glow, emit: true);
+                     Quaternion.identity, theme.glow, glow: true);
             }
         }
 
@@ -105,8 +105,8 @@ namespace SelvaNex
             Color cap = tr.NextDouble() < 0.5 ? H("e8525a") : H("b06ad8");
             VBox(b + Vector3.up * (h + 0.2f), new Vector3(h * 1.1f + 0.6f, 0.5f, h * 1.1f + 0.6f), Quaternion.identity, cap);
             VBox(b + Vector3.up * (h + 0.6f), new Vector3(h * 0.7f, 0.4f, h * 0.7f), Quaternion.identity, cap);
-            VBox(b + new Vector3(0.4f, h + 0.82f, 0.1f), Vector3.one * 0.22f, Quaternion.identity, Color.white, emit: true);
-            VBox(b + new Vector3(-0.3f, h + 0.5f, -0.5f), Vector3.one * 0.2f, Quaternion.identity, Color.white, emit: true);
+            VBox(b + new Vector3(0.4f, h + 0.82f, 0.1f), Vector3.one * 0.22f, Quaternion.identity, Color.white, glow: true);
+            VBox(b + new Vector3(-0.3f, h + 0.5f, -0.5f), Vector3.one * 0.2f, Quaternion.identity, Color.white, glow: true);
         }
 
         void Palm(Vector3 b)
@@ -130,7 +130,7 @@ namespace SelvaNex
             VBox(b + Vector3.up * h * 0.5f, new Vector3(0.6f, h, 0.6f), Quaternion.identity, Jit(cc, 0.08f));
             VBox(b + new Vector3(0.6f, h * 0.5f, 0), new Vector3(0.6f, 0.4f, 0.4f), Quaternion.identity, Jit(cc * 0.85f, 0.06f));
             VBox(b + new Vector3(0.85f, h * 0.65f, 0), new Vector3(0.4f, h * 0.4f, 0.4f), Quaternion.identity, Jit(cc, 0.08f));
-            VBox(b + Vector3.up * (h + 0.12f), Vector3.one * 0.26f, Quaternion.identity, H("ff7ab0"), emit: true); // flor
+            VBox(b + Vector3.up * (h + 0.12f), Vector3.one * 0.26f, Quaternion.identity, H("ff7ab0"), glow: true); // flor
         }
 
         void Pine(Vector3 b, float h)

@@ -60,7 +60,7 @@ namespace SelvaNex
             MOrbGone = "run.orbgone", MHit = "run.hit", MFin = "run.fin", MFins = "run.fins", MRes = "run.res",
             MToLobby = "run.tolobby", MBye = "run.bye", MChat = "run.chat", MGone = "run.gone";
 
-        NetRole netRole = NetRole.None;
+        NetRole netRole = NetRole.Off;
         Unity.Services.Multiplayer.ISession session;
         Unity.Netcode.NetworkManager nm;
         bool netHandlers, helloSent, netBusy, netLeaving;

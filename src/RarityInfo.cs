@@ -6,7 +6,7 @@ namespace SelvaNex
     /// atributos e engastes de runa. A celestial troca de tom com o tempo e a mítica pulsa.</summary>
     public static class RarityInfo
     {
-        public static readonly string[] Names = { "Comum", "Raro", "Épico", "Lendário", "Celestial", "Mítico" };
+        public static readonly string[] Names = { "Comum", "Raro", "Épico", "Lendário", "Celestial", "Mítico", "Divino" };
 
         public static readonly Color[] Colors =
         {
@@ -16,6 +16,7 @@ namespace SelvaNex
             VoxelFactory.Hex("ffb43a"),          // lendário
             new Color(0.45f, 0.95f, 1f),         // celestial
             VoxelFactory.Hex("ff3a4e"),          // mítico
+            VoxelFactory.Hex("fff1a8"),          // divino
         };
 
         /// <summary>Brilho para onde a cor mítica respira.</summary>
@@ -23,10 +24,10 @@ namespace SelvaNex
 
         /// <summary>Multiplica os atributos base do item; cada grau vale mais que o anterior
         /// (o ferreiro usa a razão entre graus vizinhos ao promover um item).</summary>
-        public static readonly float[] StatMult = { 1f, 1.3f, 1.7f, 2.2f, 2.8f, 3.5f };
+        public static readonly float[] StatMult = { 1f, 1.3f, 1.7f, 2.2f, 2.8f, 3.5f, 4.3f };
 
         /// <summary>Engastes de runa que o item já nasce tendo (no máximo 3).</summary>
-        public static readonly int[] Sockets = { 0, 1, 1, 1, 2, 3 };
+        public static readonly int[] Sockets = { 0, 1, 1, 1, 2, 3, 3 };
 
         static int Idx(Rarity r) => Mathf.Clamp((int)r, 0, Names.Length - 1);
 

@@ -209,5 +209,8 @@ namespace SelvaNex
             reader.ReadValueSafe(out byte[] data);
             return data;
         }
+
+        /// <summary>Prefixo comum das mensagens nomeadas; cada jogo já põe o seu ("run.", "kar."...).</summary>
+        public const string Prefix = "";
     }
 }

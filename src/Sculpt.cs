@@ -176,7 +176,7 @@ namespace SelvaNex
 
         // ---------------------------------------------------------------- methods ---
         // Capsule chain along a backbone: t runs 0→1 over all segments.
-        public static void Chain(HiVoxel.VG g, Vector3[] pts, float[] rad, Func<Vector3, float, Color?> f)
+        public static void Chain(this HiVoxel.VG g, Vector3[] pts, float[] rad, Func<Vector3, float, Color?> f)
         {
             // Needs at least as many radii as points; a single point gives no segment.
             int n = pts.Length - 1;
@@ -189,13 +189,13 @@ namespace SelvaNex
             }
         }
         // A capsule tapering to a point: fins, crests, barbs.
-        public static void Cone(HiVoxel.VG g, Vector3 a, Vector3 b, float r, Func<Vector3, float, Color?> f)
+        public static void Cone(this HiVoxel.VG g, Vector3 a, Vector3 b, float r, Func<Vector3, float, Color?> f)
         {
             // Tip radius is 0.45 of a cell, so the point stays one voxel thick.
             g.Capsule(a, b, r, g.c * 0.45f, f);
         }
         // Filled flat triangle: leaf/spear/arrow heads.
-        public static void Tri(HiVoxel.VG g, Vector3 a, Vector3 b, Vector3 c, Func<Vector3, Color?> f)
+        public static void Tri(this HiVoxel.VG g, Vector3 a, Vector3 b, Vector3 c, Func<Vector3, Color?> f)
         {
             float spacing = g.c * 0.45f;
             float lim = Mathf.Max((b - a).magnitude, (c - a).magnitude);
@@ -228,7 +228,7 @@ namespace SelvaNex
             // Low 16 bits scaled into the range 0 to 1.
             return (h & 0xffff) / 65535f;
         }
-        public static Color Dk(Color c, float k) { return Color.Lerp(c, Color.black, k); }
+        public static Color Dk(Color c, float k = 0.2f) { return Color.Lerp(c, Color.black, k); }
         public static Color Lt(Color c, float k) { return Color.Lerp(c, Color.white, k); }
 
         // Scales: rows with alternate rows offset half a cell, a dark line at the cell edges.
@@ -251,6 +251,8 @@ namespace SelvaNex
             return row ? Dk(c, 0.08f) : Speckle(c, p);
         }
         // Sparse dark specks on an otherwise flat colour.
+        /// <summary>Pintas escuras numa grade de 1/scale, escurecendo `amount`.</summary>
+        public static Color Speckle(Color c, Vector3 p, float scale, float amount) => H(p, 1f / Mathf.Max(1f, scale)) < 0.03f ? Dk(c, amount) : c;
         public static Color Speckle(Color c, Vector3 p)
         {
             // About 3% of cells get a dark speck.
@@ -267,6 +269,58 @@ namespace SelvaNex
             // faint shading plus sparse dark specks
             float e = Mathf.PerlinNoise(p.x * 3f + 3f, p.z * 1.2f + p.y * 2f);
             return Speckle(c * (0.95f + e * 0.08f), p);
+        }
+
+        // ---------------------------------------------------------- formas de voxel ---
+        // Os inteiros dão a caixa em células (largura, altura, fundo); os fatores moldam a forma.
+
+        /// <summary>Nuvem esculpida sem objeto: devolve só a malha.</summary>
+        public static Mesh Volume(Action<HiVoxel.VG> build, float cell = 0.05f)
+        {
+            var g = Detailed ? new HiVoxel.VG(cell, 0.10f) : Light ? new HiVoxel.VG(cell, 0.05f) : new HiVoxel.VG(cell * CellScale, 0.02f);
+            g.boxy = Detailed ? 2f : Light ? 2.4f : Boxy;
+            build(g);
+            return g.ToMesh("Volume");
+        }
+
+        /// <summary>Elipsoide de raios (nx·fx, ny·fy, nz·fz) células; a barriga (abaixo de um terço) em `under`
+        /// quando ela tem alfa; sulcos de segmento de profundidade `groove`.</summary>
+        public static void Orb(HiVoxel.VG g, Color c, Color under, int nx, int ny, int nz, float noise, float fx, float fy, float fz, float groove)
+        {
+            Vector3 r = new Vector3(nx * fx, ny * fy, nz * fz) * g.c;
+            g.Ellipsoid(Vector3.zero, r, p => OrbCol(p, r, c, under, noise, groove, nz));
+        }
+        /// <summary>Meia elipsoide (cúpula) com a borda `lip` de altura abaixo do centro.</summary>
+        public static void Dome(HiVoxel.VG g, Color c, int nx, int ny, int nz, float noise, float fx, float fy, float fz, float lip)
+        {
+            Vector3 r = new Vector3(nx * fx, ny * fy, nz * fz) * g.c;
+            g.Ellipsoid(Vector3.zero, r, p => p.y < -r.y * lip * 0.25f ? (Color?)null : OrbCol(p, r, c, Color.clear, noise, 0f, nz));
+        }
+        static Color? OrbCol(Vector3 p, Vector3 r, Color c, Color under, float noise, float groove, int nz)
+        {
+            Color o = under.a > 0f && p.y < -r.y * 0.33f ? under : c;
+            o = Color.Lerp(o, Grain(o, p), Mathf.Clamp01(noise * 40f));
+            if (groove > 0f && Mathf.Repeat((p.z + r.z) / (2f * r.z) * Mathf.Max(2, nz / 3), 1f) < groove * 4f) o = Dk(o, 0.3f);
+            return o;
+        }
+        /// <summary>Peça de garra ao longo de z: comprimento len·nz·2 células, raio r nas pontas que incha até ny/2
+        /// células no meio (menos `taper` na ponta), arqueada por `bend` e `curl`.</summary>
+        public static void Mold(HiVoxel.VG g, Color c, int nx, int ny, int nz, float bend, float len, float r, float curl, float taper)
+        {
+            float L = len * nz * g.c * 2f, bulge = Mathf.Max(r, ny * g.c * 0.5f), wide = nx / (float)Mathf.Max(1, ny);
+            g.Limb(Vector3.zero, new Vector3(0f, 0f, L),
+                t => Mathf.Lerp(r, bulge, Mathf.Sin(t * Mathf.PI)) * (1f - taper * t),
+                t => new Vector3(0f, (bend * Mathf.Sin(t * Mathf.PI) + curl * t) * L, 0f),
+                (p, t) => Grain(c, p), Mathf.Max(0.5f, wide));
+        }
+        /// <summary>Gomo torneado ao longo de y: comprimento L e raio r, afinando até endK na ponta,
+        /// com um anel mais fino (ridge) a cada gomo.</summary>
+        public static void Lathe(HiVoxel.VG g, Color c, float L, float r, int rings, int sides, int knots, float start, float endK, float ridge)
+        {
+            int n = Mathf.Max(1, knots / 3);
+            g.Limb(new Vector3(0f, start * L, 0f), new Vector3(0f, L, 0f),
+                t => r * Mathf.Lerp(1f, endK, t) * Mathf.Lerp(ridge, 1f, Mathf.Abs(Mathf.Sin(t * n * Mathf.PI))),
+                t => Vector3.zero, (p, t) => Mathf.Repeat(t * rings, 1f) < 0.12f ? Dk(c, 0.2f) : Grain(c, p));
         }
     }
 }

@@ -136,8 +136,9 @@ namespace SelvaNex
         /// <summary>Ícone do nome na cor pedida (guardado: o mesmo nome e cor devolvem a mesma textura).</summary>
         public static Texture2D Get(string name, Color tint)
         {
+            // cores muito próximas (um brilho animado, por exemplo) dividem a mesma textura
             Color32 k = tint;
-            string key = (name ?? "") + "|" + k.r + "," + k.g + "," + k.b + "," + k.a;
+            string key = (name ?? "") + "|" + (k.r >> 3) + "," + (k.g >> 3) + "," + (k.b >> 3) + "," + (k.a >> 3);
             if (cache.TryGetValue(key, out var tex) && tex != null) return tex;
             tex = Build(Pattern(name), tint);
             cache[key] = tex;

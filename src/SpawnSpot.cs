@@ -14,5 +14,7 @@ namespace SelvaNex
         public bool active;                                  // monstros montados agora
         public float respawnAt;                              // Time.time em que volta a nascer
         public readonly List<Fighter> alive = new List<Fighter>();
+        /// <summary>O monstro do ponto é de elite.</summary>
+        public bool elite => MonsterDefs.Get(def).elite;
     }
 }

@@ -18,6 +18,10 @@ public static class SvB {
     public const byte TallGrass=100,FlowerRed=101,FlowerYellow=102,FlowerBlue=103,FlowerWhite=104,FlowerPink=105;
     public const byte Fern=106,BerryBush=107,BerryBushEmpty=108,Reed=109,DeadBush=110;
     public const byte Mushroom=111,GlowShroom=112,CorruptSprout=113,Root=114,Vine=115,Pebble=116,JungleBush=117,CaveCrystal=118,FlowerPurple=119;
+    // os mesmos blocos pelos nomes que a montagem das malhas usa
+    public const byte CaveGlow=TallGrass,CaveVine=Fern,CaveAlgae=Reed,RuinSlab=FlowerPurple,RuinGolem=BerryBush,RuinBolt=BerryBushEmpty,RuinEye=JungleBush,RuinPyre=DeadBush;
+    public const byte RuinLanternA=Mushroom,RuinLantern=GlowShroom,RuinHive=CorruptSprout,UpsideRoot=CaveCrystal,FungusUpside=Vine,FlowerUpside=Root,CocoonUpside=Pebble;
+    public const byte Cookfire=Chest,AlchemyTable=Bed,SewingTable=Campfire,RecallCrystal=Torch,StationHouse=Anvil;
     // ferramentas que exigem
     public const int ToolNone=0,ToolPick=1,ToolAxe=2,ToolShovel=3;
     public struct Def{

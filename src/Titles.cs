@@ -7,7 +7,7 @@ namespace SelvaNex
     /// Títulos que aparecem pequenos em cima do nome do personagem, e o texto "de voxel"
     /// (letras grossas com volume) em que títulos, nomes e letreiros são desenhados.
     /// Um título se libera pela conquista dele (unlock) ou por recompensa ("t:" + id em
-    /// Save.cosmetics, vindo do passe ou da loja). O índice 22 é o do Pacote de Fundador.
+    /// Save.cosmetics, vindo do passe ou da loja). O índice 26 é o do Pacote de Fundador.
     /// </summary>
     public static class Titles
     {
@@ -52,8 +52,11 @@ namespace SelvaNex
             T("Estrela da Temporada", "Passe de Temporada", 2),
             T("Campeão da Temporada", "Passe de Temporada", 3),
             T("Lorde das Estrelas", "Passe de Temporada", 4),
-            T("Fundador", "Pacote de Fundador", 4),
             T("Guardião da Árvore Mãe", "Passe de Temporada", 3),
+            T("Herói de Valhar", "junte 1.000 de honra nas Terras de Valhar", 2, s => s.honor >= 1000),
+            T("Lenda dos Mares", "Passe de Temporada", 3),
+            T("Mestre de Guilda", "Passe de Temporada", 2),
+            T("Fundador", "Pacote de Fundador", 4),
         };
 
         public static bool Valid(int id) => id >= 0 && id < All.Length;

@@ -8,5 +8,7 @@ namespace SelvaNex
         public Vector3 pos;
         public int mat;
         public Zone zone;
+        /// <summary>Onde ficar para minerar: ao lado do filão, um pouco acima do chão.</summary>
+        public Vector3 pick => pos + new Vector3(1.6f, 0.6f, 0f);
     }
 }

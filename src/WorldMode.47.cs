@@ -23,6 +23,7 @@ namespace SelvaNex
             // still vary between builds.
             var rnd = new System.Random(c.id.GetHashCode());
             var boxes = new List<WorldGen.Box>();
+            cpVisAt = c.pos; cpVisBoxes = boxes;
             if (!clean)
             {
                 for (var x = -18f; x <= 18f; x += 1.25f)

@@ -213,7 +213,7 @@ namespace SelvaNex
                     int idx = dungeonIndex;
                     // Message payload: act 1, dungeon index, depth as a byte, matching the reads
                     // in OnDungeonCall.
-                    WorldNet.I.SendRelay(id, Pack((byte)RL.Dungeon, w => { w.Write((byte)1); w.Write(idx); w.Write((byte)dungeonDepth); }));
+                    WorldNet.I.SendRelay(id, Pack((byte)MsgType.Dungeon, w => { w.Write((byte)1); w.Write(idx); w.Write((byte)dungeonDepth); }));
                 }
             bool hero = InstHeroic;
             Fx.Banner(hero ? "MASMORRA HEROICA CONCLUÍDA!" : "MASMORRA CONCLUÍDA!",

@@ -534,7 +534,7 @@ namespace SelvaNex
             // The dialog is captured so that a late callback does not write into a dialog that has
             // been replaced.
             var dlg = glRankDlg;
-            GameRanking.Fetch("draz_arena", (rows, mine) =>
+            GameRanking.Fetch(GameRanking.Arena, (rows, mine) =>
             {
                 if (dialog != dlg) return; // fechou/trocou no meio do fetch
                 var sb = new System.Text.StringBuilder();

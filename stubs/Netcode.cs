@@ -194,7 +194,7 @@ namespace Unity.Netcode
             Raise(OnClientDisconnectCallback, clientId);
         }
 
-        public void Shutdown()
+        public void Shutdown(bool discardMessageQueue = false)
         {
             if (!IsListening) return;
             if (IsServer)

@@ -123,6 +123,7 @@ namespace UnityEngine
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, pts, Math.Min(positions.Length, pts.Length));
 
         public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
         public float widthMultiplier { get; set; } = 1f;
         public AnimationCurve widthCurve { get; set; } = new AnimationCurve();
         public float startWidth { get; set; } = 1f;

@@ -1,0 +1,65 @@
+using System.Collections;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace SelvaNex.Tests
+{
+    public class WorldGenTests
+    {
+        // Como o modo mundo: new WorldGen(reino) e a corrotina Generate até o fim.
+        static WorldGen Generate(string name)
+        {
+            var gen = new WorldGen(1);
+            Run(gen.Generate(new GameObject(name).transform, p => { }));
+            return gen;
+        }
+        static void Run(IEnumerator e) { while (e.MoveNext()) if (e.Current is IEnumerator inner) Run(inner); }
+
+        // A mesma semente dá o mesmo relevo e as mesmas zonas; santuários, chefes e pontos de
+        // monstros ficam na zona do chão onde caem; o streaming monta os trechos em volta.
+        [Fact]
+        public void SameSeedGivesSameTerrainAndPlacesZones()
+        {
+            Application.SetDataFolder(Path.Combine(Path.GetTempPath(), "selvanex-worldgen-" + System.Guid.NewGuid().ToString("N")));
+            var a = Generate("MundoA");
+            var b = Generate("MundoB");
+
+            float lo = float.MaxValue, hi = float.MinValue;
+            for (int z = -2000; z <= 2000; z += 97)
+                for (int x = -2000; x <= 2000; x += 89)
+                {
+                    Assert.Equal(a.Height(x, z), b.Height(x, z));
+                    Assert.Equal(a.ZoneAt(x, z), b.ZoneAt(x, z));
+                    lo = Mathf.Min(lo, a.Height(x, z)); hi = Mathf.Max(hi, a.Height(x, z));
+                }
+            Assert.True(hi - lo > 2f, "o relevo não pode ser plano");
+
+            Assert.NotEmpty(a.shrines);
+            Assert.Equal(a.shrines.Length, a.shrineZones.Length);
+            Assert.Equal(a.shrines, b.shrines);
+            Assert.Equal(a.shrineZones, b.shrineZones);
+
+            Assert.NotEmpty(a.worldBosses);
+            foreach (var wb in a.worldBosses) Assert.Equal(a.ComputeZone(wb.pos.x, wb.pos.z), wb.zone);
+
+            Assert.NotEmpty(a.spawns);
+            Assert.Equal(a.spawns.Count, b.spawns.Count);
+            var zones = new System.Collections.Generic.HashSet<Zone>();
+            for (int i = 0; i < a.spawns.Count; i += 7)
+            {
+                var s = a.spawns[i];
+                if (s.boss || s.count == 0) continue;
+                Assert.Equal(a.ZoneAt(s.pos.x, s.pos.z), s.zone);
+                zones.Add(s.zone);
+            }
+            Assert.True(zones.Count > 1, "os monstros devem cair em mais de uma zona");
+
+            Vector3 at = new Vector3(a.shrines[0].x, 0f, a.shrines[0].z);
+            a.EnsureArea(at, 64f);
+            a.Stream(at, 64f, 4000);
+            Assert.True(a.ChunksBuilt > 0);
+            Assert.True(a.ChunkReady(Mathf.FloorToInt(at.x / WorldGen.ChunkSize), Mathf.FloorToInt(at.z / WorldGen.ChunkSize)));
+        }
+    }
+}
