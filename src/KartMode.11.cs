@@ -137,9 +137,9 @@ public partial class KartMode : MonoBehaviour, IHallMode
         if (a <= h.half + 0.9f)
         {
             if ((h.fl & 2) != 0) return 4;
-            return (h.fl & 1) != 0 ? 3 : 1;
+            return (h.fl & 1) != 0 ? SurfIce : SurfRoad;
         }
-        if (a <= grT) return (h.fl & 1) != 0 ? 3 : 2;
+        if (a <= grT) return (h.fl & 1) != 0 ? SurfIce : SurfOff;
         return 0;
     }
 

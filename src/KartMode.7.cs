@@ -463,7 +463,7 @@ namespace SelvaNex
                     else
                         Hurt(v, 22f, 1.2f, p.owner, v.up * 5f);
                     // The hit is sent over the network so that peers also remove the projectile.
-                    p.gone = true; NetEvent(6, v.seat, p.id); break;
+                    p.gone = true; NetEvent(6, v.seat, p.id, 0f); break;
                 }
                 // A lance that touches a mine within 2.5 destroys both; they are removed on the
                 // next pass.

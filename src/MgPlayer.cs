@@ -29,7 +29,7 @@ namespace SelvaNex
         public float hp = 100f;
         public bool alive = true, down;
         public int lives;
-        public float invulnT, stunT;
+        public float invulnT, stunT, slowT;
         public int score, kills, deaths;
         public int weapon = -1, ammo, spell, carry, ladder;
         public float actCd, skillCd, dashCd, hostActCd, hostSkillCd;

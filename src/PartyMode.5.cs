@@ -25,7 +25,7 @@ namespace SelvaNex
         }
 
         /// <summary>Mini-modelo do item, escala reduzida; shot=true usa build de projetil.</summary>
-        Transform NewModel(int it, float scale, bool shot)
+        Transform NewModel(int it, float scale, bool shot = false)
         {
             Transform fx = PlFxRoot();
             if (fx == null) return null;

@@ -425,7 +425,7 @@ namespace SelvaNex
 
         // ---------- modelos de voxel dos itens ----------
         static Transform PlB(Transform t, float x, float y, float z, float sx, float sy, float sz, Color c,
-                             bool glow = false) =>
+                             bool glow = false, bool block = false) =>
             VoxelFactory.Cube(t, new Vector3(x, y, z), new Vector3(sx, sy, sz), c, glow, false, false, "v").transform;
 
         // D6 de bolinhas
@@ -485,7 +485,7 @@ namespace SelvaNex
         }
 
         // Anel de blocos girado para o plano do item (plane 0 = XZ, 1 = XY)
-        static void PlRing(Transform t, Vector3 c, float r, int count, float size, Color col, bool glow, int plane)
+        static void PlRing(Transform t, Vector3 c, float r, int count, float size, Color col, bool glow = true, int plane = 0)
         {
             for (int i = 0; i < count; i++)
             {

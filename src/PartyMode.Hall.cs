@@ -11,7 +11,6 @@ namespace SelvaNex
     public partial class PartyMode
     {
         public static IHallMode Hall => Ensure();
-        public static bool Available => Released || Application.isEditor;
         public HallModeId Id => HallModeId.Festa;
         public Action<bool> MatchOver { get; set; }
 
@@ -19,9 +18,7 @@ namespace SelvaNex
         static PartyMode Ensure()
         {
             if (I != null) return I;
-            I = FindObjectOfType<PartyMode>();
-            if (I == null) I = new GameObject("PartyMode").AddComponent<PartyMode>();
-            return I;
+            return new GameObject("FestaDoTabuleiroModo").AddComponent<PartyMode>();
         }
 
         // Opções do Salão: rodadas, vitória antecipada, tabuleiro e conjunto de minigames.

@@ -97,7 +97,7 @@ namespace SelvaNex
         }
 
         // Cristal: gema (forma de losango via rotação) com brilho interno.
-        static void DrawGem(Rect r, Color c, float a)
+        static void DrawGem(Rect r, Color c, float a = 1f)
         {
             Matrix4x4 m = GUI.matrix;
             Vector2 piv = r.center;

@@ -204,7 +204,7 @@ namespace SelvaNex
             if (win) { stageLevel = 2; MapCleared(); }
             chestPick = false;
             paused = false;
-            st = win ? St.Victory : St.GameOver;
+            st = win ? St.Victory : St.Dead;
             // Time scale is reset in case the run ended while a chest or level-up screen had
             // paused it.
             Time.timeScale = 1f;

@@ -4,12 +4,12 @@ namespace SelvaNex
 {
     public partial class SurvivorsMode : MonoBehaviour
     {
-        static void fdy(float x, float y, float w, float h, float d, Color c, [System.Runtime.InteropServices.Optional, System.Runtime.InteropServices.DefaultParameterValue(false)] bool glow, ref alg a)
+        static void StickerBox(float x, float y, float w, float h, float d, Color c, [System.Runtime.InteropServices.Optional, System.Runtime.InteropServices.DefaultParameterValue(false)] bool glow, ref StickerCtx a)
         {
             VoxelFactory.Cube(a.p, new Vector3(x * a.s, y * a.s, 0), new Vector3(w * a.s, h * a.s, d * a.s), c, true);
         }
 
-        internal static GameObject fei(Transform p, Vector3 pos, Vector3 sz, Color c, bool glow = false, float rx = 0, float ry = 0, float rz = 0)
+        internal static GameObject Aem(Transform p, Vector3 pos, Vector3 sz, Color c, bool glow = false, float rx = 0, float ry = 0, float rz = 0)
         {
             var g = VoxelFactory.Cube(p, pos, sz, c, glow, false, !glow);
             // Rotation is set only when an angle is non-zero, so zero angles leave the cube's

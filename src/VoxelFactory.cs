@@ -239,11 +239,12 @@ namespace SelvaNex
                                       bool emissive = false, bool glow = false, bool emit = false, bool emitIt = false,
                                       bool collide = false, bool col = false, bool solid = false,
                                       bool cast = true, bool shadow = true, bool noShadows = false,
-                                      string tag = null, string fx = null)
+                                      string tag = null, string fx = null,
+                                      bool grip = false, bool indexed = false, string planeClass = null)
         {
             // Os outros nomes que os chamadores usam para brilho, colisor, sombra e nome.
             unlit |= emissive || glow || emit || emitIt; collider |= collide || col || solid;
-            shadows &= cast && shadow && !noShadows; name = tag ?? fx ?? name;
+            shadows &= cast && shadow && !noShadows; name = tag ?? fx ?? planeClass ?? name;
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent, false);
             go.transform.localPosition = localPos;

@@ -342,7 +342,12 @@ namespace SelvaNex
             public Task task;
         }
 
-        public struct Box { public Vector3 min, max; public Color32 col; public bool collide, glow, bottom; }
+        public struct Box
+        {
+            public Vector3 min, max; public Color32 col; public bool collide, glow, bottom;
+            public Box(Vector3 min, Vector3 max, Color col, bool glow = false, bool collide = false)
+            { this.min = min; this.max = max; this.col = col; this.glow = glow; this.collide = collide; bottom = false; }
+        }
 
         public struct EntranceFrame
         {

@@ -344,7 +344,7 @@ namespace SelvaNex
                     for (int i = 0; i < 10; i++) Fx.Pillar(h.p + Quaternion.Euler(0, i * 36f + Random.value * 18f, 0) * fwd * h.radius * Random.Range(0.45f, 0.92f), MechOut, 9f, 1.3f, 0.55f);
                     Fx.Shockwave(h.p, h.radius, MechOut, 5f); Fx.Ring(h.p, 0.5f, MechOut, 64, h.radius * 0.85f, 0.2f, 0.4f, 0.5f);
                     CorruptVfx.Crack(h.p, h.radius, MechOut, 3.5f);
-                    Fx.Burst(h.p + Vector3.up, MechOut, 30f, 12f, 0.2f, 0.8f, 34, 1.2f);
+                    Fx.Burst(h.p + Vector3.up, MechOut, 30, 12f, 0.2f, 0.8f, 34, 1.2f);
                 }
                 // The hit counts if the centre distance is less than the radius plus half the
                 // player's body.

@@ -90,6 +90,7 @@ namespace SelvaNex
         uint corruptPendingOwner;
         float corruptGrowTimer, corruptRoomTimer, corruptPackTimer, corruptStateTimer;
         Texture2D corruptMap;
+        bool[] cFloor;                      // piso de cada célula do mapa aberto (grade CGrid)
         bool corruptHasHeart;
         Vector3 corruptHeart;
         static readonly Dictionary<Zone, List<MonsterDef>> corruptDefsByZone = new Dictionary<Zone, List<MonsterDef>>();

@@ -267,7 +267,7 @@ namespace SelvaNex
         static readonly float[] DiffRewards = { 1f, 1.5f, ReviveRange };
         static readonly Color MiniCol = new Color(1f, 0.55f, 0.2f);
         static readonly bool Released = true;
-        static readonly float MapHalf = 560f;
+        static float MapHalf = 560f;
         const string MHello = "hello", MDeny = "deny", MLobby = "lobby", MPick = "pick", MStart = "start", MState = "state", MStates = "states", MFx = "fx",
             MMobs = "mobs", MMobGone = "mobgone", MMobHit = "mobhit", MHurt = "hurt", MOrbs = "orbs", MOrbPick = "orbpick", MOrbGone = "orbgone", MRun = "run",
             MStage = "stage", MChests = "chests", MChestReq = "chestreq", MChestOpen = "chestopen", MChestNo = "chestno", MAltar = "altar", MBanner = "banner",

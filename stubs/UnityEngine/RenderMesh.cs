@@ -142,6 +142,8 @@ namespace UnityEngine
             SetTris(triangles, 0, triangles == null ? 0 : triangles.Count, submesh, calculateBounds, baseVertex);
         public void SetTriangles(List<int> triangles, int trianglesStart, int trianglesLength, int submesh, bool calculateBounds = true, int baseVertex = 0) =>
             SetTris(triangles, trianglesStart, trianglesLength, submesh, calculateBounds, baseVertex);
+        public void SetTriangles(int[] triangles, int trianglesStart, int trianglesLength, int submesh, bool calculateBounds = true, int baseVertex = 0) =>
+            SetTris(triangles, trianglesStart, trianglesLength, submesh, calculateBounds, baseVertex);
 
         void SetTris(IList<int> src, int start, int count, int submesh, bool calculateBounds, int baseVertex)
         {
