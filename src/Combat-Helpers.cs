@@ -105,9 +105,11 @@ namespace SelvaNex
         }
 
         /// <summary>Acerta alvos num arco; dirBlend puxa o empurrão até eles.</summary>
-        public static int Arc(Fighter self, Vector3 origin, Vector3 dir, float range, float halfAngle, HitInfo hit, float kbForce, HashSet<Fighter> already = null, float dirBlend = 0.5f)
+        public static int Arc(Fighter self, Vector3 origin, Vector3 dir, float range, float halfAngle, HitInfo hit, float kbForce, HashSet<Fighter> already = null, float dirBlend = 0.5f, float liftY = 0f, float duration = 0f)
         {
             dir = Flat(dir).normalized;
+            // duration > 0: o golpe segue ativo junto do atacante, cada alvo uma vez só
+            if (duration > 0f) { already ??= new HashSet<Fighter>(); self.StartCoroutine(ArcLinger(self, origin - self.transform.position, dir, range, halfAngle, hit, kbForce, already, dirBlend, liftY, duration)); }
             int hits = 0;
             var targets = RentTargets(self);
             try
@@ -126,7 +128,7 @@ namespace SelvaNex
                 Vector3 d = Vector3.Slerp(dist > 0.01f ? toP / dist : dir, dir, dirBlend).normalized;
                 HitInfo h = hit;
                 h.attacker = self;
-                h.knockback = d * kbForce;
+                h.knockback = (d + Vector3.up * liftY) * kbForce;
                 if (f.TakeHit(h)) hits++;
                 // Every target checked is recorded, even when TakeHit returns false, so a
                 // multi-part swing reaches each one only once.
@@ -137,8 +139,18 @@ namespace SelvaNex
             return hits;
         }
 
+        static System.Collections.IEnumerator ArcLinger(Fighter self, Vector3 offset, Vector3 dir, float range, float halfAngle, HitInfo hit, float kbForce, HashSet<Fighter> already, float dirBlend, float liftY, float duration)
+        {
+            for (float t = 0f; t < duration; t += Time.deltaTime)
+            {
+                yield return null;
+                if (self == null || !self.IsAlive) yield break;
+                Arc(self, self.transform.position + offset, dir, range, halfAngle, hit, kbForce, already, dirBlend, liftY);
+            }
+        }
+
         /// <summary>Acerta quem está dentro do raio; knockback espirala para fora.</summary>
-        public static int Radial(Fighter self, Vector3 center, float radius, HitInfo hit, float kbForce, HashSet<Fighter> already = null)
+        public static int Radial(Fighter self, Vector3 center, float radius, HitInfo hit, float kbForce = 0f, HashSet<Fighter> already = null)
         {
             int hits = 0;
             // skillArea scales the radius, e.g. 1.5 turns 4 into 6; a value of exactly 1 leaves it
@@ -170,7 +182,7 @@ namespace SelvaNex
         }
 
         /// <summary>Acerta quem está numa faixa retangular à frente (laser/raio).</summary>
-        public static int Line(Fighter self, Vector3 origin, Vector3 dir, float length, float width, HitInfo hit, float kbForce, HashSet<Fighter> already = null)
+        public static int Line(Fighter self, Vector3 origin, Vector3 dir, float length, float width, HitInfo hit, float kbForce = 0f, HashSet<Fighter> already = null)
         {
             dir = Flat(dir).normalized;
             int hits = 0;
@@ -210,12 +222,12 @@ namespace SelvaNex
             return hits;
         }
 
-        public static HitInfo Hit(float dmg, float stun, Color fx, float launch = 0f, bool heavy = false, bool ult = false)
+        public static HitInfo Hit(float dmg, float stun, Color fx, float launch = 0f, bool heavy = false, bool ult = false, bool fin = false)
         {
             return new HitInfo
             {
                 damage = dmg, stun = stun, fxColor = fx, launch = launch,
-                heavy = heavy, ultimate = ult
+                heavy = heavy || fin, ultimate = ult
             };
         }
 

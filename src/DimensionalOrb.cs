@@ -281,7 +281,7 @@ namespace SelvaNex
             while (t < dur && owner != null)
             {
                 float dt = Time.deltaTime; t += dt; fx -= dt;
-                var enemies = Combat.Enemies(owner);
+                var enemies = new System.Collections.Generic.List<Fighter>(Combat.Enemies(owner));
                 for (int i = 0; i < enemies.Count; i++)
                 {
                     Fighter f = enemies[i];
@@ -446,7 +446,7 @@ namespace SelvaNex
                     float a = t * 170f + i * 360f / Mathf.Max(1, total);
                     Vector3 pos = center + new Vector3(Mathf.Cos(a * Mathf.Deg2Rad) * ringR, Mathf.Sin(t * 3f + i) * 0.25f, Mathf.Sin(a * Mathf.Deg2Rad) * ringR);
                     s.t.position = pos;
-                    var enemies = Combat.Enemies(owner);
+                    var enemies = new System.Collections.Generic.List<Fighter>(Combat.Enemies(owner));
                     for (int j = 0; j < enemies.Count; j++)
                     {
                         Fighter f = enemies[j];
@@ -526,7 +526,7 @@ namespace SelvaNex
             {
                 gt += Time.deltaTime; tick -= Time.deltaTime;
                 // puxa quem estiver a até 11 m: ~12 perto do centro, ~5 no limite, girando um pouco
-                var enemies = Combat.Enemies(owner);
+                var enemies = new System.Collections.Generic.List<Fighter>(Combat.Enemies(owner));
                 for (int i = 0; i < enemies.Count; i++)
                 {
                     Fighter f = enemies[i];

@@ -386,8 +386,8 @@ namespace SelvaNex
             AddSpawn(V(26f, 0f, 26f), 225f, -1);
             AddSpawn(V(26f, 0f, -26f), 315f, -1);
             AddSpawn(V(-26f, 0f, 26f), 135f, -1);
-            AddSpawn(V(-31f, wallH + 0.05f, 0f), 90f, -1);
-            AddSpawn(V(31f, wallH + 0.05f, 0f), 270f, -1);
+            AddSpawn(V(-32f, wallH + 0.05f, 0f), 90f, -1);
+            AddSpawn(V(32f, wallH + 0.05f, 0f), 270f, -1);
             AddSpawn(V(0f, 0f, -14f), 0f, -1);
             AddSpawn(V(0f, 0f, 14f), 180f, -1);
 
@@ -395,11 +395,11 @@ namespace SelvaNex
             for (int side = -1; side <= 1; side += 2)
             {
                 AddPickup(V(22f * side, 0.02f, 22f * side), 0);
-                AddPickup(V(-31f * side, wallH, 10f * side), 1);
+                AddPickup(V(-32f * side, wallH, 10f * side), 1);
                 AddPickup(V(14f * side, 0.02f, 0f), 2);
                 AddPickup(V(0f, 0.02f, 22f * side), 2);
                 AddWeaponPad(V(-22f * side, 0.02f, 0f), W_Estilhaco);
-                AddWeaponPad(V(31f * side, wallH, -10f * side), 4);
+                AddWeaponPad(V(32f * side, wallH, -10f * side), 4);
             }
             AddPickup(V(0f, 1.55f, -2.6f), 3);
             AddWeaponPad(V(0f, 1.55f, 2.6f), 8);

@@ -167,6 +167,9 @@ namespace SelvaNex
             yield return W(.45f);
         }
 
+        // anim: a lentidão (negativa), pulsos de 0,5 s
+        IEnumerator Lingering(List<Vector3> pts, float r, float dur, float dmg, float anim = 0f, Color colorA = default) => Lingering(pts, r, dur, dmg, anim, .5f, colorA);
+
         IEnumerator Lingering(List<Vector3> pts, float r, float dur, float dmg, float slow, float every, Color c)
         {
             var hit = new HashSet<Fighter>();

@@ -204,7 +204,7 @@ namespace SelvaNex
                 t += Time.deltaTime;
                 ghost -= Time.deltaTime;
                 if (ghost <= 0f) { ghost = 0.06f; Fx.Afterimage(owner.model, d.fx, .2f, .8f, 0.7f); }
-                Combat.Arc(owner, Pos, dir, 1.4f * S, 100f, H(d.dmg * 1.4f, 0.5f, 3f, true), 13f, hit: hit, liftY: 0.85f);
+                Combat.Arc(owner, Pos, dir, 1.4f * S, 100f, H(d.dmg * 1.4f, 0.5f, 3f, true), 13f, already: hit, liftY: 0.85f);
                 yield return null;
             }
             owner.superArmor = false;

@@ -333,6 +333,7 @@ namespace SelvaNex
         }
 
         static Color C(string h) => VoxelFactory.Hex(h);
+        static Color C(float r, float g, float b) => new Color(r, g, b);
 
         // --- Necrômante / Rei do Inverno: invocação ------------------------
         IEnumerator RaiseDead()

@@ -100,7 +100,7 @@ namespace SelvaNex
 
         // Parabolic mortar shell: travels from→to over `dur` with an arc.
         public static Projectile SpawnArc(Fighter owner, Vector3 from, Vector3 to,
-            float dur, HitInfo hit, float kb, Color color, float size)
+            float dur, HitInfo hit, float kb, Color color, float size = 0.35f)
         {
             // The 0.15 s floor keeps the velocity finite; for example, 10 m over 0 s is treated as
             // 0.15 s, giving about 66.7 m/s.

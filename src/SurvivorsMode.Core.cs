@@ -99,8 +99,9 @@ namespace SelvaNex
         private float chestStart, revealStart, menuT;
         private int crystalFlash;
         private float crystalSparkT;
+        private static int hitFxFrame = -1, hitFxCount;     // orçamento de efeitos de acerto por quadro
         private int matsFlash;
-        private MonsterDef fountainDef;
+        private static MonsterDef fountainDef;
         private int gearToastId, gearToastGrade;
 
         // ---------- defesa: escudo, segunda chance, ult ----------
@@ -138,8 +139,9 @@ namespace SelvaNex
         private Color32[] tCol;
         private float bOx, bOz, tRidge, tBasin;
         private Color sideDirt, sideRockA, sideRockB;
-        private Material sLit, sGlow, sCrack, sVoidSky;
-        private bool sCorruptTried;
+        private Material sLit, sGlow;
+        private static Material sCrack, sVoidSky;
+        private static bool sCorruptTried;
 
         // ---------- corrupção / chefe do ermo ----------
         private Fighter corruptDecorated, riftTarget;

@@ -367,7 +367,9 @@ namespace SelvaNex
 			Color col;
 			if (cache.TryGetValue(hex, out col)) return col;
 			string s = hex.StartsWith("#") ? hex.Substring(1) : hex;
-			// At least six hex digits must follow the optional '#'; alpha is always 1.
+			// At least six hex digits must follow the optional '#'; alpha is always 1. A shorter code
+			// gives the default colour, as VoxelFactory.Hex does when parsing fails.
+			if (s.Length < 6) return default;
 			col = new Color((Hx(s[0]) * 16 + Hx(s[1])) / 255f, (Hx(s[2]) * 16 + Hx(s[3])) / 255f, (Hx(s[4]) * 16 + Hx(s[5])) / 255f, 1f);
 			cache[hex] = col;
 			return col;

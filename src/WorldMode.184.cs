@@ -351,6 +351,7 @@ namespace SelvaNex
         void BuildStation(TrainStation st, Vector3 pc, Vector3 fw)
         {
             Vector3 c = pc, fwd = fw, rt = Vector3.Cross(Vector3.up, fwd), up = Vector3.up;
+            stFrame = new StationBuilder { c = c, r = -rt, fw = fwd, u = up, owner = this, station = st };   // referencial de S e BN
             float dk = c.y + 0.2f + 1.36f;                           // y do piso da plataforma
             var m = new WorldGen.MB(); var col = new WorldGen.MB();
             Color wh = Cc("f4f1ea"), glow = Cc(""), gr = Cc("e2b65a"), cy = Cc("8af0ff"), metal = Cc("8f9cae"),

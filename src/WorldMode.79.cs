@@ -258,7 +258,7 @@ namespace SelvaNex {
             float lift = 0f;                                      // quanto essa passada jà encurtou na subida
             Vector3 planStart = p.transform.position;
             float planLen = 0f;
-            using (NetSync.Local()) Fx.Buff(p.transform.position, RiftClose, .5f);
+            using (NetSync.Local()) Fx.Buff(p.transform.position, new Color(1f, .45f, .1f), .5f);
             Sfx.Play(Snd.WingOpen, .9f, .9f); Sfx.Play(Snd.Wind, .7f, .8f);
             while (p != null && p.IsAlive) {
                 Vector3 pos = p.transform.position;

@@ -181,11 +181,6 @@ namespace SelvaNex
             bool NearKeep(Vector3 p, float d) => hasHeart && Fl(p - heart).magnitude < d + 3f;
 
             // ---- caixas e luzes ----
-            static void Add(List<WorldGen.Box> to, Vector3 min, Vector3 max, Color col, bool collide, bool glow)
-            {
-                to.Add(new WorldGen.Box { min = min, max = max, col = col, collide = collide, glow = glow });
-            }
-
             void AddLight(Vector3 p, Color c, float range, float inten, byte kind)
             {
                 lights.Add(new LSpec { p = p, c = c, range = range, inten = inten, kind = kind });

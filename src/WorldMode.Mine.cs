@@ -55,6 +55,7 @@ namespace SelvaNex
             Color glow = Color.Lerp(core, Color.white, NarrIn);                 // o miolo brilha por dentro
             Color vein = Color.Lerp(core, Color.black, 0.35f);
             var r = new System.Random(i * 7 + 3);
+            veinB = new VeinBuilder { owner = this, r = r, boxes = boxes, v = v, idx = i };   // referencial de AddBox
             float sc = 1f + tier * 0.05f;                                      // nível mais alto fica maior
             // bloco de rocha com pedras em volta
             AddBox(0, 0, 0, KPersp * sc, 1.05f * sc, 1.5f * sc, rock, true, false);

@@ -40,7 +40,7 @@ namespace SelvaNex {
             if (k != trNightK) {
                 trNightK = k;
                 for (int i = 0; i < trNightMesh.Length; i++) {
-                    Mesh m = trNightMesh[i]; List<Color> b = trNightBase[i];
+                    Mesh m = trNightMesh[i]; Color[] b = trNightBase[i];
                     if (m == null || b == null) continue;
                     trNightCol.Clear();
                     foreach (Color c in b) { Color v = c; v.a *= k; trNightCol.Add(v); }

@@ -56,7 +56,7 @@ namespace SelvaNex
         Weapon supremeProxyW;           // arma da Ascensão que empresta a Suprema à arma em mãos
         float supremeReadyAll;          // Time.time em que a Suprema (recarga compartilhada) volta
         bool supWasActive;
-        bool crestAscended;             // o brasão do HUD mostra a arma atual ascendida
+        static bool crestAscended;             // o brasão do HUD mostra a arma atual ascendida
 
         // ---- Passe de Temporada e loja ----
         static readonly Color PassGold = new Color(1f, 0.78f, 0.28f);
@@ -72,7 +72,7 @@ namespace SelvaNex
         // preço exibido de cada item da loja (centavos); a cobrança é do servidor
         static readonly Dictionary<string, int> ShopPrice = new Dictionary<string, int> { { "pass1", 1990 }, { "founder", 4990 } };
         ShopOrder shopOrder;
-        readonly HashSet<string> shopOwned = new HashSet<string>();
+        static readonly HashSet<string> shopOwned = new HashSet<string>();
         string shopErr;
         float shopErrAt;
         bool shopServerTest;            // o servidor deixa a loja em modo de teste ("em breve")
