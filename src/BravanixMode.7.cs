@@ -203,7 +203,7 @@ namespace SelvaNex
         private void OpenCustomize()
         {
             worldList = null;
-            Leave(toMenu: false);
+            Leave(false);
             onCustomize?.Invoke();
         }
 
@@ -280,7 +280,7 @@ namespace SelvaNex
                 NetHook();
                 netStatus = "";
                 weaponId = pickWeapon;
-                StartWorld(w.name, w.seed, host: true);
+                StartWorld(w.name, w.seed, true);
                 Fx.Banner("SALA ABERTA", "código " + NetCode + "  •  seus amigos entram pela lista ou pelo código",
                     new Color(0.55f, 0.9f, 1f), 4f);
             }
@@ -398,7 +398,7 @@ namespace SelvaNex
                 // The world is closed before the network is shut down.
                 TearDownWorld();
                 NetShutdown(sayBye: true);
-                st = toRooms ? St.Rooms : St.Select;
+                st = toRooms ? St.Online : St.Menu;
                 netStatus = msg ?? "";
                 worldList = null;
                 if (!string.IsNullOrEmpty(msg) && !toRooms) Fx.Banner("BRAVANIX", msg, new Color(1f, 0.62f, 0.5f), 3f);

@@ -700,7 +700,7 @@ namespace SelvaNex
         // seguindo o contorno, vegetação na borda e um brilho se a água emite.
         // ------------------------------------------------------------------
         public static void Pool(Sink s, Vector3 c, float rx, float rz, Pal pal, Theme th, System.Random rd,
-            bool drip, float dripSeed)
+            bool drip = false, float dripSeed = 0f)
         {
             float ph1 = F(rd) * 6.28f, ph2 = F(rd) * 6.28f;   // fases do contorno
 

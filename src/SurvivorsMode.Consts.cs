@@ -10,7 +10,7 @@ namespace SelvaNex
         const float UltHitRefill = 2f;         // budget de acertos que volta por segundo
         const float UltKillBoss = 25f;         // carga de ult por chefe derrotado
         const float AuraDmgPerTier = 0.03f;    // +dano por nível da auréola (até 10)
-        const float AuraMovePerTier = 0.04f;   // +velocidade por nível da auréola (até 10)
+        const float AuraMovePerTier = 0.02f;   // +velocidade por nível da auréola (até 10); também o roubo de vida por ponto
         const float PulseDelay = 1.1f;
         const float PulseSpeed = 9f;
         const float PulseMax = 28f;
@@ -25,8 +25,8 @@ namespace SelvaNex
         const float MiniScale = 1.7f;
         const float CamDistMin = 4.5f;
         const float CamDistMax = 18f;
-        const float CamPitchMax = 72f;
-        const float FluidMove = 0.9f;
+        const float CamPitchMax = 68f;
+        const float FluidMove = 0.92f;
         const float BagCorruptScale = 1.3f;
         const float SnowLine = 7f;
         const int TChunk = 50;                 // lado do bloco de terreno (células); também o último marco do cristal de projéteis

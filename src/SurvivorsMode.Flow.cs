@@ -289,6 +289,7 @@ namespace SelvaNex
 
         void ResetBeyond()
         {
+            ClearExit();
             endless = false;
             endlessT = 0f;
             endlessTier = 0;

@@ -29,7 +29,7 @@ namespace SelvaNex
                 if (!running || st != St.Online) { RoomService.Leave(created, true, "[Survivors]"); if (nm != null && nm.IsListening) nm.Shutdown(); return; }
                 session = created;
                 netRole = NetRole.Host;
-                myNetId = nm.LocalClientId;
+                myNetId = NetworkManager.ServerClientId;
                 mates.Clear();
                 NetHook();
                 inRun = false;

@@ -153,7 +153,7 @@ namespace SelvaNex
             }
 
             // 바닥 균열: 벽에 닿으면 벽 균열(VeinFromCrack)로 이어진다
-            void FloorCrack(Reg g, Vector3 p, float ang, float len, float w, int depth, float bright)
+            void FloorCrack(Reg g, Vector3 p, float ang, float len, float w, int depth, float bright = 1f)
             {
                 System.Random rd = g.rd;
                 // Steps are 0.55 apart, with at least 2. A len of 5.5 gives 10 steps.

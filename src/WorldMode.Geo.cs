@@ -32,7 +32,7 @@ namespace SelvaNex
 
         // Caixa centrada em p + lado*x + f*z, meia-largura hx (lado) e hz (frente), de p.y+y0 a p.y+y1.
         // Sem lista vai para a decoração; em otS.geo colide.
-        void OtC(Vector3 p, Vector3 f, float x, float z, float hx, float hz, float y0, float y1, Color col, bool glow, List<WorldGen.Box> to = null)
+        void OtC(Vector3 p, Vector3 f, float x, float z, float hx, float hz, float y0, float y1, Color col, bool glow = false, List<WorldGen.Box> to = null)
         {
             Vector3 side = new Vector3(f.z, 0f, -f.x);
             Vector3 c = p + side * x + f * z;

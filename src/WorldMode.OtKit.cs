@@ -90,7 +90,7 @@ namespace SelvaNex
         }
 
         // Caixa no referencial de `face` (f = frente): x lateral, y altura, z profundidade.
-        void OtB(Vector3 face, Vector3 f, float x0, float y0, float z0, float x1, float y1, float z1, Color col, bool glow, List<WorldGen.Box> to = null)
+        void OtB(Vector3 face, Vector3 f, float x0, float y0, float z0, float x1, float y1, float z1, Color col, bool glow = false, List<WorldGen.Box> to = null)
         {
             OtC(face, f, (x0 + x1) * 0.5f, (z0 + z1) * 0.5f, Mathf.Abs(x1 - x0) * 0.5f, Mathf.Abs(z1 - z0) * 0.5f, y0, y1, col, glow, to);
         }

@@ -99,6 +99,9 @@ namespace SelvaNex
             // A fixed seed makes the scenery come out the same on every build.
             var rng = new System.Random(2810);
             var l = new List<WorldGen.Box>(4096);
+            float Rg(float a, float b) => a + (float)rng.NextDouble() * (b - a);
+            void Bx(float x, float y, float z, float w, float h, float d, Color c, bool glow = false, bool emissive = false)
+                => l.Add(new WorldGen.Box(new Vector3(x - w * 0.5f, y, z - d * 0.5f), new Vector3(x + w * 0.5f, y + h, z + d * 0.5f), c, glow || emissive));
 
             // 1) fundo em faixas (do creme ao ciano) — nunca "acaba"
             string[] farTones = { "f4ecc0", "dcefc4", "bfe6c8", "a2dacb", "86ccc8", "6cbcc4", "5aaebe" };

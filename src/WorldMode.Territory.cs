@@ -407,6 +407,8 @@ namespace SelvaNex
             s.root = new GameObject("ImperioNPCs_" + id);
             s.root.transform.SetParent(root, false);
             Vector3 c = t.corePos;
+            Vector3 Shore(float ang, float r) => TerrGround(c.x + Mathf.Cos(ang) * r, c.z + Mathf.Sin(ang) * r);
+            Quaternion TerrStallFacing(Vector3 p) { Vector3 f = Combat.Flat(p - c); return f.sqrMagnitude > 0.01f ? Quaternion.LookRotation(f.normalized) : Quaternion.identity; }
             float home = id * 1.37f + 0.6f;
             Color a = t.owner.ColorA, b = t.owner.ColorB;
             float dir = TerrPlazaAngle(id);

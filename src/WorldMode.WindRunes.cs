@@ -95,6 +95,19 @@ namespace SelvaNex
             Color steel = C("d8d2cc"), steelD = C("5c5e64");
             Color gold = C("e2b65a");
             Color leather = C("4a2e1c");
+            void Box(Vector3 c, Vector3 s, Color col, bool glow = false) => VoxelFactory.Cube(t, c, s, col, glow, false, true, "v");
+            void Radial(Vector3 p, float yaw, float lean)
+            {
+                var rk = VoxelFactory.Pivot(t, p, "Leque");
+                rk.localRotation = Quaternion.Euler(0f, yaw, 0f);
+                for (int i = -1; i <= 1; i++)
+                {
+                    var w = VoxelFactory.Pivot(rk, Vector3.zero, "Arma");
+                    w.localRotation = Quaternion.Euler(lean + i * 12f, 0f, 0f);
+                    VoxelFactory.Cube(w, new Vector3(0f, 0.55f, 0f), new Vector3(0.05f, 1.1f, 0.12f), steel, false, false, true, "v");
+                    VoxelFactory.Cube(w, new Vector3(0f, 0.06f, 0f), new Vector3(0.07f, 0.1f, 0.28f), gold, false, false, true, "v");
+                }
+            }
             if (counter)
             {
                 Box(new Vector3(0, 0.5f, 1.1f), new Vector3(3.2f, 1f, 0.8f), wood);

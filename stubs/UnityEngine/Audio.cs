@@ -80,8 +80,8 @@ namespace UnityEngine
             if (!playing || clp == null) return startPos;
             float len = clp.length;
             float p = startPos + (float)(Clock - startClock) * pitch;
-            if (len <= 0f) return 0f;
-            if (p >= len || p < 0f)
+            if (len <= 0f || p < 0f) return 0f;   // p < 0: agendado (PlayScheduled), ainda não começou
+            if (p >= len)
             {
                 if (loop) p = (p % len + len) % len;
                 else { playing = false; startPos = 0f; return 0f; }
@@ -107,6 +107,12 @@ namespace UnityEngine
             if (clp == null) return;
             if (isPlaying) startPos = 0f;
             playing = true; startClock = Clock;
+        }
+        // Começa no instante dspTime do relógio de áudio (AudioSettings.dspTime anda com o mesmo relógio).
+        public void PlayScheduled(double dspTime)
+        {
+            if (clp == null) return;
+            startPos = 0f; playing = true; startClock = Math.Max(Clock, dspTime);
         }
         public void Stop() { playing = false; startPos = 0f; }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
