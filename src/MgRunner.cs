@@ -294,10 +294,10 @@ namespace SelvaNex
             }
             game.HostTick(dt);
             if (ph != Ph.Play) return;
-            if (clock >= dur || game.HostOver() || (game.Elimination && sides > 1 && SidesAlive() <= 1)) HostFinish();
+            if (clock >= dur || game.HostOver() || (game.Elimination && sides > 1 && TeamsAlive() <= 1)) HostFinish();
         }
 
-        bool Controlled(MgPlayer p) => p == me || (p.bot && IsHost) || (!netOn && !p.bot && IsHost && me == null);
+        bool Controlled(MgPlayer p) => p == me || (p.bot && IsHost);
 
         void ReadInput(MgPlayer p, ref MgInput i)
         {
@@ -721,7 +721,6 @@ namespace SelvaNex
             return set.Count;
         }
 
-        int SidesAlive() => TeamsAlive();
 
         /// <summary>Linha no canto da tela (quem derrubou quem, conquistas).</summary>
         public void Feed(string text, Color c)
@@ -761,7 +760,7 @@ namespace SelvaNex
             dir.y = 0f;
             if (dir.sqrMagnitude < 0.001f) dir = Quaternion.Euler(0f, p.yaw, 0f) * Vector3.forward;
             dir.Normalize();
-            if (netOn && !Controlled(p)) { } else if (netOn) Emit(MatchRoot.E.Swing, p.idx, def.style, Mathf.RoundToInt(def.swingDur * 1000f), 0, 0, 0);
+            if (netOn) Emit(MatchRoot.E.Swing, p.idx, def.style, Mathf.RoundToInt(def.swingDur * 1000f), 0, 0, 0);
             int hits = 0;
             float reach = def.range + game.BodyRadius;
             foreach (var o in players)

@@ -80,9 +80,10 @@ namespace SelvaNex
         public void BeginOffline(string settings, IReadOnlyList<HallPlayer> roster)
         {
             if (!running) Enter(Camera.main);
+            // A rede (se houver) é do Salão: daqui em diante só o estado local é limpo.
+            hallDriven = true; hallStarted = false;
             NetShutdown(false);
             StopAllCoroutines();
-            hallDriven = true; hallStarted = false;
             HallApplySettings(settings);
             HallCopyRoster(roster);
             netRole = NetRole.Off; myNetId = 0;
@@ -96,9 +97,9 @@ namespace SelvaNex
         public void BeginOnline(bool isHost, string settings, IReadOnlyList<HallPlayer> roster)
         {
             if (!running) Enter(Camera.main);
+            hallDriven = true;
             NetShutdown(false);
             StopAllCoroutines();
-            hallDriven = true;
             HallApplySettings(settings);
             HallCopyRoster(roster);
             nm = RoomService.EnsureManager();

@@ -110,7 +110,7 @@ namespace SelvaNex
             if (swamp) return Biome.Swamp;
             if (h <= Sea + 1 && coast < 0.95f) return Biome.Beach;
             if (mount > 0.35f && h > Sea + 30) return Biome.Alps;
-            if (temp < 0.3f) return Biome.Taiga;
+            if (temp < 0.25f) return Biome.Taiga;
             if (temp > 0.68f)
             {
                 if (hum < 0.35f) return N(x / 200f, z / 200f, 83, 2) > 0.6f ? Biome.Mesa : Biome.Desert;

@@ -168,7 +168,7 @@ namespace SelvaNex
             string line = TerrNpcLines[Mathf.Clamp(a.type, 0, TerrNpcLines.Length - 1)][UnityEngine.Random.Range(0, 3)];
             switch (a.type)
             {
-                case 4: OpenSvcSmith(title, col, line); return;
+                case 4: OpenSvcSmith(a.npc.npcName, col, line); return;
                 case 5:
                 {
                     var d = new Dialog { title = title, color = col, text = line };

@@ -276,6 +276,18 @@ namespace SelvaNex
             // Content is laid out from y = -scroll; the final y plus the scroll gives the total
             // height.
             float y = -dbgEqScroll, W = area.width;
+            // linha de número: −/+ (Shift anda de 5) e os atalhos prontos
+            void DGrid(string label, ref int val, int min, int max, int[] presets, ref Vector2 m, ref bool mIn, UnityEngine.Event e)
+            {
+                Gui.MenuSection(new Rect(0, y + 4, W, SvmFogCell), label + ": " + val); y += 32;
+                int step = InputUtil.KeyHeld(AVKey.Shift) ? 5 : 1;
+                if (DGo(new Rect(0, y, 56, CorruptDonutOuter), "−", false, Gui.GlassSub, ref m, ref mIn, e)) val = Mathf.Max(min, val - step);
+                if (DGo(new Rect(64, y, 56, CorruptDonutOuter), "+", false, Gui.GlassSub, ref m, ref mIn, e)) val = Mathf.Min(max, val + step);
+                float pw = (W - 136f - 8f * (presets.Length - 1)) / Mathf.Max(1, presets.Length);
+                for (int i = 0; i < presets.Length; i++)
+                    if (DGo(new Rect(136f + i * (pw + 8f), y, pw, CorruptDonutOuter), presets[i].ToString(), val == presets[i], Gui.Accent, ref m, ref mIn, e)) val = presets[i];
+                y += 54;
+            }
 
             // Tipos de arma (os removidos ficam de fora)
             Gui.MenuSection(new Rect(0, y + 4, W, SvmFogCell), "Tipo de arma"); y += 32;

@@ -75,15 +75,16 @@ namespace UnityEngine
                 if (file != null) return new TextAsset(File.ReadAllBytes(file), name);
                 if (t == typeof(TextAsset)) return null;
             }
-            return Placeholder(t, name);
+            return Placeholder(t, name, path);
         }
 
-        static Object Placeholder(Type t, string name)
+        static Object Placeholder(Type t, string name, string path)
         {
             if (t == typeof(Shader)) return Shader.Find(name);
             if (t == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
             if (t == typeof(Texture2D) || t == typeof(Texture)) return new Texture2D(4, 4) { name = name };
-            if (t == typeof(AudioClip)) return AudioClip.Create(name, 44100, 1, 44100, false);
+            // Uma música em branco dura como uma música (3 min de silêncio); os outros sons, 1 s.
+            if (t == typeof(AudioClip)) return path.StartsWith("Music/") ? AudioClip.Create(name, 180 * 1000, 1, 1000, false) : AudioClip.Create(name, 44100, 1, 44100, false);
             return null;
         }
 
