@@ -414,7 +414,7 @@ namespace SelvaNex
             }
 
             // Caixa genérica. Fora de hang, a parte acima do corte vai para hang, sem colisão.
-            public void Box(List<WorldGen.Box> list, Vector3 min, Vector3 max, Color col, bool collide, bool glow = false)
+            public void Box(List<WorldGen.Box> list, Vector3 min, Vector3 max, Color col, bool collide = false, bool glow = false)
             {
                 if (!ReferenceEquals(list, hang) && max.y > cutY + 0.01f)
                 {

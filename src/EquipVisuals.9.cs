@@ -284,8 +284,8 @@ namespace SelvaNex
             {
                 Transform sa = VoxelFactory.Pivot(h, V(0f, 0.03f, F + 0.03f), "Tabardo");
                 sa.localRotation = Quaternion.Euler(-4f, 0f, 0f);
-                Q(sa, V(0f, -0.16f, 0f), V(0.13f, 0.32f, 0.02f), p.cloth, Cloth);
-                Q(sa, V(0f, -0.31f, 0.004f), V(0.135f, 0.03f, 0.024f), t >= 1 ? p.trim : p.clothDk, t >= 1 ? MK.Trim : Cloth);
+                Q(sa, V(0f, -0.16f, 0f), V(0.13f, 0.32f, 0.02f), p.cloth, MK.Cloth);
+                Q(sa, V(0f, -0.31f, 0.004f), V(0.135f, 0.03f, 0.024f), t >= 1 ? p.trim : p.clothDk, t >= 1 ? MK.Trim : MK.Cloth);
                 if (t >= 2)
                     Q(sa, V(0f, -0.13f, 0.012f), V(0.05f, 0.05f, 0.008f), angel ? p.glow : p.trim, angel ? Glow : MK.Trim, V(0f, 0f, 45f));
             }

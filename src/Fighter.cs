@@ -7,7 +7,7 @@ namespace SelvaNex
 {
     /// <summary>Vida + buffs + controle CC (stun/knockback/slow/queimadura) + animação procedural.</summary>
     [RequireComponent(typeof(CharacterController))]
-    public class Fighter : MonoBehaviour
+    public partial class Fighter : MonoBehaviour
     {
         /// <summary>
         /// Haste has no explicit case, so it falls into the default branches.
@@ -1105,7 +1105,7 @@ namespace SelvaNex
         }
 
         /// <summary>Transforma o componente num monstro baseado em arquétipo (MonsterDef).</summary>
-        public void InitMonster(MonsterDef def, int lvl, IFighterBrain brain)
+        public void InitMonster(MonsterDef def, int lvl, IFighterBrain brain = null)
         {
             monsterDef = def;
             isMonster = true;

@@ -391,7 +391,7 @@ namespace SelvaNex
         }
 
         /// <summary>Uma partícula solta (folha, vaga-lume, brasa) que vai de c0 a c1.</summary>
-        public static void Mote(Vector3 p, Vector3 v, Color c0, Color c1, float size, float dur, float gravity = 0f)
+        public static void Mote(Vector3 p, Vector3 v, Color c0, Color c1, float size = 0.1f, float dur = 0.6f, float gravity = 0f)
         {
             if (NetSync.Recording) { var w = NetSync.Ev(EvOp.Mote); w.W(p); w.W(v); w.W(c0); w.W(c1); w.Write(size); w.Write(dur); w.Write(gravity); }
             if (Count(1) > 0) Add(p, v, c0, c1, size, size, dur, gravity);

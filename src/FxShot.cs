@@ -63,8 +63,8 @@ namespace SelvaNex
                     if (u < 0.30f)
                     {
                         float env = Mathf.Lerp(0.85f, 0.15f, u / 0.30f);
-                        float st = Mathf.Abs(Mathf.Sin((u + v * 0.25f) * 48f));   // 0 คลื่น(ปิด) .. 1 ช่อง(เปิด)
-                        a = Mathf.Max(a, Mathf.Clamp01((env - v) / 0.10f) * (0.55f + 0.45f * st));
+                        float gap = Mathf.Abs(Mathf.Sin((u + v * 0.25f) * 48f));   // 0 คลื่น(ปิด) .. 1 ช่อง(เปิด)
+                        a = Mathf.Max(a, Mathf.Clamp01((env - v) / 0.10f) * (0.55f + 0.45f * gap));
                     }
                     // แสงเรือง ๆ ตรงกลาง (เติมเพิ่มความสว่างตอนใช้ additive)
                     float glow = Mathf.Clamp01(1f - v) * Mathf.Clamp01(u * 3f) * 0.25f;

@@ -288,6 +288,14 @@ namespace SelvaNex
                 }
             }
         }
+
+        /// <summary>Raster by shape: cells (0.5) within radius r where inside(x, z) holds become a slab from y0 to y0 + h
+        /// (stone if solid, rune color if decorative).</summary>
+        public void Raster(float y0, float r, float h, System.Func<float, float, bool> inside, bool col = true)
+        {
+            Raster(0f, r, 0.5f, (float x, float z, float d, out float a, out float b, out Color c) =>
+            { a = y0; b = y0 + h; c = col ? StoneD : Rune; return inside(x, z); }, col);
+        }
     }
 
     /// <summary>Brazier/torch flame: scaled with the host, respects the particle setting, camera-gated.</summary>

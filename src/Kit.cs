@@ -10,6 +10,7 @@ namespace SelvaNex
         public Vector3 move, aim;
         public bool basic, skill1, skill2, ult, dodge, jump, slide, cast;
         public Vector3 castPoint;
+        public Vector3 aimWorld => aim;   // a mira no mundo (direção, zero sem mira)
     }
     /// <summary>
     /// Called each tick to produce the next command for its fighter.

@@ -128,7 +128,7 @@ namespace SelvaNex
         public static void WarmUp()=>EnsureTex();
 
         /// <summary>Cria um círculo no plano do objeto (+Z), centrado onde o instrumento manda.</summary>
-        public static MagicCircle Create(Vector3 pos,Quaternion rot,float radius,Color main,Color accent,float life,Transform parent=null)
+        public static MagicCircle Create(Vector3 pos,Quaternion rot,float radius,Color main,Color accent,float life=0f,Transform parent=null)
         {
             var go=new GameObject("CirculoMagico");
             if(parent!=null) go.transform.SetParent(parent,false);

@@ -44,7 +44,7 @@ namespace SelvaNex
         public static void Ring(Vector3 center, float outer, float inner, float seconds, Color? c = null, Fighter src = null)
             => Spawn(Shape.Ring, center, Vector3.forward, outer, inner, seconds, c ?? Danger, src, true);
 
-        public static void Spawn(Shape s, Vector3 p, Vector3 dir, float a, float b, float seconds, Color c, Fighter src, bool share)
+        public static void Spawn(Shape s, Vector3 p, Vector3 dir, float a, float b, float seconds, Color c, Fighter src = null, bool share = false)
         {
             // Very short or tiny telegraphs are dropped before they are forwarded, so listeners
             // never get one that is not drawn locally.

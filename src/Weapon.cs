@@ -50,7 +50,7 @@ namespace SelvaNex
         public virtual float UltArea => 0f;
         public virtual float UltAreaRange => 12f;
 
-        public virtual void BuildModel(Transform socket, bool golden) { this.golden = golden; }
+        public virtual void BuildModel(Transform socket, bool golden = false) { this.golden = golden; }
         public virtual void BuildOffhand(Transform socketL, bool golden) { }
 
         protected void CopyLook(Weapon w)

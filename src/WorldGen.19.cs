@@ -199,7 +199,7 @@ public partial class WorldGen {
         return root;
     }
     public static GameObject BuildBoxMesh(Transform parent,string name,List<Box> boxes,
-            Material lit,Material glow,bool collider,bool bottoms=false) {
+            Material lit,Material glow,bool collider=false,bool bottoms=false) {
         var render=new MB();
         var col=collider?new MB():null;
         foreach(var b in boxes){
@@ -208,7 +208,7 @@ public partial class WorldGen {
         }
         return MakeObject(parent,name,render,col??new MB(),lit,glow,collider);
     }
-    public static GameObject MakeObject(Transform parent,string name,MB render,MB col,Material lit,Material glow,bool collider) {
+    public static GameObject MakeObject(Transform parent,string name,MB render,MB col,Material lit,Material glow,bool collider=false) {
         var go=new GameObject(name); go.transform.SetParent(parent,false);
         var mesh=new Mesh{indexFormat=UnityEngine.Rendering.IndexFormat.UInt32,name=name};
         mesh.SetVertices(render.v); mesh.SetNormals(render.n); mesh.SetColors(render.c);

@@ -361,6 +361,7 @@ namespace SelvaNex
                 tris.Add(start + 2);
                 tris.Add(start + 3);
             }
+            public void Box(Vector3 a, Vector3 b, Color col, bool g, bool bottom = false) { BoxFaces(this, a, b, col, g, bottom); }
         }
 
         class ChunkJob

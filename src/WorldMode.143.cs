@@ -20,10 +20,10 @@ public partial class WorldMode : MonoBehaviour {
 		if (hover) {
 			pvpHint = (on ? "Clique para desligar. Ninguém poderá te atacar." : "Clique para ligar (pede confirmação). Você poderá lutar com outros jogadores que também ligaram o PK, fora das zonas seguras (cidade, Himmelstor e masmorras). Quem está no seu grupo nunca pode te atacar.");
 			pendingTip = delegate() {
-				WorldMode.Tooltip(new Vector2(r.center.x, r.yMax + 6f), "Modo PK", pvpHint, PkRed, false);
+				Tooltip(new Vector2(r.center.x, r.yMax + 6f), "Modo PK", pvpHint, PkRed, false);
 			};
 			if (e.type == EventType.MouseDown && e.button == 0) {
-				WorldMode.TogglePvp();
+				TogglePvp();
 				e.Use();
 			}
 		}
@@ -35,7 +35,7 @@ public partial class WorldMode : MonoBehaviour {
 				continue;
 			}
 			// Dead PK players lose the ring tint too, so it never lingers on corpses.
-			bool now = WorldMode.IsPk(f) && f.IsAlive;
+			bool now = IsPk(f) && f.IsAlive;
 			bool was;
 			// An unseen fighter reads as false, so only fighters that are PK get their ring
 			// recolored the first time.
@@ -61,7 +61,7 @@ public partial class WorldMode : MonoBehaviour {
 		using (NetSync.Scope ns = NetSync.Local()) {
 			foreach (Fighter f2 in fighters) {
 				if (f2 != null) {
-					if (!f2.isMonster && f2.IsAlive && WorldMode.IsPk(f2)) {
+					if (!f2.isMonster && f2.IsAlive && IsPk(f2)) {
 						Vector3 fp = f2.transform.position;
 						if ((fp - pp).sqrMagnitude <= 35f * 35f) {
 							float ang = UnityEngine.Random.value * (float)Math.PI * 2f;
@@ -129,7 +129,7 @@ public partial class WorldMode : MonoBehaviour {
 		c.label = "Inspecionar";
 		c.color = Gui.Electric;
 		c.run = delegate() {
-			WorldMode.RequestInspect(id);
+			RequestInspect(id);
 			return;
 		};
 		b.Add(c);
@@ -152,7 +152,7 @@ public partial class WorldMode : MonoBehaviour {
 				c.label = "Convidar para o grupo";
 				c.color = WorldMode.PartyCol;
 				c.run = delegate() {
-					WorldMode.InviteToParty(id, name);
+					InviteToParty(id, name);
 					return;
 				};
 				b2.Add(c);
@@ -177,7 +177,7 @@ public partial class WorldMode : MonoBehaviour {
 		c.label = "Jogar no Salão de Jogos";
 		c.color = WorldMode.HallViolet;
 		c.run = delegate() {
-			WorldMode.CallToGameHall(name);
+			CallToGameHall(name);
 			return;
 		};
 		b4.Add(c);
@@ -219,7 +219,7 @@ public partial class WorldMode : MonoBehaviour {
 			c.label = "Convidar para a família";
 			c.color = WorldMode.FamilyCol;
 			c.run = delegate() {
-				WorldMode.InviteToFamily(id, name);
+				InviteToFamily(id, name);
 				return;
 			};
 			b7.Add(c);
@@ -229,7 +229,7 @@ public partial class WorldMode : MonoBehaviour {
 			// counts as unguilded.
 			if (rm == null || string.IsNullOrEmpty(rm.guildName)) {
 				// so convida se o rank permitir
-				if (WorldMode.GuildCan(1)) {
+				if (GuildCan(1)) {
 					List<WorldMode.CardAction> b8 = acts;
 					c = default(WorldMode.CardAction);
 					c.icon = "guild";

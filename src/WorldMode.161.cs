@@ -434,7 +434,7 @@ namespace SelvaNex
                 default: return BlockDefs.Name(idx);
             }
         }
-        private void OpenSharedStore(int scope, int id)
+        private void OpenSharedStore(int scope, int id = -1)
         {
             if (!WorldNet.Online || WorldNet.I == null) { Toast("Estoque", "só online", C("")); return; }
             // Só quem tem guilda: o estoque vive no servidor, por guilda.

@@ -13,7 +13,7 @@ using UnityEngine.InputSystem;
 namespace SelvaNex {
 public partial class WorldMode : MonoBehaviour
 {
-	private bool FootprintClear(Vector3 c, Vector3 fwd, int type, float margin, bool physics) {
+	private bool FootprintClear(Vector3 c, Vector3 fwd, int type, float margin = 0f, bool physics = false) {
 		fwd.y = 0f;
 		if (fwd.sqrMagnitude < 0.0001f) fwd = Vector3.forward;
 		fwd.Normalize();

@@ -253,7 +253,7 @@ namespace SelvaNex
         // ---- marcadores no mapa ----
 
         /// <summary>NPCs de missão secundária no mapa: silhueta na cor do ofício/apoio (verde ofício, azul apoio) — descobre quem oferece o quê ([2.0.0]).</summary>
-        void DrawSideGiversMap(Rect r, float x0, float z0, float vw, float vh, float size, bool tips)
+        void DrawSideGiversMap(Rect r, float x0, float z0, float vw, float vh, float size, bool withTips)
         {
             if (sideGivers == null || gen == null || gen.realm != 0) return;
             foreach (var gv in sideGivers)
@@ -264,7 +264,7 @@ namespace SelvaNex
                 var fp = MapToScreen(r, x0, z0, vw, vh, new Vector3(gv.spot.x, 0, gv.spot.y));
                 if (!r.Contains(fp)) continue;
                 MapIcons.NpcBadge(fp, gv.role, gv.name, size);   // insígnia: chapéu/ícone do papel (o nome aparece no hover)
-                if (tips) mapTips.Add(new MapTip { pos = fp, rad = size / 2f, title = gv.name, sub = gv.tipSub, col = gv.craft ? CraftGreen : SideBlue });
+                if (withTips) mapTips.Add(new MapTip { pos = fp, rad = size / 2f, title = gv.name, sub = gv.tipSub, col = gv.craft ? CraftGreen : SideBlue });
             }
         }
 
@@ -438,7 +438,7 @@ namespace SelvaNex
         }
 
         /// <summary>Caixa (altura relativa ao chão celeste), empilhando na lista da torre.</summary>
-        void SB(float cx, float y0, float cz, float sx, float sy, float sz, Color col, bool collide = true, bool glow = false, bool sand = false, bool lit = false)
+        void SB(float cx, float y0, float cz, float sx, float sy, float sz, Color col = default, bool collide = true, bool glow = false, bool sand = false, bool lit = false)
             => (collide ? skyBoxes : (canopyTarget ?? skyDeco)).Add(new WorldGen.Box
             {
                 min = new Vector3(cx - sx / 2f, 170f + y0, cz - sz / 2f),
@@ -455,7 +455,7 @@ namespace SelvaNex
             });
 
         /// <summary>Anel de colunas em volta de um centro.</summary>
-        void RingBoxes(float cx, float cz, float r, int segs, float size, float y0, float h, Color col, bool collide, bool glow = false, float skipAng = -999f, float skipHalf = 0f, Color? alt = null)
+        void RingBoxes(float cx, float cz, float r, int segs, float size, float y0, float h, Color col, bool collide = false, bool glow = false, float skipAng = -999f, float skipHalf = 0f, Color? alt = null)
         {
             for (int i = 0; i < segs; i++)
             {

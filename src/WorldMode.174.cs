@@ -240,7 +240,7 @@ namespace SelvaNex
             sitFrame = UnityEngine.Time.frameCount;
             Sfx.Play(Snd.Creak, 0.5f, 1.1f, 0.06f);
         }
-        private void StandUp(bool sound)
+        private void StandUp(bool sound = false)
         {
             if (player == null || !player.sitting) return;
             player.sitting = false;

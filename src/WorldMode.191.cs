@@ -398,7 +398,7 @@ public partial class WorldMode : MonoBehaviour
         }
     }
 
-    void SwaySails(Transform ship, float speed01, float seed)
+    void SwaySails(Transform ship, float speed01 = 0f, float seed = 0f)
     {
         if (ship == null) return;
         if (!sailStrips.TryGetValue(ship, out var strips))

@@ -469,7 +469,7 @@ namespace SelvaNex
             Toast("Destino marcado", "siga a bandeira dourada  •  botão direito nela de novo tira", WaypointCol);
         }
 
-        private void ClearWaypoint(bool sound)
+        private void ClearWaypoint(bool sound = false)
         {
             if (!hasWaypoint)
             {

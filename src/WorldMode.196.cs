@@ -549,7 +549,7 @@ namespace SelvaNex
         /// <summary>
         /// Each value is a (uint, int, float) tuple stored per uint key.
         /// </summary>
-        readonly Dictionary<uint, (uint, int, float)> seatClaims = new Dictionary<uint, (uint, int, float)>();
+        readonly Dictionary<uint, (uint ship, int seat, float time)> seatClaims = new Dictionary<uint, (uint ship, int seat, float time)>();
         int dbgEqRarity = 4;
         int dbgEqLevel = 50;
         int dbgEqMastery = 30;
@@ -729,7 +729,7 @@ namespace SelvaNex
         readonly HashSet<string> wardKeys = new HashSet<string>();
         int wardPick = -1;
         int wardGrade = -1;
-        readonly List<(string, Item)> wardList = new List<(string, Item)>();
+        readonly List<(string key, Item item)> wardList = new List<(string key, Item item)>();
         readonly List<Ripple> ripples = new List<Ripple>();
         float lastSplashSoundT = -10f;
         readonly Dictionary<Fighter, float> wetNext = new Dictionary<Fighter, float>();

@@ -290,7 +290,7 @@ namespace SelvaNex
         {
             float px = x + t / 2f, pz = z + t / 2f;
             if (px * px + pz * pz > a.R2) { return; }
-            Color c = WorldMode.SkyFloorColor(px, pz);
+            Color c = SkyFloorColor(px, pz);
             float L = Mathf.Sqrt(px * px + pz * pz) < 130f ? 24f : 48f;
             long k = ((long)Mathf.FloorToInt(px / L) << 32) ^ (uint)Mathf.FloorToInt(pz / L) ^ (L > 30f ? 1L << 30 : 0);
             WorldGen.MB mb; if (!a.parts.TryGetValue(k, out mb)) { a.parts[k] = mb = new WorldGen.MB(); }

@@ -10,7 +10,7 @@ namespace SelvaNex
     public partial class WorldMode : MonoBehaviour
     {
         /// <summary>Pede um mundo. mode: 0 = o meu, 1 = o de alguém pelo nome, 2 = semente nova.</summary>
-        void RequestSurvival(byte mode, string name)
+        void RequestSurvival(byte mode, string name = null)
         {
             if (player == null || !player.IsAlive || !SurvivalAllowed) return;
             if (inDungeon && !inSurvival)

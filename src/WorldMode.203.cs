@@ -551,7 +551,7 @@ namespace SelvaNex {
       public string title;
       public string sub;
       public Color col;
-      public (string, string)[] steps;
+      public (string key, string how)[] steps;
       public float t0 = -1f;
     }
 

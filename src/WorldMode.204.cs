@@ -53,7 +53,7 @@ namespace SelvaNex
             {
                 var d = new Dialog { title = CjTitle[cc], color = CraftGreen };
                 int nextStep = Mathf.Max(1, -offer.owner.CjStep(cc));
-                d.text = CjPitch(cc) + (paused ? $"\n\nVocê parou na etapa {nextStep}: <b>{offer.owner.CjGoal(cc, nextStep)}</b>." : $"\n\nPrimeira etapa: <b>{offer.owner.CjGoal(cc, 1)}</b>.");
+                d.text = CjPitch(cc) + (paused ? $"\n\nVocê parou na etapa {nextStep}: <b>{CjGoal(cc, nextStep)}</b>." : $"\n\nPrimeira etapa: <b>{CjGoal(cc, 1)}</b>.");
                 d.Add(paused ? "Retomar missão" : "Aceitar missão", Accept).F();
                 d.Add("Agora não", offer.onDismiss ?? (offer.onDismiss = () => offer.reopen()));
                 offer.owner.dialog = d;

@@ -330,7 +330,7 @@ namespace SelvaNex
                     RoundRect(new Rect(icon.x - 5f, icon.y - 5f, icon.width + 10f, icon.height + 10f), new Color(setc.r, setc.g, setc.b, 0.14f + 0.1f * pulse), 18f);
                     RoundFrame(new Rect(icon.x - 3f, icon.y - 3f, icon.width + 6f, icon.height + 6f), new Color(setc.r, setc.g, setc.b, 0.85f), 2f, 16f);
                 }
-                ItemIcons.Slot(icon, w, pinned: false, pinFree: false);
+                ItemIcons.Slot(icon, w, false, false);
                 Text(new Rect(icon.xMax + 16f, row.y + 8f, 200f, 20f), StyleSets.SlotNames[slot], 14, GlassHint, TextAnchor.UpperLeft);
                 string name = AppearLabel(a, slot, out string sub, out Color c);
                 TextFit(new Rect(icon.xMax + 16f, row.y + 26f, row.width - icon.width - 44f, 26f), name, 18, c, TextAnchor.UpperLeft, 1);

@@ -429,7 +429,7 @@ namespace SelvaNex
         }
 
         // aliados vivos do time no raio (e até 8 u de altura), sempre com o jogador
-        private List<Fighter> PartyAround(float radius)
+        private List<Fighter> PartyAround(float radius = 12f)
         {
             List<Fighter> list = new List<Fighter>();
             if (player == null) return list;

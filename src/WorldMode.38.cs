@@ -406,7 +406,7 @@ namespace SelvaNex
             }
         }
 
-        void Tooltip(Vector2 at, string title, string desc, Color c, bool above)
+        void Tooltip(Vector2 at, string title, string desc, Color c, bool above = true)
         {
             if (tipStyle == null) { tipStyle = new GUIStyle(GUI.skin.label) { wordWrap = true, richText = true, fontSize = 15 }; tipStyle.normal.textColor = new Color(1, 1, 1, .9f); }
             float w = 340f, h = CorruptDonutOuter + tipStyle.CalcHeight(Gui.C(desc ?? ""), w - SvmFogCell);

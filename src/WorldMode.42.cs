@@ -361,7 +361,7 @@ namespace SelvaNex
             var look = RandomElfLook(new System.Random(rng.Next()));
             look.outfitO = color * RiftClose;
             f.Init(GladNames[rng.Next(GladNames.Length)], team, color, look, weapon, new DelayedBrain(
-                new BotBrain(difficulty), 3f), strongSkill: difficulty >= 2, groundSmash: difficulty >= 2);
+                new BotBrain(difficulty), 3f), difficulty >= 2, difficulty >= 2);
             f.group = group;
             float scale = 1f + 0.07f * (Mathf.Max(1, level) - 1);
             f.level = level;

@@ -566,7 +566,7 @@ namespace SelvaNex
 			CrystalParticles(gameObject7.transform, spiral: true);
 			Transform transform2 = VoxelFactory.Pivot(gameObject.transform, new Vector3(0f, -7.05f, 0f), "Disco");
 			transform2.localRotation = Quaternion.Euler(90f, 0f, 0f);
-			transform2.gameObject.AddComponent<RaidPortalFx>().Build(CorruptPurple, 0.62f, CHex("6a2ad8"), isCorruption: true);
+			transform2.gameObject.AddComponent<RaidPortalFx>().Build(CorruptPurple, 0.62f, CHex("6a2ad8"), floor: true);
 			return gameObject;
 		}
 

@@ -611,8 +611,8 @@ namespace SelvaNex
 
         /// <summary>Aplica o evento localmente e, sendo o dono do andar, espalha para os
         /// membros do grupo.</summary>
-        private void CorruptAffixEvent(byte kind, Vector3 p, float dmg, float time, float rad, float extra,
-            List<Vector3> pts)
+        private void CorruptAffixEvent(byte kind, Vector3 p, float dmg, float time = 0f, float rad = 0f, float extra = 0f,
+            List<Vector3> pts = null)
         {
             ApplyCorruptAffixEvent(kind, p, dmg, time, rad, extra, pts);
             WorldNet net = WorldNet.I;

@@ -433,7 +433,7 @@ namespace SelvaNex {
             return null;
         }
 
-        BuildView OpenView(string key, BuildPlot plot, Vector3 origin, bool island, int terr) {
+        BuildView OpenView(string key, BuildPlot plot, Vector3 origin, bool island, int terr = -1) {
             BuildView old = ViewByKey(key);
             if (old != null) CloseView(old);
             var v = new BuildView { key = key };

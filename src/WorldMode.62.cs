@@ -124,7 +124,7 @@ namespace SelvaNex
                 for (int k = 0; k < 10; k++) player.GainXp(player.XpNext - player.xp);
             });
             DA(0, "Nível",     "Nível máximo + Primordial","Conjunto Primordial completo", "crown", () => {
-                while (player.level < 60) player.GainXp(player.XpNext - player.xp);
+                while (player.level < WorldSave.MaxLevel) player.GainXp(player.XpNext - player.xp);
                 player.EquipBossSet(4);
             });
             // Uma ação por conjunto de chefe.

@@ -668,7 +668,7 @@ namespace SelvaNex
                 {
                     if (depth == 0)
                     {
-                        MakeDungeonPortal(cpos + new Vector3(0, 0, 4f), VoxelFactory.Hex("ff5a7a"), "Descer às profundezas", () => EnterDungeon(dungeonZone));
+                        MakeDungeonPortal(cpos + new Vector3(0, 0, 4f), VoxelFactory.Hex("ff5a7a"), "Descer às profundezas", () => GoToDepth(dungeonDepth + 1));
                         for (int k = 0; k < 6; k++)
                             room.mobs.Add((elitePool[rng.Next(elitePool.Count)], dungeonLevel + 1, cpos + new Vector3((float)rng.NextDouble() * 22f - 11f, 0, (float)rng.NextDouble() * TunnelCeil - 10f) * openScale));  // guardas da descida
                         // escolta extra conforme o tamanho do grupo

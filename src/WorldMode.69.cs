@@ -143,7 +143,7 @@ namespace SelvaNex
             return f;
         }
 
-        private void MakeDungeonPortal(Vector3 pos, Color c, string prompt, System.Action use, System.Func<bool> available)
+        private void MakeDungeonPortal(Vector3 pos, Color c, string prompt, System.Action use, System.Func<bool> available = null)
         {
             var tp = VoxelFactory.Pivot(dungeonRoot, pos, "Portal");
             var disc = VoxelFactory.Pivot(tp, new Vector3(0, 0.08f, 0), "Disc");

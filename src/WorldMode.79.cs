@@ -362,7 +362,7 @@ namespace SelvaNex {
         // Menos, em qualquer outra língua sem InputManager antigo (só o do teclado vale)
         static bool MinusDown() => InputUtil.KeyDown(AVKey.Minus) || InputUtil.KeyDown(AVKey.NumMinus);
         bool FlyPickSword => Save.flySword || (Save.swordArt && WingChoice() < 0);
-        void ToggleFlyMount(bool alt) {
+        void ToggleFlyMount(bool alt = false) {
             if (player == null) return;
             if (wingsOn) { DismissWings(true); return; } // asas guardam: sem o menu de escolha
             if (mySword != null) { ToggleSword(); return; }

@@ -174,7 +174,7 @@ namespace SelvaNex
                 AB(x - hx - .1f, y0, z + off * hz - NarrOut, x - hx, y1, z + off * hz + NarrOut, AWin, false, .6f);
             }
         }
-        void AuriFaceGlyphs(int id, float x, float z, float hw, float v, float cell, Color c, float glow)
+        void AuriFaceGlyphs(int id, float x, float z, float hw, float v, float cell, Color c, float glow = 1f)
         {
             float o = 1.5f * cell;                                              // três células de largura
             AGlyph(id, 0, z + hw, x - o, v, cell, c, glow);                   // norte (+z), da esquerda p/ a direita

@@ -163,7 +163,7 @@ namespace SelvaNex
             // about 9%.
             return Mathf.Lerp(0.03f, 0.15f, (Mathf.Clamp(tier, 1, 50) - 1f) / 49f);
         }
-        void TryDropCorruptCosmetic(int tier, Vector3 pos, bool force)
+        void TryDropCorruptCosmetic(int tier, Vector3 pos, bool force = false)
         {
             // force skips the chance roll but still needs an unowned dimensional item.
             if (!force && rng.NextDouble() >= CorruptCosmeticChance(tier)) return;

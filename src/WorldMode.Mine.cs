@@ -224,7 +224,7 @@ namespace SelvaNex
         }
 
         // Mob criado por mim: id único {minha id, contador} para os outros reconhecerem o mesmo bicho.
-        void RegisterOwnedMob(Fighter m, int spot)
+        void RegisterOwnedMob(Fighter m, int spot = -1)
         {
             if (!WorldNet.Online || m == null) return;
             mobCounter = (mobCounter + 1) & 0xFFFFF;

@@ -114,7 +114,7 @@ namespace SelvaNex
             }
         }
 
-        void SpawnCaravan(Vector3 torenAt, Vector3 haskAt, Vector3 survAt, bool withToren)
+        void SpawnCaravan(Vector3 torenAt, Vector3 haskAt, Vector3 survAt, bool withToren = false)
         {
             if (withToren)
             {

@@ -128,7 +128,7 @@ namespace SelvaNex
         public static readonly List<string> HallAutoInvite = new List<string>();   // chamados ao chegar
         public static HallInvite PendingHallInvite;                                // convite aceito no mundo
         HallInvite worldInvite;
-        bool toGameHall;
+        public bool toGameHall;
         bool ghViewPending;
         Vector3 ghViewSpot, ghViewFacing;
         float ghViewYaw, ghViewDist, ghViewPitch;

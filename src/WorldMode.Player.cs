@@ -276,7 +276,7 @@ namespace SelvaNex
             return false;
         }
 
-        int NextFreeSeat(uint owner, int type, int from, int dir, bool allowHelm)
+        int NextFreeSeat(uint owner, int type, int from, int dir = 1, bool allowHelm = false)
         {
             int n = SeatCount(type);
             for (int k = 1; k <= n; k++)

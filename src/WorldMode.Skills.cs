@@ -366,7 +366,7 @@ namespace SelvaNex
                     Sfx.Play(Snd.HeavyHit, 0.9f, 0.6f);
                     Sfx.Play(Snd.UltBoom, 0.6f, 0.8f, 0f);                   // estouro de terra na base
                     // Hit damage grows with level: level 10 gives 6 + 6 = 12.
-                    Combat.Radial(player, p, 6f, Combat.Hit(6f + Save.level * 0.6f, 0.5f, pc, weak:2.5f), range: 16f);
+                    Combat.Radial(player, p, 6f, Combat.Hit(6f + Save.level * 0.6f, 0.5f, pc, launch: 2.5f), kbForce: 16f);
                     break;
                 }
                 case 1: // Druida: o vento gira ao redor

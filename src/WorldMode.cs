@@ -444,7 +444,7 @@ namespace SelvaNex
 
         /// <summary>The boxes of a decor piece, as the decor emitter builds them, for the ghost
         /// preview and the prop cubes.</summary>
-        static List<DecoBox> DecoBoxes(int type, int vr, int rot, bool open, Func<int, int, int, ushort> get, int x, int yh, int z)
+        static List<DecoBox> DecoBoxes(int type, int vr, int rot, bool open, Func<int, int, int, ushort> get = null, int x = 0, int yh = 64, int z = 0)
         {
             var dest = new DecoOut { list = new List<DecoBox>(), origin = Vector3.zero, rot = rot & 3 };
             var ctx = new DecoCtx { x = x, yh = yh, z = z, type = type, vr = vr, rot = rot & 3, open = open, part = 0, get = get, val = DecoDefs.Make(type, vr, rot, open, 0) };

@@ -533,7 +533,7 @@ namespace SelvaNex
             }));
         }
 
-        public void SendSocial(byte sub, Action<BinaryWriter> write)
+        public void SendSocial(byte sub, Action<BinaryWriter> write = null)
         {
             if (!Online) return;
             peer.Send(WorldProto.Build(24, w => { w.Write(sub); write?.Invoke(w); }));

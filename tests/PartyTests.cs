@@ -75,7 +75,8 @@ namespace SelvaNex.Tests
             var start = new List<Vector3>();
             foreach (var p in pawns) start.Add(p.position);
 
-            Assert.True(Pump(() => MgRunner.I != null && MgRunner.I.Running, 20 * 240), "o mini-jogo da rodada 1 não começou");
+            // (um duelo pela casa, 1 x 1, também roda no MgRunner durante a vez: o da rodada é com a mesa toda)
+            Assert.True(Pump(() => MgRunner.I != null && MgRunner.I.Running && MgRunner.I.players.Count == 3, 20 * 300), "o mini-jogo da rodada 1 não começou");
             bool moved = false;
             for (int i = 0; i < pawns.Count; i++) if ((pawns[i].position - start[i]).sqrMagnitude > 1f) moved = true;
             Assert.True(moved, "ninguém andou no tabuleiro");

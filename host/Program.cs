@@ -1,0 +1,23 @@
+// O início: faz a parte do motor, e nada mais. Põe o GameRoot num GameObject como a cena o teria,
+// roda os ganchos [RuntimeInitializeOnLoadMethod] e bombeia quadros pelo laço do stand-in até Application.Quit.
+// Com -drazigalserver o mesmo início roda o servidor do mundo (GameRoot decide); -frames N para depois de N quadros.
+using System;
+using UnityEngine;
+using SelvaNex;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        int frames = -1;
+        for (int i = 0; i < args.Length - 1; i++)
+            if (args[i] == "-frames" && int.TryParse(args[i + 1], out var n)) frames = n;
+        var game = typeof(GameRoot).Assembly;
+        PlayerLoop.Paced = true;   // quadros no ritmo do relógio real (timeouts de rede e do servidor contam em segundos de verdade)
+        PlayerLoop.RunInitializeHooks(game, RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.BeforeSceneLoad);
+        new GameObject("GameRoot").AddComponent<GameRoot>();
+        PlayerLoop.RunInitializeHooks(game, RuntimeInitializeLoadType.AfterSceneLoad);
+        PlayerLoop.Run(frames);
+        return PlayerLoop.ExitCode;
+    }
+}
