@@ -499,6 +499,10 @@ namespace SelvaNex
             }
             float carry;
             d.surf = SurfAt(ref d.hit, t, out carry);
+            // rampas, turbos, caixas e perigos do ponto onde o piloto estava no chão: a rampa fica
+            // na boca do vão, então vale antes de o vão tirar o chão
+            TrackEvents(d, t);
+            if (d.dead) { ApplyVisual(d, dt, t); return; }
             KHit h = d.hit;
             float ground = RampLift(d.path, h.s, h.lat);
             bool magnet = (h.fl & (SfMagnet | SfLoop)) != 0;
@@ -637,7 +641,6 @@ namespace SelvaNex
 
             d.fwdSpeed = Vector3.Dot(d.vel, d.fwd);
             BranchSwitch(d, t);
-            TrackEvents(d, t);
             UpdateRaceProgress(d);
             FallCheck(d);
             if (d.ai != null) BotStuck(d, dt);

@@ -68,6 +68,7 @@ namespace SelvaNex
         bool[] ready = new bool[0];
         Vector3[] vel = new Vector3[0], netPos = new Vector3[0];
         float[] dashT = new float[0], respawnAt = new float[0], netYaw = new float[0];
+        int[] shoved = new int[0];
         readonly List<int> outOrder = new List<int>();
         readonly List<MgEv> evOut = new List<MgEv>();
         readonly List<KeyValuePair<string, Color>> feed = new List<KeyValuePair<string, Color>>();
@@ -106,7 +107,7 @@ namespace SelvaNex
             players.AddRange(s.players);
             int n = players.Count;
             ready = new bool[n]; vel = new Vector3[n]; netPos = new Vector3[n];
-            dashT = new float[n]; respawnAt = new float[n]; netYaw = new float[n];
+            dashT = new float[n]; respawnAt = new float[n]; netYaw = new float[n]; shoved = new int[n];
             outOrder.Clear(); evOut.Clear(); feed.Clear(); feedT.Clear();
             pickups.Clear(); projs.Clear(); projVis.Clear();
             pickSeq = 0; projSeq = 0; clock = 0f; sudden = false; result = null; carryColor = null;
@@ -284,6 +285,7 @@ namespace SelvaNex
                 if (p.Active && p.pos.y < game.FallY) game.HostFell(p);
                 if (p.alive && p.down && clock >= respawnAt[p.idx]) HostRespawn(p);
                 if (!p.Active) continue;
+                HostShove(p);
                 foreach (var pk in pickups)
                 {
                     if (!pk.live) continue;
@@ -406,6 +408,23 @@ namespace SelvaNex
                     game.HostProjEnd(pr, hit != null ? pr.pos : wall ? from : pr.pos, hit);
                     Emit(MatchRoot.E.ProjEnd, 0, 0, 0, 0, 0, pr.id);
                 }
+            }
+        }
+
+        // O impulso empurra quem estiver no caminho (cada um uma vez por impulso).
+        void HostShove(MgPlayer p)
+        {
+            if ((p.anim & AnimBits.Dodge) == 0) { shoved[p.idx] = 0; return; }
+            foreach (var o in players)
+            {
+                if (o == p || o.Mate(p) || !o.Active || o.invulnT > 0f || o.idx >= 32 || (shoved[p.idx] & (1 << o.idx)) != 0) continue;
+                Vector3 d = o.pos - p.pos;
+                if (Mathf.Abs(d.y) > 1.2f) continue;
+                d.y = 0f;
+                if (d.sqrMagnitude > 1.1f * 1.1f) continue;
+                shoved[p.idx] |= 1 << o.idx;
+                Vector3 dir = d.sqrMagnitude > 0.01f ? d.normalized : Quaternion.Euler(0f, p.yaw, 0f) * Vector3.forward;
+                HostHit(p, o, o.hp, dir * 9f, 0f, 0.2f);
             }
         }
 

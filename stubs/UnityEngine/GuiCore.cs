@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's immediate-mode GUI (Unity can't be had here): GUI, GUIUtility, ScaleMode,
-// ExitGUIException. Nothing is drawn (draw calls made during Repaint are counted in GUI.DrawCalls), but
+// ExitGUIException. Nothing is drawn (draw calls made during Repaint are counted in GUI.DrawCalls, and labelled texts are kept
+// with their screen rects in GUI.Texts, so a driver can click a button by its text), but
 // controls answer input for real: GUI.Button is true on a MouseUp inside its rect (through GUI.matrix and the
 // open groups / clips / scroll views) after the MouseDown went down on it; TextField/TextArea edit their text
 // from KeyDown events while they hold keyboard focus; HorizontalSlider drags; scroll views scroll with the wheel.
@@ -29,6 +30,13 @@ namespace UnityEngine
             set => _skin = value;
         }
         public static int DrawCalls;   // draws made during Repaint events, for tests
+        // The texts labelled in the last Repaint, with their rects in screen coordinates: a driver finds a button by its text.
+        public static readonly List<(string text, Rect screen)> Texts = new List<(string text, Rect screen)>();
+        public static Vector2? FindText(string text)
+        {
+            foreach (var t in Texts) if (t.text != null && t.text.Contains(text)) return t.screen.center;
+            return null;
+        }
 
         static Matrix4x4 mtx = Matrix4x4.identity, inv = Matrix4x4.identity;
         static bool invDirty;
@@ -128,6 +136,7 @@ namespace UnityEngine
             {
                 foreach (var ev in events)
                 {
+                    if (ev.type == EventType.Repaint) Texts.Clear();
                     for (int i = 0; i < (onGuis?.Count ?? 0); i++)
                     {
                         Event.current = ev;
@@ -157,10 +166,17 @@ namespace UnityEngine
             Color color, float borderWidth, float borderRadius) => Drew();
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend = true) => Drew();
 
-        public static void Label(Rect position, string text) => Drew();
-        public static void Label(Rect position, string text, GUIStyle style) => Drew();
-        public static void Label(Rect position, GUIContent content) => Drew();
-        public static void Label(Rect position, GUIContent content, GUIStyle style) => Drew();
+        static void Drew(Rect r, string text)
+        {
+            Drew();
+            if (Event.current == null || Event.current.type != EventType.Repaint || string.IsNullOrEmpty(text)) return;
+            Vector2 a = ToScreen(r.min), b = ToScreen(r.max);
+            Texts.Add((text, Rect.MinMaxRect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y))));
+        }
+        public static void Label(Rect position, string text) => Drew(position, text);
+        public static void Label(Rect position, string text, GUIStyle style) => Drew(position, text);
+        public static void Label(Rect position, GUIContent content) => Drew(position, content?.text);
+        public static void Label(Rect position, GUIContent content, GUIStyle style) => Drew(position, content?.text);
         public static void Label(Rect position, Texture image) => Drew();
         public static void Box(Rect position, string text) => Drew();
         public static void Box(Rect position, string text, GUIStyle style) => Drew();
