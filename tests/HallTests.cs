@@ -114,7 +114,7 @@ namespace SelvaNex.Tests
             mm.Abort();
         }
 
-        // Corrida Relâmpago solo: pista 0 com três robôs difíceis, até a tela de resultado.
+        // Corrida Relâmpago solo: pista 0 com sete robôs difíceis (a sala cheia), até a tela de resultado.
         [Fact]
         public void RaceOfflineWithBotsReachesTheResults()
         {
@@ -125,9 +125,9 @@ namespace SelvaNex.Tests
             IHallMode mode = RaceMode.Hall;
             Assert.Same(race, mode);
 
-            mode.BeginOffline(Settings(HallModeId.Corrida, (0, 1), (2, 2)), Roster(3));
+            mode.BeginOffline(Settings(HallModeId.Corrida, (0, 1), (2, 2)), Roster(7));
             Assert.True(RaceMode.Active);
-            PumpUntil(() => StateOf(race) == "Results", 20 * 240);
+            PumpUntil(() => StateOf(race) == "Results", 20 * 600);
 
             Assert.Equal("Results", StateOf(race));
         }
