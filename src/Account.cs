@@ -81,6 +81,8 @@ namespace SelvaNex
         public static bool VerifyPassword(string computed, string stored)
         {
             if (string.IsNullOrEmpty(computed) || string.IsNullOrEmpty(stored)) return false;
+            bool? pbkdf = WorldServer.PbkdfMatches(computed, stored);   // conta no formato novo do servidor
+            if (pbkdf.HasValue) return pbkdf.Value;
             byte[] a = Encoding.UTF8.GetBytes(computed), b = Encoding.UTF8.GetBytes(stored);
             return CryptographicOperations.FixedTimeEquals(a, b);
         }

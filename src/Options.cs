@@ -468,7 +468,7 @@ namespace SelvaNex
             Rect hitArea = new Rect(track.x - 10f, track.y - 14f, track.width + 20f, track.height + 28f);
             // A press starts a drag for this id and also sets the value right away in the block
             // below.
-            if (mIn && e.type == EventType.MouseDown && e.button == 0 && hitArea.Contains(e.mousePosition)) { dragging = id; e.Use(); }
+            if (mIn && e.type == EventType.MouseDown && e.button == 0 && hitArea.Contains(e.mousePosition)) dragging = id;
             if (dragging == id && (e.type == EventType.MouseDrag || e.type == EventType.MouseDown))
             {
                 float nv = Mathf.Clamp01((e.mousePosition.x - track.x) / track.width) * max;

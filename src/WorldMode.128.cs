@@ -47,6 +47,7 @@ namespace SelvaNex
             UpdateMerchant(Time.deltaTime);
             UpdateTalk();
             UpdateGameHallInvite();
+            if (!running) return;   // a viagem ao Salão de Jogos desmontou o mundo neste quadro
             WorldSave.Tick();
             if (player != null) UpdateExplore(player.transform.position, Time.deltaTime);
             UpdateMainQuest();

@@ -81,7 +81,7 @@ namespace SelvaNex
                 foreach (var m in myGuild.members) names.Add(m.name);
             if (names.Count == 0) return;
             homePeekAskT = Time.time;
-            WorldNet.I.SendSocial(127, w => w.Write(string.Join(",", names)));
+            WorldNet.I.SendSocial(127, w => { w.Write(names.Count); foreach (var nm in names) w.Write(nm); });
         }
 
         // resposta do servidor: a ilha usada há mais tempo dentre os nomes pedidos

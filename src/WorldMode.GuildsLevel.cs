@@ -542,8 +542,8 @@ namespace SelvaNex
                 case 51:
                 {
                     string name = r.ReadString();
-                    // Three fields are read and discarded here only to reach the emblem fields.
-                    r.ReadByte(); r.ReadInt32(); r.ReadInt32();
+                    // Four fields (tag, emblem, colours) are read and discarded here only to reach the emblem fields.
+                    r.ReadString(); r.ReadByte(); r.ReadInt32(); r.ReadInt32();
                     int emblemVer = r.ReadInt32();
                     string emblem = r.ReadString() ?? "";
                     RememberGuildEmblem(name, emblemVer, emblem);

@@ -140,6 +140,41 @@ namespace SelvaNex
             return PkWith(a, b);
         }
 
+        // Desafio (1), aceite (2), recusa (3) e fim (4) vindos do outro jogador.
+        void OnDuelRelay(uint from, byte kind)
+        {
+            string name = RemoteName(from);
+            Color dc = new Color(1f, 0.5f, 0.45f);
+            if (kind == 1)
+            {
+                if (duelWith != 0 || showTrade) { WorldNet.I.SendRelay(from, Pack(3)); return; }
+                var d = new Dialog { title = "Desafio de duelo", color = dc, text = name + " desafiou você para um duelo. Quem cair primeiro perde." };
+                d.Add("Aceitar", () => { dialog = null; WorldNet.I.SendRelay(from, Pack(2)); BeginDuel(from); });
+                d.Add("Recusar", () => { dialog = null; WorldNet.I.SendRelay(from, Pack(3)); });
+                dialog = d;
+                Sfx.Play(Snd.Gong, 0.5f, 1.2f);
+            }
+            else if (kind == 2 && duelWith == 0 && Time.time < duelInviteUntil) { duelInviteUntil = 0f; BeginDuel(from); }
+            else if (kind == 3) { duelInviteUntil = 0f; AddChat("Duelo", name + " recusou o duelo.", dc); }
+            else if (kind == DuelEndKind && from == duelWith)
+            {
+                duelWith = 0;
+                Fx.Banner("VITÓRIA NO DUELO", "você venceu " + name, Gui.Accent, 2.6f);
+                AddChat("Duelo", "Você venceu o duelo contra " + name + "!", Gui.Accent);
+                Sfx.Play(Snd.Victory, 0.6f, 1.1f);
+            }
+        }
+
+        // O duelo começa: marca o oponente e avisa os próximos (aviso 1 com o centro).
+        void BeginDuel(uint foe)
+        {
+            duelWith = foe;
+            Vector3 c = player != null ? player.transform.position : Vector3.zero;
+            uint me = WorldNet.I.MyId;
+            WorldNet.I.SendBroadcast(Pack(DuelFlagKind, w => { w.Write(me); w.Write(foe); w.Write(c.x); w.Write(c.y); w.Write(c.z); w.Write(true); }));
+            Fx.Banner("DUELO!", "contra " + RemoteName(foe) + "  •  quem cair primeiro perde", new Color(1f, 0.5f, 0.45f), 2.4f);
+        }
+
         // Perdi o duelo (caí, saí do mundo ou desisti): aviso o oponente e os próximos.
         void LoseDuel()
         {

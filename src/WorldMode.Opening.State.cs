@@ -39,7 +39,7 @@ namespace SelvaNex
         IFighterBrain cutPrevBrain;
 
         // ---- geometria da abertura ----
-        System.Random ogR;
+        System.Random ogR = new System.Random(4711);
         List<WorldGen.Box> ogSolid, ogDeco;
         Transform caravanRoot;
         BoxCollider openMantoWall;      // barra a travessia do Manto até a fase 7

@@ -328,6 +328,45 @@ namespace SelvaNex
             showTrade = false;
         }
 
+        // Pedido (10), aceite (11), recusa (12), oferta (13), trava (14) e cancelamento (15) do outro jogador.
+        void OnTradeRelay(uint from, byte kind, System.IO.BinaryReader r)
+        {
+            string name = RemoteName(from);
+            switch (kind)
+            {
+                case 10:
+                    if (tradeWith != 0 || duelWith != 0) { WorldNet.I.SendRelay(from, Pack(12)); return; }
+                    var d = new Dialog { title = "Pedido de troca", color = Gui.Accent, text = name + " quer trocar itens com você." };
+                    d.Add("Aceitar", () => { dialog = null; WorldNet.I.SendRelay(from, Pack(11)); OpenTrade(from); });
+                    d.Add("Recusar", () => { dialog = null; WorldNet.I.SendRelay(from, Pack(12)); });
+                    dialog = d;
+                    Sfx.Play(Snd.Coin, 0.5f, 1.2f);
+                    break;
+                case 11: if (tradeWith == 0) OpenTrade(from); break;
+                case 12: AddChat("Troca", name + " recusou a troca.", new Color(1f, 0.6f, 0.5f)); break;
+                case TradeOfferKind:
+                    if (from != tradeWith) break;
+                    tradeTheirGold = r.ReadInt32();
+                    tradeTheirs = JsonUtility.FromJson<ItemList>(r.ReadString())?.items ?? new List<Item>();
+                    tradeLockMe = tradeLockThem = false;   // oferta nova: as duas travas caem
+                    break;
+                case TradeLockKind: if (from == tradeWith) tradeLockThem = r.ReadBoolean(); break;
+                case TradeCancelKind:
+                    if (from != tradeWith) break;
+                    CloseTrade(false);
+                    AddChat("Troca", name + " cancelou a troca.", new Color(1f, 0.6f, 0.5f));
+                    break;
+            }
+        }
+
+        void OpenTrade(uint with)
+        {
+            CloseTrade(false);
+            tradeWith = with;
+            showTrade = true;
+            showInv = showTree = showMap = showChar = false;
+        }
+
         // Fecha a troca; tell = avisar a outra parte (cancelada deste lado).
         void CloseTrade(bool tell)
         {

@@ -52,6 +52,8 @@ namespace SelvaNex
             if (kind == (byte)MsgType.PartyDiff) { OnPartyDiff(from, r); return; }
             switch (kind)
             {
+                case 1: case 2: case 3: case 4: OnDuelRelay(from, kind); break;
+                case 10: case 11: case 12: case 13: case 14: case 15: OnTradeRelay(from, kind, r); break;
                 case 30: case 31: case 32: OnMobRelay(from, kind, r); break;
                 case 70: case 90: case 91: OnInspectRelay(from, kind, r); break;
                 case 72: OnReviveRelay(from); break;

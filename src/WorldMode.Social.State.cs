@@ -84,6 +84,12 @@ namespace SelvaNex
                 "O planador (U no ar) deixa descer devagar; os círculos de vento lançam você para cima.",
                 "Mais tarde, asas e a Espada Voadora levam você pelo céu.",
             } },
+            new GuideTopic { icon = "book", title = "A história de Draziland", text = new[]
+            {
+                "O Rei Fraturado rachou o Mundo Antigo; o que a Fratura toca vira Fraturado.",
+                "Os últimos magos ergueram Drazyg, a Árvore Mãe, e o Manto que a protege.",
+                "O prólogo conta tudo desde o começo, página por página.",
+            } },
         };
 
         // ---- roda e loja de emotes ----

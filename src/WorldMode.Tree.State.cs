@@ -77,15 +77,30 @@ namespace SelvaNex
         float shopErrAt;
         bool shopServerTest;            // o servidor deixa a loja em modo de teste ("em breve")
 
-        // trilha de 50 níveis: grátis a cada 2 níveis, premium em todos; os tipos se alternam
+        // trilha de 50 níveis (grátis nos pares, premium em todos) só com prêmios do passe: títulos e emotes
+        // do passe, cores de nome (menos a do Fundador, que é da loja) e as peças dos conjuntos da trilha;
+        // os tipos se alternam e os prêmios se espalham até o nível 50
         static Dictionary<int, PassReward> PassTrack(bool premium)
         {
-            var d = new Dictionary<int, PassReward>();
-            for (int l = 1; l <= 50; l++)
+            int half = premium ? 1 : 0, n = 0;
+            var kinds = new[] { new List<PassReward>(), new List<PassReward>(), new List<PassReward>(), new List<PassReward>() };
+            for (int i = 0, k = 0; i < Titles.All.Length; i++) if (Titles.All[i].how == Emotes.SeasonPass && k++ % 2 == half) kinds[0].Add(PwT(i, premium));
+            for (int i = 1, k = 0; i < NameStyles.All.Length; i++) if (i != 8 && k++ % 2 == half) kinds[1].Add(PwN(i, premium));
+            foreach (var set in StyleSets.All) if (set.premium == premium) for (int slot = 0; slot < 4; slot++) kinds[2].Add(PwA(set.id, slot, premium));
+            for (int i = 0, k = 0; i < Emotes.All.Length; i++) if (Emotes.All[i].unlock == Emotes.SeasonPass && k++ % 2 == half) kinds[3].Add(PwE(i, premium));
+            foreach (var l in kinds) n += l.Count;
+            var pool = new List<PassReward>();
+            for (int step = 0; pool.Count < n; step++)
             {
-                if (!premium && l % 2 != 0) continue;
-                int kind = (l / (premium ? 1 : 2)) % 4;
-                d[l] = new PassReward { kind = kind, id = l / 4 + (premium ? 12 : 0), premium = premium };
+                var l = kinds[step % 4];
+                if (l.Count > 0) { pool.Add(l[0]); l.RemoveAt(0); }
+            }
+            var d = new Dictionary<int, PassReward>();
+            int slots = premium ? 50 : 25;
+            for (int j = 0; j < pool.Count; j++)
+            {
+                int s = (j + 1) * slots / pool.Count;      // o último prêmio cai no nível 50
+                d[premium ? s : s * 2] = pool[j];
             }
             return d;
         }

@@ -127,7 +127,7 @@ namespace SelvaNex
                         SendSocial(c, 3, w => w.Write(name));
                         return;
                     }
-                    to.peer.Send(WorldProto.Build(21, w => { w.Write(c.name ?? ""); w.Write(payload.Length); w.Write(payload); }));
+                    to.peer.Send(WorldProto.Build(21, w => { w.Write(c.id); w.Write(payload.Length); w.Write(payload); }));
                     return;
                 }
 

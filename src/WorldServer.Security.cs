@@ -171,8 +171,8 @@ namespace SelvaNex
             catch (ObjectDisposedException) { }
         }
 
-        /// <summary>Formato novo: "pbkdf2$iterações$sal$hash" (base64), com o salt da conta vazio.
-        /// Formato antigo: SHA-256 com o salt da conta (Hash).</summary>
+        /// <summary>Formato novo: "pbkdf2$iterações$sal$hash" (base64) sobre Hash("", senha), com o salt da
+        /// conta vazio. Formato antigo: SHA-256 com o salt da conta (Hash).</summary>
         static void RunHash(HashJob j)
         {
             string pass = j.pass ?? "";
@@ -196,20 +196,26 @@ namespace SelvaNex
                 if (!j.ok) Pbkdf(pass, DummySalt, PbkdfIter, PbkdfLen);
                 return;
             }
-            var parts = j.stored.Split('$');
-            if (parts.Length != 4 || parts[0] != PbkdfTag || !int.TryParse(parts[1], out int iter) || iter <= 0)
-                throw new FormatException("hash salvo em formato desconhecido");
-            byte[] salt = Convert.FromBase64String(parts[2]);
+            bool? ok = PbkdfMatches(Hash("", pass), j.stored);
+            if (ok == null) throw new FormatException("hash salvo em formato desconhecido");
+            j.ok = ok.Value;
+        }
+
+        /// <summary>Confere o formato novo contra Hash(salt vazio, senha): é o que o site calcula para
+        /// essas contas (Account.VerifyPassword). null = stored não está no formato novo.</summary>
+        internal static bool? PbkdfMatches(string computed, string stored)
+        {
+            var parts = (stored ?? "").Split('$');
+            if (parts.Length != 4 || parts[0] != PbkdfTag || !int.TryParse(parts[1], out int iter) || iter <= 0) return null;
             byte[] want = Convert.FromBase64String(parts[3]);
-            byte[] got = Pbkdf(pass, salt, iter, want.Length);
-            j.ok = CryptographicOperations.FixedTimeEquals(got, want);
+            return CryptographicOperations.FixedTimeEquals(Pbkdf(computed ?? "", Convert.FromBase64String(parts[2]), iter, want.Length), want);
         }
 
         static string NewPbkdf(string pass)
         {
             byte[] salt = new byte[PbkdfSaltLen];
             RandomNumberGenerator.Fill(salt);
-            byte[] h = Pbkdf(pass, salt, PbkdfIter, PbkdfLen);
+            byte[] h = Pbkdf(Hash("", pass), salt, PbkdfIter, PbkdfLen);
             return PbkdfTag + "$" + PbkdfIter + "$" + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(h);
         }
 

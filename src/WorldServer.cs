@@ -525,7 +525,7 @@ namespace SelvaNex
                     if (text.Length == 0) return;
                     int faction = r.ReadByte();
                     Log("[chat] " + c.name + ": " + text);
-                    var msg = WorldProto.Build(17, w => { w.Write(c.id); w.Write(text); w.Write(PackNick(c)); w.Write(faction); });
+                    var msg = WorldProto.Build(17, w => { w.Write(c.id); w.Write(PackNick(c)); w.Write(text); w.Write(faction); });
                     foreach (var o in clients.Values)
                         if (o.loggedIn && o != c) o.peer.Send(msg);
                     break;
@@ -604,7 +604,7 @@ namespace SelvaNex
                     if (n < 0 || n > 64000) return;
                     var payload = r.ReadBytes(n);
                     if (!byId.TryGetValue(id, out var t) || !t.loggedIn) return;
-                    t.peer.Send(WorldProto.Build(21, w => { w.Write(c.id); w.Write(payload); }));
+                    t.peer.Send(WorldProto.Build(21, w => { w.Write(c.id); w.Write(payload.Length); w.Write(payload); }));
                     break;
                 }
                 case 22: // Encaminha aos jogadores próximos do mesmo reino.
@@ -612,7 +612,7 @@ namespace SelvaNex
                     int n = r.ReadInt32();
                     if (n < 0 || n > 60000) return;
                     var payload = r.ReadBytes(n);
-                    var fwd = WorldProto.Build(23, w => { w.Write(c.id); w.Write(payload); });
+                    var fwd = WorldProto.Build(23, w => { w.Write(c.id); w.Write(payload.Length); w.Write(payload); });
                     foreach (var o in clients.Values)
                         if (o.loggedIn && o != c && o.realm == c.realm && Near(o, c)) o.peer.Send(fwd);
                     break;
@@ -634,7 +634,7 @@ namespace SelvaNex
                     int k = r.BaseStream.Position < r.BaseStream.Length ? r.ReadByte() : 0;
                     if (k > 0) // destinatários explícitos (até 8)
                     {
-                        var fwd = WorldProto.Build(27, w => { w.Write(sq); w.Write(c.id); w.Write(voice); });
+                        var fwd = WorldProto.Build(27, w => { w.Write(c.id); w.Write(sq); w.Write((ushort)voice.Length); w.Write(voice); });
                         // Explicit recipients skip the range check. The count is capped at 8, but
                         // any ids past the cap stay unread, which is harmless because the reader
                         // is discarded.
@@ -644,7 +644,7 @@ namespace SelvaNex
                         break;
                     }
                     var here = StatePos(c.state);
-                    var vMsg = WorldProto.Build(27, w => { w.Write(sq); w.Write(c.id); w.Write(voice); });
+                    var vMsg = WorldProto.Build(27, w => { w.Write(c.id); w.Write(sq); w.Write((ushort)voice.Length); w.Write(voice); });
                     foreach (var o in clients.Values)
                         if (o != c && o.loggedIn && o.state != null && o.state.Length >= 14
                             && o.state[0] == c.state[0] && o.state[1] == c.state[1]
@@ -659,7 +659,7 @@ namespace SelvaNex
                     if (!byId.TryGetValue(killerId, out var killer) || !killer.loggedIn) return;
                     Log(killer.name + " derrotou " + c.name + ".");
                     TerrOnKill(killer, c); // A vitória pode mudar um território
-                    killer.peer.Send(WorldProto.Build(13, w => w.Write(c.id)));
+                    killer.peer.Send(WorldProto.Build(13, w => w.Write(c.name ?? "")));
                     break;
                 }
                 case 2:

@@ -8,22 +8,13 @@ using Xunit;
 
 namespace SelvaNex.Tests
 {
-    // Bravanix (mundo de voxels): entra pelo BravanixMode.Enter, cria um mundo pelo menu, minera e
-    // coloca um bloco com o mouse, sai (salva) e abre o mesmo mundo de novo pela lista.
+    // Bravanix (mundo de voxels): não lançado, nenhum menu leva até lá; o GameRoot o junta pelo seu EnterBravanix
+    // (BravanixMode.Enter com a câmera do jogo). Cria um mundo pelo menu, minera e coloca um bloco com o mouse, sai
+    // (salva, o GameRoot volta ao Login) e abre o mesmo mundo de novo pela lista.
     [Collection("PlayerLoop")]
     public class BravanixTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "selvanex-bravanix-" + Guid.NewGuid().ToString("N"));
-
-        public BravanixTests() { Application.SetDataFolder(dir); }
-
-        public void Dispose()
-        {
-            Input.ReleaseAll();
-            PlayerLoop.Reset();
-            Application.SetDataFolder(null);
-            try { Directory.Delete(dir, true); } catch { }
-        }
+        public void Dispose() => Input.ReleaseAll();
 
         // Estado interno do modo: ele não o expõe.
         static T Get<T>(object mode, string field) =>
@@ -36,16 +27,18 @@ namespace SelvaNex.Tests
 
         static void Click(Vector2 gui) { Event.QueueClick(gui * Gui.Scale); PlayerLoop.Frame(); }
 
+        static void EnterFromGameRoot(GameDriver g) =>
+            typeof(GameRoot).GetMethod("EnterBravanix", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g.Root, null);
+
         [Fact]
         public void NewWorldIsGeneratedMinedBuiltOnSavedAndLoaded()
         {
-            PlayerLoop.Reset();
-            var camGo = new GameObject("Camera") { tag = "MainCamera" };
-            Camera cam = camGo.AddComponent<Camera>();
-            camGo.AddComponent<CameraRig>();
-            var mode = new GameObject("Jogo").AddComponent<BravanixMode>();
-
-            mode.Enter(cam);
+            using var g = new GameDriver();
+            Assert.True(g.Until(() => g.Shows("SHARDBASH"), 60));
+            Assert.False(BravanixMode.Available);                 // não lançado: o Login não o oferece
+            var mode = g.Root.GetComponent<BravanixMode>();
+            Assert.NotNull(mode);
+            EnterFromGameRoot(g);
             PlayerLoop.Frame();
             // NOVO MUNDO: semente 777 no campo e "CRIAR E JOGAR"
             float nx = Gui.W * 0.5f + 60f;
@@ -97,10 +90,11 @@ namespace SelvaNex.Tests
             Assert.Equal(drop, world.Get(at.x, at.y, at.z));
             Assert.False(inv.ContainsKey(drop));
 
-            // sair salva; o mundo aberto de novo pela lista traz as edições
+            // sair salva e devolve o GameRoot ao Login; o mundo aberto de novo pela lista traz as edições
             mode.Exit();
             PlayerLoop.Frame();
-            mode.Enter(cam);
+            Assert.True(g.Until(() => g.Shows("SHARDBASH"), 30));
+            EnterFromGameRoot(g);
             PlayerLoop.Frame();
             Click(new Vector2(Gui.W * 0.5f - 620f + 16f + 424f, 294f));
             PumpUntil(() => Get<object>(mode, "st").ToString() == "Play", 3000);
@@ -111,6 +105,7 @@ namespace SelvaNex.Tests
             Assert.Equal(drop, again.Get(at.x, at.y, at.z));
             if (at != mined) Assert.Equal(VoxelBlocks.Air, again.Get(mined.x, mined.y, mined.z));
             mode.Exit();
+            Assert.Empty(g.Errors);
         }
     }
 }

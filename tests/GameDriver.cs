@@ -1,6 +1,7 @@
 // Ajudante dos testes: inicia o jogo como o host o inicia (ganchos [RuntimeInitializeOnLoadMethod], GameRoot num
 // GameObject) numa pasta de dados própria, bombeia quadros e o dirige pelos dispositivos do stand-in: clica um botão
-// pelo texto que ele mostra (GUI.Texts), tecla, digita. Guarda as exceções que o laço registra.
+// pelo texto que ele mostra (GUI.Texts), tecla, digita. Guarda as exceções que o laço registra. Cada driver novo
+// devolve os estáticos do jogo ao estado do início do processo (StaticState).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,7 @@ namespace SelvaNex.Tests
         public GameDriver(bool startGame = true)
         {
             PlayerLoop.Reset();
+            StaticState.Restore();
             Data = Path.Combine(Path.GetTempPath(), "selvanex-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Data);
             Application.SetDataFolder(Data);

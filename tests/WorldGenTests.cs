@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.IO;
 using UnityEngine;
@@ -5,8 +6,22 @@ using Xunit;
 
 namespace SelvaNex.Tests
 {
-    public class WorldGenTests
+    // O gerador pendura o terreno em objetos da cena do stand-in: roda na mesma coleção dos testes que reiniciam o
+    // laço (PlayerLoop.Reset destrói todos os objetos) e começa e termina com a cena vazia.
+    [Collection("PlayerLoop")]
+    public class WorldGenTests : IDisposable
     {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "selvanex-worldgen-" + Guid.NewGuid().ToString("N"));
+
+        public WorldGenTests() { PlayerLoop.Reset(); Application.SetDataFolder(dir); }
+
+        public void Dispose()
+        {
+            PlayerLoop.Reset();
+            Application.SetDataFolder(null);
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
         // Como o modo mundo: new WorldGen(reino) e a corrotina Generate até o fim.
         static WorldGen Generate(string name)
         {
@@ -21,7 +36,6 @@ namespace SelvaNex.Tests
         [Fact]
         public void SameSeedGivesSameTerrainAndPlacesZones()
         {
-            Application.SetDataFolder(Path.Combine(Path.GetTempPath(), "selvanex-worldgen-" + System.Guid.NewGuid().ToString("N")));
             var a = Generate("MundoA");
             var b = Generate("MundoB");
 
@@ -58,8 +72,8 @@ namespace SelvaNex.Tests
             Vector3 at = new Vector3(a.shrines[0].x, 0f, a.shrines[0].z);
             a.EnsureArea(at, 64f);
             a.Stream(at, 64f, 4000);
-            Assert.True(a.ChunksBuilt > 0);
-            Assert.True(a.ChunkReady(Mathf.FloorToInt(at.x / WorldGen.ChunkSize), Mathf.FloorToInt(at.z / WorldGen.ChunkSize)));
+            Assert.True(a.ChunksBuilt > 0, "nenhum trecho montado em volta do santuário");
+            Assert.True(a.ChunkReady(Mathf.FloorToInt(at.x / WorldGen.ChunkSize), Mathf.FloorToInt(at.z / WorldGen.ChunkSize)), "o trecho do santuário não ficou pronto");
         }
     }
 }

@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+namespace SelvaNex.Tests
+{
+    // As ferramentas: os robôs de carga contra um servidor nesta máquina, a voz posicional (ADPCM e as
+    // regras de repasse do servidor), o contador de FPS com o relatório e a foto (PhotoShot).
+    [Collection("PlayerLoop")]
+    public class ToolsTests : IDisposable
+    {
+        readonly string root = Path.Combine(Path.GetTempPath(), "selvanex-tools-" + Guid.NewGuid().ToString("N"));
+        readonly string data;
+        HostProcess server;
+        int port;
+
+        public ToolsTests()
+        {
+            data = Path.Combine(root, "data");
+            Directory.CreateDirectory(data);
+        }
+
+        public void Dispose()
+        {
+            if (WorldNet.I) WorldNet.I.Disconnect(null);
+            server?.Dispose();
+            PlayerLoop.Reset();
+            try { Directory.Delete(root, true); } catch { }
+        }
+
+        string Dump() => server?.Text;
+
+        void StartServer()
+        {
+            Application.SetDataFolder(Path.Combine(root, "client"));
+            HostProcess.QuietThreadPool();
+            File.WriteAllText(Path.Combine(data, "registro_aberto.txt"), "");
+            server = HostProcess.StartServer(data, out port, out _);
+        }
+
+        // ------------------------------------------------------------ 23. robôs de carga
+
+        [Fact]
+        public void BotsLogInToALocalServerAndAnswerTheChat()
+        {
+            // Os robôs saem todos desta máquina: o servidor os isenta do limite de conexões por IP.
+            File.WriteAllText(Path.Combine(data, "ips_isentos.txt"), "127.0.0.1\n");
+            StartServer();
+            using var hugo = new RawClient(port, Dump);
+            Assert.Null(hugo.Login("Hugo", "senha-forte-20", true));
+            hugo.SendApp("Hugo");
+
+            using var bots = new HostProcess(new Dictionary<string, string> { ["SELVANEX_DATA"] = Path.Combine(root, "bots") },
+                "-drazigalbots", "2", "-host", "127.0.0.1:" + port, "-botfree", "0", "-batchmode");
+            string Both() => Dump() + "\n--- robôs ---\n" + bots.Text;
+            bots.WaitFor("Robôs de teste: 2 conectando em 127.0.0.1:" + port);
+
+            // Cada robô entra (cria a conta na primeira vez) e mostra a aparência a quem está online.
+            var ids = new HashSet<uint>();
+            for (int i = 0; i < 2; i++)
+            {
+                var app = hugo.Next(WorldProto.AppOf, r =>
+                {
+                    uint id = r.ReadUInt32(); r.ReadInt32();
+                    return !ids.Contains(id) && r.ReadString().EndsWith(" [bot]");
+                }, 40);
+                ids.Add(app.ReadUInt32());
+            }
+            Assert.True(server.Has("bot01 entrou") && server.Has("bot02 entrou"), Both());
+
+            // Um robô responde a um "oi" com o nome de quem falou (o chat chega como id, nome, texto).
+            string reply = null;
+            foreach (var line in new[] { "oi", "olá", "salve", "opa", "eae", "oi gente", "olá pessoal" })
+            {
+                hugo.Send(WorldProto.Chat, w => { w.Write(line); w.Write((byte)0); });
+                try
+                {
+                    var chat = hugo.Next(WorldProto.ChatOf, r => ids.Contains(r.ReadUInt32()) && r.ReadString().EndsWith(" [bot]") && r.ReadString().Contains("Hugo"), 5);
+                    chat.ReadUInt32(); chat.ReadString();
+                    reply = chat.ReadString();
+                    break;
+                }
+                catch (Xunit.Sdk.XunitException) { }   // o robô da vez deixou passar (responde ~70% das vezes)
+            }
+            Assert.True(reply != null, "nenhum robô respondeu ao chat:\n" + Both());
+        }
+
+        // ------------------------------------------------------------ 21. voz posicional
+
+        static float[] Tone(int n, float hz, float amp)
+        {
+            var s = new float[n];
+            for (int i = 0; i < n; i++) s[i] = amp * Mathf.Sin(2f * Mathf.PI * hz * i / VoiceChat.Rate);
+            return s;
+        }
+
+        [Fact]
+        public void AdpcmRoundTripKeepsTheVoice()
+        {
+            var pcm = Tone(VoiceChat.Frame, 440f, 0.5f);
+            byte[] enc = Adpcm.Encode(pcm);
+            Assert.Equal(4 + pcm.Length / 2, enc.Length);   // 4 bits por amostra + cabeçalho
+            var dec = new float[VoiceChat.Frame];
+            Assert.Equal(pcm.Length, Adpcm.Decode(enc, dec));
+            double sig = 0, err = 0;
+            for (int i = 0; i < pcm.Length; i++) { sig += pcm[i] * pcm[i]; err += (pcm[i] - dec[i]) * (pcm[i] - dec[i]); }
+            Assert.True(10 * Math.Log10(sig / err) > 20, "SNR baixa demais: " + 10 * Math.Log10(sig / err));
+            // Silêncio continua silêncio; o destino curto limita o que se escreve.
+            Assert.Equal(8, Adpcm.Decode(Adpcm.Encode(new float[VoiceChat.Frame]), new float[8]));
+            Adpcm.Decode(Adpcm.Encode(new float[VoiceChat.Frame]), dec);
+            Assert.All(dec, x => Assert.True(Mathf.Abs(x) < 0.001f));
+            // Pacote curto demais: nada.
+            Assert.Equal(0, Adpcm.Decode(new byte[3], dec));
+        }
+
+        [Fact]
+        public void VoiceReachesOnlyNearPlayersOnTheSameMapOrNamedTargets()
+        {
+            StartServer();
+            string err = null; bool done = false;
+            WorldNet.Ensure().Connect("127.0.0.1:" + port, "Gabi", "senha-forte-21", true, e => { err = e; done = true; });
+            RawClient.Pump(() => done, "o login não respondeu", Dump);
+            Assert.Null(err);
+            uint gabi = WorldNet.I.MyId;
+            var voice = VoiceChat.I;
+            Assert.NotNull(voice);   // o WorldNet liga a voz
+            WorldNet.I.SendState(RawClient.State(0, 0, Vector3.zero));
+
+            using var hugo = new RawClient(port, Dump);
+            Assert.Null(hugo.Login("Hugo", "senha-forte-22", true));
+            int mark = 0;
+            // Marca de ordem: uma aparência nova chega à Gabi depois de tudo o que o Hugo mandou antes.
+            void Settle()
+            {
+                string nm = "Hugo" + (++mark);
+                hugo.SendApp(nm);
+                RawClient.Pump(() => WorldNet.I.remotes.TryGetValue(hugo.Id, out var r) && r.name == nm, "a marca não chegou", Dump);
+            }
+            ushort seq = 0;
+            void Speak(byte realm, Vector3 at, params uint[] to)
+            {
+                hugo.SendState(realm, at);
+                byte[] enc = Adpcm.Encode(Tone(VoiceChat.Frame, 300f, 0.4f));
+                ushort sq = seq++;
+                hugo.Send(WorldProto.Voice, w =>
+                {
+                    w.Write(sq); w.Write((ushort)enc.Length); w.Write(enc);
+                    w.Write((byte)to.Length); foreach (var t in to) w.Write(t);
+                });
+            }
+            void Quiet() { PlayerLoop.Run(40); Assert.False(voice.IsSpeaking(hugo.Id)); }
+
+            Settle();
+            Speak(0, new Vector3(10, 0, 0));                       // perto, no mesmo mapa: ouve
+            RawClient.Pump(() => voice.IsSpeaking(hugo.Id), "a voz de perto não chegou", Dump);
+            Quiet();
+            Speak(0, new Vector3(100, 0, 0)); Settle();            // longe (além de 36 m): não ouve
+            Assert.False(voice.IsSpeaking(hugo.Id), "ouviu a voz de longe");
+            Speak(1, new Vector3(10, 0, 0)); Settle();             // perto, mas em outro mapa: não ouve
+            Assert.False(voice.IsSpeaking(hugo.Id), "ouviu a voz de outro mapa");
+            Speak(0, new Vector3(100, 0, 0), gabi);                // longe, mas a Gabi é destinatária (grupo): ouve
+            RawClient.Pump(() => voice.IsSpeaking(hugo.Id), "a voz endereçada não chegou", Dump);
+        }
+
+        // ------------------------------------------------------------ 24. FPS, relatório e foto
+
+        [Fact]
+        public void F9ShowsTheFpsCounterAndOptionsCopyTheReport()
+        {
+            using var g = new GameDriver();
+            Assert.True(g.Until(() => g.Shows("ENTRAR"), 300));
+            Assert.False(g.Shows(" FPS  ·  "));
+            Input.TapKey(KeyCode.F9);
+            Assert.True(g.Until(() => g.Shows(" FPS  ·  "), 120), "F9 não mostrou o contador");
+            Assert.True(g.Shows("60 FPS  ·  16.7 ms"), string.Join(" | ", GUI.Texts.Select(t => t.text)));
+            Input.TapKey(KeyCode.F9);
+            g.Frames(3);
+            Assert.False(g.Shows(" FPS  ·  "));
+
+            // Opções → busca "relatório" → COPIAR RELATÓRIO: vai para a área de transferência com as médias dos quadros.
+            g.Click("OPÇÕES");
+            g.Click("Buscar opção em todas as abas");
+            g.Type("relatorio");
+            g.Click("COPIAR RELATÓRIO");
+            string report = GUIUtility.systemCopyBuffer;
+            Assert.Contains("relatório de desempenho", report);
+            Assert.Contains("FPS (últimos 10 s): média 60.0", report);
+            Assert.Contains("Pedaços do mundo carregados: - (fora do Mundo)", report);
+            g.Key(KeyCode.Escape);   // Esc fecha a busca e depois as opções
+            g.Key(KeyCode.Escape);
+            Assert.False(Options.Open);
+            Assert.Empty(g.Errors);
+        }
+
+        [Fact]
+        public void PhotoShotSavesAValidPngAndGivesTheCameraBack()
+        {
+            using var g = new GameDriver();
+            Assert.True(g.Until(() => g.Shows("ENTRAR"), 300));
+            var cam = Camera.main;
+            Assert.NotNull(cam);
+            float fov = cam.fieldOfView;
+            var shot = PhotoShot.Ensure();
+            shot.SetOn(true);
+            Assert.True(PhotoShot.Active);
+            shot.fov = 25f;
+            g.Frames(2);
+            Assert.Equal(25f, cam.fieldOfView);
+
+            string path = shot.Save("teste", 40, 24, 2);
+            Assert.NotNull(path);
+            Assert.StartsWith(PhotoShot.OutDir, path);
+            byte[] png = File.ReadAllBytes(path);
+            Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, png.Take(8).ToArray());
+            // Blocos: tamanho, tipo, dados e CRC-32 conferidos; o IDAT descomprime em (1 + 4·largura)·altura.
+            int at = 8; var types = new List<string>(); byte[] idat = null;
+            while (at < png.Length)
+            {
+                int len = (png[at] << 24) | (png[at + 1] << 16) | (png[at + 2] << 8) | png[at + 3];
+                string type = Encoding.ASCII.GetString(png, at + 4, 4);
+                uint crc = 0xFFFFFFFFu;
+                for (int i = at + 4; i < at + 8 + len; i++)
+                {
+                    crc ^= png[i];
+                    for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+                }
+                uint stored = (uint)((png[at + 8 + len] << 24) | (png[at + 9 + len] << 16) | (png[at + 10 + len] << 8) | png[at + 11 + len]);
+                Assert.Equal(stored, crc ^ 0xFFFFFFFFu);
+                if (type == "IHDR") { Assert.Equal(40, (png[at + 10] << 8) | png[at + 11]); Assert.Equal(24, (png[at + 14] << 8) | png[at + 15]); }
+                if (type == "IDAT") idat = png.Skip(at + 8).Take(len).ToArray();
+                types.Add(type);
+                at += 12 + len;
+            }
+            Assert.Equal(new[] { "IHDR", "IDAT", "IEND" }, types);
+            using (var z = new ZLibStream(new MemoryStream(idat), CompressionMode.Decompress))
+            using (var o = new MemoryStream()) { z.CopyTo(o); Assert.Equal((1 + 4 * 40) * 24, o.Length); }
+
+            shot.SetOn(false);
+            Assert.False(PhotoShot.Active);
+            Assert.Equal(fov, cam.fieldOfView);
+            Assert.Empty(g.Errors);
+        }
+    }
+}
