@@ -60,6 +60,7 @@ namespace SelvaNex
                 UpdateTerritory(p);
                 UpdateTerritoryConquest(Time.deltaTime);
                 UpdateBannerPlacement();
+                UpdateImpPlacement();
                 UpdateClimate(p);
                 // Spawning and resource streaming run twice a second, not every frame.
                 spawnTimer -= Time.deltaTime;

@@ -25,6 +25,46 @@ namespace SelvaNex
             Toast("Projeto recolhido", EmpireBp.Name(k) + " voltou para o inventário de projetos", Gui.Accent);
         }
         // --- Placement: left-click to erect, right-click to cancel ---
+        // Every frame: the ground under the mouse (or a point ahead of the player), as a point
+        // local to the Núcleo; Q/E turn 90° (bmRot, like the build mode's carry).
+        void UpdateImpPlacement()
+        {
+            if (!bpPlacing) return;
+            if (player == null || dead || !player.IsAlive || inDungeon || dialog != null || BigPanel || showMap)
+            { bpPlacing = false; return; }
+            if (InputUtil.MouseDown(1) || InputUtil.KeyDown(AVKey.Escape)) { bpPlacing = false; Sfx.Play(Snd.Beep, 0.4f, 0.8f); return; }
+            var def = EmpireBp.Get(bpKind);
+            int terr = ImpMyTerritory();
+            BuildView v = terr >= 0 ? ViewByKey("ter:" + terr) : null;
+            BuildObj moving = v != null && bpMoveId != 0 ? v.plot.FindObj(bpMoveId) : null;
+            if (bpLastRot < 0) bmRot = moving != null ? (moving.rot / 2) & 3 : 0;
+            if (InputUtil.KeyDown(AVKey.Q)) bmRot = (bmRot + 3) & 3;
+            if (InputUtil.KeyDown(AVKey.E)) bmRot = (bmRot + 1) & 3;
+            int rot = bmRot * 2;
+            var pos = player.transform.position;
+            if (!MouseGround(out var hit)) hit = pos + player.facing * (Mathf.Max(def.hw, def.hd) + 3f);
+            Vector3 o = v != null ? v.origin : Vector3.zero;
+            float lx = Mathf.Round((hit.x - o.x) * 2f) / 2f, lz = Mathf.Round((hit.z - o.z) * 2f) / 2f;
+            bpLastRot = rot;
+            if (v == null || !v.ready) bpWhy = "vá até o território da guilda";
+            else if (WorldTerritories.TerritoryAt(hit.x, hit.z) != terr) bpWhy = "fora do território";
+            else bpWhy = EmpireBp.CheckLocal(v.plot.objs, bpKind, lx, lz, rot, bpMoveId) ?? "";
+            bpOk = bpWhy == "";
+            if (!InputUtil.MouseDown(0)) return;
+            if (!bpOk) { Sfx.Play(Snd.Beep, 0.5f, 0.7f); Toast("Aqui não", bpWhy, new Color(1f, 0.55f, 0.5f)); return; }
+            float ly = gen.Ground(o.x + lx, o.z + lz) - o.y;
+            int id = bpMoveId;
+            if (id == 0) do { id = Random.Range(1, int.MaxValue); } while (v.plot.FindObj(id) != null);
+            int pk = BuildCore.PackObj(lx, ly, lz);
+            if (!DoOp(v, bpMoveId != 0 ? new BuildOp(15, id, pk, rot) : new BuildOp(4, id, pk, bpKind | rot << 16))) return;
+            FlushOps(v);
+            bpPlacing = false;
+            if (bpMoveId == 0 && !WorldNet.IsGM) { impInv[bpKind] = ImpHave(bpKind) - 1; if (!WorldNet.Online) ImpSaveLocal(); }
+            impScanT = 0f;
+            Sfx.Play(Snd.Build, 0.8f, 0.9f);
+            using (NetSync.Scope puff = NetSync.Local()) Fx.Burst(o + new Vector3(lx, ly + 2f, lz), Gui.Accent, 40, 9f, 0.3f, 1f, 4f, 0.6f);
+            Toast(bpMoveId != 0 ? "Projeto mudado de lugar" : "Projeto erguido", def.name + " no território", Gui.Accent);
+        }
         void DrawImpPlacementHud()
         {
             if (!bpPlacing) return;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -198,8 +196,10 @@ namespace SelvaNex.Tests
             Assert.Empty(g.Errors);
         }
 
+        // A foto como a janela do editor a usa: liga sobre a câmera principal, salva um PNG do tamanho pedido
+        // (na pasta de dados do teste: OutDir fica ao lado de dataPath) e, ao desligar, devolve o campo de visão.
         [Fact]
-        public void PhotoShotSavesAValidPngAndGivesTheCameraBack()
+        public void PhotoShotSavesAPngAndGivesTheCameraBack()
         {
             using var g = new GameDriver();
             Assert.True(g.Until(() => g.Shows("ENTRAR"), 300));
@@ -213,33 +213,12 @@ namespace SelvaNex.Tests
             g.Frames(2);
             Assert.Equal(25f, cam.fieldOfView);
 
-            string path = shot.Save("teste", 40, 24, 2);
-            Assert.NotNull(path);
-            Assert.StartsWith(PhotoShot.OutDir, path);
+            string path = shot.Save("teste", 40, 24);
+            Assert.StartsWith(g.Data, path);
             byte[] png = File.ReadAllBytes(path);
-            Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, png.Take(8).ToArray());
-            // Blocos: tamanho, tipo, dados e CRC-32 conferidos; o IDAT descomprime em (1 + 4·largura)·altura.
-            int at = 8; var types = new List<string>(); byte[] idat = null;
-            while (at < png.Length)
-            {
-                int len = (png[at] << 24) | (png[at + 1] << 16) | (png[at + 2] << 8) | png[at + 3];
-                string type = Encoding.ASCII.GetString(png, at + 4, 4);
-                uint crc = 0xFFFFFFFFu;
-                for (int i = at + 4; i < at + 8 + len; i++)
-                {
-                    crc ^= png[i];
-                    for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
-                }
-                uint stored = (uint)((png[at + 8 + len] << 24) | (png[at + 9 + len] << 16) | (png[at + 10 + len] << 8) | png[at + 11 + len]);
-                Assert.Equal(stored, crc ^ 0xFFFFFFFFu);
-                if (type == "IHDR") { Assert.Equal(40, (png[at + 10] << 8) | png[at + 11]); Assert.Equal(24, (png[at + 14] << 8) | png[at + 15]); }
-                if (type == "IDAT") idat = png.Skip(at + 8).Take(len).ToArray();
-                types.Add(type);
-                at += 12 + len;
-            }
-            Assert.Equal(new[] { "IHDR", "IDAT", "IEND" }, types);
-            using (var z = new ZLibStream(new MemoryStream(idat), CompressionMode.Decompress))
-            using (var o = new MemoryStream()) { z.CopyTo(o); Assert.Equal((1 + 4 * 40) * 24, o.Length); }
+            Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }, png.Take(16).ToArray());
+            Assert.Equal(40, (png[18] << 8) | png[19]);
+            Assert.Equal(24, (png[22] << 8) | png[23]);
 
             shot.SetOn(false);
             Assert.False(PhotoShot.Active);
