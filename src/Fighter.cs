@@ -1401,7 +1401,8 @@ namespace SelvaNex
                 if (knockVel.y > 0f) knockVel.y = 0f;
                 float tgt = diveInput * 6.5f - 0.45f;
                 vy = Mathf.MoveTowards(vy, tgt, (Mathf.Abs(tgt) > 1f ? 16f : 8f) * dt);
-                if (cc.isGrounded && vy < 0f) vy = -0.5f;
+                // Rising from the seabed skips the ground clamp, which at 60 fps undid each frame's climb.
+                if (cc.isGrounded && vy < 0f && tgt < 0f) vy = -0.5f;
             }
             else if (gliding) { if (UnityEngine.Time.time < liftUntil && transform.position.y < liftTop) vy = Mathf.MoveTowards(vy, liftSpeed, 24f * dt); else vy = Mathf.MoveTowards(vy, -glideSink, (vy < -glideSink ? 22f : 14f) * dt); if (cc.isGrounded && vy < 0f) vy = -0.5f; }
             else if (UnityEngine.Time.time < liftUntil) { vy = Mathf.MoveTowards(vy, liftSpeed, 110f * dt); if (knockVel.y < 0f) knockVel.y = 0f; }

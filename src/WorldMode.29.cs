@@ -150,7 +150,10 @@ namespace SelvaNex
             if (core.phase != 4)
             {
                 if (Gui.Button(new Rect(panel.xMax + 10f, panel.y + 18f, 110f, 36f), arenaPractice ? "Sair" : "Desistir", Gui.PanelLight, 15, false))
+                {
                     ArenaAskForfeit();
+                    if (!inArenaPvp) return;   // practice leaves at once: the match is gone, nothing left to draw
+                }
             }
 
             DrawArenaTeam(new Rect(18f, Gui.H * 0.3f, 250f, 0f), myTeam, true);

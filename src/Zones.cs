@@ -28,6 +28,9 @@ namespace SelvaNex
             VoxelFactory.Hex("9fb58e"), VoxelFactory.Hex("dcebf8"), VoxelFactory.Hex("b8aec8"), VoxelFactory.Hex("bfe0f0"),
             VoxelFactory.Hex("c98a70"), VoxelFactory.Hex("d8c4f0"), VoxelFactory.Hex("a6cf98"), VoxelFactory.Hex("d8d0b0"),
             VoxelFactory.Hex("e6f0ff"), VoxelFactory.Hex("6a5a80"), VoxelFactory.Hex("d6ecc4"), VoxelFactory.Hex("cfe6d8"), VoxelFactory.Hex("d6ecc4"),
+            // Home..Void (zonas da ilha, das cidades e dos biomas da Corrupção): as cores do bioma parecido
+            VoxelFactory.Hex("d6ecc4"), VoxelFactory.Hex("cfe6d8"), VoxelFactory.Hex("dcebf8"), VoxelFactory.Hex("bfe0f0"), VoxelFactory.Hex("6a5a80"), VoxelFactory.Hex("9fb58e"), VoxelFactory.Hex("dcebf8"),
+            VoxelFactory.Hex("e6f0ff"), VoxelFactory.Hex("f0d9a8"), VoxelFactory.Hex("d6ecc4"), VoxelFactory.Hex("b8aec8"), VoxelFactory.Hex("c98a70"), VoxelFactory.Hex("a6cf98"), VoxelFactory.Hex("6a5a80"),
         };
         public static readonly Color[] Sky =
         {
@@ -35,11 +38,13 @@ namespace SelvaNex
             VoxelFactory.Hex("b8c8a8"), VoxelFactory.Hex("e0f0ff"), VoxelFactory.Hex("c8b8e0"), VoxelFactory.Hex("a8d8ff"),
             VoxelFactory.Hex("ff9a70"), VoxelFactory.Hex("e0c8ff"), VoxelFactory.Hex("b8e8b0"), VoxelFactory.Hex("ffe0a8"),
             VoxelFactory.Hex("f4ecff"), VoxelFactory.Hex("8a70b0"), VoxelFactory.Hex("b8e0ff"), VoxelFactory.Hex("bfe4ff"), VoxelFactory.Hex("b8e0ff"),
+            VoxelFactory.Hex("b8e0ff"), VoxelFactory.Hex("bfe4ff"), VoxelFactory.Hex("e0f0ff"), VoxelFactory.Hex("a8d8ff"), VoxelFactory.Hex("8a70b0"), VoxelFactory.Hex("b8c8a8"), VoxelFactory.Hex("e0f0ff"),
+            VoxelFactory.Hex("f4ecff"), VoxelFactory.Hex("ffe2b0"), VoxelFactory.Hex("b8e0ff"), VoxelFactory.Hex("c8b8e0"), VoxelFactory.Hex("ff9a70"), VoxelFactory.Hex("b8e8b0"), VoxelFactory.Hex("8a70b0"),
         };
         /// <summary>Tempestade de fundo da zona (0 = céu limpo, 1 = tempestade cheia).</summary>
-        public static readonly float[] Storm = { 0f, 0f, 0.1f, 0f, 0.25f, 0.15f, 0.35f, 0.1f, 0.45f, 0f, 0.2f, 0.1f, 0f, 0.6f, 0f, 0f, 0f };
+        public static readonly float[] Storm = { 0f, 0f, 0.1f, 0f, 0.25f, 0.15f, 0.35f, 0.1f, 0.45f, 0f, 0.2f, 0.1f, 0f, 0.6f, 0f, 0f, 0f, 0f, 0f, 0.15f, 0.1f, 0.6f, 0.25f, 0.15f, 0f, 0f, 0f, 0.35f, 0.45f, 0.2f, 0.6f };
         /// <summary>Se pétalas voam no céu da zona.</summary>
-        public static readonly bool[] Petals = { true, true, true, false, false, false, false, false, false, true, true, false, true, false, true, true, true };
+        public static readonly bool[] Petals = { true, true, true, false, false, false, false, false, false, true, true, false, true, false, true, true, true, true, true, false, false, false, false, false, true, false, true, false, false, true, false };
 
         static int Idx(Zone z) => (int)z;
         static bool Known(Zone z) => Idx(z) >= 0 && Idx(z) < Names.Length;
