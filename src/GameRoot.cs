@@ -2117,6 +2117,8 @@ A  esquiva        Start  pausa";
             }
             if (SurvivorsMode.Available && !loginBusy && SurvivorsLoginButton(new Rect(panel.x, panel.yMax + 138, panel.width, 64)))
             { EnterSurvivors(); return; }
+            if (BravanixMode.Available && !loginBusy && Gui.MenuButton(new Rect(panel.xMax + 20, panel.yMax + 138, 260, 64), "BRAVANIX", null, 1, 24))
+            { EnterBravanix(); return; }
 
             if (!string.IsNullOrEmpty(loginError))
                 Gui.Text(new Rect(panel.x - 40, panel.yMax + 10, panel.width + 80, 50), loginError, BtnF, new Color(1f, 0.6f, 0.55f), TextAnchor.UpperCenter, 1);

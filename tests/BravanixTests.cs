@@ -8,13 +8,14 @@ using Xunit;
 
 namespace SelvaNex.Tests
 {
-    // Bravanix (mundo de voxels): não lançado, nenhum menu leva até lá; o GameRoot o junta pelo seu EnterBravanix
-    // (BravanixMode.Enter com a câmera do jogo). Cria um mundo pelo menu, minera e coloca um bloco com o mouse, sai
-    // (salva, o GameRoot volta ao Login) e abre o mesmo mundo de novo pela lista.
+    // Bravanix (mundo de voxels): não lançado, o Login só o oferece no editor (o stand-in o liga por SELVANEX_EDITOR=1).
+    // Entra pelo botão do Login, cria um mundo pelo menu, minera e coloca um bloco com o mouse, sai (salva, o GameRoot
+    // volta ao Login) e abre o mesmo mundo de novo pela lista.
     [Collection("PlayerLoop")]
     public class BravanixTests : IDisposable
     {
-        public void Dispose() => Input.ReleaseAll();
+        readonly string oldEditor = Environment.GetEnvironmentVariable("SELVANEX_EDITOR");
+        public void Dispose() { Input.ReleaseAll(); Environment.SetEnvironmentVariable("SELVANEX_EDITOR", oldEditor); }
 
         // Estado interno do modo: ele não o expõe.
         static T Get<T>(object mode, string field) =>
@@ -27,19 +28,16 @@ namespace SelvaNex.Tests
 
         static void Click(Vector2 gui) { Event.QueueClick(gui * Gui.Scale); PlayerLoop.Frame(); }
 
-        static void EnterFromGameRoot(GameDriver g) =>
-            typeof(GameRoot).GetMethod("EnterBravanix", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g.Root, null);
-
         [Fact]
         public void NewWorldIsGeneratedMinedBuiltOnSavedAndLoaded()
         {
             using var g = new GameDriver();
             Assert.True(g.Until(() => g.Shows("SHARDBASH"), 60));
-            Assert.False(BravanixMode.Available);                 // não lançado: o Login não o oferece
+            Assert.False(BravanixMode.Available || g.Shows("BRAVANIX"));   // não lançado: o Login não o oferece
             var mode = g.Root.GetComponent<BravanixMode>();
             Assert.NotNull(mode);
-            EnterFromGameRoot(g);
-            PlayerLoop.Frame();
+            Environment.SetEnvironmentVariable("SELVANEX_EDITOR", "1");
+            g.Click("BRAVANIX");
             // NOVO MUNDO: semente 777 no campo e "CRIAR E JOGAR"
             float nx = Gui.W * 0.5f + 60f;
             Click(new Vector2(nx + 100f, 395f));
@@ -93,9 +91,7 @@ namespace SelvaNex.Tests
             // sair salva e devolve o GameRoot ao Login; o mundo aberto de novo pela lista traz as edições
             mode.Exit();
             PlayerLoop.Frame();
-            Assert.True(g.Until(() => g.Shows("SHARDBASH"), 30));
-            EnterFromGameRoot(g);
-            PlayerLoop.Frame();
+            g.Click("BRAVANIX", 30);
             Click(new Vector2(Gui.W * 0.5f - 620f + 16f + 424f, 294f));
             PumpUntil(() => Get<object>(mode, "st").ToString() == "Play", 3000);
             Assert.Equal("Play", Get<object>(mode, "st").ToString());

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Application, Debug, SystemInfo, Screen and Cursor (Unity can't be had here).
-// Application: isBatchMode from -batchmode on the command line; a player, not the editor. persistentDataPath is a folder
+// Application: isBatchMode from -batchmode on the command line; a player, the editor only when SELVANEX_EDITOR=1. persistentDataPath is a folder
 // on this machine (the SELVANEX_DATA environment variable or Application.SetDataFolder moves it; default: SelvaNex under
 // the user's local application data, else under the temp folder); dataPath is "Data" inside a folder so set, else
 // "SelvaNex_Data" beside the program (dataPath/.. is then the program's folder). Quit asks wantsToQuit, sends OnApplicationQuit, raises
@@ -33,7 +33,7 @@ namespace UnityEngine
             get => batch ??= Array.Exists(Environment.GetCommandLineArgs(), a => string.Equals(a, "-batchmode", StringComparison.OrdinalIgnoreCase));
             set => batch = value;
         }
-        public static bool isEditor => false;
+        public static bool isEditor => Environment.GetEnvironmentVariable("SELVANEX_EDITOR") == "1";
         public static bool isPlaying => true;
         public static bool isFocused { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;

@@ -1,13 +1,15 @@
 // Stand-in for Unity's player loop and Time (Unity can't be had here). PlayerLoop.Frame() runs one frame:
-//   Time advances by a fixed step (Time.FrameStep, 1/60 s, times timeScale for scaled time); Start for components not
-//   yet started; FixedUpdate (steps of Time.fixedDeltaTime); Update; coroutines; Invoke timers; LateUpdate; BeforeGui;
-//   the OnGUI pass (GUI.RunGuiPass); WaitForEndOfFrame coroutines; objects destroyed this frame; Input.EndFrame() and
-//   InputSystem.InputState.EndFrame().
+//   Time advances by a fixed step (Time.FrameStep, 1/60 s, times timeScale for scaled time; unscaled time by the wall
+//   clock when Paced); Start for components not yet started; FixedUpdate (steps of Time.fixedDeltaTime); Update;
+//   coroutines; Invoke timers; LateUpdate; BeforeGui; the OnGUI pass (GUI.RunGuiPass); WaitForEndOfFrame coroutines;
+//   objects destroyed this frame; Input.EndFrame() and InputSystem.InputState.EndFrame().
 // Messages (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit) are
 // found by reflection on any component type (any access modifier, cached per type); order is [DefaultExecutionOrder] then
 // creation order. An exception in a message is logged with Debug.LogException and the loop goes on.
-// Clock choice: every clock is simulated. time/unscaledTime/realtimeSinceStartup advance only in Frame(), so runs are
-// deterministic; set PlayerLoop.Paced for Run() to sleep so that frames keep to the real clock (a host or server).
+// Clock choice: time/unscaledTime/realtimeSinceStartup advance only in Frame(). Unpaced (tests), every clock is simulated
+// by the fixed step, so runs are deterministic; set PlayerLoop.Paced for Run() to sleep so that frames keep to the real
+// clock (a host or server), and then unscaledDeltaTime is the wall-clock time since the last frame, as in an engine (the
+// frame rate that PerfHud measures is the one the machine reaches); scaled time keeps the fixed step.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -25,6 +27,8 @@ namespace UnityEngine
         static int frames;
         static float scale = 1f;
         internal static bool inFixed;
+        static readonly Stopwatch wall = Stopwatch.StartNew();
+        static double lastWall = -1;
 
         public static float time => (float)t;
         internal static double timeAsDouble => t;
@@ -42,6 +46,12 @@ namespace UnityEngine
         {
             frames++;
             udt = FrameStep;
+            if (PlayerLoop.Paced)
+            {
+                double w = wall.Elapsed.TotalSeconds;
+                if (lastWall >= 0) udt = (float)(w - lastWall);
+                lastWall = w;
+            }
             dt = FrameStep * scale;
             ut += udt;
             t += dt;
@@ -49,7 +59,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            t = ut = 0; dt = udt = 0f; frames = 0; scale = 1f; inFixed = false;
+            t = ut = 0; dt = udt = 0f; frames = 0; scale = 1f; inFixed = false; lastWall = -1;
         }
     }
 
