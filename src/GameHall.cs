@@ -168,7 +168,7 @@ namespace SelvaNex
         HallModeId createMode;
         string createTitle = "";
         string createPass = "";
-        readonly int[] createMax = { 2, 8, 4, 8, 8, 8 };
+        readonly int[] createMax = { 2, 8, 4, 8, 8, 8, 8 };
         readonly int[][] createOpt = new int[HallModes.All.Length][];
         HallRooms.Info passTarget;
         string passText = "";

@@ -22,7 +22,7 @@ namespace SelvaNex
     /// <summary>
     /// Members are numbered by position, so reordering changes any stored or sent mode value.
     /// </summary>
-    public enum MatchMode { Duel1v1Bot, Duel1v1Local, Team2v2Bot, Team2v2Local, Online1v1, Online2v2, OnlineHost1v1, OnlineHost2v2, OnlineArena, TeamOnlineArena }
+    public enum MatchMode { Duel1v1Bot, Duel1v1Local, Team2v2Bot, Team2v2Local, Online1v1, Online2v2, OnlineHost1v1 = Online1v1, OnlineHost2v2 = Online2v2, OnlineArena = Online1v1, TeamOnlineArena = Online2v2 }
 
     /// <summary>
     /// Byte-backed kit kinds; keep the order stable wherever the numbers are stored.

@@ -71,7 +71,7 @@ namespace SelvaNex
         public static bool Enabled(int id)
         {
             if (id < 0 || id >= All().Length) return false;
-            if (id == (int)Modes.Kart) return MgKartAdapter.Ready;
+            if (id == (int)Modes.Kart) return KartMode.Available;
             if (id == (int)Modes.GunDuel) return MgGunDuel.Ready;
             return true;
         }

@@ -59,6 +59,22 @@ namespace SelvaNex.Tests
             for (int i = 0; i < maxFrames && !done(); i++) PlayerLoop.Frame();
         }
 
+        // Do início, como um jogador: MODO ARENA abre o Salão e o número livre, a janela de criar sala.
+        static GameDriver CreateDialog()
+        {
+            var g = new GameDriver();
+            g.Click("MODO ARENA", 300);
+            g.Click("Livre");
+            return g;
+        }
+
+        // O botão com o texto (o título da janela repete "CRIAR SALA" antes dele).
+        static void ClickLast(GameDriver g, string text)
+        {
+            Event.QueueClick(GUI.Texts.FindLast(t => t.text == text).screen.center);
+            g.Frames(2);
+        }
+
         // Arena clássica num mapa temático (como o menu da Arena chama StartMatch): o mapa é
         // montado com os limites dele, os robôs lutam até o fim e o mapa sai junto com a partida.
         [Fact]
@@ -112,6 +128,32 @@ namespace SelvaNex.Tests
             mm.StartMatch(new MatchConfig { mode = MatchMode.Duel1v1Bot, roundsToWin = 1, arenaMap = ArenaHallMode.OfflineMap });
             Assert.InRange(mm.ActiveMap, 0, 3);
             mm.Abort();
+        }
+
+        // Sala 2x2 da Arena aberta no Salão (online, no lobby e relay do stand-in): o anfitrião inicia, a
+        // partida online põe um robô no time dele e dois no outro, chega ao resultado, o ranking da Arena
+        // a recebe e SALA volta à sala de espera.
+        [Fact]
+        public void HostedHallArenaRoomPlaysOnlineToTheRanking()
+        {
+            using var g = CreateDialog();
+            var fmt = GUI.Texts.Find(t => t.text == "1x1").screen.center;
+            Event.QueueClick(new Vector2(1283f, fmt.y));   // a seta da direita do Formato: 2x2
+            ClickLast(g, "CRIAR SALA");
+            g.Click("INICIAR", 60);
+            MatchManager mm = MatchManager.I;
+            Assert.True(g.Until(() => mm.state == MatchManager.State.Fight));
+            Assert.True(mm.config.IsOnline);
+            Assert.Equal(new[] { 0, 0, 1, 1 }, mm.fighters.ConvertAll(f => f.team));
+            double before = Mine(GameRanking.Arena);
+            mm.config.roundsToWin = 1;
+            foreach (Fighter f in mm.fighters) f.brain = new BotBrain(2);
+            Assert.True(g.Until(() => mm.state == MatchManager.State.MatchEnd, 60 * 300));
+
+            Assert.True(Mine(GameRanking.Arena) >= before + 5);   // derrota 5, vitória 30, mais 3 por abate
+            g.Click("SALA");
+            Assert.True(g.Until(() => g.Shows("INICIAR")));
+            Assert.Empty(g.Errors);
         }
 
         // Corrida Relâmpago solo: pista 0 com sete robôs difíceis (a sala cheia), até a tela de resultado.
@@ -195,6 +237,17 @@ namespace SelvaNex.Tests
             Assert.Equal("Results", StateOf(duel));
         }
 
+        // Duelo Arcano escolhido na janela de criar sala do Salão: a sala abre com a vaga de jogadores dele.
+        [Fact]
+        public void DuelRoomIsCreatedFromTheHallDialog()
+        {
+            using var g = CreateDialog();
+            g.Click("Duelo Arcano");
+            ClickLast(g, "CRIAR SALA");
+            Assert.True(g.Until(() => g.Shows("DUELO ARCANO") && g.Shows("1/8 jogadores"), 60));
+            Assert.Empty(g.Errors);
+        }
+
         // O total da Arena enviado depois de uma partida aparece na janela de ranking que o botão
         // RANKING do Salão abre.
         [Fact]
@@ -205,6 +258,8 @@ namespace SelvaNex.Tests
             hall.gameObject.AddComponent<HallDrawer>().hall = hall;
             GameRanking.WindowBoard = null;
             PlayerLoop.Frame();
+            // O total que o placar (do processo) já tinha: outra partida online do teste pode ter somado.
+            double before = Mine(GameRanking.Arena);
 
             GameRanking.SubmitArena(true, 4, 90f, -1);   // vitória com 4 abates: 30 + 12
             PlayerLoop.Frame();
@@ -216,14 +271,19 @@ namespace SelvaNex.Tests
             PlayerLoop.Frame();
             Assert.Equal(GameRanking.Arena, GameRanking.WindowBoard);
 
+            Assert.Equal(before + 42.0, Mine(GameRanking.WindowBoard), 2);
+        }
+
+        // A minha linha no placar, como a janela a lê.
+        static double Mine(string board)
+        {
             List<RankRow> rows = null;
             for (int i = 0; i < 120 && rows == null; i++)
             {
-                GameRanking.Fetch(GameRanking.WindowBoard, (r, mine) => rows = r);
+                GameRanking.Fetch(board, (r, mine) => rows = r);
                 PlayerLoop.Frame();
             }
-            Assert.NotNull(rows);
-            Assert.Contains(rows, r => Math.Abs(r.score - 42.0) < 0.01);
+            return rows?.Find(r => r.me)?.score ?? 0;
         }
 
         // O OnGUI do GameRoot para a tela do Salão.

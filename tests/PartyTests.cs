@@ -100,13 +100,16 @@ namespace SelvaNex.Tests
             Assert.Null(over);
         }
 
-        // A Guerra dos Estandartes offline com um só mini-jogo na lista (Ladrilhos de Luz): times
-        // sorteados, a rodada roda no MgRunner por times e o placar volta para a guerra.
+        // A Guerra dos Estandartes offline com um só mini-jogo na lista (Corrida de Karts, listada com o kart
+        // liberado; o piloto é o que o jogo registra depois da cena): times sorteados, a rodada roda no
+        // MgRunner por times e o placar volta para a guerra.
         [Fact]
         public void BannerWarPlaysOneRound()
         {
+            Assert.Contains("Corrida de Karts", HallModes.Get(HallModeId.Estandartes).options[3].labels);
+            MgKartAdapter.Host = new KartMgHost();
             var war = new GameObject("Jogo").AddComponent<BannerWarMode>();
-            war.BeginOffline("teams=2;size=2;pick=random;list=1;rounds=3;points=321;bot=1", Roster(1));
+            war.BeginOffline("teams=2;size=2;pick=random;list=3;rounds=3;points=321;bot=1", Roster(1));
             Assert.True(BannerWarMode.Active);
 
             Assert.True(Pump(() => MgRunner.I != null && MgRunner.I.Running, 20 * 60), "a rodada não começou");
@@ -114,7 +117,8 @@ namespace SelvaNex.Tests
             Assert.Equal(MgFormat.Teams, run.setup.format);
             Assert.Equal(2, run.teams);
             Assert.Equal(4, run.players.Count);
-            Assert.Equal("Ladrilhos de Luz", run.game.Title);
+            Assert.Equal("Corrida de Karts", run.game.Title);
+            Assert.True(Pump(() => KartRace.Running, 20 * 10), "a corrida não começou");
             MgResult result = null;
             var done = run.setup.onDone;
             run.setup.onDone = r => { result = r; done(r); };
