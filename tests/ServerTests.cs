@@ -157,6 +157,16 @@ namespace SelvaNex.Tests
             return WorldProto.Reader(found, out _);
         }
 
+        /// <summary>Sem esperar: a primeira mensagem do tipo pedido que já chegou (o leitor depois do tipo), ou null.</summary>
+        public BinaryReader Take(byte type)
+        {
+            while (inbox.TryDequeue(out var p)) if (p.data != null) got.Add(p.data);
+            var d = got.FirstOrDefault(x => x[0] == type);
+            if (d == null) return null;
+            got.Remove(d);
+            return WorldProto.Reader(d, out _);
+        }
+
         /// <summary>A próxima mensagem social (25) do subtipo pedido; o leitor fica depois do subtipo.</summary>
         public BinaryReader NextSocial(byte sub)
         {

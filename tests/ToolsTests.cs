@@ -8,8 +8,8 @@ using Xunit;
 
 namespace SelvaNex.Tests
 {
-    // As ferramentas: os robôs de carga contra um servidor nesta máquina, a voz posicional (ADPCM e as
-    // regras de repasse do servidor), o contador de FPS com o relatório e a foto (PhotoShot).
+    // As ferramentas: os robôs de carga contra um servidor nesta máquina, a voz posicional (ADPCM, as regras
+    // de repasse do servidor, o microfone de um jogador tocando no outro), o contador de FPS com o relatório e a foto (PhotoShot).
     [Collection("PlayerLoop")]
     public class ToolsTests : IDisposable
     {
@@ -164,6 +164,121 @@ namespace SelvaNex.Tests
             Assert.False(voice.IsSpeaking(hugo.Id), "ouviu a voz de outro mapa");
             Speak(0, new Vector3(100, 0, 0), gabi);                // longe, mas a Gabi é destinatária (grupo): ouve
             RawClient.Pump(() => voice.IsSpeaking(hugo.Id), "a voz endereçada não chegou", Dump);
+        }
+
+        // Dois jogadores perto um do outro no mundo online. A Gabi é o jogo inteiro (entra pela tela de login); o Hugo
+        // (RawClient) devolve como voz dele o que ouve da Gabi, um eco pelo servidor, de perto e depois de longe. Sem
+        // microfone, a Gabi avisa e não manda nada; com um plugado, segura T e fala: a voz vai e volta pelo servidor, e
+        // o VoiceChat dela a decodifica e toca no alto-falante do Hugo, mais alto perto do que longe.
+        [Fact]
+        public void MicrophoneVoiceReachesTheOtherPlayerLouderNearThanFar()
+        {
+            StartServer();
+            Environment.SetEnvironmentVariable("SELVANEX_DEBUG_BUILD", "1");   // o campo do servidor aparece
+            try
+            {
+                using var g = new GameDriver();
+                string Texts() => string.Join(" | ", GUI.Texts.Select(t => t.text).Distinct()) + "\n" + Dump();
+                void At(string label, string text, float dx = 0f)
+                {
+                    Assert.True(g.Until(() => g.Shows(label), 300), "não apareceu: " + label);
+                    var p = GUI.FindText(label).Value;
+                    Event.QueueClick(new Vector2(p.x + dx * Gui.Scale, p.y + (dx > 0 ? 0f : 35f) * Gui.Scale)); g.Frames(2);
+                    for (int i = 0; i < 40; i++) Event.QueueKey(KeyCode.Backspace);
+                    g.Type(text);
+                }
+                Assert.True(g.Until(() => g.Shows("ENTRAR"), 300), Texts());
+                g.Click("Criar uma conta nova");
+                At("Usuário", "gabi_voz"); At("Senha", "senha-forte-23"); At("Confirmar senha", "senha-forte-23");
+                At("Servidor", "127.0.0.1:" + port);
+                bool Wait(Func<bool> cond, int max) => g.Until(() => { Thread.Sleep(5); return g.Errors.Count > 0 || cond(); }, max);
+                g.Click("CRIAR E ENTRAR");
+                Assert.True(Wait(() => g.Shows("CRIAR PERSONAGEM"), 4000), Texts());
+                g.Click("CRIAR PERSONAGEM");
+                At("Nome", "Gabi", 150f);
+                g.Click("CRIAR E ENTRAR NO MUNDO");
+                var world = WorldMode.I;
+                Assert.True(Wait(() => WorldMode.Active && world.player != null, 60000), Texts());
+                g.Frames(30); g.Key(KeyCode.Space); g.Click("COMEÇAR COMO", 300);   // abertura e classe inicial
+                uint gabi = WorldNet.I.MyId;
+                var voice = VoiceChat.I;
+
+                using var hugo = new RawClient(port, Dump);
+                Assert.Null(hugo.Login("Hugo", "senha-forte-24", true));
+                hugo.SendApp("Hugo");
+                hugo.SendState(0, Vector3.zero);
+                hugo.Send(WorldProto.Watch, w => w.Write(gabi));
+                byte[] her = null;   // a Gabi como o servidor a vê: mapa, área, posição e o resto do estado
+                RawClient.Pump(() =>
+                {
+                    var r = hugo.Take(WorldProto.Snapshot);
+                    for (int n = r?.ReadInt32() ?? 0; n > 0; n--) { uint id = r.ReadUInt32(); var b = r.ReadBytes(r.ReadInt32()); if (id == gabi) her = b; }
+                    return her != null;
+                }, "o estado da Gabi não chegou ao Hugo", Dump);
+                var herPos = new Vector3(BitConverter.ToSingle(her, 2), BitConverter.ToSingle(her, 6), BitConverter.ToSingle(her, 10));
+
+                // Um quadro no ritmo do relógio (o servidor aceita 15 quadros de voz por segundo de verdade); o Hugo
+                // manda a posição a cada quadro e devolve cada quadro de voz da Gabi como dele.
+                Vector3 hugoAt = herPos + new Vector3(3, 0, 0);
+                int heard = 0, firstSeq = -1;
+                ushort echo = 0;
+                bool Run(Func<bool> done, int max)
+                {
+                    for (; max > 0 && !done(); max--)
+                    {
+                        g.Frames(1); Thread.Sleep(15);
+                        hugo.Send(WorldProto.State, w =>
+                        {
+                            var st = (byte[])her.Clone();   // o estado inteiro dela, com a posição dele
+                            RawClient.State(her[0], her[1], hugoAt).AsSpan(2).CopyTo(st.AsSpan(2));
+                            w.Write(st.Length); w.Write(st);
+                        });
+                        for (BinaryReader r; (r = hugo.Take(WorldProto.VoiceOf)) != null;)
+                        {
+                            r.ReadUInt32(); ushort sq = r.ReadUInt16(); var enc = r.ReadBytes(r.ReadUInt16());
+                            if (heard++ == 0) firstSeq = sq;
+                            ushort mine = echo++;
+                            hugo.Send(WorldProto.Voice, w => { w.Write(mine); w.Write((ushort)enc.Length); w.Write(enc); w.Write((byte)0); });
+                        }
+                    }
+                    return done();
+                }
+                // O som do alto-falante do Hugo: o pico do clipe em loop em que o VoiceChat escreve.
+                float Loud()
+                {
+                    var clip = voice.transform.Find("Voice_" + hugo.Id).GetComponent<AudioSource>().clip;
+                    var data = new float[clip.samples];
+                    clip.GetData(data, 0);
+                    return data.Max(Mathf.Abs);
+                }
+
+                // Sem microfone: o aviso, e nada sai mesmo segurando T.
+                Input.SetKey(KeyCode.T, true);
+                Assert.True(Run(() => g.Shows("Nenhum microfone encontrado"), 120), Texts());
+                Run(() => false, 60);
+                Assert.True(heard == 0 && !voice.MicRunning && !voice.Transmitting);
+
+                // Pluga um microfone que ouve um tom: o VoiceChat o abre na próxima tentativa e fala.
+                var tone = new float[48000];
+                for (int i = 0; i < tone.Length; i++) tone[i] = 0.3f * Mathf.Sin(2f * Mathf.PI * 440f * i / 48000f);
+                Microphone.Plug("Microfone USB");
+                Microphone.Feed("Microfone USB", tone, true);
+                Assert.True(Run(() => voice.IsSpeaking(hugo.Id), 600), "a voz não voltou pelo Hugo\n" + Texts());
+                Assert.Equal(0, firstSeq);   // o primeiro quadro que saiu foi o primeiro do microfone
+                Assert.True(voice.Transmitting && voice.MicRunning && voice.MicError == null);
+                Run(() => false, 120);
+                float near = Loud();
+                hugoAt = herPos + new Vector3(30, 0, 0);
+                Run(() => false, 120);
+                float far = Loud();
+                Assert.True(near > 0.05f && far > 0.01f && near > 2f * far, "perto " + near + ", longe " + far);
+                Assert.Empty(g.Errors);
+            }
+            finally
+            {
+                Input.ReleaseAll(); Microphone.Unplug("Microfone USB");
+                Environment.SetEnvironmentVariable("SELVANEX_DEBUG_BUILD", null); Account.Logout();
+            }
         }
 
         // ------------------------------------------------------------ 24. FPS, relatório e foto

@@ -1,7 +1,10 @@
 // Stand-in for UnityEngine's audio (Unity can't be had here): clips hold real sample buffers, sources keep
 // their settings and a play clock that follows the player loop's unscaled time; nothing is heard.
-// There is no microphone.
+// The microphone is an input device: none by default; a driver (a test, or the host with -mic) plugs one in by name
+// (Microphone.Plug) and feeds it what it hears (Microphone.Feed). While it records, Microphone.Start's clip is a
+// capture buffer that fills at its rate as the unscaled clock passes (in a loop, if asked).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -14,6 +17,7 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         float[] data = new float[0];
+        internal Action beforeRead;   // o microfone grava até agora antes de cada leitura
 
         public int samples { get; private set; }
         public int channels { get; private set; }
@@ -40,6 +44,7 @@ namespace UnityEngine
         public bool GetData(float[] dst, int offsetSamples)
         {
             if (dst == null || data.Length == 0) return false;
+            beforeRead?.Invoke();
             int start = (offsetSamples % samples + samples) % samples * channels;
             for (int i = 0; i < dst.Length; i++) dst[i] = data[(start + i) % data.Length];
             return true;
@@ -141,15 +146,99 @@ namespace UnityEngine
         public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = 1024; numBuffers = 4; }
     }
 
-    // Nenhum microfone aqui.
+    // Microfones que um driver pluga; nenhum por padrão. Nome null ou vazio = o primeiro plugado (o padrão do SO).
     public static class Microphone
     {
-        public static string[] devices => new string[0];
-        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency) => null;
-        public static void End(string deviceName) { }
-        public static bool IsRecording(string deviceName) => false;
-        public static int GetPosition(string deviceName) => 0;
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }
+        sealed class Device
+        {
+            public int rate;                                         // a taxa do que ele ouve (a que GetDeviceCaps responde)
+            public readonly Queue<float> heard = new Queue<float>(); // o que foi alimentado e ainda não gravado
+            public float[] loop; public int loopAt;                  // som repetido quando a fila acaba (senão, silêncio)
+            public AudioClip clip; public bool looping, recording;
+            public double start; public long written, taken; public float cur;
+
+            float Next()
+            {
+                if (heard.Count > 0) return heard.Dequeue();
+                if (loop == null || loop.Length == 0) return 0f;
+                if (loopAt >= loop.Length) loopAt = 0;
+                return loop[loopAt++];
+            }
+            // Grava no clipe o que o relógio sem escala já passou desde o Start, na taxa do clipe.
+            public void Fill()
+            {
+                if (!recording) return;
+                long due = (long)((Time.unscaledTimeAsDouble - start) * clip.frequency);
+                if (!looping) due = Math.Min(due, clip.samples);
+                var one = new float[1];
+                for (; written < due; written++)
+                {
+                    long s = written * rate / clip.frequency;   // a amostra do dispositivo nesse instante
+                    while (taken <= s) { cur = Next(); taken++; }
+                    one[0] = cur;
+                    clip.SetData(one, (int)(written % clip.samples));
+                }
+                if (!looping && written >= clip.samples) recording = false;
+            }
+        }
+        static readonly List<(string name, Device dev)> plugged = new List<(string, Device)>();
+
+        static Device Find(string deviceName)
+        {
+            foreach (var p in plugged) if (string.IsNullOrEmpty(deviceName) || p.name == deviceName) return p.dev;
+            return null;
+        }
+
+        public static string[] devices { get { var a = new string[plugged.Count]; for (int i = 0; i < a.Length; i++) a[i] = plugged[i].name; return a; } }
+
+        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
+        {
+            var d = Find(deviceName);
+            if (d == null || lengthSec <= 0 || frequency <= 0) return null;
+            d.clip = AudioClip.Create(deviceName ?? "", lengthSec * frequency, 1, frequency, false);
+            d.clip.beforeRead = d.Fill;
+            d.looping = loop; d.recording = true;
+            d.start = Time.unscaledTimeAsDouble; d.written = d.taken = 0; d.cur = 0f;
+            return d.clip;
+        }
+        public static void End(string deviceName) { var d = Find(deviceName); if (d != null) { d.Fill(); d.recording = false; } }
+        public static bool IsRecording(string deviceName) { var d = Find(deviceName); d?.Fill(); return d != null && d.recording; }
+        public static int GetPosition(string deviceName)
+        {
+            var d = Find(deviceName);
+            if (d == null || d.clip == null) return 0;
+            d.Fill();
+            return (int)(d.written % d.clip.samples);
+        }
+        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq)
+        {
+            var d = Find(deviceName);
+            minFreq = maxFreq = d != null ? d.rate : 0;
+        }
+
+        // ---- driver ----
+        // Pluga um microfone que ouve rate amostras por segundo; gravando em outra taxa, pega a amostra mais próxima.
+        public static void Plug(string name, int rate = 48000)
+        {
+            Unplug(name);
+            plugged.Add((name, new Device { rate = rate }));
+        }
+        // Desplugado, para de gravar (o jogo vê IsRecording falso).
+        public static void Unplug(string name)
+        {
+            var d = Find(name);
+            if (d != null) { d.recording = false; plugged.RemoveAll(p => p.dev == d); }
+        }
+        // O que ele ouve, na taxa dele, depois do que já foi alimentado; loop: repete essas amostras quando a fila
+        // acaba, até o próximo Feed com loop. O que é alimentado espera a gravação.
+        public static void Feed(string name, float[] samples, bool loop = false)
+        {
+            var d = Find(name);
+            if (d == null || samples == null) return;
+            d.Fill();
+            if (loop) { d.loop = (float[])samples.Clone(); d.loopAt = 0; }
+            else foreach (var x in samples) d.heard.Enqueue(x);
+        }
     }
 }
 
