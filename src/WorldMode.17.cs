@@ -20,10 +20,9 @@ namespace SelvaNex
             // kinds are built from cubes here.
             if (kind <= 1)
             {
-                var c = new Critter { kind = kind == 0 ? CritterKind.Rabbit : CritterKind.Deer, t = go.transform, body = body,
+                var c = new Critter { kind = kind == 0 ? CritterKind.Deer : CritterKind.Rabbit, t = go.transform, body = body,
                     target = pos, phase = a.phase, speed = kind == 0 ? 2.2f : 3.2f };
-                // Kind 1 gets the Rabbit model and kind 0 the Deer model, though the Critter kind
-                // and stats are set the other way round.
+                // Tipo 0 é o cervo e tipo 1 o coelho (SvAnimalNames): o modelo e o CritterKind combinam.
                 if (kind == 1) WildlifeModels.Rabbit(c, snow); else WildlifeModels.Deer(c, Random.value < 0.15f);
                 a.cr = c; a.hp = kind == 0 ? 60f : 18f; a.speed = c.speed;
             }

@@ -13,7 +13,7 @@ namespace SelvaNex
         static readonly Color QuestAreaGold = new Color(1f, 0.78f, 0.3f);     // área de caça de missão
         static readonly Color HeroGold = new Color(1f, 0.86f, 0.45f);         // Espada do Primeiro Herói
 
-        const float MapFilterW = 260f;          // largura do painel de filtros aberto
+        const float MapFilterW = 336f;          // largura do painel de filtros aberto; também o raio final da busca do altar celeste (borda 367 − 31)
         const int TerrShrineBase = 1000;        // santuários cívicos dos territórios: índice a partir daqui
 
         // ---- pontos fixos do Reino dos Céus (chão em y = 170) ----

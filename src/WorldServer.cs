@@ -594,7 +594,7 @@ namespace SelvaNex
                         answer.Add(new KeyValuePair<int, uint>(fid % 10000000, owner));
                     }
                     c.peer.Send(WorldProto.Build(18, w =>
-                    { w.Write(answer.Count); foreach (var a in answer) { w.Write(a.Key); w.Write(a.Value); } }));
+                    { w.Write((byte)mp); w.Write(answer.Count); foreach (var a in answer) { w.Write(a.Key); w.Write(a.Value); } }));
                     break;
                 }
                 case 20: // Mensagem direta para um jogador.

@@ -502,6 +502,10 @@ namespace SelvaNex.Tests
             // O Hugo derrubou a Gabi: o servidor dá o crédito a ele com o nome dela (op 13, lido como texto pelo WorldNet).
             WorldNet.I.SendKilled(hugo.Id);
             Assert.Equal("Gabi", hugo.Next(WorldProto.KillCredit).ReadString());
+
+            // A Gabi marca o local 345 do reino 2 (op 16): a resposta (op 18) traz o reino e ela como dona (SpotIsMine).
+            WorldNet.I.SendClaims(2, new List<int> { 345 });
+            RawClient.Pump(() => WorldNet.I.spotRealm == 2 && WorldNet.I.spotOwners.TryGetValue(345, out var o) && o == gabi, "o dono do local não chegou", Dump);
         }
     }
 }
