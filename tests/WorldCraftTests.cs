@@ -143,6 +143,32 @@ namespace SelvaNex.Tests
             Assert.Empty(g.Errors);
         }
 
+        // Aprimorar (3D) na bigorna: um clique no meio da arma cola voxels nela (a contagem sobe) e APRIMORAR os grava na arma.
+        [Fact]
+        public void WeaponEditorPlacesVoxelsAtTheAnvil()
+        {
+            Stock();
+            ToSky();
+            Use("Bigorna");
+            Assert.True(g.Until(() => g.Shows("BIGORNA  ·  "), 300), "a bigorna não abriu");
+            if (g.Shows("PRIMEIROS PASSOS")) g.Click("Pular");
+            g.Click("Aprimorar (3D)");
+            Item wpn = WeaponEditor.item;
+            int n0 = wpn.adornCount;
+            Rect a = GUI.Texts.FindLast(t => t.text == wpn.name).screen, b = GUI.Texts.Find(t => t.text.StartsWith("Alcance ")).screen;
+            Event.QueueClick(new Vector2((a.x + b.xMax) / 2f, (a.y + b.yMax) / 2f));       // o meio da vista da arma
+            g.Frames(2);
+            int n = WeaponEditor.pending.Count;
+            Assert.True(n > 0 && g.Shows(n0 + n + " / "), "o clique não colou voxel na arma");
+            g.Click("APRIMORAR  (");
+            Assert.True(g.Until(() => wpn.adornCount == n0 + n, 600), "APRIMORAR não gravou os voxels");
+            Assert.Equal(n0 + n, SmithBook.ParseAdorn(wpn.adorn).Count);
+            g.Click("PEGAR");
+            g.Click("SAIR DA BIGORNA");
+            Assert.True(g.Until(() => Get<int>("craftStation") < 0, 120), "a bigorna não fechou");
+            Assert.Empty(g.Errors);
+        }
+
         // Mesa rúnica: criar direto grava a runa com pó de runa; Fundir runas troca a mesa pela fusão.
         [Fact]
         public void EngraveARuneAndOpenTheFusion()

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's GameObject and Component (Unity can't be had here): a GameObject holds its Transform and
 // components, its active state, layer and tag; AddComponent adds [RequireComponent] types first and runs Awake/OnEnable
-// when the object is active; GetComponent* search the object, its children or its parents in hierarchy order.
+// when the object is active (a BoxCollider added to an object with a mesh takes the mesh's bounds); GetComponent* search
+// the object, its children or its parents in hierarchy order.
 // CreatePrimitive builds the cube/sphere/quad/plane meshes for real (sizes as Unity's built-ins) with a collider.
 using System;
 using System.Collections.Generic;
@@ -63,6 +64,7 @@ namespace UnityEngine
                 return null;
             }
             Attach(c);
+            (c as BoxCollider)?.Fit();
             if (activeInHierarchy) PlayerLoop.Wake(c);
             return c;
         }
