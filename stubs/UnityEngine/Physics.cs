@@ -145,7 +145,6 @@ namespace UnityEngine
         internal Vector3 lo, hi;            // a caixa alinhada que a contém
 
         internal static Vector3 Abs(Vector3 p) => new Vector3(Math.Abs(p.x), Math.Abs(p.y), Math.Abs(p.z));
-        static float Dot(Vector3 p, Vector3 q) => p.x * q.x + p.y * q.y + p.z * q.z;
 
         internal static Shape Box(Vector3 c, Vector3 x, Vector3 y, Vector3 z, Vector3 h)
         {
@@ -255,9 +254,9 @@ namespace UnityEngine
         static bool Apart(ref Shape q, int n, Vector3 l)
         {
             if (l.sqrMagnitude < 1e-12f) return false;
-            float mid = Dot(q.c, l), rad = q.e.x * Math.Abs(Dot(q.ax, l)) + q.e.y * Math.Abs(Dot(q.ay, l)) + q.e.z * Math.Abs(Dot(q.az, l));
+            float mid = Vector3.Dot(q.c, l), rad = q.e.x * Math.Abs(Vector3.Dot(q.ax, l)) + q.e.y * Math.Abs(Vector3.Dot(q.ay, l)) + q.e.z * Math.Abs(Vector3.Dot(q.az, l));
             float mn = Inf, mx = -Inf;
-            for (int k = 0; k < n; k++) { float p = Dot(pts[k], l); mn = Math.Min(mn, p); mx = Math.Max(mx, p); }
+            for (int k = 0; k < n; k++) { float p = Vector3.Dot(pts[k], l); mn = Math.Min(mn, p); mx = Math.Max(mx, p); }
             return mn > mid + rad || mx < mid - rad;
         }
 
@@ -266,14 +265,14 @@ namespace UnityEngine
         Vector3 OnBox(Vector3 o)
         {
             Vector3 p = o - c;
-            return c + ax * Mathf.Clamp(Dot(p, ax), -e.x, e.x) + ay * Mathf.Clamp(Dot(p, ay), -e.y, e.y) + az * Mathf.Clamp(Dot(p, az), -e.z, e.z);
+            return c + ax * Mathf.Clamp(Vector3.Dot(p, ax), -e.x, e.x) + ay * Mathf.Clamp(Vector3.Dot(p, ay), -e.y, e.y) + az * Mathf.Clamp(Vector3.Dot(p, az), -e.z, e.z);
         }
 
         // Pelas faces (placas da caixa engordada de r); fora da região de uma face, pelas arestas como cápsulas de raio r.
         bool SweepBox(Vector3 o, float r, Vector3 d, float len, out float best, out Vector3 p, out Vector3 n)
         {
             best = Inf; p = n = default;
-            Vector3 lp = o - c, lpl = new Vector3(Dot(lp, ax), Dot(lp, ay), Dot(lp, az)), ld = new Vector3(Dot(d, ax), Dot(d, ay), Dot(d, az));
+            Vector3 lp = o - c, lpl = new Vector3(Vector3.Dot(lp, ax), Vector3.Dot(lp, ay), Vector3.Dot(lp, az)), ld = new Vector3(Vector3.Dot(d, ax), Vector3.Dot(d, ay), Vector3.Dot(d, az));
             float t0 = -Inf, t1 = Inf; int face = -1;
             for (int i = 0; i < 3; i++)
             {
@@ -314,31 +313,31 @@ namespace UnityEngine
             {
                 if (!Tri(i, l, h, out Vector3 A, out Vector3 B, out Vector3 C)) continue;
                 Vector3 fn = Vector3.Cross(B - A, C - A);
-                float dn = Dot(fn, d), tt = Inf;
+                float dn = Vector3.Dot(fn, d), tt = Inf;
                 if (cull && dn >= 0f) continue;
                 if (dn > 0f) fn = -fn;
                 if (r <= 0f)
                 {
                     Vector3 e1 = B - A, e2 = C - A, pv = Vector3.Cross(d, e2);
-                    float det = Dot(e1, pv);
+                    float det = Vector3.Dot(e1, pv);
                     if (det == 0f) continue;
-                    Vector3 s = o - A; float u = Dot(s, pv) / det;
+                    Vector3 s = o - A; float u = Vector3.Dot(s, pv) / det;
                     if (u < 0f || u > 1f) continue;
-                    Vector3 qv = Vector3.Cross(s, e1); float w = Dot(d, qv) / det;
+                    Vector3 qv = Vector3.Cross(s, e1); float w = Vector3.Dot(d, qv) / det;
                     if (w < 0f || u + w > 1f) continue;
-                    tt = Dot(e2, qv) / det;
+                    tt = Vector3.Dot(e2, qv) / det;
                     if (tt < 0f) continue;
                 }
                 else
                 {
                     Vector3 nn = fn.normalized;
-                    float s0 = Dot(o - A, nn), dd = Dot(d, nn);
+                    float s0 = Vector3.Dot(o - A, nn), dd = Vector3.Dot(d, nn);
                     if (s0 < -r) continue;
                     if (s0 > r && dd < 0f)
                     {
                         float tf = (s0 - r) / -dd;
                         Vector3 q = o + d * tf - nn * r;
-                        if (Dot(Vector3.Cross(B - A, q - A), fn) >= 0f && Dot(Vector3.Cross(C - B, q - B), fn) >= 0f && Dot(Vector3.Cross(A - C, q - C), fn) >= 0f) tt = tf;
+                        if (Vector3.Dot(Vector3.Cross(B - A, q - A), fn) >= 0f && Vector3.Dot(Vector3.Cross(C - B, q - B), fn) >= 0f && Vector3.Dot(Vector3.Cross(A - C, q - C), fn) >= 0f) tt = tf;
                     }
                     if (tt == Inf)
                     {
@@ -380,23 +379,23 @@ namespace UnityEngine
         static Vector3 OnSeg(Vector3 a, Vector3 b, Vector3 p)
         {
             Vector3 ab = b - a;
-            float l = Dot(ab, ab);
-            return l > 0f ? a + ab * Mathf.Clamp01(Dot(p - a, ab) / l) : a;
+            float l = Vector3.Dot(ab, ab);
+            return l > 0f ? a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / l) : a;
         }
 
         // O ponto do triângulo a-b-c mais perto de p (pelas regiões de Voronoi dos vértices, arestas e face).
         static Vector3 OnTri(Vector3 p, Vector3 a, Vector3 b, Vector3 c)
         {
             Vector3 ab = b - a, ac = c - a, ap = p - a;
-            float d1 = Dot(ab, ap), d2 = Dot(ac, ap);
+            float d1 = Vector3.Dot(ab, ap), d2 = Vector3.Dot(ac, ap);
             if (d1 <= 0f && d2 <= 0f) return a;
             Vector3 bp = p - b;
-            float d3 = Dot(ab, bp), d4 = Dot(ac, bp);
+            float d3 = Vector3.Dot(ab, bp), d4 = Vector3.Dot(ac, bp);
             if (d3 >= 0f && d4 <= d3) return b;
             float vc = d1 * d4 - d3 * d2;
             if (vc <= 0f && d1 >= 0f && d3 <= 0f) return a + ab * (d1 / (d1 - d3));
             Vector3 cp = p - c;
-            float d5 = Dot(ab, cp), d6 = Dot(ac, cp);
+            float d5 = Vector3.Dot(ab, cp), d6 = Vector3.Dot(ac, cp);
             if (d6 >= 0f && d5 <= d6) return c;
             float vb = d5 * d2 - d1 * d6;
             if (vb <= 0f && d2 >= 0f && d6 <= 0f) return a + ac * (d2 / (d2 - d6));
@@ -411,10 +410,10 @@ namespace UnityEngine
         {
             t = Inf;
             Vector3 ab = b - a, ao = o - a;
-            float abab = Dot(ab, ab), abd = Dot(ab, d), abao = Dot(ab, ao);
+            float abab = Vector3.Dot(ab, ab), abd = Vector3.Dot(ab, d), abao = Vector3.Dot(ab, ao);
             if (abab > 1e-12f)
             {
-                float A = abab - abd * abd, B = abab * Dot(ao, d) - abao * abd, C = abab * Dot(ao, ao) - abao * abao - R * R * abab, h = B * B - A * C;
+                float A = abab - abd * abd, B = abab * Vector3.Dot(ao, d) - abao * abd, C = abab * Vector3.Dot(ao, ao) - abao * abao - R * R * abab, h = B * B - A * C;
                 if (A > 1e-12f && h >= 0f)
                 {
                     float tc = (-B - Mathf.Sqrt(h)) / A, y = abao + tc * abd;
@@ -428,7 +427,7 @@ namespace UnityEngine
         static void RaySphere(Vector3 o, Vector3 d, Vector3 c, float R, ref float t)
         {
             Vector3 m = o - c;
-            float b = Dot(m, d), h = b * b - (Dot(m, m) - R * R);
+            float b = Vector3.Dot(m, d), h = b * b - (Vector3.Dot(m, m) - R * R);
             if (h < 0f) return;
             float s = -b - Mathf.Sqrt(h);
             if (s >= 0f && s < t) t = s;
