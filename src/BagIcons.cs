@@ -82,10 +82,11 @@ namespace SelvaNex
             if (ev == null || ev.type != EventType.Repaint || Application.isBatchMode) return null;
             if (frame == Time.frameCount) return null;
             frame = Time.frameCount;
+            Transform obj = null;
             try
             {
                 Ensure();
-                var obj = VoxelFactory.Pivot(holder, Vector3.zero, "Obj");
+                obj = VoxelFactory.Pivot(holder, Vector3.zero, "Obj");
                 build(obj);
                 // Behaviours on the built model are disabled so its scripts do not run while it
                 // exists for the snapshot.
@@ -132,6 +133,12 @@ namespace SelvaNex
             catch (Exception e)
             {
                 Debug.LogWarning("[Draziland] ícone da Bagunça: " + e.Message);
+                if (obj != null)
+                {
+                    obj.gameObject.SetActive(false);
+                    obj.SetParent(null, false);
+                    UnityEngine.Object.Destroy(obj.gameObject);
+                }
                 cache[key] = null;
                 return null;
             }
