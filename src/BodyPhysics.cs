@@ -488,9 +488,9 @@ namespace SelvaNex
             float ay = (vy - lastVy) / step;
             lastVy = vy;
             float time = Time.time;
-            // Landing is a sharp upward deceleration below -60 m/s² while vertical speed is
+            // Landing is a sharp upward acceleration above 60 m/s² while vertical speed is
             // already close to zero.
-            bool landed = ay < -60f && vy > -1f; // frenazo vertical al tocar suelo
+            bool landed = ay > 60f && Mathf.Abs(vy) < 1f; // frenazo vertical al tocar suelo
 
             tPitch.Step(Mathf.Clamp(-localAcc.z * 0.35f, -5f, 5f), 140f, 14f, sdt);
             tRoll.Step(Mathf.Clamp(-yawRate * 0.012f - localAcc.x * 0.3f, -5f, 5f), 140f, 14f, sdt);
@@ -499,7 +499,7 @@ namespace SelvaNex
             hYaw.Step(Mathf.Clamp(-yawRate * 0.025f, -8f, 8f), 90f, 10f, sdt);
             // On landing, velocity is added straight to the spring instead of moving the target,
             // which makes a damped nod.
-            if (landed) hPitch.v += Mathf.Clamp(-ay * 0.08f, 0f, 30f);
+            if (landed) hPitch.v += Mathf.Clamp(ay * 0.08f, 0f, 30f);
             aPitch.Step(Mathf.Clamp(localAcc.z * 0.5f, -7f, 7f), 110f, 11f, sdt);
             aRoll.Step(Mathf.Clamp(Mathf.Abs(yawRate) * 0.012f, 0f, 6f), 110f, 11f, sdt);
             float flutter = Mathf.Sin(time * 11f) * Mathf.Clamp01(speed / 6f) * 2.5f;
