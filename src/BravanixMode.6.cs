@@ -139,7 +139,7 @@ namespace SelvaNex
             if (mapRT == null || mapRT.width != pw || mapRT.height != ph)
             {
                 if (mapRT != null) mapRT.Release();
-                mapRT = new RenderTexture(pw, ph, TrailerSize, RenderTextureFormat.ARGB32) { antiAliasing = 4, name = "ArivMapaRT" };
+                mapRT = new RenderTexture(pw, ph, 24, RenderTextureFormat.ARGB32) { antiAliasing = 4, name = "ArivMapaRT" };
                 mapRT.Create(); mapCam.targetTexture = mapRT;
             }
             float R = 31f;
