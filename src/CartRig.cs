@@ -128,9 +128,9 @@ namespace SelvaNex
                 for (int i = 0; i < 12; i++)   // aro faceteado de 12 blocos
                 {
                     float a = i / 12f * Mathf.PI * 2f;
-                    // Each rim block is turned by -a around X so it stays tangent to the circle.
+                    // Each rim block is turned by 90° minus a around X so it stays tangent to the circle.
                     B(w, new Vector3(0f, Mathf.Sin(a) * 0.44f, Mathf.Cos(a) * 0.44f), new Vector3(0.10f, 0.12f, 0.25f), dark)
-                        .transform.localRotation = Quaternion.Euler(-a * Mathf.Rad2Deg, 0f, 0f);
+                        .transform.localRotation = Quaternion.Euler(90f - a * Mathf.Rad2Deg, 0f, 0f);
                 }
                 for (int i = 0; i < 4; i++)    // raios em cruz
                     B(w, Vector3.zero, new Vector3(0.06f, 0.06f, 0.84f), wood)
@@ -231,7 +231,7 @@ namespace SelvaNex
             wheelSpd = Mathf.Lerp(wheelSpd, instant, 1f - Mathf.Exp(-dt * 10f));
             // The rotation angle is distance / radius(0.48) in degrees, kept between 0 and 360 so
             // the float does not grow without bound.
-            wheelAng = Mathf.Repeat(wheelAng - wheelSpd * dt / 0.48f * Mathf.Rad2Deg, 360f);
+            wheelAng = Mathf.Repeat(wheelAng + wheelSpd * dt / 0.48f * Mathf.Rad2Deg, 360f);
             foreach (var w in wheels) w.localRotation = Quaternion.Euler(wheelAng, 0f, 0f);
             if (body != null)
             {
