@@ -708,6 +708,8 @@ namespace SelvaNex
                     Quaternion down = Quaternion.Euler(-66f, 0f, 0f) * Quaternion.Euler(0f, sx * -28f, 0f);
                     w[i] = SpectralWing.Build(torso, new Vector3(sx * 0.13f, 0.45f, -0.25f), down, sx, 2.1f, 1f, 4);
                     w[i].scaleMul = 1.1f;
+                    // Backstop in case the dive is cut short; the fold normally destroys them sooner.
+                    Destroy(w[i].gameObject, 3f);
                     // Starts folded at zero openness with a first drive step of zero time, so the
                     // wings appear closed before the rise opens them.
                     w[i].Drive(0f, 0f, 8f, 30f);
