@@ -433,7 +433,7 @@ namespace SelvaNex
                 deathCamFrom = CamPos;
                 OnMyDeath();
             }
-            if (killer == me && victim != me)
+            if (me != null && killer == me && victim != me)
             {
                 hitMarkT = 1f;
                 hitMarkKill = true;

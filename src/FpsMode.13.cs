@@ -84,7 +84,7 @@ namespace SelvaNex
             AddFeed(killer, victim, weapon, head);
             KillFx(victim, head);
             if (victim == me) { deathCamFrom = me.Eye; OnMyDeath(); }
-            if (killer == me && victim != me) { hitMarkT = 1f; hitMarkKill = true; hitMarkHead = head; KillConfirm(head); me.myStreakShown = me.streak; if (game == Arsenal) ArmsLevelFx(me); string line = head ? "ABATE NA CABEÇA" : "ABATE";
+            if (me != null && killer == me && victim != me) { hitMarkT = 1f; hitMarkKill = true; hitMarkHead = head; KillConfirm(head); me.myStreakShown = me.streak; if (game == Arsenal) ArmsLevelFx(me); string line = head ? "ABATE NA CABEÇA" : "ABATE";
                 if (killer.streak >= 3) line = killer.streak >= 7 ? "IMPARÁVEL!" : killer.streak >= 5 ? "FÚRIA ARCANA!" : ("SEQUÊNCIA x" + killer.streak);
                 Toast(line, head ? Gui.Accent : new Color(1f, 0.55f, 0.45f), 1.4f); }
         }
