@@ -165,7 +165,7 @@ namespace SelvaNex
             bool Covered(Vector3 lp) { foreach (var b in boxes) if (b.Contains(lp)) return true; return false; }
             foreach (var eq in EqGroups(m))
             {
-                if (eq.parent != m.head) continue; // only armour that sits ON the head
+                if (eq.parent != m.head || !eq.gameObject.activeSelf) continue; // only armour that sits ON the head
                 // each part's own box, not the whole group's
                 foreach (var f in eq.GetComponentsInChildren<MeshFilter>(true))
                 {
