@@ -1947,6 +1947,8 @@ namespace SelvaNex
             }
             model.root.gameObject.SetActive(false);
             if (auraRoot) auraRoot.gameObject.SetActive(false);
+            if (iceBlock != null) { Destroy(iceBlock); iceBlock = null; }
+            frozenT = 0f;
             cc.enabled = false;
             MatchManager.I?.OnFighterDied(this, killer);
             Died?.Invoke(this, killer);
