@@ -237,7 +237,7 @@ namespace SelvaNex
                     ai.lastSeen = seen.pos;
                     ai.hasLast = true;
                 }
-                else if (ai.target != null)
+                else
                 {
                     // Each unseen think step adds a flat 0.2 s, so the target is dropped after
                     // about four misses (0.8 > 0.6), roughly 0.8 s without sight.
@@ -504,7 +504,7 @@ namespace SelvaNex
                 // The threshold scales with dt so "not moving" means the same at any frame rate.
                 // After 0.7 s stuck, the bot jumps, replans, skips a path node and reverses its
                 // strafe.
-                if ((s.pos - ai.lastPos).sqrMagnitude < 0.05f * dt * 60f) ai.stuckT += dt;
+                if ((s.pos - ai.lastPos).magnitude < 0.05f * dt * 60f) ai.stuckT += dt;
                 else ai.stuckT = Mathf.Max(0f, ai.stuckT - dt);
                 if (ai.stuckT > 0.7f)
                 {
