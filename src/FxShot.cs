@@ -24,6 +24,7 @@ namespace SelvaNex
         ParticleSystem streaks;
         readonly List<Transform> rings = new List<Transform>();
         readonly List<Transform> billboards = new List<Transform>();
+        readonly List<Mesh> quadMeshes = new List<Mesh>();   // สำเนา mesh ของทุกแผ่น เพื่อคืนตอนทำลาย
 
         // คลื่นพลังที่ยังทำงานอยู่ ตามคีย์ — ยิงซ้ำด้วยคีย์เดิมจะเลื่อนเป้าของตัวเดิมแทนการสร้างใหม่.
         static readonly Dictionary<int, FxShot> beams = new Dictionary<int, FxShot>();
@@ -223,6 +224,7 @@ namespace SelvaNex
             // Every quad gets its own mesh copy, so per-quad colours and UV scrolling never touch
             // the shared template.
             mesh = Instantiate(quadTemplate);
+            quadMeshes.Add(mesh);
             mesh.colors = new[] { c, c, c, c };
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
             var mr = go.AddComponent<MeshRenderer>(); mr.sharedMaterial = m;
@@ -533,6 +535,8 @@ namespace SelvaNex
             if (kind == 1 && beams.TryGetValue(key, out var ex) && ex == this) beams.Remove(key);
             if (outerMesh != null) Destroy(outerMesh);
             if (coreMesh != null) Destroy(coreMesh);
+            foreach (var qm in quadMeshes)
+                if (qm != null && qm != outerMesh && qm != coreMesh) Destroy(qm);
         }
     }
 }
