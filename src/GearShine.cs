@@ -127,21 +127,28 @@ namespace SelvaNex
             Color rc = RarityInfo.Colors[Mathf.Clamp(tier, 0, RarityInfo.Colors.Length - 1)];
             foreach (MeshRenderer r in root.GetComponentsInChildren<MeshRenderer>(true))
             {
-                if (r == null || r.sharedMaterial == null) continue;
-                Material orig = r.sharedMaterial;
-                // Skipping our own materials makes repeat calls on one model harmless.
-                if (orig.shader == shader) continue; // already ours
-                string n = orig.shader != null ? orig.shader.name : "";
-                if (n.Contains("Additive") || n.Contains("Particle") || n.Contains("Sprites") || n.Contains("Glow")) continue;
-                // Queues at 2450 and above cover alpha-tested and transparent materials, which
-                // keep their own shaders.
-                if (orig.renderQueue >= 2450) continue;
-                bool unlit = n.Contains("Unlit");
-                // With no _Color property the colour counts as white, which classifies as steel
-                // unless the shader is unlit.
-                Color oc = orig.HasProperty("_Color") ? orig.color : Color.white;
-                Material m = Get(oc, Classify(oc, unlit), tier, rc);
-                if (m != null) r.sharedMaterial = m;
+                if (r == null) continue;
+                Material[] mats = r.sharedMaterials;
+                bool changed = false;
+                for (int i = 0; i < mats.Length; i++)
+                {
+                    Material orig = mats[i];
+                    if (orig == null) continue;
+                    // Skipping our own materials makes repeat calls on one model harmless.
+                    if (orig.shader == shader) continue; // already ours
+                    string n = orig.shader != null ? orig.shader.name : "";
+                    if (n.Contains("Additive") || n.Contains("Particle") || n.Contains("Sprites") || n.Contains("Glow")) continue;
+                    // Queues at 2450 and above cover alpha-tested and transparent materials, which
+                    // keep their own shaders.
+                    if (orig.renderQueue >= 2450) continue;
+                    bool unlit = n.Contains("Unlit");
+                    // With no _Color property the colour counts as white, which classifies as steel
+                    // unless the shader is unlit.
+                    Color oc = orig.HasProperty("_Color") ? orig.color : Color.white;
+                    Material m = Get(oc, Classify(oc, unlit), tier, rc);
+                    if (m != null) { mats[i] = m; changed = true; }
+                }
+                if (changed) r.sharedMaterials = mats;
             }
         }
     }
