@@ -477,6 +477,7 @@ namespace SelvaNex
         {
             // A null or empty focus list means the whole pivot is measured.
             Renderer[] rs = only != null && only.Length != 0 ? only : pivot.GetComponentsInChildren<Renderer>(true);
+            rs = Array.FindAll(rs, x => x != null && x.gameObject.activeInHierarchy);
             if (rs.Length == 0) return;
             if (upright)
             {
