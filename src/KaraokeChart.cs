@@ -59,10 +59,10 @@ public static class KaraokeChart {
             int bursts=0; for(int i=1;i<t.Count;i++) if(t[i]-t[i-1]<0.1f) bursts++;
             float bpmHint=120f;
             var bar=Resources.Load<TextAsset>("KaraokeCharts/"+SongFiles[Mathf.Clamp(song,0,SongFiles.Length-1)]);
-            // The bpm value is read up to the next space. If there is no space, e is -1, the
+            // The bpm value is read up to the next space or line break. If there is none, e is -1, the
             // length clamps to 0, the parse fails and the hint becomes 0, which then clamps to 60.
             if(bar!=null){int p=bar.text.IndexOf("bpm=");
-                if(p>=0){int e=bar.text.IndexOf(' ',p);
+                if(p>=0){int e=bar.text.IndexOfAny(new[]{' ','\t','\r','\n'},p);
                     float.TryParse(bar.text.Substring(p+4,Mathf.Max(0,e-p-4)),
                         System.Globalization.NumberStyles.Float,
                         System.Globalization.CultureInfo.InvariantCulture,out bpmHint);}}
