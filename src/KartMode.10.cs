@@ -151,7 +151,10 @@ namespace SelvaNex
                 if (d != null && orderN < order.Length) order[orderN++] = d;
             }
             // raceOver is cleared so that EndRaceKeepOrder runs again with the order sent by the
-            // host, even if the client had already ended locally.
+            // host, even if the client had already ended locally; points from a local end are
+            // taken back first so they are counted once.
+            if (raceOver)
+                for (int i = 0; i < Math.Min(lastGain.Length, gpPoints.Length); i++) gpPoints[i] -= lastGain[i];
             raceOver = false;
             EndRaceKeepOrder();
         }
