@@ -194,7 +194,6 @@ namespace SelvaNex
         protected override IEnumerator Ultimate()
         {
             owner.actionMove = 0f;
-            // Super armor is switched on here and is not reset anywhere in this method.
             owner.superArmor = true;
             Say("É SÓ O AQUECIMENTO!", 2.2f);
             Transform bar = null;
@@ -252,6 +251,7 @@ namespace SelvaNex
             // The bar is destroyed only when the loop finishes. If the coroutine is stopped early,
             // this line never runs.
             if (bar != null) Destroy(bar.gameObject);
+            owner.superArmor = false;
             yield return W(0.2f);
         }
     }

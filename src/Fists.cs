@@ -378,6 +378,7 @@ namespace SelvaNex
             if (target == null)
             {
                 Fx.Pillar(Pos, FxColor, 12f, 1.5f, 0.6f);
+                owner.superArmor = false;
                 yield return W(0.3f);
                 yield break;
             }
@@ -463,6 +464,7 @@ namespace SelvaNex
             Sfx.Play(Snd.UltBoom, 1f, 0.8f, 0f);
             Sfx.Play(Snd.Explosion, 1f, 0.7f, 0f);
             RunSide(DeathKanji());
+            owner.superArmor = false;
             yield return W(0.45f);
         }
 

@@ -546,6 +546,7 @@ namespace SelvaNex
                     yield return W(0.35f);
                 }
             }
+            owner.superArmor = false;
             yield return W(0.45f);
         }
 

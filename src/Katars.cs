@@ -595,6 +595,7 @@ namespace SelvaNex
             // The thunder tail is handed to a side runner so it plays 0.12s later without holding
             // up this coroutine.
             RunSide(KatarRumble());
+            owner.superArmor = false;
             yield return W(0.4f);
         }
 

@@ -44,5 +44,24 @@ namespace SelvaNex.Tests
             Assert.Contains(mm.results, r => r.damage > 0f);
             Assert.Contains(mm.results, r => r.team == mm.winnerTeam && r.damage > 0f);
         }
+
+        // A Ultimate das Katares liga a superarmadura só enquanto dura; terminada, ela desliga.
+        [Fact]
+        public void KatarsUltimateEndsSuperArmor()
+        {
+            UnityEngine.Random.InitState(7);
+            var mm = new GameObject("Partida").AddComponent<MatchManager>();
+            mm.StartMatch(new MatchConfig { mode = MatchMode.Duel1v1Bot, p1Weapon = 7, roundsToWin = 1, botDifficulty = 2 });
+            Fighter me = mm.fighters[0];
+            Assert.IsType<Katars>(me.weapon);
+            mm.fighters[1].brain = null;
+            me.ult = 100f;
+            Assert.True(me.weapon.TryUlt());
+            Assert.True(me.superArmor);
+            for (int i = 0; i < 60 * 10 && me.weapon.Busy; i++) PlayerLoop.Frame();
+
+            Assert.False(me.weapon.Busy);
+            Assert.False(me.superArmor);
+        }
     }
 }
