@@ -214,11 +214,16 @@ namespace SelvaNex
 
         private bool NearSpawn(int cx, int cz, int n)
         {
-            // With more than four players all eight spawns are kept clear; otherwise only the four
-            // corners. The Manhattan distance of 1 leaves each spawn plus its neighbours free of
-            // crates.
+            // With more than four players all eight spawns are kept clear; otherwise the four
+            // corners plus every slot a player actually gets. The Manhattan distance of 1 leaves
+            // each spawn plus its neighbours free of crates.
             for (int i = 0; i < (n > 4 ? 8 : 4); i++)
                 if (Mathf.Abs(cx - Spawns[i, 0]) + Mathf.Abs(cz - Spawns[i, 1]) <= 1) return true;
+            foreach (var o in R.players)
+            {
+                int s = SpawnSlot(o);
+                if (Mathf.Abs(cx - Spawns[s, 0]) + Mathf.Abs(cz - Spawns[s, 1]) <= 1) return true;
+            }
             return false;
         }
 
