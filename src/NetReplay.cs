@@ -61,11 +61,13 @@ namespace SelvaNex
                             break;
                         }
                     case EvOp.RoundStart:
-                        MatchManager.I?.ClientRoundStart(b);
+                        if (MatchManager.I == null) return; // payload de tamanho desconhecido: descarta o resto do pedaço
+                        MatchManager.I.ClientRoundStart(b);
                         break;
                     case EvOp.MatchEnd:
                         {
-                            MatchManager.I?.ClientMatchEnd(b);
+                            if (MatchManager.I == null) return; // payload de tamanho desconhecido: descarta o resto do pedaço
+                            MatchManager.I.ClientMatchEnd(b);
                             break;
                         }
 
