@@ -244,7 +244,7 @@ namespace SelvaNex
                 // The yaw fans each side's legs out differently by seg and then mirrors them for
                 // the left side. The cube on each leg points along local z, so this yaw decides
                 // where the leg reaches.
-                leg.localRotation = Quaternion.Euler(0, side * (60f - seg * QuickWait) - (side < 0 ? 180f : 0) + 90f * side, 0);
+                leg.localRotation = Quaternion.Euler(0, side * (60f - seg * QuickWait) + 90f * side, 0);
                 Cb(leg, new Vector3(0, 0.25f, 0.45f), new Vector3(0.1f, 0.1f, 0.9f), Hex("2a2030")).transform.localRotation = Quaternion.Euler(-35, 0, 0);
                 Cb(leg, new Vector3(0, -0.15f, 1.05f), new Vector3(0.08f, 0.9f, 0.08f), Hex("3a2c40")).transform.localRotation = Quaternion.Euler(20, 0, 0);
                 m.legs[i] = leg;
