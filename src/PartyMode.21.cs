@@ -46,9 +46,9 @@ namespace SelvaNex
                 // The two roof slabs are offset forward and back by 0.24 of the depth and pitched
                 // 28 degrees opposite ways, meeting as a gable.
                 MapOBox(p + Vector3.up * (h + 0.55f) + rot * new Vector3(0, 0, -d * 0.24f), new Vector3(w + 0.4f, 0.25f, d * 0.62f),
-                    rot * Quaternion.Euler(28, 0, 0), roof);
+                    rot * Quaternion.Euler(-28, 0, 0), roof);
                 MapOBox(p + Vector3.up * (h + 0.55f) + rot * new Vector3(0, 0, d * 0.24f), new Vector3(w + 0.4f, 0.25f, d * 0.62f),
-                    rot * Quaternion.Euler(-28, 0, 0), Shade(roof, 0.9f));
+                    rot * Quaternion.Euler(28, 0, 0), Shade(roof, 0.9f));
                 MapOBox(p + Vector3.up * (h * 0.55f) + rot * new Vector3(-w * 0.25f, 0, -d * 0.5f - 0.03f), new Vector3(0.6f, 0.6f, 0.06f),
                     rot, Hex("ffd27a"), true);
                 MapOBox(p + Vector3.up * 0.75f + rot * new Vector3(w * 0.2f, 0, -d * 0.5f - 0.03f), new Vector3(0.7f, 1.4f, 0.06f), rot, woodD);
