@@ -339,8 +339,8 @@ namespace SelvaNex
                 yield return new WaitForSeconds(PlShotTime(it) + 0.15f);
                 plFrom = t; plVictim = s;
                 // A returned swap would just swap the same pair, so resolution stops here.
-                // plVictim stays set, and the caller's < 0 check does not stop it.
-                if (it == ItSwap) yield break; // troca devolvida: nada a aplicar
+                // plVictim is cleared, so the caller's < 0 check skips the apply.
+                if (it == ItSwap) { plVictim = -1; yield break; } // troca devolvida: nada a aplicar
             }
             if (ValidSeat(plVictim) && seats[plVictim].shield)
             {
