@@ -77,8 +77,9 @@ namespace SelvaNex
         // Backup/transferência em arquivo: troca o JSON do save e recarrega (disco → memória)
         public static void ImportJson(string json)
         {
-            // The JSON is not checked here; a bad string only shows up on the next Load, which
-            // falls back to a fresh profile.
+            // A string that does not parse as a profile is ignored and the current save stays.
+            try { if (JsonUtility.FromJson<Profile>(json) == null) return; }
+            catch { return; }
             PlayerPrefs.SetString(Key + Account.Suffix, json);
             PlayerPrefs.Save();
             current = null;                 // o próximo acesso relê o que acabou de entrar

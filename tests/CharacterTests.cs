@@ -44,5 +44,34 @@ namespace SelvaNex.Tests
                 try { Directory.Delete(dir, true); } catch { }
             }
         }
+
+        // Um backup cortado ao meio não é um perfil: o perfil salvo continua o mesmo.
+        [Fact]
+        public void BrokenProfileImportKeepsTheSavedProfile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "selvanex-import-" + System.Guid.NewGuid().ToString("N"));
+            Application.SetDataFolder(dir);
+            try
+            {
+                Assert.Null(Account.Register("bia_teste", "senha123"));
+                Profile.Current.playerName = "Bia";
+                Profile.Current.level = 7;
+                Profile.Save();
+                string backup = Profile.ExportJson();
+
+                Profile.ImportJson(backup.Substring(0, backup.Length / 2));
+
+                Assert.Equal("Bia", Profile.Current.playerName);
+                Assert.Equal(7, Profile.Current.level);
+                Profile.Unload();
+                Assert.Equal("Bia", Profile.Current.playerName);
+            }
+            finally
+            {
+                Account.Logout();
+                Application.SetDataFolder(null);
+                try { Directory.Delete(dir, true); } catch { }
+            }
+        }
     }
 }
