@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace SelvaNex
@@ -20,6 +21,7 @@ namespace SelvaNex
         TrailRenderer trail;
         ParticleSystem ps, ps2;
         Vector3 lastPos;
+        readonly List<Mesh> cardMeshes = new List<Mesh>();
         /// <summary>
         /// Count of lights currently held by all projectiles together. It is shared across
         /// instances and is clamped at zero on every decrement.
@@ -177,6 +179,7 @@ namespace SelvaNex
             // Each card gets its own copy of the shared quad so that per-vertex colours can differ
             // between cards without changing the cached mesh that the other cards still point to.
             var qm = UnityEngine.Object.Instantiate(Quad());
+            cardMeshes.Add(qm);
             qm.colors = new[] { c, c, c, c };
             mf.sharedMesh = qm;
             return g.transform;
@@ -311,7 +314,12 @@ namespace SelvaNex
         /// Pairs with the increment in AddLight. Fade clears lt after releasing its slot, so a
         /// faded projectile that is destroyed later does not lower the shared count a second time.
         /// </summary>
-        void OnDestroy() { if (lt != null) liveLights = Mathf.Max(0, liveLights - 1); }
+        void OnDestroy()
+        {
+            if (lt != null) liveLights = Mathf.Max(0, liveLights - 1);
+            foreach (var m in cardMeshes) if (m != null) UnityEngine.Object.Destroy(m);
+            cardMeshes.Clear();
+        }
 
         // ---- стили ----
 
