@@ -36,7 +36,7 @@ namespace SelvaNex
 
         public static void Quit()
         {
-            Arm();
+            if (!Application.isEditor) Arm();
             Application.Quit();
         }
     }
