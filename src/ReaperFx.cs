@@ -205,6 +205,7 @@ namespace SelvaNex
                 {
                     gone = true;
                     smoke.Stop(true, ParticleSystemStopBehavior.StopEmitting); // fumaça para de emitir e se dissipa
+                    smoke.transform.SetParent(null, true); Destroy(smoke.gameObject, 1.9f);
                     Fx.Burst(transform.position + Vector3.up * S * 0.6f, new Color(0.15f, 0.06f, 0.2f), 40, 6f, 0.25f, 1f, -1f, 0.6f);
                     if (circle != null) circle.Extend(0.6f);
                 }
