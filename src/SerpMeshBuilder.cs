@@ -78,10 +78,9 @@ namespace SelvaNex
                 {
                     int a = b + i * (sides + 1) + j;
                     int x = a + 1, y = a + sides + 1, z = y + 1;
-                    // Winding is the reverse of Blob's because the ring basis is built the other
-                    // way round; both face outward.
-                    t.Add(a); t.Add(y); t.Add(x);
-                    t.Add(x); t.Add(y); t.Add(z);
+                    // Winding matches Blob's for this ring basis; both face outward.
+                    t.Add(a); t.Add(x); t.Add(y);
+                    t.Add(x); t.Add(z); t.Add(y);
                 }
         }
 
