@@ -625,10 +625,10 @@ namespace SelvaNex
                     // Only every second segment sheds a particle, which halves the number of
                     // dissolve particles.
                     for (int i = 0; i < segs.Count; i += 2)
-                        if (segs[i] != null && segs[i].localScale.x > 0.05f)
+                        if (segs[i] != null && (mode == 0 || segs[i].position.y > baseY - 0.6f))
                             Fx.Mote(segs[i].position, Random.insideUnitSphere * 3f + Vector3.up, DragonLook.Core, DragonLook.Blue,
                                 0.24f, 0.7f, -1f);
-                    foreach (var w in wings) if (w != null && w.transform.lossyScale.x > 0.05f) w.Burst(3);
+                    foreach (var w in wings) if (w != null && (mode == 0 || w.transform.position.y > baseY - 0.6f)) w.Burst(3);
                 }
                 // Destroying the object triggers OnDestroy, which frees the glows.
                 Destroy(gameObject);
