@@ -796,6 +796,7 @@ namespace SelvaNex
             awPhase = 0;
             SupLand();
             EndSupremeState();
+            if (owner != null) { owner.superArmor = false; owner.lockFacing = false; }
         }
 
         // Vigia a Suprema e a encerra se a acao for interrompida.

@@ -63,5 +63,26 @@ namespace SelvaNex.Tests
             Assert.False(me.weapon.Busy);
             Assert.False(me.superArmor);
         }
+
+        // Trocar de arma no meio da Suprema do cajado encerra a Suprema: a superarmadura e a mira
+        // travada não ficam com a arma nova.
+        [Fact]
+        public void StaffSupremeCutByAWeaponSwapFreesTheFighter()
+        {
+            UnityEngine.Random.InitState(7);
+            var mm = new GameObject("Partida").AddComponent<MatchManager>();
+            mm.StartMatch(new MatchConfig { mode = MatchMode.Duel1v1Bot, p1Weapon = 5, roundsToWin = 1, botDifficulty = 2 });
+            Fighter f = mm.fighters[0];
+            Assert.IsType<Staff>(f.weapon);
+            Assert.True(f.weapon.TrySupreme());
+            for (int i = 0; i < 60; i++) PlayerLoop.Frame();
+            Assert.True(f.lockFacing && f.superArmor);
+
+            f.SwitchWeapon(3);
+            for (int i = 0; i < 10; i++) PlayerLoop.Frame();
+
+            Assert.False(f.superArmor);
+            Assert.False(f.lockFacing);
+        }
     }
 }
