@@ -101,13 +101,14 @@ namespace SelvaNex
             m.hipsY = 0.8f * legY;
             if (m.hips != null)
                 m.hips.localPosition = new Vector3(m.hips.localPosition.x, m.hipsY, m.hips.localPosition.z);
+            Vector3 ts = m.torso.localScale;
             m.torso.localScale = new Vector3(width, tallY, width);
             if (m.head != null)
             {
                 Vector3 hs = m.head.localScale;
-                // This divides by the new torso scale, not the old one. The head is a child of the
-                // torso, so calling this twice with different looks compounds the head scale.
-                m.head.localScale = new Vector3(hs.x / width, hs.y / tallY, hs.z / width);
+                // The old torso scale is multiplied back in before dividing by the new one. The
+                // head is a child of the torso, so its world scale stays the same across calls.
+                m.head.localScale = new Vector3(hs.x * ts.x / width, hs.y * ts.y / tallY, hs.z * ts.z / width);
             }
             foreach (Transform arm in new Transform[] { m.armL, m.armR })
             {
@@ -116,9 +117,9 @@ namespace SelvaNex
                 // 2 the world x comes to 1.16 / 1.13.
                 arm.localScale = new Vector3(armMul / width, armY / tallY, armMul / width);
                 Vector3 ap = arm.localPosition;
-                // The shoulders spread only 2% per build step. This multiplies the current
-                // position, so repeated calls keep compounding it.
-                arm.localPosition = new Vector3(ap.x * (1f + bStep * 0.02f), ap.y, ap.z);
+                // The shoulders spread only 2% per build step. The spread from the previous
+                // torso width is divided out first, so repeated calls do not compound it.
+                arm.localPosition = new Vector3(ap.x * (1f + bStep * 0.02f) / (1f + (ts.x - 1f) * (0.02f / 0.065f)), ap.y, ap.z);
             }
             foreach (Transform hand in new Transform[] { m.handL, m.handR })
                 if (hand != null) hand.localScale = new Vector3(1f / armMul, 1f / armY, 1f / armMul);
