@@ -201,7 +201,10 @@ public static class WeaponEditor {
         // Camera is repositioned first so the ray matches the image just drawn.
         PlaceCam();
         Physics.SyncTransforms();
-        float vx = (mouse.x - r.x) / r.width, vy = 1f - (mouse.y - r.y) / r.height;
+        float asp = (float)rt.width / rt.height;
+        float iw = Mathf.Min(r.width, r.height * asp), ih = iw / asp;
+        float ix = r.x + (r.width - iw) * 0.5f, iy = r.y + (r.height - ih) * 0.5f;
+        float vx = (mouse.x - ix) / iw, vy = 1f - (mouse.y - iy) / ih;
         RaycastHit[] hits = Physics.RaycastAll(cam.ViewportPointToRay(new Vector3(vx, vy, 0)), 40f);
         float best = float.MaxValue; RaycastHit ray = default(RaycastHit); bool hitSock = false;
         foreach (var rh in hits)
