@@ -526,9 +526,9 @@ namespace SelvaNex
             foreach (var o in bots)
             {
                 if (!o.loggedIn) continue;
-                // If a bot's name appears in the text, only that bot may answer; the first match
-                // in list order wins.
-                if (low.Contains(o.name.ToLowerInvariant())) { named = o; break; }
+                // If a bot's nickname (its name without the bot tag) appears in the text, only that
+                // bot may answer; the first match in list order wins.
+                if (low.Contains(o.name.Replace(" [bot]", "").ToLowerInvariant())) { named = o; break; }
             }
             bool speakToMe;
             if (named != null) speakToMe = named == b;
