@@ -454,10 +454,11 @@ namespace SelvaNex
         void UnsocketRune(Item weapon, int idx)
         {
             // The rune stays in the bag as a separate item and only leaves the socket list. Stats
-            // are not rebuilt here.
+            // are rebuilt afterwards.
             if (weapon == null || idx < 0 || idx >= weapon.runes.Count) return;
             weapon.runes.RemoveAt(idx);
             Sfx.Play(Snd.Click, 0.7f, 0.8f, 0f);
+            ApplyStats(false);
             RefreshEquipment();
             WorldSave.Save();
         }
