@@ -347,6 +347,18 @@ namespace SelvaNex
                     else if (ev.button == 1 && pend > 0)
                     {
                         jobTreePend[i]--; // reverte o ponto não confirmado
+                        // Nós cujo requisito deixou de valer perdem os pontos pendentes (em cascata).
+                        for (var ch = true; ch;)
+                        {
+                            ch = false;
+                            for (var j = 0; j < tree.Length; j++)
+                                if (tree[j].req >= 0 && JobPend(j) > 0 &&
+                                    JobSkillLv(Save.job, tree[j].req) + JobPend(tree[j].req) < tree[j].reqLv)
+                                {
+                                    jobTreePend[j] = 0;
+                                    ch = true;
+                                }
+                        }
                         Sfx.Play(Snd.Click, .5f, .9f);
                         ev.Use();
                     }
