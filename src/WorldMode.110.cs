@@ -310,7 +310,7 @@ namespace SelvaNex
                 body.Append("\n<b>").Append(st.title).Append("</b>: ").Append(st.goal);
                 d.Add("Retomar: " + st.title, () => { Close(); ResumeQuest("main"); }).F();
             }
-            for (int i = 0; i < Save.chId.Count; i++)
+            for (int i = 0; Save.chId != null && i < Save.chId.Count; i++)
             {
                 if (i >= Save.chState.Count || Save.chState[i] == 3 || !ChOff(i) || ChGiver(i) != npcName) continue;
                 ChLine ln; ChStep st = ChCur(i, out ln);
