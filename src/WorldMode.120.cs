@@ -465,7 +465,7 @@ namespace SelvaNex
                     // Mostra o nível da zona embaixo do nome.
                     else if (landmark && mr.zone != Zone.StartIsland && mr.zone != Zone.Ocean)
                         Gui.Text(new Rect(s.x - EgShowR, s.y + 12f, 300f, 22f), Zones.LevelText(mr.zone), 14, new Color(1f, 1f, 1f, 0.75f), TextAnchor.MiddleCenter, 1);
-                    if (over && e.type == EventType.MouseUp && e.button == 0) SelectMapRegion(ri);
+                    if (over && e.type == EventType.MouseUp && e.button == 0 && !mapDragMoved) SelectMapRegion(ri);
                 }
                 // Duplo clique aproxima no ponto. No 3D o clique desprojeta pelo plano do terreno.
                 if (r.Contains(m) && !MapFilterBlocks(r, m) && e.type == EventType.MouseUp && e.button == 0 && !mapDragMoved && e.clickCount == 2)
