@@ -365,6 +365,7 @@ namespace SelvaNex
         void OnFxBroadcast(uint from, BinaryReader r)
         {
             int n = r.ReadInt32();
+            if (n < 0 || n > r.BaseStream.Length - r.BaseStream.Position) return;
             byte[] data = r.ReadBytes(n);
             Fighter f = RemoteFighter(from);
             if (f == null || player == null) return;
