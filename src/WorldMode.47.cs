@@ -388,7 +388,9 @@ namespace SelvaNex
         IEnumerator CpPurify(CorruptPoint c)
         {
             // Guards against a double use or an event aborted before this coroutine starts.
-            if (!ReferenceEquals(cpEvent, c)) yield break;
+            if (!ReferenceEquals(cpEvent, c) || cpWave > 4) yield break;
+            // cpWave past 4 marks a purify in progress; CpEndFx resets it to 0.
+            cpWave = 5;
             // The prompt is removed at once, so it cannot start a second purify during the
             // animation below.
             if (cpPurifyI != null) { interactables.Remove(cpPurifyI); cpPurifyI = null; }
