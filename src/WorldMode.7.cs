@@ -360,9 +360,9 @@ namespace SelvaNex
             // Exponential easing with rate 4 is frame-rate independent; at 60 fps about 6.4% of
             // the gap closes each frame.
             float now = fpVmShade < 0 ? target : Mathf.Lerp(fpVmShade, target, 1f - Mathf.Exp(-dt * 4f));
-            // Changes under 0.01 are skipped, so property blocks are rewritten only while the
-            // shade is still moving.
-            if (Mathf.Abs(now - fpVmShade) < .01f) return;
+            // Within 0.01 of the target the shade snaps to it, so property blocks are rewritten
+            // only while the shade is still moving.
+            if (Mathf.Abs(target - fpVmShade) < .01f) { if (fpVmShade == target) return; now = target; }
             fpVmShade = now;
             if (fpVmMpb == null) fpVmMpb = new MaterialPropertyBlock();
             for (int i = 0; i < fpVmR.Count; i++)
