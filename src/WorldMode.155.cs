@@ -176,7 +176,7 @@ namespace SelvaNex
             Color c = RuneCraft.TreeColor(tree);
             if (player != null) { player.Pose(new Vector3(-95f, 20f, 0f), new Vector3(-95f, -20f, 0f), new Vector3(18f, 0f, 0f), 12f); }
             for (int i = 0; i < 8; i++) {
-                if (craftStation != 1) { stationAnim = false; yield break; }
+                if (craftStation != 1) break;
                 Fx.Ring(TableTop, 0.15f + i * 0.04f, new Color(c.r, c.g, c.b, 0.8f), 16, 2.2f + i * 0.3f, 0f, 0.06f, 0.45f);
                 for (int m = 0; m < 5; m++)
                     Fx.Mote(TableTop + new Vector3(UnityEngine.Random.Range(-0.45f, 0.45f), 0f, UnityEngine.Random.Range(-0.45f, 0.45f)),
@@ -184,7 +184,15 @@ namespace SelvaNex
                 Sfx.Play(Snd.Rune, 0.3f, 0.9f + i * 0.09f);
                 yield return new WaitForSeconds(0.17f);
             }
-            if (craftStation != 1) { stationAnim = false; yield break; }
+            if (craftStation != 1) {
+                // saiu da mesa no meio: devolve o que FinishGlyph cobrou
+                int mat = RuneCraft.MatOf(tree, tier), qty = RuneCraft.MatQty(tier);
+                Save.mats[PFine] += RuneDustCost(tier) + (mat == PFine ? qty : 0);
+                if (mat != PFine) Save.mats[mat] += qty;
+                Save.mats[6] += RuneCraft.ShardCost(tier);
+                Save.gold += RuneCraft.GoldCost(tier);
+                stationAnim = false; yield break;
+            }
             Item it = RuneCraft.Make(tree, tier, quality * (1f + CraftStats.runePower), Save.runeLevel, MakerName, rng);
             GiveItem(it, player != null ? player.transform.position : stationPos, false);
             bool first = Save.runeBest[tree] <= tier;

@@ -40,9 +40,17 @@ namespace SelvaNex
             // 7/7 = 2 time units, and tier 0 gives 3 strikes over 1.
             yield return StrikeAnvil(3 + tier / 3, 1f + tier / 7f);
             // If the player has left the anvil or is gone once the strikes end, the coroutine
-            // stops here. No item is given and the animation flag is cleared.
+            // stops here. No item is given, the cost is returned and the animation flag is cleared.
             if (craftStation != 0 || player == null)
             {
+                Save.mats[ore] += oreN;
+                Save.mats[ext] += extN;
+                if (wood >= 0 && woodN > 0)
+                {
+                    Save.mats[wood] += woodN;
+                }
+
+                Save.gold += gold;
                 stationAnim = false;
                 yield break;
             }

@@ -143,6 +143,31 @@ namespace SelvaNex.Tests
             Assert.Empty(g.Errors);
         }
 
+        // Esc no meio das marteladas fecha a bigorna: a peça não sai e o minério e as Ygras voltam.
+        [Fact]
+        public void LeavingTheAnvilMidForgeRefundsTheCost()
+        {
+            Stock();
+            int ore = SmithBook.Ore[0], n0 = Count("Katana de Cobre"), gold0 = S.gold, ore0 = S.mats[ore];
+            ToSky();
+            Use("Bigorna");
+            Assert.True(g.Until(() => g.Shows("BIGORNA  ·  "), 300), "a bigorna não abriu");
+            if (g.Shows("PRIMEIROS PASSOS")) g.Click("Pular");
+            ClickExact("Armas");
+            var copper = GUI.Texts.Find(x => x.text == "Cobre").screen.center;
+            Event.QueueClick(new Vector2(copper.x, copper.y - 56f * Gui.Scale));
+            g.Frames(2);
+            g.Click("FORJAR");
+            Assert.True(Get<bool>("stationAnim") && S.gold < gold0, "forjar não começou");
+            g.Key(KeyCode.Escape);
+            Assert.True(Get<int>("craftStation") < 0, "Esc não fechou a bigorna");
+            g.Frames(240);
+            Assert.Equal(n0, Count("Katana de Cobre"));
+            Assert.Equal(gold0, S.gold);
+            Assert.Equal(ore0, S.mats[ore]);
+            Assert.Empty(g.Errors);
+        }
+
         // Aprimorar (3D) na bigorna: um clique no meio da arma cola voxels nela (a contagem sobe) e APRIMORAR os grava na arma.
         [Fact]
         public void WeaponEditorPlacesVoxelsAtTheAnvil()
