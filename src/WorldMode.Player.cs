@@ -116,7 +116,13 @@ namespace SelvaNex
             yield return StrikeAnvil(Mathf.Clamp(2 + n / 10, 3, 6), 1f + Mathf.Clamp01(tier / 6f) * 0.8f);
             // If the station changed during the strikes, the craft stops before anything is
             // committed to the item.
-            if (craftStation != 0) { stationAnim = false; yield break; }
+            if (craftStation != 0)
+            {
+                Save.gold += gold;
+                foreach (var kv in cnt) Save.mats[kv.Key] += kv.Value;
+                stationAnim = false;
+                yield break;
+            }
 
             it.adorn = WeaponEditor.Commit();
             it.adornCount += n;

@@ -194,6 +194,34 @@ namespace SelvaNex.Tests
             Assert.Empty(g.Errors);
         }
 
+        // Aprimorar (3D): sair da bigorna (Esc) enquanto o martelo bate devolve as Ygras e os materiais e não grava nada.
+        [Fact]
+        public void LeavingTheAnvilMidStrikeRefundsTheUpgrade()
+        {
+            Stock();
+            ToSky();
+            Use("Bigorna");
+            Assert.True(g.Until(() => g.Shows("BIGORNA  ·  "), 300), "a bigorna não abriu");
+            if (g.Shows("PRIMEIROS PASSOS")) g.Click("Pular");
+            g.Click("Aprimorar (3D)");
+            Item wpn = WeaponEditor.item;
+            int n0 = wpn.adornCount;
+            Rect a = GUI.Texts.FindLast(t => t.text == wpn.name).screen, b = GUI.Texts.Find(t => t.text.StartsWith("Alcance ")).screen;
+            Event.QueueClick(new Vector2((a.x + b.xMax) / 2f, (a.y + b.yMax) / 2f));       // o meio da vista da arma
+            g.Frames(2);
+            Assert.True(WeaponEditor.pending.Count > 0, "o clique não colou voxel na arma");
+            int gold0 = S.gold; int[] mats0 = (int[])S.mats.Clone();
+            g.Click("APRIMORAR  (");
+            Assert.True(g.Until(() => Get<bool>("stationAnim"), 60), "o martelo não começou");
+            g.Key(KeyCode.Escape);
+            Assert.True(g.Until(() => Get<int>("craftStation") < 0 && !Get<bool>("stationAnim"), 120), "a bigorna não fechou");
+            g.Frames(30);
+            Assert.Equal(n0, wpn.adornCount);
+            Assert.Equal(gold0, S.gold);
+            Assert.Equal(mats0, S.mats);
+            Assert.Empty(g.Errors);
+        }
+
         // Mesa rúnica: criar direto grava a runa com pó de runa; Fundir runas troca a mesa pela fusão.
         [Fact]
         public void EngraveARuneAndOpenTheFusion()
