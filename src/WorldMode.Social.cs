@@ -112,6 +112,7 @@ namespace SelvaNex
                     bool firstLoad = myGuild == null || myGuild.name != g.name;
                     int oldLevel = firstLoad ? -1 : myGuild.ext.level;
                     myGuild = g;
+                    if (firstLoad && guildCreateGoldPending) { guildCreateGoldPending = false; Save.gold -= 1000; }
                     if (oldLevel > 0 && g.ext.level > oldLevel) GuildLevelUpFx(g.ext.level);
                     MirrorGuildToSave();
                     // entrou em guilda: avisa uma vez
@@ -157,6 +158,7 @@ namespace SelvaNex
                     break;
                 }
                 case (byte)WPk.GuildError:
+                    guildCreateGoldPending = false;
                     guildMsg = r.ReadString();
                     guildMsgUntil = Time.unscaledTime + 5f;
                     AddChat("Guilda", guildMsg, new Color(1f, 0.6f, 0.5f));
@@ -484,7 +486,7 @@ namespace SelvaNex
             {
                 if (string.IsNullOrEmpty(lastWhisperFrom)) { AddChat("Sistema", "Ninguém sussurrou para você ainda.", Gui.Electric); return true; }
                 t = "/w " + lastWhisperFrom + " " + Arg(3);
-                low = t.ToLowerInvariant();
+                return SocialCommand(t);
             }
             if (low.StartsWith("/family ") || low.StartsWith("/familia ") ||
                 low.StartsWith("/família ") || low.StartsWith("/fam ") ||
@@ -677,6 +679,8 @@ namespace SelvaNex
             dialog = d;
         }
 
+        bool guildCreateGoldPending;
+
         void CreateGuild()
         {
             string name = (gName ?? "").Trim();
@@ -701,10 +705,10 @@ namespace SelvaNex
             }
             int ca = ToRGB(GuildPalette[gColA]);
             int cb = ToRGB(GuildPalette[gColB]);
-            Save.gold -= 1000;
             if (WorldNet.Online)
             {
                 // O servidor confirma (ou recusa) e devolve a guilda no GuildInfo.
+                guildCreateGoldPending = true;
                 string emb = gEmblemData ?? "";
                 WorldNet.I.SendSocial((byte)WPk.GuildCreate, delegate (BinaryWriter w)
                 {
@@ -715,6 +719,7 @@ namespace SelvaNex
             else
             {
                 // Offline: cria local
+                Save.gold -= 1000;
                 Save.guildName = name;
                 Save.guildTag = tag;
                 Save.guildColA = ca;
