@@ -138,14 +138,13 @@ namespace SelvaNex {
             }
             for (int i = 0; i < gen.shrines.Length && MapFilter.On(MapFilter.F.Shrines); i++) {
                 Vector3 shrine = gen.shrines[i];
-                // Shrines use the flat mapping directly, with no cube or voxel projection.
-                float u = (shrine.x - x0) / MiniView;
-                float v = (shrine.z - z0) / MiniView;
-                // A shrine that falls outside the view square is skipped.
-                if (u < 0f || u > 1f || v < 0f || v > 1f) continue;
+                // Shrines go through MiniPos like the other markers, so the active projection applies.
+                pos = MiniPos(map, x0, z0, shrine, out at);
+                // A shrine that falls outside the view is skipped.
+                if (!at) continue;
                 // ShrineSlot maps the generator's index to a slot in the save data, so the badge
                 // shows the saved state for that shrine.
-                MapIcons.ShrineBadge(new Vector2(map.x + u * map.width, map.y + (1f - v) * map.height), Save.shrines[gen.ShrineSlot(i)], 13f);
+                MapIcons.ShrineBadge(pos, Save.shrines[gen.ShrineSlot(i)], 13f);
             }
             if (MapFilter.On(MapFilter.F.Chests)) {
                 foreach (int chest in builtChests) {
