@@ -359,7 +359,13 @@ namespace SelvaNex
                 // JSON, so new fields start at their defaults.
                 current = string.IsNullOrEmpty(sv) ? new WorldSave() : JsonUtility.FromJson<WorldSave>(sv);
             }
-            catch { current = new WorldSave(); }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+                // Keep the unreadable save under its own key so the next write cannot erase it.
+                PlayerPrefs.SetString(SlotKey(Slot) + ".unparsed", PlayerPrefs.GetString(SlotKey(Slot), "")); PlayerPrefs.Save();
+                current = new WorldSave();
+            }
             if (current.bagSize < 96) current.bagSize = 96;   // pre-expansion saves
             if (current.items != null) foreach (var it in current.items) ItemGen.FixLegacyName(it);
             if (current.storage != null) foreach (var it in current.storage) ItemGen.FixLegacyName(it);
@@ -807,7 +813,7 @@ namespace SelvaNex
         {
             if (slot == Slot) pending = false;   // the raw write below replaces whatever was pending
             // Dropping the cache makes the next access reload and migrate the imported JSON.
-            PlayerPrefs.SetString(SlotKey(slot), json); PlayerPrefs.Save(); current = null;
+            PlayerPrefs.SetString(SlotKey(slot), json); PlayerPrefs.Save(); if (slot == Slot) current = null;
         }
 
         /// <summary>Raw JSON of a character's save — the source for cross-server merge / backup export.</summary>
