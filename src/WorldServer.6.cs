@@ -512,7 +512,7 @@ namespace SelvaNex
                     if (!StoreItemOk(kind, idx) || amt <= 0) return;
                     // GMs skip both the rank check and the presence check below.
                     if (!c.gm && !Can(g, Key(c), PbkdfLen)) { StoreTell(c, "Seu cargo não pode retirar (permissão do estandarte: Mestre e Comandante, por padrão)."); return; }
-                    if (scope == 1 && !c.gm && TerrOf(c) != id) { StoreTell(c, "Vá até o território para retirar do estoque dele."); return; }
+                    if (scope != 0 && !c.gm && TerrOf(c) != id) { StoreTell(c, "Vá até o território para retirar do estoque dele."); return; }
                     int k = kind * 100000 + idx, cur; d.TryGetValue(k, out cur);
                     // A request larger than the stock is cut down to the stock. Example: asking 50
                     // with 20 stored gives 20 and removes the slot.
