@@ -112,7 +112,7 @@ namespace SelvaNex
             L.strikeAt = now;
             if (L.strikes >= 300)
             {
-                Log("[segurança] " + c.user + " (" + c.peer.remote + ") desconectado por excesso de mensagens (tipo " + data[0] + ")");
+                Log("[segurança] " + c.user + " (" + c.peer.remote + ") desconectado por excesso de mensagens (tipo " + (data.Length > 0 ? data[0].ToString() : "?") + ")");
                 // The flood notice is sent before Drop so the client can show why it was
                 // disconnected.
                 c.peer.Send(WorldProto.Build(14, w => w.Write(MsgFlood)));
