@@ -198,49 +198,49 @@ namespace SelvaNex
         void IceStatue(Vector3 p, int kind, float s, List<WorldGen.Box> boxes, List<WorldGen.Box> deco, List<WorldGen.Box> up)
         {
             Color body = IceSculpt, body2 = IceSculpt2, dark = IceDeep;
-            // Only the plinth collides. Every figure part goes through jnk, which always passes
-            // collide=false.
+            // Only the plinth collides. Every figure part goes through IceStatuePart, which always
+            // passes collide=false.
             IceAt(boxes, up, p, new Vector3(2.4f * s, RollTime * s, 2.4f * s), 0f, VoxelFactory.Hex("6f98c0"), true);
             IceAt(deco, up, p, new Vector3(GainLife * s, 0.15f * s, GainLife * s), RollTime * s, body2, false);
-            // Figure heights in jnk are measured from Y, so every part scales with s together with
-            // its offsets.
+            // Figure heights in IceStatuePart are measured from Y, so every part scales with s
+            // together with its offsets.
             float Y = RiftClose * s;
-            void jnk(float ox, float y, float oz, float sx, float sy, float sz, Color c, bool gw)
+            void IceStatuePart(float ox, float y, float oz, float sx, float sy, float sz, Color c, bool gw)
             { IceAt(deco, up, p + new Vector3(ox * s, 0, oz * s), new Vector3(sx * s, sy * s, sz * s), Y + y * s, c, false, gw); }
             switch (kind)
             {
                 case 1: // idol
-                    jnk(0, 0.9f, 0.1f, 0.8f, 0.75f, 1.9f, body, false);
-                    jnk(0, 1.55f, 0.9f, 0.6f, RollTime, 0.6f, body2, false);
-                    jnk(0, RuneTrigger, 1.25f, 0.42f, 0.5f, 0.6f, body, false);
-                    jnk(0, 2.5f, 1.55f, 0.24f, 0.24f, NarrIn, body2, false);
-                    foreach (float x in new[] { -0.15f, 0.15f }) jnk(x, RuneR, 1.12f, 0.1f, 0.28f, 0.1f, body2, false);
-                    foreach (float ox in new[] { -0.25f, AltarStepRise }) { jnk(ox, 0, 0.75f, 0.2f, 0.95f, 0.22f, body2, false); jnk(ox, 0, -0.6f, 0.22f, 0.95f, 0.26f, body2, false); }
-                    jnk(0, 1.2f, -1.1f, 0.18f, 0.18f, 0.8f, body, false);
-                    jnk(0.12f, 2.25f, 1.53f, 0.05f, 0.05f, 0.03f, IceGlowC, true); jnk(-0.12f, 2.25f, 1.53f, 0.05f, 0.05f, 0.03f, IceGlowC, true);
+                    IceStatuePart(0, 0.9f, 0.1f, 0.8f, 0.75f, 1.9f, body, false);
+                    IceStatuePart(0, 1.55f, 0.9f, 0.6f, RollTime, 0.6f, body2, false);
+                    IceStatuePart(0, RuneTrigger, 1.25f, 0.42f, 0.5f, 0.6f, body, false);
+                    IceStatuePart(0, 2.5f, 1.55f, 0.24f, 0.24f, NarrIn, body2, false);
+                    foreach (float x in new[] { -0.15f, 0.15f }) IceStatuePart(x, RuneR, 1.12f, 0.1f, 0.28f, 0.1f, body2, false);
+                    foreach (float ox in new[] { -0.25f, AltarStepRise }) { IceStatuePart(ox, 0, 0.75f, 0.2f, 0.95f, 0.22f, body2, false); IceStatuePart(ox, 0, -0.6f, 0.22f, 0.95f, 0.26f, body2, false); }
+                    IceStatuePart(0, 1.2f, -1.1f, 0.18f, 0.18f, 0.8f, body, false);
+                    IceStatuePart(0.12f, 2.25f, 1.53f, 0.05f, 0.05f, 0.03f, IceGlowC, true); IceStatuePart(-0.12f, 2.25f, 1.53f, 0.05f, 0.05f, 0.03f, IceGlowC, true);
                     break;
                 case 2: // guardian: wide trunk, arms, glowing crown
-                    jnk(0, 0, 0, NormDmg, 1.4f, 0.9f, body2, false);
-                    jnk(0, 1.4f, 0, 0.8f, 1.1f, 0.6f, body, false);
-                    jnk(0, 2.5f, 0, 0.5f, 0.55f, 0.5f, body, false);
-                    jnk(0, 2.95f, -0.08f, 0.6f, 0.15f, 0.55f, body2, false);
+                    IceStatuePart(0, 0, 0, NormDmg, 1.4f, 0.9f, body2, false);
+                    IceStatuePart(0, 1.4f, 0, 0.8f, 1.1f, 0.6f, body, false);
+                    IceStatuePart(0, 2.5f, 0, 0.5f, 0.55f, 0.5f, body, false);
+                    IceStatuePart(0, 2.95f, -0.08f, 0.6f, 0.15f, 0.55f, body2, false);
                     foreach (float ox in new[] { -1f, 1f })
-                    { jnk(ox * 0.55f, RuneTrigger, 0.2f, 0.22f, 0.9f, 0.22f, body2, false); jnk(ox * 0.95f, 1.6f, -0.4f, 0.9f, StageH, 0.1f, Color.Lerp(body, Color.white, 0.3f), false); jnk(ox * 1.3f, GainLife, -0.45f, 0.6f, 0.9f, 0.08f, body, false); }
-                    jnk(0, 3.25f, AltarStepRise, 0.5f, 0.5f, 0.5f, IceGlowC, true);
-                    jnk(0, 3.38f, AltarStepRise, AltarStepRise, AltarStepRise, AltarStepRise, Color.white, true);
+                    { IceStatuePart(ox * 0.55f, RuneTrigger, 0.2f, 0.22f, 0.9f, 0.22f, body2, false); IceStatuePart(ox * 0.95f, 1.6f, -0.4f, 0.9f, StageH, 0.1f, Color.Lerp(body, Color.white, 0.3f), false); IceStatuePart(ox * 1.3f, GainLife, -0.45f, 0.6f, 0.9f, 0.08f, body, false); }
+                    IceStatuePart(0, 3.25f, AltarStepRise, 0.5f, 0.5f, 0.5f, IceGlowC, true);
+                    IceStatuePart(0, 3.38f, AltarStepRise, AltarStepRise, AltarStepRise, AltarStepRise, Color.white, true);
                     iceGlow?.Flat(new Vector3(p.x, CurRaidY, p.z), 4f * s, new Color(IceGlowC.r, IceGlowC.g, IceGlowC.b, 0.2f));
                     break;
                 default: // spire
-                    foreach (float ox in new[] { -0.25f, AltarStepRise }) jnk(ox, 0, 0, 0.32f, 1.2f, 0.4f, body2, false);
-                    jnk(0, 1.2f, 0, 0.95f, 1.2f, 0.6f, body, false);
-                    jnk(0, 2.4f, 0, 0.5f, 0.55f, 0.5f, body, false);
-                    jnk(0, 2.95f, 0, 0.12f, 0.35f, NarrIn, dark, false);
-                    jnk(0, GainLife, 0.26f, 0.32f, 0.07f, 0.03f, IceGlowC, true);
-                    jnk(-0.6f, KPersp, 0.1f, 0.5f, 0.32f, 0.5f, body2, false); jnk(0.6f, KPersp, 0.1f, 0.5f, 0.32f, 0.5f, body2, false);
-                    jnk(-0.72f, 1, 0.35f, 0.15f, 1, 0.9f, dark, false);
-                    jnk(0.65f, 1.9f, 0.15f, 0.22f, 0.8f, 0.22f, body2, false); jnk(0.65f, RuneR, 0.15f, 0.6f, 0.14f, 0.18f, dark, false);
-                    jnk(0.65f, 2.85f, 0.15f, 0.12f, RuneTrigger, 0.32f, Color.Lerp(body, Color.white, 0.4f), false);
-                    jnk(0.65f, 3.2f, 0.33f, 0.04f, 1.5f, 0.03f, IceGlowW, true);
+                    foreach (float ox in new[] { -0.25f, AltarStepRise }) IceStatuePart(ox, 0, 0, 0.32f, 1.2f, 0.4f, body2, false);
+                    IceStatuePart(0, 1.2f, 0, 0.95f, 1.2f, 0.6f, body, false);
+                    IceStatuePart(0, 2.4f, 0, 0.5f, 0.55f, 0.5f, body, false);
+                    IceStatuePart(0, 2.95f, 0, 0.12f, 0.35f, NarrIn, dark, false);
+                    IceStatuePart(0, GainLife, 0.26f, 0.32f, 0.07f, 0.03f, IceGlowC, true);
+                    IceStatuePart(-0.6f, KPersp, 0.1f, 0.5f, 0.32f, 0.5f, body2, false); IceStatuePart(0.6f, KPersp, 0.1f, 0.5f, 0.32f, 0.5f, body2, false);
+                    IceStatuePart(-0.72f, 1, 0.35f, 0.15f, 1, 0.9f, dark, false);
+                    IceStatuePart(0.65f, 1.9f, 0.15f, 0.22f, 0.8f, 0.22f, body2, false); IceStatuePart(0.65f, RuneR, 0.15f, 0.6f, 0.14f, 0.18f, dark, false);
+                    IceStatuePart(0.65f, 2.85f, 0.15f, 0.12f, RuneTrigger, 0.32f, Color.Lerp(body, Color.white, 0.4f), false);
+                    IceStatuePart(0.65f, 3.2f, 0.33f, 0.04f, 1.5f, 0.03f, IceGlowW, true);
                     break;
             }
         }

@@ -184,72 +184,72 @@ namespace SelvaNex
         {
             if (folk != null) return;
             folk = new List<Folk>();
-            jns("vila_lodobrejo", "Ancião Tobias", "História de Lodobrejo", 60, 9,
+            AddFolk("vila_lodobrejo", "Ancião Tobias", "História de Lodobrejo", 60, 9,
                 "Quando o Rei Fraturado caiu, o pântano subiu e engoliu a estrada velha. Em vez de fugir, nossos avós cravaram estacas na lama e ergueram as casas por cima da água. Desde então Lodobrejo flutua aqui. Dizem que nas noites de névoa ainda dá para ver as lanternas da vila antiga lá embaixo, no fundo da água.");
-            jns("vila_lodobrejo", "Pescador Joca", "Morador", 170, 8,
+            AddFolk("vila_lodobrejo", "Pescador Joca", "Morador", 170, 8,
                 "Cuidado com as luzes verdes na névoa: luz boa é a das nossas lanternas. As outras são das fadas sombrias, que levam os barqueiros para o lodo.");
-            jns("vila_miragem", "Anciã Samira", "História do Oásis", 60, 9,
+            AddFolk("vila_miragem", "Anciã Samira", "História do Oásis", 60, 9,
                 "Contam que um viajante perdido seguiu uma miragem por sete dias. No oitavo, a miragem virou água de verdade. Ele cavou, plantou a primeira palmeira e ficou. Por isso a vila se chama Miragem: toda caravana que chega aqui achava que estava sonhando.");
-            jns("vila_miragem", "Tecelã Nadia", "Morador", 170, 8,
+            AddFolk("vila_miragem", "Tecelã Nadia", "Morador", 170, 8,
                 "Os toldos coloridos não são só bonitos: cada cor é de uma família de mercadores. O vermelho é o meu!");
-            jns("vila_gelvale", "Ancião Olaf", "História de Gelvale", 60, 9,
+            AddFolk("vila_gelvale", "Ancião Olaf", "História de Gelvale", 60, 9,
                 "Gelvale nasceu como abrigo dos construtores da estrada dos Alpes. A neve prendeu todo mundo aqui por um inverno inteiro e, quando derreteu, ninguém quis mais ir embora. Toda noite acendemos as lareiras para lembrar aquele inverno: enquanto houver fogo, Gelvale não congela.");
-            jns("vila_gelvale", "Ferreira Astrid", "Morador", 170, 8,
+            AddFolk("vila_gelvale", "Ferreira Astrid", "Morador", 170, 8,
                 "Aqui o ferro tem que ser bom: uma lâmina ruim quebra no frio. Se for subir os picos, leve roupa quente e uma arma afiada.");
-            jns("vila_raizantiga", "Anciã Morgana", "História de Raiz Antiga", 60, 9,
+            AddFolk("vila_raizantiga", "Anciã Morgana", "História de Raiz Antiga", 60, 9,
                 "Antes da Árvore Mãe, existia nesta clareira outra árvore, enorme, que secou na guerra contra o Rei Fraturado. As raízes dela continuam vivas debaixo da vila. Os mais velhos dizem que ela ainda sonha, e que os sonhos dela é que mantêm os monstros longe das nossas casas.");
-            jns("vila_raizantiga", "Menino Tico", "Morador", 170, 8,
+            AddFolk("vila_raizantiga", "Menino Tico", "Morador", 170, 8,
                 "Eu já vi um lobo sombrio de pertinho! Ele tinha olhos vermelhos... mas a guarda-florestal espantou ele. Um dia vou ser guarda também!");
-            jns("vila_pedravelha", "Ancião Bartolomeu", "História de Pedravelha", 60, 9,
+            AddFolk("vila_pedravelha", "Ancião Bartolomeu", "História de Pedravelha", 60, 9,
                 "Estas paredes eram de uma cidade do reino antigo. Quando chegamos, só tinha ruína e silêncio. Cobrimos os buracos com tábuas e lona e chamamos de lar. A runa do obelisco brilha desde antes de nascermos. Ninguém sabe quem a acendeu, mas desde que ela brilha, nada de mal entrou na praça.");
-            jns("vila_pedravelha", "Canteiro Bertoldo", "Morador", 170, 8,
+            AddFolk("vila_pedravelha", "Canteiro Bertoldo", "Morador", 170, 8,
                 "Cada pedra que a gente tira do chão tem um desenho diferente. Já achei uma com o desenho de um dragão. Será que é o Raijorn?");
-            jns("vila_lodobrejo", "Mestre de Obras Caio", "Blocos, sementes e colheita", -120, 8, null,
+            AddFolk("vila_lodobrejo", "Mestre de Obras Caio", "Blocos, sementes e colheita", -120, 8, null,
                 () => OpenBuildVendor());
-            jns("vila_miragem", "Mestra de Obras Yara", "Blocos, sementes e colheita", -120, 8, null,
+            AddFolk("vila_miragem", "Mestra de Obras Yara", "Blocos, sementes e colheita", -120, 8, null,
                 () => OpenBuildVendor());
-            jns("vila_gelvale", "Mestre de Obras Henrik", "Blocos, sementes e colheita", -120, 8, null,
+            AddFolk("vila_gelvale", "Mestre de Obras Henrik", "Blocos, sementes e colheita", -120, 8, null,
                 () => OpenBuildVendor());
-            jns("vila_raizantiga", "Mestra de Obras Laurel", "Blocos, sementes e colheita", -120, 8, null,
+            AddFolk("vila_raizantiga", "Mestra de Obras Laurel", "Blocos, sementes e colheita", -120, 8, null,
                 () => OpenBuildVendor());
-            jns("vila_pedravelha", "Mestre de Obras Tito", "Blocos, sementes e colheita", -120, 8, null,
+            AddFolk("vila_pedravelha", "Mestre de Obras Tito", "Blocos, sementes e colheita", -120, 8, null,
                 () => OpenBuildVendor());
-            jns("acamp_lenhadores", "Cozinheira Berta", "História do acampamento", 60, 5,
+            AddFolk("acamp_lenhadores", "Cozinheira Berta", "História do acampamento", 60, 5,
                 "Montamos este acampamento para tirar madeira para a estrada. A comida é simples, mas a fogueira é quente. Senta, descansa um pouco.");
-            jns("acamp_cacador", "Aprendiz Davi", "História do acampamento", 60, 5,
+            AddFolk("acamp_cacador", "Aprendiz Davi", "História do acampamento", 60, 5,
                 "O mestre Rurik caça nesta mata há vinte anos. Diz que nunca voltou de mãos vazias... eu ainda estou aprendendo a ficar quieto.");
-            jns("acamp_batedores", "Mensageiro Lino", "História do acampamento", 60, 5,
+            AddFolk("acamp_batedores", "Mensageiro Lino", "História do acampamento", 60, 5,
                 "Os batedores levam notícias da floresta para as cidades. Se vir fumaça estranha nas trilhas, avise a Yuna.");
-            jns("acamp_nevoa", "Curandeira Odete", "História do acampamento", 60, 5,
+            AddFolk("acamp_nevoa", "Curandeira Odete", "História do acampamento", 60, 5,
                 "A névoa daqui não é natural. Começou quando a corrupção tocou o pântano. Fique perto da fogueira: a luz espanta o que vive nela.");
-            jns("acamp_herboristas", "Aprendiz Flora", "História do acampamento", 60, 5,
+            AddFolk("acamp_herboristas", "Aprendiz Flora", "História do acampamento", 60, 5,
                 "A Malva diz que metade das poções de Draziland nasce de ervas deste pântano. A outra metade, de muita paciência.");
-            jns("acamp_caravancara", "Camelreira Leila", "História do acampamento", 60, 5,
+            AddFolk("acamp_caravancara", "Camelreira Leila", "História do acampamento", 60, 5,
                 "Caravançará é o descanso das caravanas: água, sombra e notícias. Quem chega conta uma história, quem sai leva outra.");
-            jns("acamp_escavadores", "Escavador Omar", "História do acampamento", 60, 5,
+            AddFolk("acamp_escavadores", "Escavador Omar", "História do acampamento", 60, 5,
                 "Debaixo desta areia tem uma cidade inteira do reino antigo. Já achamos um portão e duas estátuas. O resto... ainda está enterrado.");
-            jns("acamp_areiavermelha", "Batedor Karim", "História do acampamento", 60, 5,
+            AddFolk("acamp_areiavermelha", "Batedor Karim", "História do acampamento", 60, 5,
                 "Dizem que a areia ficou vermelha depois de uma batalha antiga. Eu acho que é só ferro. Mas à noite... os escorpiões brilham.");
-            jns("acamp_montanheses", "Montanhesa Sigrun", "História do acampamento", 60, 5,
+            AddFolk("acamp_montanheses", "Montanhesa Sigrun", "História do acampamento", 60, 5,
                 "Este refúgio já salvou muita gente da nevasca. Se a tempestade pegar você na montanha, siga a fumaça da nossa fogueira.");
-            jns("acamp_geleira", "Cartógrafo Erik", "História do acampamento", 60, 5,
+            AddFolk("acamp_geleira", "Cartógrafo Erik", "História do acampamento", 60, 5,
                 "Estou desenhando o mapa da geleira, mas ela muda a cada semana. Já é o meu terceiro mapa este mês.");
-            jns("acamp_arqueologos", "Estudante Clara", "História do acampamento", 60, 5,
+            AddFolk("acamp_arqueologos", "Estudante Clara", "História do acampamento", 60, 5,
                 "O Professor Fabrício acha que estas ruínas eram uma biblioteca do reino antigo. Eu acho que era uma cozinha. Achei uma panela!");
-            jns("acamp_vigilia", "Soldado Rui", "História do acampamento", 60, 5,
+            AddFolk("acamp_vigilia", "Soldado Rui", "História do acampamento", 60, 5,
                 "Este posto existe por causa do Covil do Dragão. Toda vez que o Raijorn desce do céu, o chão treme até aqui.");
-            jns("porto_leste", "Pescadora Nina", "Moradora do porto", -120, 7.5f,
+            AddFolk("porto_leste", "Pescadora Nina", "Moradora do porto", -120, 7.5f,
                 "O Porto Leste é o coração do comércio de Draziland: tudo que chega das ilhas passa por este mercado. Os barcos você compra com a Capitã Mara, no cais do Porto do Sol, e o Mestre Bento deixa o seu navio com a sua cara.");
-            jns("porto_leste", "Guarda Tomás", "Guarda do porto", 150, 14,
+            AddFolk("porto_leste", "Guarda Tomás", "Guarda do porto", 150, 14,
                 "Mercado cheio, bolso vigiado! E se for navegar, cuidado com o Navio Fantasma nas águas do sul.");
-            jns("porto_oeste", "Velha Hilde", "Moradora do porto", -120, 7,
+            AddFolk("porto_oeste", "Velha Hilde", "Moradora do porto", -120, 7,
                 "A bruma de Porto Oeste nunca vai embora. Os antigos diziam que ela vem do mar além das Brumas do Norte. O farol foi erguido para os navegadores acharem o caminho de casa.");
-            jns("porto_oeste", "Mestra Naval Sigrid", "Oficina Naval", 0, 0, null,
+            AddFolk("porto_oeste", "Mestra Naval Sigrid", "Oficina Naval", 0, 0, null,
                 () => OpenSigridDialog());
-            jns("porto_leste", "Guardiã Celina", "Armazém", 60, 8, null,
+            AddFolk("porto_leste", "Guardiã Celina", "Armazém", 60, 8, null,
                 () => OpenSvcStorage("Guardiã Celina", C("d9b75a"),
                     "Tudo que passa pelo porto fica bem guardado comigo. O armazém é o mesmo de Himmelstor: o que você guarda aqui, pega lá."));
-            jns("porto_oeste", "Guardião Halvor", "Armazém", 60, 8, null,
+            AddFolk("porto_oeste", "Guardião Halvor", "Armazém", 60, 8, null,
                 () => OpenSvcStorage("Guardião Halvor", C("d9b75a"),
                     "Nem a bruma entra neste depósito. O armazém é o mesmo de Himmelstor: o que você guarda aqui, pega lá."));
         }

@@ -6,53 +6,53 @@ namespace SelvaNex
 {
     public partial class WorldMode : MonoBehaviour
     {
-        internal static long jbn(int x, int yh, int z) { return ((long)(x + 4096) << 40) | ((long)(yh + 4096) << 20) | (long)(z + 4096); }
+        internal static long VoxelKey(int x, int yh, int z) { return ((long)(x + 4096) << 40) | ((long)(yh + 4096) << 20) | (long)(z + 4096); }
 
-        private static void jca(Vector3 p, Vector3 s, string hex, bool glow,
-            ref WorldMode.bnx a)
+        private static void HexCube(Vector3 p, Vector3 s, string hex, bool glow,
+            ref WorldMode.HexCubeCapture a)
         { VoxelFactory.Cube(a.t, p, s, WorldMode.C(hex), glow, false, true, "v"); }
-        private static void jcb(Vector3 p, Vector3 s, string hex, bool glow,
-            ref WorldMode.bnz a)
+        private static void HexCubeB(Vector3 p, Vector3 s, string hex, bool glow,
+            ref WorldMode.HexCubeCaptureB a)
         { VoxelFactory.Cube(a.t, p, s, WorldMode.C(hex), glow, false, true, "v"); }
-        private static void jcm(int t, int k, ref WorldMode.bqm a)
+        private static void GiveBlock(int t, int k, ref WorldMode.RewardTextCapture a)
         {
             if (k <= 0) { return; }
             WorldMode.Save.blocks[t] += k;
             if (a.got.Length > 0) { a.got.Append("  "); }
             a.got.Append("+").Append(k).Append(' ').Append(BlockDefs.Name(t));
         }
-        private static void jcn(int m, int k, ref WorldMode.bqm a)
+        private static void GiveMat(int m, int k, ref WorldMode.RewardTextCapture a)
         {
             if (k <= 0) { return; }
             WorldMode.Save.mats[m] += k;
             if (a.got.Length > 0) { a.got.Append("  "); }
             a.got.Append("+").Append(k).Append(' ').Append(Materials.Names[m]);
         }
-        private static void jcu(float x0, float y0, float z0, float x1, float y1, float z1,
-            Color c, float sway, bool g, ref WorldMode.bua a)
+        private static void SwayTintBox(float x0, float y0, float z0, float x1, float y1, float z1,
+            Color c, float sway, bool g, ref WorldMode.SwayBoxCapture a)
         {
             Color tint = c * (0.9f + 0.2f * a.j2);
             Color col = sway >= 0f ? WorldMode.Sw(tint, sway) : new Color(tint.r, tint.g, tint.b, 1f);
             a.mb.Box(a.p + new Vector3(x0, y0, z0), a.p + new Vector3(x1, y1, z1), col, g, false);
         }
-        private static void jcw(float x0, float y0, float z0, float x1, float y1, float z1,
-            Color c, bool g, ref WorldMode.buc a)
+        private static void OpaqueMeshBox(float x0, float y0, float z0, float x1, float y1, float z1,
+            Color c, bool g, ref WorldMode.MeshBoxCapture a)
         { a.mb.Box(a.p + new Vector3(x0, y0, z0), a.p + new Vector3(x1, y1, z1), new Color(c.r, c.g, c.b, 1f), g, false); }
-        private void jcz(int id, float chance, int n, ref WorldMode.bxm a)
+        private void MaybeDrop(int id, float chance, int n, ref WorldMode.DropCapture a)
         { if (a.r.NextDouble() < chance) { SvSpawnDrop(a.dp, id, n, false); } }
-        private void jen()
+        private void AuriTeleportUp()
         { AuriTeleport(true); }
-        private void jeo()
+        private void AuriTeleportDown()
         { AuriTeleport(false); }
-        internal static float jey(float z, float hl) { float a = hl - 4.8f; if (z > a) { float b = Mathf.Clamp01((z - a) / 4.8f); return 0.12f + 0.88f * Mathf.Sqrt(Mathf.Max(0f, 1f - b * b)); } if (z < -hl + 1.2f) { return 0.86f; } return 1f; }
-        private void jga(Vector3 mn, Vector3 mx, Color col, bool collide, bool glow)
+        internal static float NoseTaper(float z, float hl) { float a = hl - 4.8f; if (z > a) { float b = Mathf.Clamp01((z - a) / 4.8f); return 0.12f + 0.88f * Mathf.Sqrt(Mathf.Max(0f, 1f - b * b)); } if (z < -hl + 1.2f) { return 0.86f; } return 1f; }
+        private void AddNearBox(Vector3 mn, Vector3 mx, Color col, bool collide, bool glow)
         {
             Color c = col; c.a = 1f;
             an.Add(new WorldGen.Box { min = mn, max = mx, col = c, collide = collide, glow = glow });
         }
 
-        private static void jgb(float rad, float y0, float y1, Color col, bool collide,
-            bool gl, ref WorldMode.bhf a)
+        private static void AltarOctLayer(float rad, float y0, float y1, Color col, bool collide,
+            bool gl, ref WorldMode.AltarDrawCapture a)
         {
             for (float lat = -rad; lat < rad - 0.01f; lat += 1f)
             {
@@ -66,8 +66,8 @@ namespace SelvaNex
             }
         }
 
-        private static void jgc(float rad, float y0, float y1, Color col, bool collide,
-            bool gl, ref WorldMode.bhf a)
+        private static void AltarDiscLayer(float rad, float y0, float y1, Color col, bool collide,
+            bool gl, ref WorldMode.AltarDrawCapture a)
         {
             for (float lat = -rad; lat < rad - 0.01f; lat += 1f)
             {
@@ -81,8 +81,8 @@ namespace SelvaNex
             }
         }
 
-        private static void jgd(float rad, int n, float size, float y0, float h, Color col,
-            bool gl, int skipMod, ref WorldMode.bhf a)
+        private static void AltarPostRing(float rad, int n, float size, float y0, float h, Color col,
+            bool gl, int skipMod, ref WorldMode.AltarDrawCapture a)
         {
             for (int i = 0; i < n; i++)
             {
@@ -98,28 +98,28 @@ namespace SelvaNex
             }
         }
 
-        private static Vector3 jge(float radial, float lateral, float yy, ref WorldMode.bhf a,
-            ref WorldMode.bhg b, ref WorldMode.bhh c)
+        private static Vector3 AltarSidePoint(float radial, float lateral, float yy, ref WorldMode.AltarDrawCapture a,
+            ref WorldMode.AltarDirCapture b, ref WorldMode.AltarSideCapture c)
         { return new Vector3(a.c.x + b.d.x * radial + c.side.x * lateral, a.y + yy, a.c.z + b.d.y * radial + c.side.y * lateral); }
 
-        private static void jgf(float r0, float r1, float l0, float l1, float y0, float y1,
-            Color col, bool collide, bool gl, ref WorldMode.bhf a, ref WorldMode.bhg b, ref WorldMode.bhh c)
+        private static void AltarSideSpan(float r0, float r1, float l0, float l1, float y0, float y1,
+            Color col, bool collide, bool gl, ref WorldMode.AltarDrawCapture a, ref WorldMode.AltarDirCapture b, ref WorldMode.AltarSideCapture c)
         {
-            Vector3 p0 = WorldMode.jge(r0, l0, y0, ref a, ref b, ref c);
-            Vector3 p1 = WorldMode.jge(r1, l1, y1, ref a, ref b, ref c);
+            Vector3 p0 = WorldMode.AltarSidePoint(r0, l0, y0, ref a, ref b, ref c);
+            Vector3 p1 = WorldMode.AltarSidePoint(r1, l1, y1, ref a, ref b, ref c);
             a.B(Vector3.Min(p0, p1), Vector3.Max(p0, p1), col, collide, gl);
         }
 
-        internal static void jgj(List<WorldGen.Box> l, Vector3 mn, Vector3 mx,
+        internal static void AddListBox(List<WorldGen.Box> l, Vector3 mn, Vector3 mx,
             Color c, bool col = false, bool glow = false)
         { l.Add(new WorldGen.Box { min = mn, max = mx, col = c, collide = col, glow = glow }); }
 
-        internal static void jgm(List<WorldGen.Box> l, Vector3 mn, Vector3 mx,
+        internal static void AddListBoxGlowFirst(List<WorldGen.Box> l, Vector3 mn, Vector3 mx,
             Color col, bool glow = false, bool collide = false)
         { l.Add(new WorldGen.Box { min = mn, max = mx, col = col, glow = glow, collide = collide }); }
 
-        private static bool jgo(Rect r, string text, bool sel, Color c,
-            ref WorldMode.bik a)
+        private static bool RowButton(Rect r, string text, bool sel, Color c,
+            ref WorldMode.MenuRowCapture a)
         {
             bool hover = a.mouseIn && r.Contains(a.mouse);
             Gui.GlassRow(r, hover, sel, 10f);
@@ -129,26 +129,26 @@ namespace SelvaNex
             return false;
         }
 
-        private static void jgp(string title, ref int val, int min, int max,
-            int[] quick, ref WorldMode.bik a)
+        private static void RowStepper(string title, ref int val, int min, int max,
+            int[] quick, ref WorldMode.MenuRowCapture a)
         {
             Gui.MenuSection(new Rect(0f, a.y + 4f, a.W, 24f), title); a.y += 32f;
             float bx = 0f;
-            if (WorldMode.jgo(new Rect(bx, a.y, CorruptCrossL, CorruptDonutOuter), "−", false, a.tc, ref a)) { val = Mathf.Max(min, val - (a.ev.shift ? 5 : 1)); }
+            if (WorldMode.RowButton(new Rect(bx, a.y, CorruptCrossL, CorruptDonutOuter), "−", false, a.tc, ref a)) { val = Mathf.Max(min, val - (a.ev.shift ? 5 : 1)); }
             bx += 52f;
             Rect vr = new Rect(bx, a.y, 90f, 40f);
             Gui.RoundRect(vr, new Color(0f, 0f, 0f, 0.3f), 10f);
             Gui.Text(vr, val.ToString(), 20, Color.white, TextAnchor.MiddleCenter, 1); bx += 98f;
-            if (WorldMode.jgo(new Rect(bx, a.y, CorruptCrossL, 40f), "+", false, a.tc, ref a)) { val = Mathf.Min(max, val + (a.ev.shift ? 5 : 1)); }
+            if (WorldMode.RowButton(new Rect(bx, a.y, CorruptCrossL, 40f), "+", false, a.tc, ref a)) { val = Mathf.Min(max, val + (a.ev.shift ? 5 : 1)); }
             bx += 68f;
-            foreach (int q in quick) { if (WorldMode.jgo(new Rect(bx, a.y, 56f, 40f), q.ToString(), val == q, a.tc, ref a)) { val = q; } bx += 64f; }
+            foreach (int q in quick) { if (WorldMode.RowButton(new Rect(bx, a.y, 56f, 40f), q.ToString(), val == q, a.tc, ref a)) { val = q; } bx += 64f; }
             a.y += 54f;
         }
 
-        internal static Color32 jic(Color cc) { return new Color32((byte)Mathf.Clamp(cc.r * 255f, 0f, 255f), (byte)Mathf.Clamp(cc.g * 255f, 0f, 255f), (byte)Mathf.Clamp(cc.b * 255f, 0f, 255f), 255); }
+        internal static Color32 OpaqueColor32(Color cc) { return new Color32((byte)Mathf.Clamp(cc.r * 255f, 0f, 255f), (byte)Mathf.Clamp(cc.g * 255f, 0f, 255f), (byte)Mathf.Clamp(cc.b * 255f, 0f, 255f), 255); }
 
-        private static void jkf(int i, string label, string value, Color vc,
-            ref WorldMode.bnp a)
+        private static void StatGridCell(int i, string label, string value, Color vc,
+            ref WorldMode.StatGridCapture a)
         {
             Rect row = new Rect(a.colR.x + (i % 2) * (a.half + 12f), a.y + (i / 2) * 32f, a.half, 28f);
             Gui.GlassRow(row, false, false, 10f);
@@ -156,8 +156,8 @@ namespace SelvaNex
             Gui.Text(new Rect(row.x + 10f, row.y + 3f, a.half - 20f, 22f), value, 15, vc, TextAnchor.UpperRight, 1);
         }
 
-        private void jki(List<WorldGen.Box> l, float u, float hu, float y0, float y1,
-            float o0, float o1, Color c, bool gl, ref WorldMode.bns a)
+        private void NightFacadeStrip(List<WorldGen.Box> l, float u, float hu, float y0, float y1,
+            float o0, float o1, Color c, bool gl, ref WorldMode.NightFacadeCapture a)
         {
             float worldC = a.faceAt + a.fs * o0;
             float worldD = a.faceAt + a.fs * o1;
@@ -171,51 +171,51 @@ namespace SelvaNex
                     NP(a.cx + u + hu, y1, Mathf.Max(worldC, worldD)), c, false, gl);
         }
 
-        internal static Vector3 jkj(float t)
+        internal static Vector3 PullBackOffset(float t)
         { return new Vector3(0f, 0f, Mathf.Lerp(-21f, -31.2f, Mathf.Clamp01((t - 2.2f) / 6.2f))); }
 
-        private static Color jky(Color c, float m, ref WorldMode.boq a)
+        private static Color FadeBy(Color c, float m, ref WorldMode.FadeCapture a)
         { c.a *= a.alpha * m; return c; }
 
-        private bool jkz(ref WorldMode.bpa a)
+        private bool ChopStopped(ref WorldMode.ChopCapture a)
         {
             if (Time.frameCount > a.startFrame + 1 && InputUtil.KeyDown(AVKey.F) && !this.chatOpen) { a.cancel = true; }
             return a.cancel || this.player == null || !this.player.IsAlive || this.player.hp < a.hp0 - 0.5f || !TreeReady(a.i);
         }
 
-        private void jlb(string n, Zone z, Vector3 p, float span, string extra = null)
+        private void AddMapRegion(string n, Zone z, Vector3 p, float span, string extra = null)
         { this.mapRegions.Add(new MapRegion { name = n, zone = z, pos = p, span = span, extra = extra }); }
 
-        private bool jlk(ref WorldMode.bpw a)
+        private bool ChannelStopped(ref WorldMode.ChannelCapture a)
         { if (Time.frameCount > a.startFrame + 1 && InputUtil.KeyDown(AVKey.F) && !this.chatOpen) { a.cancel = true; } return a.cancel || this.player == null || !this.player.IsAlive || this.player.hp < a.hp0 - 0.5f; }
 
-        private static void jmg(Vector3 p, Vector3 sz, Color c, bool glow, ref WorldMode.brh a)
+        private static void GroupCube(Vector3 p, Vector3 sz, Color c, bool glow, ref WorldMode.GroupCubeCapture a)
         { VoxelFactory.Cube(a.g, p, sz, c, glow, false, !glow, "v"); }
         // `mirror` refleja la planta en x
-        private static void jmk(bool mirror, ref WorldMode.brp a)
+        private static void PaintPkSword(bool mirror, ref WorldMode.PkSpriteCapture a)
         {
-            WorldMode.brq c;
+            WorldMode.PkMirrorCapture c;
             c.mirror = mirror;
-            for (int k = 1; k <= 9; k++) { jml(k, k, k == 1 ? 2 : 1, ref a, ref c); jml(k + 1, k, 2, ref a, ref c); }
-            jml(8, PTile, 3, ref a, ref c); jml(9, 10, 3, ref a, ref c); jml(10, 9, 3, ref a, ref c); jml(PTile, 8, 3, ref a, ref c);
-            jml(7, 12, 3, ref a, ref c); jml(12, 7, 3, ref a, ref c);
-            jml(PTile, PTile, 4, ref a, ref c); jml(12, 12, 4, ref a, ref c); jml(PHay, PHay, 4, ref a, ref c); jml(14, 14, 5, ref a, ref c);
+            for (int k = 1; k <= 9; k++) { PkPixel(k, k, k == 1 ? 2 : 1, ref a, ref c); PkPixel(k + 1, k, 2, ref a, ref c); }
+            PkPixel(8, PTile, 3, ref a, ref c); PkPixel(9, 10, 3, ref a, ref c); PkPixel(10, 9, 3, ref a, ref c); PkPixel(PTile, 8, 3, ref a, ref c);
+            PkPixel(7, 12, 3, ref a, ref c); PkPixel(12, 7, 3, ref a, ref c);
+            PkPixel(PTile, PTile, 4, ref a, ref c); PkPixel(12, 12, 4, ref a, ref c); PkPixel(PHay, PHay, 4, ref a, ref c); PkPixel(14, 14, 5, ref a, ref c);
         }
 
-        private static void jml(int x, int y, int v, ref WorldMode.brp a, ref WorldMode.brq c)
+        private static void PkPixel(int x, int y, int v, ref WorldMode.PkSpriteCapture a, ref WorldMode.PkMirrorCapture c)
         {
             if (c.mirror) { x = 15 - x; }
             if (x < 0 || y < 0 || x >= 16 || y >= 16) { return; }
             if (a.g[x, y] == 0 || v >= 3) { a.g[x, y] = v; }
         }
 
-        internal static void jmp(List<WorldGen.Box> list, Vector3 min, Vector3 max, Color col, bool collide, bool glow = false)
+        internal static void AddRaidBox(List<WorldGen.Box> list, Vector3 min, Vector3 max, Color col, bool collide, bool glow = false)
         {
             list.Add(new WorldGen.Box { min = min, max = max, col = col, collide = collide, glow = glow });
         }
 
-        private void jmu(List<WorldGen.Box> list, Vector3 min, Vector3 max, Color col,
-            bool collide, bool glow, ref WorldMode.bsb a)
+        private void AddCutBox(List<WorldGen.Box> list, Vector3 min, Vector3 max, Color col,
+            bool collide, bool glow, ref WorldMode.RaidCutCapture a)
         {
             if (max.y > a.cutY + 0.01f)
             {
@@ -226,24 +226,24 @@ namespace SelvaNex
             list.Add(new WorldGen.Box { min = min, max = max, col = col, collide = collide, glow = glow });
         }
 
-        private float jmv(Vector3 p, ref WorldMode.bsb a)
+        private float CutCeilAt(Vector3 p, ref WorldMode.RaidCutCapture a)
         { Vector2Int d = this.RCell(p); return this.RaidCeilAt(d.x, d.y); }
 
-        private bool jmw(Vector3 p, ref WorldMode.bsb a)
+        private bool CutFloorAt(Vector3 p, ref WorldMode.RaidCutCapture a)
         { Vector2Int d = this.RCell(p); return this.RFl(d.x, d.y); }
 
-        internal static void jmx(List<WorldGen.Box> list, Vector3 min, Vector3 max, Color col, bool collide, bool glow = false)
+        internal static void AddRoomBox(List<WorldGen.Box> list, Vector3 min, Vector3 max, Color col, bool collide, bool glow = false)
         {
             list.Add(new WorldGen.Box { min = min, max = max, col = col, collide = collide, glow = glow });
         }
 
-        private void jmy(List<WorldGen.Box> list, Vector3 c, Vector3 size, float y0, Color col,
-            bool collide, bool glow, ref WorldMode.bsc a)
+        private void RoomBox(List<WorldGen.Box> list, Vector3 c, Vector3 size, float y0, Color col,
+            bool collide, bool glow, ref WorldMode.RaidRoomCapture a)
         {
-            jmx(list, new Vector3(c.x - size.x / 2f, a.Y + y0, c.z - size.z / 2f), new Vector3(c.x + size.x / 2f, a.Y + y0 + size.y, c.z + size.z / 2f), col, collide, glow);
+            AddRoomBox(list, new Vector3(c.x - size.x / 2f, a.Y + y0, c.z - size.z / 2f), new Vector3(c.x + size.x / 2f, a.Y + y0 + size.y, c.z + size.z / 2f), col, collide, glow);
         }
 
-        private Vector3 jmz(float margin, ref WorldMode.bsc a)
+        private Vector3 RoomRandomPoint(float margin, ref WorldMode.RaidRoomCapture a)
         {
             float usefulW = (a.room.hw * 2f) - margin;
             float usefulD = (a.room.hh * 2f) - margin;
@@ -251,11 +251,11 @@ namespace SelvaNex
                 (((float)a.r.NextDouble() * 2f) - 1f) * usefulD);
         }
 
-        private bool jna(Vector3 p, ref WorldMode.bsc a)
+        private bool RoomFloorAt(Vector3 p, ref WorldMode.RaidRoomCapture a)
         { Vector2Int cell = this.RCell(p); return this.RFl(cell.x, cell.y); }
 
-        private static void jnb(List<WorldGen.Box> list, Vector3 c, Vector3 size, float y0,
-            Color col, bool collide, bool glow, ref WorldMode.bsd a)
+        private static void BaseYBox(List<WorldGen.Box> list, Vector3 c, Vector3 size, float y0,
+            Color col, bool collide, bool glow, ref WorldMode.BaseYCapture a)
         {
             list.Add(new WorldGen.Box
             {
@@ -267,26 +267,26 @@ namespace SelvaNex
             });
         }
 
-        private void jnk(float x, float yy, float z, float sx, float sy, float sz, Color c,
-            bool g, ref WorldMode.bsl a)
+        private void IceStatuePart(float x, float yy, float z, float sx, float sy, float sz, Color c,
+            bool g, ref WorldMode.IceStatueCapture a)
         { IceAt(a.deco, a.up, a.p + new Vector3(x, 0f, z) * a.s, new Vector3(sx, sy, sz) * a.s, a.y + yy * a.s, c, false, g); }
 
-        private void jnp()
+        private void GoSkyAtPortal()
         { this.GoSky(true, true); }
 
         // ---------------- gente del mundo ----------------
-        private void jns(string key, string name, string role, float ang, float r, string text,
+        private void AddFolk(string key, string name, string role, float ang, float r, string text,
             Action talk = null)
         {
             this.folk.Add(new Folk { key = key, name = name, role = role, ang = ang, r = r, text = text, talk = talk });
         }
 
-        private void jor(Vector3 p, string title, string sub, string icon, Color c, bool sky)
+        private void AddFloatSign(Vector3 p, string title, string sub, string icon, Color c, bool sky)
         {
             this.floatSigns.Add(new FloatSign { pos = p, title = title, sub = sub, icon = icon, col = c, sky = sky });
         }
 
-        private void jot(float x, float z, float t, ref WorldMode.bum a)
+        private void SkyFloorTile(float x, float z, float t, ref WorldMode.SkyFloorCapture a)
         {
             float px = x + t / 2f, pz = z + t / 2f;
             if (px * px + pz * pz > a.R2) { return; }
@@ -300,13 +300,13 @@ namespace SelvaNex
             if (edgeSeam) { WorldGen.BoxFaces(a.sides, new Vector3(x, a.y - 2.2f, z), new Vector3(x + t, a.y - 0.01f, z + t), WorldMode.C("050210"), false, true); }
         }
 
-        private int jow(Vector3 p, ref WorldMode.bur a)
+        private int AddNavNode(Vector3 p, ref WorldMode.NavGraphCapture a)
         { this.navNodes.Add(p); a.edges.Add(new List<int>()); return this.navNodes.Count - 1; }
 
-        private void jox(int a, int b, ref WorldMode.bur c)
+        private void LinkNavNodes(int a, int b, ref WorldMode.NavGraphCapture c)
         { if (a < 0 || b < 0) { return; } c.edges[a].Add(b); c.edges[b].Add(a); }
 
-        private void jpa(float yaw, float elev, float size, int style, string a, string b, string glow, bool ring = false)
+        private void AddPlanet(float yaw, float elev, float size, int style, string a, string b, string glow, bool ring = false)
         {
             Vector3 dir = Quaternion.Euler(-elev, yaw, 0f) * Vector3.forward;
             GameObject go = new GameObject("Planeta"); go.transform.SetParent(this.skyDecor, false);
@@ -318,13 +318,13 @@ namespace SelvaNex
             sr.sortingOrder = -50; this.planetSprites.Add(sr);
         }
 
-        private static float jpp(float a, float b, ref WorldMode.bvj c)
+        private static float RandRange(float a, float b, ref WorldMode.RandBoxCapture c)
         {
             return a + (float)c.rng.NextDouble() * (b - a);
         }
 
-        private static void jpq(float cx, float y0, float cz, float hx, float h, float hz,
-            Color c, bool glow, ref WorldMode.bvj a)
+        private static void AddCenteredBox(float cx, float y0, float cz, float hx, float h, float hz,
+            Color c, bool glow, ref WorldMode.RandBoxCapture a)
         {
             c.a = 1f;
             a.l.Add(new WorldGen.Box
@@ -336,18 +336,18 @@ namespace SelvaNex
             });
         }
 
-        private static Color jpr(Color c, float k, ref WorldMode.bvj a)
+        private static Color JitterShade(Color c, float k, ref WorldMode.RandBoxCapture a)
         {
-            float j = WorldMode.jpp(-k, k, ref a);
+            float j = WorldMode.RandRange(-k, k, ref a);
             return new Color(Mathf.Clamp01(c.r + j), Mathf.Clamp01(c.g + j),
                 Mathf.Clamp01(c.b + j));
         }
 
-        private static void jqx(Vector3 p, Vector3 s, Color c, bool glow,
-            ref WorldMode.bxt a)
+        private static void SwordPropCube(Vector3 p, Vector3 s, Color c, bool glow,
+            ref WorldMode.SwordPropCapture a)
         { VoxelFactory.Cube(a.t, p, s, c, glow, false, !glow, "v"); }
 
-        private static void jqy(Vector3 p, float yaw, float tilt, ref WorldMode.bxt a)
+        private static void PropSword(Vector3 p, float yaw, float tilt, ref WorldMode.SwordPropCapture a)
         {
             Transform s = VoxelFactory.Pivot(a.t, p, "Espada");
             s.localRotation = Quaternion.Euler(tilt, yaw, 0f);

@@ -108,7 +108,7 @@ namespace SelvaNex
         string key="hbp"+i+"_"+bp.Count+"_"+bp.name.GetHashCode();
         return BagIcons.Get(key, tr=>{
             var occ=new HashSet<long>();
-            for(int k=0;k<bp.Count;k++) if(BuildCore.VShape(bp.v[k])==0 && !BlockDefs.IsDeco(BuildCore.VType(bp.v[k]))) occ.Add(jbn(bp.dx[k],bp.dyh[k],bp.dz[k]));
+            for(int k=0;k<bp.Count;k++) if(BuildCore.VShape(bp.v[k])==0 && !BlockDefs.IsDeco(BuildCore.VType(bp.v[k]))) occ.Add(VoxelKey(bp.dx[k],bp.dyh[k],bp.dz[k]));
             float cx=(bp.minX+bp.maxX+1)*0.5f, cz=(bp.minZ+bp.maxZ+1)*0.5f;
             for(int k=0;k<bp.Count;k++){
                 int x=bp.dx[k], h=bp.dyh[k], z=bp.dz[k], typ=BuildCore.VType(bp.v[k]), shp=BuildCore.VShape(bp.v[k]);
@@ -121,11 +121,11 @@ namespace SelvaNex
                         VoxelFactory.Cube(tr,baseD+(b.a+b.b)*0.5f,sz,b.k==2?new Color(b.c.r,b.c.g,b.c.b,1f):b.c,b.k==1||b.k==3);
                     } continue;
                 }
-                if(shp==0 && occ.Contains(jbn(x+1,h,z)) && occ.Contains(jbn(x-1,h,z)) && occ.Contains(jbn(x,h+2,z)) && occ.Contains(jbn(x,h-2,z)) && occ.Contains(jbn(x,h,z+1)) && occ.Contains(jbn(x,h,z-1))) continue;
+                if(shp==0 && occ.Contains(VoxelKey(x+1,h,z)) && occ.Contains(VoxelKey(x-1,h,z)) && occ.Contains(VoxelKey(x,h+2,z)) && occ.Contains(VoxelKey(x,h-2,z)) && occ.Contains(VoxelKey(x,h,z+1)) && occ.Contains(VoxelKey(x,h,z-1))) continue;
                 float hh=(shp==1||shp==2)?0.5f:(shp==7?0.08f:1f);
                 float ws0=shp==4?0.5f:(shp==8?0.5f:(shp==5?AltarStepRise:1f));
                 float hy=h*0.5f+(shp==2?0.5f:0f);
-                Color top=(!occ.Contains(jbn(x,h+2,z)) && hh>=0.5f)?ddef.top:ddef.side;
+                Color top=(!occ.Contains(VoxelKey(x,h+2,z)) && hh>=0.5f)?ddef.top:ddef.side;
                 VoxelFactory.Cube(tr,new Vector3(x+0.5f-cx,hy+hh*0.5f,z+0.5f-cz),new Vector3(ws0,hh,ws0),top,ddef.glow);
             }
         },new Vector3(-30f,140f,-12f),256);

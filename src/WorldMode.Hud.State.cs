@@ -295,8 +295,8 @@ namespace SelvaNex
         // o corte para se o herói cancela (F), se fere, morre ou a árvore some
         bool ChopInterrupted(ref ChopState c)
         {
-            var a = new bpa { i = c.i, cancel = c.cancel, hp0 = c.hp0, startFrame = c.startFrame };
-            bool r = jkz(ref a);
+            var a = new ChopCapture { i = c.i, cancel = c.cancel, hp0 = c.hp0, startFrame = c.startFrame };
+            bool r = ChopStopped(ref a);
             c.cancel = a.cancel;
             return r;
         }

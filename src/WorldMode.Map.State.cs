@@ -128,8 +128,8 @@ namespace SelvaNex
             mapRegions = new List<MapRegion>();
             if (gen == null) return;
             int half = WorldGen.Half;
-            jlb(gen.realm == 0 ? "Draziland" : "Terras de Valhar", Zone.World, Vector3.zero, half * 2f, "o reino inteiro");
-            if (gen.realm == 0) jlb("Himmelstor", Zone.Sky, new Vector3(0f, 170f, 0f), 600f, "o Reino dos Céus, acima da Árvore Mãe");
+            AddMapRegion(gen.realm == 0 ? "Draziland" : "Terras de Valhar", Zone.World, Vector3.zero, half * 2f, "o reino inteiro");
+            if (gen.realm == 0) AddMapRegion("Himmelstor", Zone.Sky, new Vector3(0f, 170f, 0f), 600f, "o Reino dos Céus, acima da Árvore Mãe");
 
             // zonas: amostra grossa do mapa
             const int N = 48;
@@ -153,7 +153,7 @@ namespace SelvaNex
                 if (kv.Value < 2) continue;
                 Vector2 c = sum[kv.Key] / kv.Value;
                 Vector2 ext = hi[kv.Key] - lo[kv.Key] + Vector2.one * step;
-                jlb(Zones.Name(kv.Key), kv.Key, new Vector3(c.x, 0f, c.y), Mathf.Max(ext.x, ext.y));
+                AddMapRegion(Zones.Name(kv.Key), kv.Key, new Vector3(c.x, 0f, c.y), Mathf.Max(ext.x, ext.y));
             }
 
             if (gen.realm == 0)
@@ -167,11 +167,11 @@ namespace SelvaNex
                 foreach (var (name, at) in cities)
                 {
                     Vector3 w = WorldGen.ToWorld3(at);
-                    jlb(name, gen.ZoneAt(w.x, w.z), w, 320f, "cidade");
+                    AddMapRegion(name, gen.ZoneAt(w.x, w.z), w, 320f, "cidade");
                 }
                 foreach (Island isle in WorldGen.Islands)
                     if (isle.terr < 0 && (isle.big || !string.IsNullOrEmpty(isle.name)))
-                        jlb(string.IsNullOrEmpty(isle.name) ? "Ilha: " + Zones.Name(isle.zone) : isle.name, isle.zone, WorldGen.ToWorld3(isle.c), isle.r * 2f, "ilha");
+                        AddMapRegion(string.IsNullOrEmpty(isle.name) ? "Ilha: " + Zones.Name(isle.zone) : isle.name, isle.zone, WorldGen.ToWorld3(isle.c), isle.r * 2f, "ilha");
                 AddTerritoryMapRegions();
             }
         }
