@@ -52,59 +52,59 @@ namespace SelvaNex
                     }
                     if (isRune && i >= 1 && i <= 2)
                     {
-                        ao(segs[i], segs[i + 1], 0, 21, 0.5f, 2.5f, col, 0, o, open, mir); // jambs
-                        ao(segs[i], segs[i + 1], 27, 31.5f, 0.5f, 2.5f, col, 0, o, open, mir);
+                        LeafBox(segs[i], segs[i + 1], 0, 21, 0.5f, 2.5f, col, 0, o, open, mir); // jambs
+                        LeafBox(segs[i], segs[i + 1], 27, 31.5f, 0.5f, 2.5f, col, 0, o, open, mir);
                     }
                     else if (isSky && i >= 1 && i <= 2)
                     {
-                        ao(segs[i], segs[i + 1], 0, 24.5f, 0.5f, 2.5f, col, 0, o, open, mir);  // lower panel only
-                        ao(segs[i], segs[i + 1], 29.5f, 31.5f, 0.5f, 2.5f, col, 0, o, open, mir);
+                        LeafBox(segs[i], segs[i + 1], 0, 24.5f, 0.5f, 2.5f, col, 0, o, open, mir);  // lower panel only
+                        LeafBox(segs[i], segs[i + 1], 29.5f, 31.5f, 0.5f, 2.5f, col, 0, o, open, mir);
                     }
                     else
                     {
-                        ao(segs[i], segs[i + 1], 0, 31.5f, 0.5f, 2.5f, col, 0, o, open, mir);
+                        LeafBox(segs[i], segs[i + 1], 0, 31.5f, 0.5f, 2.5f, col, 0, o, open, mir);
                     }
                 }
                 if (isRune)
                 {
-                    ao(4.25f, 11.75f, 21, 27, 1.2f, 1.8f, gl, 2, o, open, mir);             // arch window
+                    LeafBox(4.25f, 11.75f, 21, 27, 1.2f, 1.8f, gl, 2, o, open, mir);             // arch window
                     var rn = Dk(col1, 0.35f);
-                    ao(4, 12, 20.4f, 21.2f, 0.2f, 2.8f, rn, 0, o, open, mir);
-                    ao(4, 12, 26.8f, 27.6f, 0.2f, 2.8f, rn, 0, o, open, mir);
-                    ao(7.6f, 8.4f, 21, 27, 0.9f, 2.1f, rn, 0, o, open, mir);
+                    LeafBox(4, 12, 20.4f, 21.2f, 0.2f, 2.8f, rn, 0, o, open, mir);
+                    LeafBox(4, 12, 26.8f, 27.6f, 0.2f, 2.8f, rn, 0, o, open, mir);
+                    LeafBox(7.6f, 8.4f, 21, 27, 0.9f, 2.1f, rn, 0, o, open, mir);
                 }
                 if (isSky)
                 {
-                    ao(4.25f, 11.75f, 24.5f, 29.5f, 1.2f, 1.8f, gl, 2, o, open, mir);       // high panel
-                    ao(4, 12, 24, 24.8f, 0.2f, 2.8f, Color.white, 0, o, open, mir);         // bright edge
-                    ao(4, 12, 29.2f, 30, 0.2f, 2.8f, Color.white, 0, o, open, mir);
+                    LeafBox(4.25f, 11.75f, 24.5f, 29.5f, 1.2f, 1.8f, gl, 2, o, open, mir);       // high panel
+                    LeafBox(4, 12, 24, 24.8f, 0.2f, 2.8f, Color.white, 0, o, open, mir);         // bright edge
+                    LeafBox(4, 12, 29.2f, 30, 0.2f, 2.8f, Color.white, 0, o, open, mir);
                     // light plates on the lower panel
-                    ao(2.5f, 13.5f, 3, 11, 0.1f, 0.5f, Lt(col1, 0.55f), 0, o, open, mir);
-                    ao(2.5f, 13.5f, 13, 21.5f, 0.1f, 0.5f, Lt(col1, 0.55f), 0, o, open, mir);
-                    ao(3.5f, 12.5f, 4, 10, -0.2f, 0.1f, Lt(col1, 0.25f), 0, o, open, mir);
-                    ao(3.5f, 12.5f, 14, 20.5f, -0.2f, 0.1f, Lt(col1, 0.25f), 0, o, open, mir);
+                    LeafBox(2.5f, 13.5f, 3, 11, 0.1f, 0.5f, Lt(col1, 0.55f), 0, o, open, mir);
+                    LeafBox(2.5f, 13.5f, 13, 21.5f, 0.1f, 0.5f, Lt(col1, 0.55f), 0, o, open, mir);
+                    LeafBox(3.5f, 12.5f, 4, 10, -0.2f, 0.1f, Lt(col1, 0.25f), 0, o, open, mir);
+                    LeafBox(3.5f, 12.5f, 14, 20.5f, -0.2f, 0.1f, Lt(col1, 0.25f), 0, o, open, mir);
                 }
                 if (isCat)
                 {
-                    ao(0.5f, 15.5f, 0, 2.5f, 0.5f, 2.5f, col1, 0, o, open, mir);            // one full slab
-                    ao(0.5f, 15.5f, 29, 31.5f, 0.5f, 2.5f, col1, 0, o, open, mir);
-                    ao(0.5f, 15.5f, 13, 15.5f, 0.5f, 2.5f, col1, 0, o, open, mir);
-                    ao(0.5f, 2.5f, 2.5f, 29, 0.5f, 2.5f, col1, 0, o, open, mir);
-                    ao(13.5f, 15.5f, 2.5f, 29, 0.5f, 2.5f, col1, 0, o, open, mir);
-                    ao(2.5f, 13.5f, 2.5f, 13, 0.5f, 2.5f, Dk(col1, 0.06f), 0, o, open, mir);  // darker lower slab
-                    ao(4, 12, 4, 11.5f, 0.2f, 0.5f, Dk(col1, 0.12f), 0, o, open, mir);      // inset panel
-                    ao(2.5f, 13.5f, 15.5f, 29, 1.2f, 1.8f, gl, 2, o, open, mir);            // cat window
-                    ao(7.6f, 8.4f, 15.5f, 29, 0.8f, 2.2f, col1, 0, o, open, mir);
-                    ao(2.5f, 13.5f, 21.9f, 22.6f, 0.8f, 2.2f, col1, 0, o, open, mir);
+                    LeafBox(0.5f, 15.5f, 0, 2.5f, 0.5f, 2.5f, col1, 0, o, open, mir);            // one full slab
+                    LeafBox(0.5f, 15.5f, 29, 31.5f, 0.5f, 2.5f, col1, 0, o, open, mir);
+                    LeafBox(0.5f, 15.5f, 13, 15.5f, 0.5f, 2.5f, col1, 0, o, open, mir);
+                    LeafBox(0.5f, 2.5f, 2.5f, 29, 0.5f, 2.5f, col1, 0, o, open, mir);
+                    LeafBox(13.5f, 15.5f, 2.5f, 29, 0.5f, 2.5f, col1, 0, o, open, mir);
+                    LeafBox(2.5f, 13.5f, 2.5f, 13, 0.5f, 2.5f, Dk(col1, 0.06f), 0, o, open, mir);  // darker lower slab
+                    LeafBox(4, 12, 4, 11.5f, 0.2f, 0.5f, Dk(col1, 0.12f), 0, o, open, mir);      // inset panel
+                    LeafBox(2.5f, 13.5f, 15.5f, 29, 1.2f, 1.8f, gl, 2, o, open, mir);            // cat window
+                    LeafBox(7.6f, 8.4f, 15.5f, 29, 0.8f, 2.2f, col1, 0, o, open, mir);
+                    LeafBox(2.5f, 13.5f, 21.9f, 22.6f, 0.8f, 2.2f, col1, 0, o, open, mir);
                 }
                 if (dr == 1)
                 {
                     // diagonal weathering strokes
-                    ao(0.5f, 15.5f, 4, 6, -0.4f, 0.5f, col2, 0, o, open, mir);
-                    ao(0.5f, 15.5f, 25, 27, -0.4f, 0.5f, col2, 0, o, open, mir);
+                    LeafBox(0.5f, 15.5f, 4, 6, -0.4f, 0.5f, col2, 0, o, open, mir);
+                    LeafBox(0.5f, 15.5f, 25, 27, -0.4f, 0.5f, col2, 0, o, open, mir);
                     for (int k = 0; k < 6; k++)
                     {
-                        ao(2 + k * 2f, 4.5f + k * 2f, 6 + k * 3.2f, 9.2f + k * 3.2f,
+                        LeafBox(2 + k * 2f, 4.5f + k * 2f, 6 + k * 3.2f, 9.2f + k * 3.2f,
                             -0.4f, 0.5f, col2, 0, o, open, mir);
                     }
                 }
@@ -114,29 +114,29 @@ namespace SelvaNex
                     var bands = new[] { 5f, 16f, 27f };
                     foreach (var bd in bands)
                     {
-                        ao(0.5f, 15.5f, bd, bd + 1.6f, -0.3f, 0.5f, iron, 0, o, open, mir);
-                        ao(0.5f, 15.5f, bd, bd + 1.6f, 2.5f, 3.3f, iron, 0, o, open, mir);
+                        LeafBox(0.5f, 15.5f, bd, bd + 1.6f, -0.3f, 0.5f, iron, 0, o, open, mir);
+                        LeafBox(0.5f, 15.5f, bd, bd + 1.6f, 2.5f, 3.3f, iron, 0, o, open, mir);
                         for (int h = 0; h < 4; h++)
                         {
-                            ao(2 + h * 3.8f, 3 + h * 3.8f, bd + 0.3f, bd + 1.3f, -0.7f, -0.3f,
+                            LeafBox(2 + h * 3.8f, 3 + h * 3.8f, bd + 0.3f, bd + 1.3f, -0.7f, -0.3f,
                                 H("b8bcc8"), 0, o, open, mir);   // hinge nuts
                         }
                     }
-                    ao(12, 14.6f, 12.5f, 13.3f, -0.9f, -0.3f, brass, 0, o, open, mir);
-                    ao(12, 12.8f, 12.5f, 15, -0.9f, -0.3f, brass, 0, o, open, mir);
-                    ao(13.8f, 14.6f, 12.5f, 15, -0.9f, -0.3f, brass, 0, o, open, mir);
+                    LeafBox(12, 14.6f, 12.5f, 13.3f, -0.9f, -0.3f, brass, 0, o, open, mir);
+                    LeafBox(12, 12.8f, 12.5f, 15, -0.9f, -0.3f, brass, 0, o, open, mir);
+                    LeafBox(13.8f, 14.6f, 12.5f, 15, -0.9f, -0.3f, brass, 0, o, open, mir);
                 }
                 if (dr == 4)
                 {
                     // white rune strokes
                     var runeC = H("f4efe4");
-                    ao(0.5f, 15.5f, 1, 2.2f, -0.3f, 0.5f, runeC, 0, o, open, mir);
-                    ao(0.5f, 15.5f, 18.5f, 19.7f, -0.3f, 0.5f, runeC, 0, o, open, mir);
+                    LeafBox(0.5f, 15.5f, 1, 2.2f, -0.3f, 0.5f, runeC, 0, o, open, mir);
+                    LeafBox(0.5f, 15.5f, 18.5f, 19.7f, -0.3f, 0.5f, runeC, 0, o, open, mir);
                     for (int k = 0; k < 7; k++)
                     {
-                        ao(1.5f + k * 2f, 3.3f + k * 2f, 2.2f + k * 2.3f, 4.2f + k * 2.3f,
+                        LeafBox(1.5f + k * 2f, 3.3f + k * 2f, 2.2f + k * 2.3f, 4.2f + k * 2.3f,
                             -0.3f, 0.5f, runeC, 0, o, open, mir);
-                        ao(12.7f - k * 2f, 14.5f - k * 2f, 2.2f + k * 2.3f, 4.2f + k * 2.3f,
+                        LeafBox(12.7f - k * 2f, 14.5f - k * 2f, 2.2f + k * 2.3f, 4.2f + k * 2.3f,
                             -0.3f, 0.5f, runeC, 0, o, open, mir);
                     }
                 }
@@ -152,47 +152,47 @@ namespace SelvaNex
                     var ironD = H("24222c");
                     for (int k = 0; k < 6; k++)
                     {
-                        ao(1 + k * 2.7f, 2.2f + k * 2.7f, 0, 31.5f, 1, 2.2f,
+                        LeafBox(1 + k * 2.7f, 2.2f + k * 2.7f, 0, 31.5f, 1, 2.2f,
                             k % 2 == 0 ? ironL : ironD, 0, o, open, mir);
                     }
                     foreach (var bz in new[] { 1f, 15f, 29.5f })
                     {
-                        ao(0.5f, 15.5f, bz, bz + 1.6f, 0.6f, 2.6f, ironL, 0, o, open, mir);
+                        LeafBox(0.5f, 15.5f, bz, bz + 1.6f, 0.6f, 2.6f, ironL, 0, o, open, mir);
                     }
-                    ao(11.5f, 14.5f, 13.5f, 17, -0.5f, 0.6f, H("b8bcc8"), 0, o, open, mir);  // hinge barrel
-                    ao(12.5f, 13.5f, 14.5f, 15.6f, -0.7f, -0.5f, H("1a1820"), 0, o, open, mir);
-                    ao(0.4f, 2.6f, 5, 6.5f, -0.25f, 0.4f, ironL, 0, o, open, mir);
-                    ao(0.4f, 2.6f, 25.5f, 27, -0.25f, 0.4f, ironL, 0, o, open, mir);
+                    LeafBox(11.5f, 14.5f, 13.5f, 17, -0.5f, 0.6f, H("b8bcc8"), 0, o, open, mir);  // hinge barrel
+                    LeafBox(12.5f, 13.5f, 14.5f, 15.6f, -0.7f, -0.5f, H("1a1820"), 0, o, open, mir);
+                    LeafBox(0.4f, 2.6f, 5, 6.5f, -0.25f, 0.4f, ironL, 0, o, open, mir);
+                    LeafBox(0.4f, 2.6f, 25.5f, 27, -0.25f, 0.4f, ironL, 0, o, open, mir);
                     break;
                 case 3:
                     // pale panel with dark seams
                     var frame = H("f4efe4");
                     var gap = H("161820");
-                    ao(0.5f, 15.5f, 0, 31.5f, 0.5f, 2.5f, frame, 0, o, open, mir);
-                    ao(0.5f, 15.5f, 0, 1.2f, 0.1f, 0.5f, gap, 0, o, open, mir);
-                    ao(0.5f, 15.5f, 30.3f, 31.5f, 0.1f, 0.5f, gap, 0, o, open, mir);
-                    ao(0.5f, 1.2f, 0, 31.5f, 0.1f, 0.5f, gap, 0, o, open, mir);
-                    ao(14.8f, 15.5f, 0, 31.5f, 0.1f, 0.5f, gap, 0, o, open, mir);
-                    ao(3, 13, 3, 3.7f, 0.0f, 0.5f, gap, 0, o, open, mir);
-                    ao(3, 13, 27.3f, 28, 0.0f, 0.5f, gap, 0, o, open, mir);
-                    ao(6.5f, 9.5f, 17, 20, -0.6f, 0.5f, gap, 1, o, open, mir);       // keyhole pip
+                    LeafBox(0.5f, 15.5f, 0, 31.5f, 0.5f, 2.5f, frame, 0, o, open, mir);
+                    LeafBox(0.5f, 15.5f, 0, 1.2f, 0.1f, 0.5f, gap, 0, o, open, mir);
+                    LeafBox(0.5f, 15.5f, 30.3f, 31.5f, 0.1f, 0.5f, gap, 0, o, open, mir);
+                    LeafBox(0.5f, 1.2f, 0, 31.5f, 0.1f, 0.5f, gap, 0, o, open, mir);
+                    LeafBox(14.8f, 15.5f, 0, 31.5f, 0.1f, 0.5f, gap, 0, o, open, mir);
+                    LeafBox(3, 13, 3, 3.7f, 0.0f, 0.5f, gap, 0, o, open, mir);
+                    LeafBox(3, 13, 27.3f, 28, 0.0f, 0.5f, gap, 0, o, open, mir);
+                    LeafBox(6.5f, 9.5f, 17, 20, -0.6f, 0.5f, gap, 1, o, open, mir);       // keyhole pip
                     for (int k = 0; k < 4; k++)
                     {
-                        ao(7.6f, 8.4f, 20 + k * 0f, 22.2f, -0.4f, 0.5f, gap, 0, o, open, mir);  // slim flush bars
+                        LeafBox(7.6f, 8.4f, 20 + k * 0f, 22.2f, -0.4f, 0.5f, gap, 0, o, open, mir);  // slim flush bars
                     }
-                    ao(7.6f, 8.4f, 14.8f, 17, -0.4f, 0.5f, gap, 0, o, open, mir);
-                    ao(4.3f, 6.5f, 18.1f, 18.9f, -0.4f, 0.5f, gap, 0, o, open, mir);
-                    ao(9.5f, 11.7f, 18.1f, 18.9f, -0.4f, 0.5f, gap, 0, o, open, mir);
+                    LeafBox(7.6f, 8.4f, 14.8f, 17, -0.4f, 0.5f, gap, 0, o, open, mir);
+                    LeafBox(4.3f, 6.5f, 18.1f, 18.9f, -0.4f, 0.5f, gap, 0, o, open, mir);
+                    LeafBox(9.5f, 11.7f, 18.1f, 18.9f, -0.4f, 0.5f, gap, 0, o, open, mir);
                     Buttons(gap, iron, o, open, mir);
                     break;
                 default:
                     // vault: panel with 2 bands, rivets and a glass slit
                     var vl = dr == 1 ? H("d8834a") : H("24283e");
                     var vd = Dk(vl, 0.18f);
-                    ao(0.5f, 15.5f, 0, 31.5f, 0.6f, 2.4f, vl, 0, o, open, mir);
+                    LeafBox(0.5f, 15.5f, 0, 31.5f, 0.6f, 2.4f, vl, 0, o, open, mir);
                     foreach (var sz in new[] { 10f, 20.5f })
                     {
-                        ao(0.5f, 15.5f, sz, sz + 1.2f, 0.2f, 2.8f, vd, 0, o, open, mir);
+                        LeafBox(0.5f, 15.5f, sz, sz + 1.2f, 0.2f, 2.8f, vd, 0, o, open, mir);
                     }
                     for (int k = 0; k < 3; k++)
                     {
@@ -200,20 +200,20 @@ namespace SelvaNex
                         {
                             var vz = 2 + k * 10.5f;
                             var vx = 2 + v * 3.8f;
-                            ao(vx, vx + 0.9f, vz, vz + 0.9f, 0.1f, 0.6f, Lt(vl, 0.3f), 0, o, open, mir);
-                            ao(vx, vx + 0.9f, vz + 6.5f, vz + 7.4f, 0.1f, 0.6f, Lt(vl, 0.3f), 0, o, open, mir);
+                            LeafBox(vx, vx + 0.9f, vz, vz + 0.9f, 0.1f, 0.6f, Lt(vl, 0.3f), 0, o, open, mir);
+                            LeafBox(vx, vx + 0.9f, vz + 6.5f, vz + 7.4f, 0.1f, 0.6f, Lt(vl, 0.3f), 0, o, open, mir);
                         }
                     }
-                    ao(5, 11, 24, 27.5f, 0.6f, 2.4f, new Color(0.2f, 0.22f, 0.28f, 1f), 0, o, open, mir);      // glow glass
+                    LeafBox(5, 11, 24, 27.5f, 0.6f, 2.4f, new Color(0.2f, 0.22f, 0.28f, 1f), 0, o, open, mir);      // glow glass
                     for (int k = 0; k < 3; k++)
                     {
-                        ao(5.8f + k * 2f, 6.6f + k * 2f, 24, 27.5f, 0.2f, 2.8f, vd, 0, o, open, mir);
+                        LeafBox(5.8f + k * 2f, 6.6f + k * 2f, 24, 27.5f, 0.2f, 2.8f, vd, 0, o, open, mir);
                     }
                     if (dr == 1)
                     {
                         for (int k = 0; k < 4; k++)
                         {
-                            ao(1.5f + k * 3.9f, 2.6f + k * 3.9f, 3 + (k % 2) * 6, 9 + (k % 2) * 5,
+                            LeafBox(1.5f + k * 3.9f, 2.6f + k * 3.9f, 3 + (k % 2) * 6, 9 + (k % 2) * 5,
                                 0.4f, 0.6f, H("5aa890"), 0, o, open, mir);   // stone inlays
                         }
                     }

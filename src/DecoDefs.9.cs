@@ -142,27 +142,27 @@ namespace SelvaNex
             new[] { "ccckkccc","ckkkkkkc","ckkyykkc","ccckkccc","cccgcccc","ccggccgc","cccgggcc","cccgcccc" } };
 
         [StructLayout(LayoutKind.Auto)]
-        struct bdt { public DecoOut o; public bool open, mir; public Color iron; }
+        struct DoorCapture { public DecoOut o; public bool open, mir; public Color iron; }
 
         /// <summary>
-        /// jao only bundles the fixed DP arguments from a, so each call passes nothing but the box
+        /// DoorPart only bundles the fixed DP arguments from a, so each call passes nothing but the box
         /// and colour.
         /// </summary>
-        static void jao(float u0, float u1, float y0, float y1, float t0, float t1,
-            Color col, int k, ref bdt a) => DP(a.o, a.open, a.mir, u0, u1, y0, y1, t0, t1, col, k);
+        static void DoorPart(float u0, float u1, float y0, float y1, float t0, float t1,
+            Color col, int k, ref DoorCapture a) => DP(a.o, a.open, a.mir, u0, u1, y0, y1, t0, t1, col, k);
 
-        static void jap(Color knob, ref bdt a)
+        static void DoorHardware(Color knob, ref DoorCapture a)
         {
-            jao(12.6f, 14, 14.5f, 16.5f, -.9f, .5f, knob, 0, ref a);
-            jao(12.6f, 14, 14.5f, 16.5f, 2.5f, 3.9f, knob, 0, ref a);
-            jao(.4f, 2.6f, 5, 6.5f, -.25f, .4f, a.iron, 0, ref a);
-            jao(.4f, 2.6f, 25.5f, 27, -.25f, .4f, a.iron, 0, ref a);
+            DoorPart(12.6f, 14, 14.5f, 16.5f, -.9f, .5f, knob, 0, ref a);
+            DoorPart(12.6f, 14, 14.5f, 16.5f, 2.5f, 3.9f, knob, 0, ref a);
+            DoorPart(.4f, 2.6f, 5, 6.5f, -.25f, .4f, a.iron, 0, ref a);
+            DoorPart(.4f, 2.6f, 25.5f, 27, -.25f, .4f, a.iron, 0, ref a);
         }
 
         [StructLayout(LayoutKind.Auto)]
-        struct bdu { public bool open; public DecoOut o; }
+        struct TrapdoorCapture { public bool open; public DecoOut o; }
 
-        static void jaq(float u0, float u1, float w0, float w1, float t0, float t1, Color col, bool coll, ref bdu a)
+        static void TrapdoorPart(float u0, float u1, float w0, float w1, float t0, float t1, Color col, bool coll, ref TrapdoorCapture a)
         {
             // When closed the box spans y = 16 - t; when open the w and t axes swap into y = 16 -
             // w and z = 13 + t, turning the part about a hinge line.

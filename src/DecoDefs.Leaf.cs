@@ -8,7 +8,7 @@ namespace SelvaNex
         // z 0..3 a espessura (negativo sai pela frente). Fechada, a folha fica em z 6.5..9.5;
         // aberta, gira na dobradiça (x 0, ou x 16 se espelhada) e deita ao longo de z.
         // kind: 0 sólido, 1 grade, 2 vidro, 3 ondulante.
-        private static void ao(float x0, float x1, float y0, float y1, float z0, float z1, Color col, int kind, DecoOut o, bool open, bool mir)
+        private static void LeafBox(float x0, float x1, float y0, float y1, float z0, float z1, Color col, int kind, DecoOut o, bool open, bool mir)
         {
             float ax0, ax1, az0, az1;
             if (!open) { ax0 = x0; ax1 = x1; az0 = 6.5f + z0; az1 = 6.5f + z1; }
@@ -38,10 +38,10 @@ namespace SelvaNex
         private static void Buttons(Color knob, Color plate, DecoOut o, bool open, bool mir)
         {
             float hx = mir ? 2.5f : 12.5f;
-            ao(hx - 0.6f, hx + 1.6f, 13.5f, 17.5f, -0.3f, 0f, plate, 0, o, open, mir);
-            ao(hx - 0.6f, hx + 1.6f, 13.5f, 17.5f, 3f, 3.3f, plate, 0, o, open, mir);
-            ao(hx, hx + 1f, 14.8f, 16.2f, -0.9f, -0.3f, knob, 0, o, open, mir);
-            ao(hx, hx + 1f, 14.8f, 16.2f, 3.3f, 3.9f, knob, 0, o, open, mir);
+            LeafBox(hx - 0.6f, hx + 1.6f, 13.5f, 17.5f, -0.3f, 0f, plate, 0, o, open, mir);
+            LeafBox(hx - 0.6f, hx + 1.6f, 13.5f, 17.5f, 3f, 3.3f, plate, 0, o, open, mir);
+            LeafBox(hx, hx + 1f, 14.8f, 16.2f, -0.9f, -0.3f, knob, 0, o, open, mir);
+            LeafBox(hx, hx + 1f, 14.8f, 16.2f, 3.3f, 3.9f, knob, 0, o, open, mir);
         }
     }
 }

@@ -93,9 +93,9 @@ namespace SelvaNex
         static float S(float x) { return Mathf.Sin(x); }
         /// <summary>
         /// Snaps a value to the nearest multiple of step, giving the robot dance its stepped
-        /// motion; e.g. opg(52, 35) = round(1.49) * 35 = 35, and opg(-60, 35) = -70.
+        /// motion; e.g. SnapTo(52, 35) = round(1.49) * 35 = 35, and SnapTo(-60, 35) = -70.
         /// </summary>
-        internal static float opg(float a, float step) { return Mathf.Round(a / step) * step; }
+        internal static float SnapTo(float a, float step) { return Mathf.Round(a / step) * step; }
 
         /// <summary>Timeline do emote: pose de cada junta no tempo t (segundos). false = emote inexistente.</summary>
         public static bool Eval(int id, float t, out EmoteFrame f)
@@ -223,16 +223,16 @@ namespace SelvaNex
                     {
                         // The arms use the same frequency but the right one is offset by 1.6 rad,
                         // so the two arms hold different steps instead of mirroring.
-                        float lw = opg(S(t * 3f) * 70f, 35f);
-                        float rw = opg(S(t * 3f + 1.6f) * 70f, 35f);
-                        float hd = opg(S(t * 1.5f) * 40f, 20f);
+                        float lw = SnapTo(S(t * 3f) * 70f, 35f);
+                        float rw = SnapTo(S(t * 3f + 1.6f) * 70f, 35f);
+                        float hd = SnapTo(S(t * 1.5f) * 40f, 20f);
                         f.armR = new Vector3(-90f + lw, 0f, 10f);
                         f.armL = new Vector3(-90f + rw, 0f, -10f);
                         f.torso = new Vector3(0f, hd, 0f);
                         f.head = new Vector3(0f, -hd, 0f);
                         // Snapping to a step of 1 leaves only -1, 0 or 1, so the legs jump between
                         // three fixed stances.
-                        float st = opg(S(t * 3f), 1f);
+                        float st = SnapTo(S(t * 3f), 1f);
                         f.legL = new Vector3(st * 20f, 0f, -4f);
                         f.legR = new Vector3(-st * 20f, 0f, 4f);
                         f.speed = 40f;

@@ -171,7 +171,7 @@ namespace SelvaNex
         private static readonly string[][] GTrims = { new[] { "5a5450", "8a6a44", "6e747c" }, new[] { "c8d0dc", "b8804a", "9aa4b4" }, new[] { "e0b84a", "c8d0dc", "c8866a" }, new[] { "f0c040", "ffe08a", "e8a860" }, new[] { "f2d68a", "fff1c0", "e8c870" } };
         public static bool GradedArmor = true;
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-        private struct ko { public List<Bounds> boxes; }
+        private struct HelmCoverCapture { public List<Bounds> boxes; }
     }
     public class CapeCloth : MonoBehaviour
     {

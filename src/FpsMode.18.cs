@@ -9,13 +9,13 @@ namespace SelvaNex
     {
         enum WKind : byte { Auto, Semi, Shotgun, Bolt, Sniper, Melee, Rocket, Chain }
 
-        sealed partial class jh
+        sealed partial class MessageRegistrar
         {
             /// <summary>
-            /// Each named message goes through dhv.NetSafe, so the handler gets the sender id and
+            /// Each named message goes through owner.NetSafe, so the handler gets the sender id and
             /// the payload reader only by way of that wrapper.
             /// </summary>
-            internal void dhw(string name, Action<ulong, BinaryReader> h) => cmm.RegisterNamedMessageHandler(name, (s, r) => dhv.NetSafe(h, s, r));
+            internal void Register(string name, Action<ulong, BinaryReader> h) => cmm.RegisterNamedMessageHandler(name, (s, r) => owner.NetSafe(h, s, r));
         }
 
         struct DmgDir { public Vector3 from; public float t; }

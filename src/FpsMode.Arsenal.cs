@@ -12,10 +12,10 @@ namespace SelvaNex
         /// <summary>Degrau corpo a corpo da escada: a adaga.</summary>
         const int W_Melee = W_Adaga;
 
-        sealed partial class jh
+        sealed partial class MessageRegistrar
         {
             internal CustomMessagingManager cmm;
-            internal FpsMode dhv;
+            internal FpsMode owner;
         }
 
         static void SetLayerDeep(Transform t, int layer)

@@ -242,7 +242,7 @@ namespace SelvaNex
                 a);
         }
 
-        struct po { public float u, v; }
+        struct SparkleCapture { public float u, v; }
         static Vector2[] infPts;
 
         // u,v in 0..1 with y measured DOWN.

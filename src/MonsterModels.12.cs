@@ -187,39 +187,39 @@ namespace SelvaNex
             m.legR.localPosition = new Vector3(0.3f, 0, 0) * 0.78f;
             foreach (Transform leg in new[] { m.legL, m.legR })
             {
-                mmo(leg, 0f, -0.36f, 0.0f, 0.46f, 0.74f, 0.48f, fur, false);    // leg
-                mmo(leg, 0f, -0.80f, 0.10f, 0.48f, 0.13f, 0.66f, claw, false);    // paw pad
-                mmo(leg, 0f, -0.20f, 0.08f, 0.50f, 0.20f, 0.46f, furS, false);  // hip fur hem
+                YetiBox(leg, 0f, -0.36f, 0.0f, 0.46f, 0.74f, 0.48f, fur, false);    // leg
+                YetiBox(leg, 0f, -0.80f, 0.10f, 0.48f, 0.13f, 0.66f, claw, false);    // paw pad
+                YetiBox(leg, 0f, -0.20f, 0.08f, 0.50f, 0.20f, 0.46f, furS, false);  // hip fur hem
             }
             // ---- torso (wide barrel chest + belly) ----
-            mmo(m.torso, 0f, 0.50f, 0f, 1.08f, 0.92f, 0.82f, fur, false);       // barrel chest
-            mmo(m.torso, 0f, 0.42f, 0.40f, 0.7f, 0.66f, 0.06f, furS, false);  // pale belly tuft
-            mmo(m.torso, 0f, 1.02f, -0.12f, 1.20f, 0.38f, 0.84f, fur, false);// broad shoulders
-            mmo(m.torso, 0f, 1.20f, -0.20f, 0.80f, 0.18f, 0.60f, furD, false);// shoulder ruff
+            YetiBox(m.torso, 0f, 0.50f, 0f, 1.08f, 0.92f, 0.82f, fur, false);       // barrel chest
+            YetiBox(m.torso, 0f, 0.42f, 0.40f, 0.7f, 0.66f, 0.06f, furS, false);  // pale belly tuft
+            YetiBox(m.torso, 0f, 1.02f, -0.12f, 1.20f, 0.38f, 0.84f, fur, false);// broad shoulders
+            YetiBox(m.torso, 0f, 1.20f, -0.20f, 0.80f, 0.18f, 0.60f, furD, false);// shoulder ruff
             foreach (float sd in new[] { -1f, 1f })
             {
-                mmo(m.torso, sd * 0.58f, 0.92f, 0.10f, 0.22f, 0.32f, 0.54f, furS, false);  // deltoid pad
-                mmo(m.torso, sd * 0.50f, 0.12f, 0.05f, 0.20f, 0.20f, 0.70f, furS, false);  // pelvis skirt
+                YetiBox(m.torso, sd * 0.58f, 0.92f, 0.10f, 0.22f, 0.32f, 0.54f, furS, false);  // deltoid pad
+                YetiBox(m.torso, sd * 0.50f, 0.12f, 0.05f, 0.20f, 0.20f, 0.70f, furS, false);  // pelvis skirt
             }
             // ---- head on a head pivot: beast snout + muzzle ----
             m.head.localPosition = new Vector3(0, 1.08f, 0.3f) * 0.78f;
-            mmo(m.head, 0f, 0.16f, 0f, 0.66f, 0.58f, 0.58f, fur, false);        // skull
-            mmo(m.head, 0f, 0.10f, 0.29f, 0.44f, 0.38f, 0.04f, claw, false); // muzzle plate (recessed > head.z 0.29)
-            mmo(m.head, 0f, 0.28f, 0.31f, 0.50f, 0.09f, 0.06f, furD, false);   // snout brow
+            YetiBox(m.head, 0f, 0.16f, 0f, 0.66f, 0.58f, 0.58f, fur, false);        // skull
+            YetiBox(m.head, 0f, 0.10f, 0.29f, 0.44f, 0.38f, 0.04f, claw, false); // muzzle plate (recessed > head.z 0.29)
+            YetiBox(m.head, 0f, 0.28f, 0.31f, 0.50f, 0.09f, 0.06f, furD, false);   // snout brow
             foreach (float ed in new[] { -0.11f, 0.11f })
             {
-                mmo(m.head, ed, 0.17f, 0.315f, 0.09f, 0.06f, 0.02f, C("10141c"), false);      // black eye socket
-                mmo(m.head, ed - 0.02f, 0.19f, 0.325f, 0.03f, 0.025f, 0.01f, d.fx, true);     // glowing glint
+                YetiBox(m.head, ed, 0.17f, 0.315f, 0.09f, 0.06f, 0.02f, C("10141c"), false);      // black eye socket
+                YetiBox(m.head, ed - 0.02f, 0.19f, 0.325f, 0.03f, 0.025f, 0.01f, d.fx, true);     // glowing glint
             }
-            mmo(m.head, 0f, -0.01f, 0.315f, 0.24f, 0.08f, 0.02f, tooth, false);             // upper fang plate
+            YetiBox(m.head, 0f, -0.01f, 0.315f, 0.24f, 0.08f, 0.02f, tooth, false);             // upper fang plate
             foreach (float fm in new[] { -0.07f, 0.07f })
-                mmo(m.head, fm, -0.06f, 0.325f, 0.045f, 0.07f, 0.02f, Color.white, false); // pointed canines
+                YetiBox(m.head, fm, -0.06f, 0.325f, 0.045f, 0.07f, 0.02f, Color.white, false); // pointed canines
             // ---- head horns (ice spurs, swept back) ----
             foreach (float hs in new[] { -1f, 1f })
             {
-                mmo(m.head, hs * 0.30f, 0.46f, -0.04f, 0.09f, 0.22f, 0.09f, shard, false)
+                YetiBox(m.head, hs * 0.30f, 0.46f, -0.04f, 0.09f, 0.22f, 0.09f, shard, false)
                     .transform.localRotation = Quaternion.Euler(-15, 0, -hs * 28);
-                mmo(m.head, hs * 0.38f, 0.60f, -0.10f, 0.06f, 0.14f, 0.06f, shard, false)
+                YetiBox(m.head, hs * 0.38f, 0.60f, -0.10f, 0.06f, 0.14f, 0.06f, shard, false)
                     .transform.localRotation = Quaternion.Euler(-35, 0, -hs * 45);
             }
 
@@ -228,11 +228,11 @@ namespace SelvaNex
             m.armR.localPosition = new Vector3(0.64f, 0.98f, 0.06f) * 0.78f;
             foreach (Transform arm in new[] { m.armL, m.armR })
             {
-                mmo(arm, 0f, -0.34f, 0f, 0.38f, 0.72f, 0.42f, fur, false);      // arm
-                mmo(arm, 0f, -0.84f, 0.02f, 0.36f, 0.42f, 0.40f, furS, false);  // elbow fur
-                mmo(arm, 0f, -1.12f, 0.06f, 0.40f, 0.22f, 0.42f, claw, false);  // bear paw
+                YetiBox(arm, 0f, -0.34f, 0f, 0.38f, 0.72f, 0.42f, fur, false);      // arm
+                YetiBox(arm, 0f, -0.84f, 0.02f, 0.36f, 0.42f, 0.40f, furS, false);  // elbow fur
+                YetiBox(arm, 0f, -1.12f, 0.06f, 0.40f, 0.22f, 0.42f, claw, false);  // bear paw
                 for (int it = -1; it <= 1; it++)
-                    mmo(arm, it * 0.11f, -1.26f, 0.2f, 0.06f, 0.09f, 0.06f, shard, false);// claws
+                    YetiBox(arm, it * 0.11f, -1.26f, 0.2f, 0.06f, 0.09f, 0.06f, shard, false);// claws
             }
             m.handR.localPosition = new Vector3(0, -1.10f, 0) * 0.78f;
             m.handL.localPosition = new Vector3(0, -1.10f, 0) * 0.78f;

@@ -158,65 +158,65 @@ public static partial class MonsterModels
 		Color color5 = C("");
 		Color color6 = C("");
 		Transform torso = characterModel.torso;
-		mmr(characterModel.hips, 0f, 0f, 0f, 0.8f, 0.3f, 0.6f, color3, glow: false);
-		mmr(torso, 0f, 0.42f, 0.02f, 1.2f, 0.9f, 0.86f, color, glow: false);
-		mmr(torso, -0.32f, 0.5f, 0.1f, 0.5f, 0.6f, 0.8f, color2, glow: false);
-		mmr(torso, 0f, 0.95f, -0.06f, 1f, 0.3f, 0.66f, color, glow: false);
+		AbomBox(characterModel.hips, 0f, 0f, 0f, 0.8f, 0.3f, 0.6f, color3, glow: false);
+		AbomBox(torso, 0f, 0.42f, 0.02f, 1.2f, 0.9f, 0.86f, color, glow: false);
+		AbomBox(torso, -0.32f, 0.5f, 0.1f, 0.5f, 0.6f, 0.8f, color2, glow: false);
+		AbomBox(torso, 0f, 0.95f, -0.06f, 1f, 0.3f, 0.66f, color, glow: false);
 		for (int i = 0; i < 7; i++)
 		{
-			mmr(torso, -0.07f, 0.12f + (float)i * 0.12f, 0.44f, 0.16f, 0.02f, 0.02f, Hole, glow: false);
+			AbomBox(torso, -0.07f, 0.12f + (float)i * 0.12f, 0.44f, 0.16f, 0.02f, 0.02f, Hole, glow: false);
 		}
-		mmr(torso, -0.07f, 0.48f, 0.435f, 0.02f, 0.84f, 0.02f, Hole, glow: false);
+		AbomBox(torso, -0.07f, 0.48f, 0.435f, 0.02f, 0.84f, 0.02f, Hole, glow: false);
 		for (int j = 0; j < 5; j++)
 		{
-			mmr(torso, -0.6f, 0.2f + (float)j * 0.14f, 0.1f, 0.02f, 0.02f, 0.16f, Hole, glow: false);
+			AbomBox(torso, -0.6f, 0.2f + (float)j * 0.14f, 0.1f, 0.02f, 0.02f, 0.16f, Hole, glow: false);
 		}
-		mmr(torso, 0.28f, 0.52f, 0.43f, 0.34f, 0.3f, 0.02f, Hole, glow: false);
+		AbomBox(torso, 0.28f, 0.52f, 0.43f, 0.34f, 0.3f, 0.02f, Hole, glow: false);
 		for (int k = 0; k < 3; k++)
 		{
-			mmr(torso, 0.28f, 0.42f + (float)k * 0.1f, 0.445f, 0.32f, 0.03f, 0.02f, Bone, glow: false);
+			AbomBox(torso, 0.28f, 0.42f + (float)k * 0.1f, 0.445f, 0.32f, 0.03f, 0.02f, Bone, glow: false);
 		}
-		mmr(torso, 0.28f, 0.52f, 0.432f, 0.22f, 0.18f, 0.01f, d.fx, glow: true);
-		mmr(torso, 0f, 0f, 0.45f, 0.86f, 0.62f, 0.04f, color4, glow: false);
-		mmr(torso, 0.2f, -0.05f, 0.475f, 0.24f, 0.2f, 0.01f, color5, glow: false);
-		mmr(torso, -0.18f, 0.15f, 0.475f, 0.12f, 0.1f, 0.01f, color5, glow: false);
-		mmr(torso, 0f, 0.62f, 0.45f, 0.06f, 0.3f, 0.03f, C(""), glow: false);
+		AbomBox(torso, 0.28f, 0.52f, 0.432f, 0.22f, 0.18f, 0.01f, d.fx, glow: true);
+		AbomBox(torso, 0f, 0f, 0.45f, 0.86f, 0.62f, 0.04f, color4, glow: false);
+		AbomBox(torso, 0.2f, -0.05f, 0.475f, 0.24f, 0.2f, 0.01f, color5, glow: false);
+		AbomBox(torso, -0.18f, 0.15f, 0.475f, 0.12f, 0.1f, 0.01f, color5, glow: false);
+		AbomBox(torso, 0f, 0.62f, 0.45f, 0.06f, 0.3f, 0.03f, C(""), glow: false);
 		characterModel.head.localPosition = new Vector3(0f, 1.2f, 0.18f) * 0.82f;
 		Transform head = characterModel.head;
-		mmr(head, 0f, 0f, 0f, 0.38f, 0.36f, 0.36f, color2, glow: false);
-		mmr(head, 0f, 0.12f, -0.02f, 0.4f, 0.14f, 0.38f, C(""), glow: false);
-		mmr(head, -0.09f, 0f, 0.185f, 0.09f, 0.08f, 0.02f, d.fx, glow: true);
-		mmr(head, 0.1f, -0.01f, 0.185f, 0.05f, 0.05f, 0.02f, C(""), glow: true);
-		mmr(head, 0f, -0.11f, 0.185f, 0.2f, 0.04f, 0.02f, Hole, glow: false);
+		AbomBox(head, 0f, 0f, 0f, 0.38f, 0.36f, 0.36f, color2, glow: false);
+		AbomBox(head, 0f, 0.12f, -0.02f, 0.4f, 0.14f, 0.38f, C(""), glow: false);
+		AbomBox(head, -0.09f, 0f, 0.185f, 0.09f, 0.08f, 0.02f, d.fx, glow: true);
+		AbomBox(head, 0.1f, -0.01f, 0.185f, 0.05f, 0.05f, 0.02f, C(""), glow: true);
+		AbomBox(head, 0f, -0.11f, 0.185f, 0.2f, 0.04f, 0.02f, Hole, glow: false);
 		for (int l = -2; l <= 2; l++)
 		{
-			mmr(head, (float)l * 0.04f, -0.11f, 0.195f, 0.01f, 0.08f, 0.01f, C(""), glow: false);
+			AbomBox(head, (float)l * 0.04f, -0.11f, 0.195f, 0.01f, 0.08f, 0.01f, C(""), glow: false);
 		}
 		characterModel.armL.localPosition = new Vector3(-0.72f, 0.92f, 0f) * 0.82f;
 		characterModel.armR.localPosition = new Vector3(0.72f, 0.92f, 0f) * 0.82f;
 		Transform[] array = new Transform[2] { characterModel.armL, characterModel.armR };
 		foreach (Transform transform in array)
 		{
-			mmr(transform, 0f, -0.26f, 0f, 0.34f, 0.56f, 0.34f, (transform == characterModel.armL) ? color : color2, glow: false);
-			mmr(transform, 0f, -0.3f, 0.175f, 0.02f, 0.4f, 0.02f, Hole, glow: false);
-			mmr(transform, 0f, -0.72f, 0f, 0.3f, 0.44f, 0.3f, color, glow: false);
+			AbomBox(transform, 0f, -0.26f, 0f, 0.34f, 0.56f, 0.34f, (transform == characterModel.armL) ? color : color2, glow: false);
+			AbomBox(transform, 0f, -0.3f, 0.175f, 0.02f, 0.4f, 0.02f, Hole, glow: false);
+			AbomBox(transform, 0f, -0.72f, 0f, 0.3f, 0.44f, 0.3f, color, glow: false);
 		}
 		characterModel.handL.localPosition = (characterModel.handR.localPosition = new Vector3(0f, -0.98f, 0f) * 0.82f);
-		mmr(characterModel.handR, 0f, 0f, 0f, 0.3f, 0.22f, 0.3f, color3, glow: false);
-		mmr(characterModel.handL, 0f, 0f, 0f, 0.26f, 0.2f, 0.26f, color3, glow: false);
+		AbomBox(characterModel.handR, 0f, 0f, 0f, 0.3f, 0.22f, 0.3f, color3, glow: false);
+		AbomBox(characterModel.handL, 0f, 0f, 0f, 0.26f, 0.2f, 0.26f, color3, glow: false);
 		for (int m = 0; m < 4; m++)
 		{
-			mmr(characterModel.handL, 0f, -0.14f - (float)m * 0.1f, 0.05f, (m % 2 == 0) ? 0.06f : 0.03f, 0.09f, (m % 2 == 0) ? 0.03f : 0.06f, color6, glow: false);
+			AbomBox(characterModel.handL, 0f, -0.14f - (float)m * 0.1f, 0.05f, (m % 2 == 0) ? 0.06f : 0.03f, 0.09f, (m % 2 == 0) ? 0.03f : 0.06f, color6, glow: false);
 		}
-		mmr(characterModel.handL, 0f, -0.56f, 0.05f, 0.05f, 0.18f, 0.05f, C(""), glow: false);
-		mmr(characterModel.handL, 0f, -0.66f, 0.13f, 0.05f, 0.05f, 0.2f, C(""), glow: false);
-		mmr(characterModel.handL, 0f, -0.6f, 0.22f, 0.04f, 0.12f, 0.04f, C("d8dde8"), glow: false);
+		AbomBox(characterModel.handL, 0f, -0.56f, 0.05f, 0.05f, 0.18f, 0.05f, C(""), glow: false);
+		AbomBox(characterModel.handL, 0f, -0.66f, 0.13f, 0.05f, 0.05f, 0.2f, C(""), glow: false);
+		AbomBox(characterModel.handL, 0f, -0.6f, 0.22f, 0.04f, 0.12f, 0.04f, C("d8dde8"), glow: false);
 		Transform weaponSocket = characterModel.weaponSocket;
-		mmr(weaponSocket, 0f, 0f, 0.12f, 0.08f, 0.08f, 0.32f, C(""), glow: false);
-		mmr(weaponSocket, 0f, 0.2f, 0.62f, 0.06f, 0.56f, 0.76f, C(""), glow: false);
-		mmr(weaponSocket, 0f, 0.47f, 0.62f, 0.065f, 0.05f, 0.76f, C("d8dde8"), glow: false);
-		mmr(weaponSocket, 0f, 0.18f, 0.86f, 0.07f, 0.12f, 0.12f, Hole, glow: false);
-		mmr(weaponSocket, 0f, 0f, 0.55f, 0.07f, 0.16f, 0.4f, color5, glow: false);
+		AbomBox(weaponSocket, 0f, 0f, 0.12f, 0.08f, 0.08f, 0.32f, C(""), glow: false);
+		AbomBox(weaponSocket, 0f, 0.2f, 0.62f, 0.06f, 0.56f, 0.76f, C(""), glow: false);
+		AbomBox(weaponSocket, 0f, 0.47f, 0.62f, 0.065f, 0.05f, 0.76f, C("d8dde8"), glow: false);
+		AbomBox(weaponSocket, 0f, 0.18f, 0.86f, 0.07f, 0.12f, 0.12f, Hole, glow: false);
+		AbomBox(weaponSocket, 0f, 0f, 0.55f, 0.07f, 0.16f, 0.4f, color5, glow: false);
 		Transform transform2 = P(torso, new Vector3(0.38f, 0.82f, -0.42f) * 0.82f, "ExtraArm");
 		BR(transform2, new Vector3(0f, 0.1f, -0.1f) * 0.82f, new Vector3(0.14f, 0.36f, 0.14f) * 0.82f, color2, -40f, 0f, -30f);
 		BR(transform2, new Vector3(0.12f, 0.32f, -0.22f) * 0.82f, new Vector3(0.12f, 0.12f, 0.12f) * 0.82f, color3, -40f, 0f, -30f);
@@ -226,10 +226,10 @@ public static partial class MonsterModels
 		Transform[] array2 = new Transform[2] { characterModel.legL, characterModel.legR };
 		foreach (Transform transform3 in array2)
 		{
-			mmr(transform3, 0f, -0.3f, 0f, 0.36f, 0.6f, 0.38f, color, glow: false);
-			mmr(transform3, 0f, -0.38f, 0.195f, 0.2f, 0.02f, 0.02f, Hole, glow: false);
-			mmr(transform3, 0f, -0.8f, 0.04f, 0.32f, 0.4f, 0.34f, color3, glow: false);
-			mmr(transform3, 0f, -1.02f, 0.1f, 0.38f, 0.1f, 0.5f, C("2a2620"), glow: false);
+			AbomBox(transform3, 0f, -0.3f, 0f, 0.36f, 0.6f, 0.38f, color, glow: false);
+			AbomBox(transform3, 0f, -0.38f, 0.195f, 0.2f, 0.02f, 0.02f, Hole, glow: false);
+			AbomBox(transform3, 0f, -0.8f, 0.04f, 0.32f, 0.4f, 0.34f, color3, glow: false);
+			AbomBox(transform3, 0f, -1.02f, 0.1f, 0.38f, 0.1f, 0.5f, C("2a2620"), glow: false);
 		}
 		((Component)characterModel.root).gameObject.AddComponent<EmberFx>().color = Color.Lerp(d.fx, Color.black, 0.35f);
 		return characterModel;

@@ -163,15 +163,15 @@ namespace SelvaNex
 
         static float smK = 1f;
 
-        internal static Vector3 mmg(float x, float y, float z) { return new Vector3(x, y, z) * 0.74f; }
+        internal static Vector3 GolemV(float x, float y, float z) { return new Vector3(x, y, z) * 0.74f; }
 
 
-        internal static bool mmh(Vector3 q) { return q.y<-0.0525f && q.z>0.125f; }
+        internal static bool JawTrim(Vector3 q) { return q.y<-0.0525f && q.z>0.125f; }
 
-        internal static bool mmi(Vector3 q, Vector3[] teeth, float y0, float y1)
+        internal static bool InTooth(Vector3 q, Vector3[] teeth, float y0, float y1)
         { foreach (var c in teeth) if (Mathf.Abs(q.x-c.x)<0.02f && Mathf.Abs(q.z-c.y)<0.02f && q.y>y0 && q.y<y1) return true; return false; }
 
-        internal static void mmj(VG g, Vector3 c)
+        internal static void Nostrils(VG g, Vector3 c)
         {
             foreach (float s in new[] { -1f, 1f })
                 g.Ellipsoid(c + new Vector3(s*0.04f, 0f, 0.01f), new Vector3(0.04f, 0.05f, 0.08f),
@@ -183,19 +183,19 @@ namespace SelvaNex
         static readonly Color UdHot   = new Color(1, 0.55f, 0.95f);
         static readonly Color UdSmoke = new Color(0.12f, 0.05f, 0.18f);
 
-        internal static Color mmk(Color c, Vector3 p)
+        internal static Color CrackedGrain(Color c, Vector3 p)
         {
             float g = Sculpt.H(p, 0.035f);
             return Sculpt.Grain(c, p) * (g < 0.12f ? 0.78f : 1f);
         }
 
 
-        internal static float mmm(float y) { return Mathf.Lerp(0.50f, 0.35f, Mathf.Clamp01(y / 1.2f)) + Mathf.Sin(y * 5f + 1.3f) * 0.03f; }
+        internal static float TaperRadius(float y) { return Mathf.Lerp(0.50f, 0.35f, Mathf.Clamp01(y / 1.2f)) + Mathf.Sin(y * 5f + 1.3f) * 0.03f; }
         static readonly Color Bone = VoxelFactory.Hex("e8e2d0");
         static readonly Color Hole = VoxelFactory.Hex("15101c");
 
         // model-scale helpers
-        internal static UnityEngine.GameObject mmo(UnityEngine.Transform t, float x, float y, float z, float sx, float sy, float sz, UnityEngine.Color c, bool lit = false) { return B(t, new Vector3(x, y, z) * 0.78f, new Vector3(sx, sy, sz) * 0.78f, c, lit); }
-        internal static UnityEngine.GameObject mmr(UnityEngine.Transform tr, float x, float y, float z, float sx, float sy, float sz, UnityEngine.Color c, bool glow = false) { return B(tr, new Vector3(x, y, z) * 0.82f, new Vector3(sx, sy, sz) * 0.82f, c, glow); }
+        internal static UnityEngine.GameObject YetiBox(UnityEngine.Transform t, float x, float y, float z, float sx, float sy, float sz, UnityEngine.Color c, bool lit = false) { return B(t, new Vector3(x, y, z) * 0.78f, new Vector3(sx, sy, sz) * 0.78f, c, lit); }
+        internal static UnityEngine.GameObject AbomBox(UnityEngine.Transform tr, float x, float y, float z, float sx, float sy, float sz, UnityEngine.Color c, bool glow = false) { return B(tr, new Vector3(x, y, z) * 0.82f, new Vector3(sx, sy, sz) * 0.82f, c, glow); }
     }
 }

@@ -6,7 +6,7 @@ namespace SelvaNex
     public static partial class MonsterModels
     {
         // 갑각 팔레트: 다리 한 쌍, 몸통 음영, 날개 덮개
-        private sealed partial class cde
+        private sealed partial class CarapaceParts
         {
             // 다리 한 쌍: a/b = 앞뒤 관절 인덱스(음수면 생략), 무릎~발목에 금 가시 3개
             internal void BuildLegPair(Transform grp, string name, string key, float sx, int a, int b)

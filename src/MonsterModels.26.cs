@@ -2,20 +2,20 @@ using System;
 using static SelvaNex.HiVoxel;
 using UnityEngine;
 namespace SelvaNex{public static partial class MonsterModels{
-    private sealed partial class cef{
+    private sealed partial class ClawedLegParts{
         internal void Leg(HiVoxel.VG g){
-            g.Ellipsoid(new Vector3(0,-0.02f,0),new Vector3(.08f,.08f,.08f),nne);
-            g.Capsule(Vector3.zero,new Vector3(0,-0.3f,0.02f),.065f,.05f,nmv??(nmv=(q,t)=>nne(q)),1);
-            g.Capsule(new Vector3(0,-.3f,.02f),new Vector3(0,-.56f,.04f),.05f,.045f,nmw??(nmw=(q,t)=>nne(q)),1);
-            g.Ellipsoid(new Vector3(0,-.61f,.04f),new Vector3(.055f,.06f,.045f),nne);
-            for(int f=-1;f<=1;f++) Sculpt.Cone(g,new Vector3(f*.03f,-.64f,.06f),new Vector3(f*.035f,-.72f,.09f),.018f,nmx??(nmx=(q,t)=>Col(t>.6f?C("2a2016"):skin)));
-            g.Capsule(new Vector3(0,-.4f,.02f),new Vector3(0,-.5f,.03f),.055f,.052f,nmy??(nmy=(q,t)=>Col(leather)),1);
+            g.Ellipsoid(new Vector3(0,-0.02f,0),new Vector3(.08f,.08f,.08f),skinFn);
+            g.Capsule(Vector3.zero,new Vector3(0,-0.3f,0.02f),.065f,.05f,upperLegFn??(upperLegFn=(q,t)=>skinFn(q)),1);
+            g.Capsule(new Vector3(0,-.3f,.02f),new Vector3(0,-.56f,.04f),.05f,.045f,lowerLegFn??(lowerLegFn=(q,t)=>skinFn(q)),1);
+            g.Ellipsoid(new Vector3(0,-.61f,.04f),new Vector3(.055f,.06f,.045f),skinFn);
+            for(int f=-1;f<=1;f++) Sculpt.Cone(g,new Vector3(f*.03f,-.64f,.06f),new Vector3(f*.035f,-.72f,.09f),.018f,clawFn??(clawFn=(q,t)=>Col(t>.6f?C("2a2016"):skin)));
+            g.Capsule(new Vector3(0,-.4f,.02f),new Vector3(0,-.5f,.03f),.055f,.052f,legWrapFn??(legWrapFn=(q,t)=>Col(leather)),1);
         }
         internal void HindLeg(HiVoxel.VG g){
-            g.Capsule(new Vector3(0,-.05f,0),new Vector3(0,-.4f,.05f),.08f,.065f,nna??(nna=(q,t)=>nne(q)),1);
-            g.Capsule(new Vector3(0,-.4f,.05f),new Vector3(0,-.72f,-.02f),.06f,.05f,nnb??(nnb=(q,t)=>nne(q)),1);
-            g.Ellipsoid(new Vector3(0,-.76f,.07f),new Vector3(.075f,.04f,.14f),nne);
-            for(int f=-1;f<=1;f++) Sculpt.Cone(g,new Vector3(f*.035f,-.77f,.18f),new Vector3(f*.04f,-.79f,.25f),.02f,nnc??(nnc=(q,t)=>Col(t>.5f?C("2a2016"):skin)));
+            g.Capsule(new Vector3(0,-.05f,0),new Vector3(0,-.4f,.05f),.08f,.065f,hindThighFn??(hindThighFn=(q,t)=>skinFn(q)),1);
+            g.Capsule(new Vector3(0,-.4f,.05f),new Vector3(0,-.72f,-.02f),.06f,.05f,hindShinFn??(hindShinFn=(q,t)=>skinFn(q)),1);
+            g.Ellipsoid(new Vector3(0,-.76f,.07f),new Vector3(.075f,.04f,.14f),skinFn);
+            for(int f=-1;f<=1;f++) Sculpt.Cone(g,new Vector3(f*.035f,-.77f,.18f),new Vector3(f*.04f,-.79f,.25f),.02f,hindClawFn??(hindClawFn=(q,t)=>Col(t>.5f?C("2a2016"):skin)));
         }
     }
     private sealed class Overlay{
@@ -40,7 +40,7 @@ namespace SelvaNex{public static partial class MonsterModels{
                     if(Mathf.Abs(a.x)<.035f&&b>.05f) return Col(Sculpt.Dk(mark,.25f));
                 }
                 if(a.y<-.2f&&Mathf.Abs(a.x)<.1f-Mathf.Abs(a.z+.05f)*.15f&&Mathf.Abs(a.z)<.22f) return Col(Sculpt.Lt(mark,.1f));
-                return Col(mmk(a.y<-.15f?Sculpt.Dk(body,.2f):body,q));
+                return Col(CrackedGrain(a.y<-.15f?Sculpt.Dk(body,.2f):body,q));
             });
             Sculpt.Cone(g,ab+new Vector3(0,-.05f,-.52f),ab+new Vector3(0,-.12f,-.68f),0.08f,(q,t)=>Col(Sculpt.Dk(body,.3f)));
             var rnd=new System.Random(d.name.GetHashCode());
@@ -69,9 +69,9 @@ namespace SelvaNex{public static partial class MonsterModels{
                 var f=new Vector3(sx*.62f,.58f-Mathf.Abs(1.5f-pi)*.05f,z+spread);
                 var k=new Vector3(sx*.98f,.05f,z+spread*1.45f);
                 var h=new Vector3(sx*1.06f,-.53f,z+spread*1.6f);
-                g.Capsule(p,f,.06f,.05f,(q,t)=>Col(mmk(owner.body,q)),1);
-                g.Capsule(f,k,.05f,.036f,(q,t)=>Col(t<.14f?Sculpt.Grain(owner.mark,q):mmk(Sculpt.Dk(owner.body,.08f),q)),1);
-                g.Capsule(k,h,.034f,.012f,(q,t)=>Col(t<.12f?Sculpt.Grain(owner.mark,q):t>.85f?owner.dark:mmk(Sculpt.Dk(owner.body,.18f),q)),1);
+                g.Capsule(p,f,.06f,.05f,(q,t)=>Col(CrackedGrain(owner.body,q)),1);
+                g.Capsule(f,k,.05f,.036f,(q,t)=>Col(t<.14f?Sculpt.Grain(owner.mark,q):CrackedGrain(Sculpt.Dk(owner.body,.08f),q)),1);
+                g.Capsule(k,h,.034f,.012f,(q,t)=>Col(t<.12f?Sculpt.Grain(owner.mark,q):t>.85f?owner.dark:CrackedGrain(Sculpt.Dk(owner.body,.18f),q)),1);
                 Sculpt.Cone(g,f,f+new Vector3(sx*.04f,.1f,.02f),.02f,(q,t)=>Col(owner.dark));
             }
         }

@@ -223,18 +223,18 @@ namespace SelvaNex
         }
 
         // ---------------- campos das classes de partes ----------------
-        private sealed partial class ccw
+        private sealed partial class GolemParts
         {
             public int style;
             public Color rock, rock2, moss, dark, cloth, cloth2, rope, cactus;
-            public Func<Vector3, Color?> myz, mzb, mzc, mzi, mzj, mzk, mzl, mzn, mzo, mzp;
-            public Func<Vector3, float, Color?> mzd, mze, mzf, mzg, mzh, mzm, mzq;
+            public Func<Vector3, Color?> waistStripesFn, crownBandFn, crownFrontFn, darkPebbleFn, lightPebbleFn, midPebbleFn, posedClothFn, kneeFn, legClothFn, legRopeFn;
+            public Func<Vector3, float, Color?> crownBeadFn, stripedRopeFn, cactusStemFn, cactusSpikeFn, cactusTipFn, posedSashFn, legFlapFn;
         }
-        private sealed partial class cef
+        private sealed partial class ClawedLegParts
         {
             public Color skin, leather;
-            public Func<Vector3, Color?> nne;
-            public Func<Vector3, float, Color?> nmv, nmw, nmx, nmy, nna, nnb, nnc;
+            public Func<Vector3, Color?> skinFn;
+            public Func<Vector3, float, Color?> upperLegFn, lowerLegFn, clawFn, legWrapFn, hindThighFn, hindShinFn, hindClawFn;
         }
         private sealed partial class BoarParts
         {

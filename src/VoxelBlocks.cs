@@ -73,7 +73,7 @@ namespace SelvaNex
         /// </summary>
         public static readonly string[] Names;
 
-        // Índice 0..45 preenchido por def() abaixo. Hardness = segundos para quebrar (mineração).
+        // Índice 0..45 preenchido por Define() abaixo. Hardness = segundos para quebrar (mineração).
         static readonly Color[] top, side, bottom;
         public static readonly float[] Hardness;
         public static readonly byte[] Drop;      // bloco que cai ao quebrar (Ar = nada cai)
@@ -90,7 +90,7 @@ namespace SelvaNex
         /// drop 255 means "drops itself", so ID 255 can never be a block type. Note the default is
         /// solid, so only non-solid blocks must pass false.
         /// </summary>
-        internal static void def(byte id, string name, string t, string s, string b, float hard,
+        internal static void Define(byte id, string name, string t, string s, string b, float hard,
                         byte drop = 255, bool glow = false, bool foliage = false, bool solid = true)
         {
             Names[id] = name; top[id] = Hex(t); side[id] = Hex(s); bottom[id] = Hex(b);
@@ -111,67 +111,67 @@ namespace SelvaNex
 
             // Air takes the explicit drop 0, not the default 255, which would also resolve to 0
             // via the self-drop rule.
-            def(Air,        "Ar",            "000000","000000","000000", 0f, 0, false, false, false);
-            def(Grass,      "Grama",         "6cbf4a","7a6a46","7a5a3a", 0.5f, Dirt, false, false, true);
-            def(Dirt,       "Terra",         "8a6a46","7e5f3e","6e5236", 0.45f, Dirt);
-            def(Stone,      "Pedra",         "8c8a92","7f7d86","6e6c75", 1.4f, Cobble);
-            def(Sand,       "Areia",         "e8d49a","dcc78c","cdb87e", 0.4f, Sand);
-            def(Sandstone,  "Arenito",       "e0c486","d2b070","c4a262", 1.1f, Sandstone);
-            def(Snow,       "Neve",          "f4f8ff","e6eef8","d8e2f0", 0.35f, Snow);
-            def(Ice,        "Gelo",          "a8d8f4","98cdee","88c0e4", 0.7f, Ice);
+            Define(Air,        "Ar",            "000000","000000","000000", 0f, 0, false, false, false);
+            Define(Grass,      "Grama",         "6cbf4a","7a6a46","7a5a3a", 0.5f, Dirt, false, false, true);
+            Define(Dirt,       "Terra",         "8a6a46","7e5f3e","6e5236", 0.45f, Dirt);
+            Define(Stone,      "Pedra",         "8c8a92","7f7d86","6e6c75", 1.4f, Cobble);
+            Define(Sand,       "Areia",         "e8d49a","dcc78c","cdb87e", 0.4f, Sand);
+            Define(Sandstone,  "Arenito",       "e0c486","d2b070","c4a262", 1.1f, Sandstone);
+            Define(Snow,       "Neve",          "f4f8ff","e6eef8","d8e2f0", 0.35f, Snow);
+            Define(Ice,        "Gelo",          "a8d8f4","98cdee","88c0e4", 0.7f, Ice);
             // Hardness 0 and non-solid: the mining raycast passes through water, and it drops
             // nothing.
-            def(Water,      "Água",          "3a8ad4","3a8ad4","3a8ad4", 0f,  Air, false, false, false);
-            def(Log,        "Tronco",        "a8865a","6b4a2f","a8865a", 1f,  Log);
-            def(Leaves,     "Folhas",        "4f9a3a","4a9036","448432", 0.2f, Air, false, true);
-            def(Coal,       "Carvão",        "5a5860","4e4c54","45434a", 1.6f, Coal);
-            def(CopperOre,  "Minério de Cobre","c07a4a","b06e42","9e623a", 1.8f, CopperOre);
-            def(IronOre,    "Minério de Ferro","c8b0a0","b8a090","a89080", 2.1f, IronOre);
-            def(SilverOre,  "Minério de Prata","d8e0ec","c8d0dc","b8c0cc", 2.4f, SilverOre);
-            def(Crystal,    "Cristal",       "8fe8ff","6fd8f4","5ac8e8", 1.2f, Crystal, true);
+            Define(Water,      "Água",          "3a8ad4","3a8ad4","3a8ad4", 0f,  Air, false, false, false);
+            Define(Log,        "Tronco",        "a8865a","6b4a2f","a8865a", 1f,  Log);
+            Define(Leaves,     "Folhas",        "4f9a3a","4a9036","448432", 0.2f, Air, false, true);
+            Define(Coal,       "Carvão",        "5a5860","4e4c54","45434a", 1.6f, Coal);
+            Define(CopperOre,  "Minério de Cobre","c07a4a","b06e42","9e623a", 1.8f, CopperOre);
+            Define(IronOre,    "Minério de Ferro","c8b0a0","b8a090","a89080", 2.1f, IronOre);
+            Define(SilverOre,  "Minério de Prata","d8e0ec","c8d0dc","b8c0cc", 2.4f, SilverOre);
+            Define(Crystal,    "Cristal",       "8fe8ff","6fd8f4","5ac8e8", 1.2f, Crystal, true);
             // Hardness 999 s makes the bottom of the world effectively unbreakable by mining.
-            def(Bedrock,    "Rocha-mãe",     "2e2c34","2a2830","26242c", 999f, Bedrock);
+            Define(Bedrock,    "Rocha-mãe",     "2e2c34","2a2830","26242c", 999f, Bedrock);
 
             // Blocos de construção
-            def(Planks,     "Tábuas",        "c49a64","b48a56","a47c4a", 0.8f, Planks);
-            def(Cobble,     "Pedregulho",    "7a7880","6e6c74","626068", 1.3f, Cobble);
-            def(Gravel,     "Cascalho",      "8a8480","7e7874","726c68", 0.55f, Gravel);
-            def(Clay,       "Argila",        "a8aeb8","9ca2ac","9096a0", 0.5f, Clay);
-            def(Cactus,     "Cacto",         "5aa040","4e9238","448430", 0.4f, Cactus);
+            Define(Planks,     "Tábuas",        "c49a64","b48a56","a47c4a", 0.8f, Planks);
+            Define(Cobble,     "Pedregulho",    "7a7880","6e6c74","626068", 1.3f, Cobble);
+            Define(Gravel,     "Cascalho",      "8a8480","7e7874","726c68", 0.55f, Gravel);
+            Define(Clay,       "Argila",        "a8aeb8","9ca2ac","9096a0", 0.5f, Clay);
+            Define(Cactus,     "Cacto",         "5aa040","4e9238","448430", 0.4f, Cactus);
 
             // Variantes de bioma
-            def(ForestGrass,"Grama da Floresta","4f9a3e","6e5e40","6e5236", 0.5f, Dirt, false, false, true);
-            def(JungleLeaves,"Folhas da Selva","3fae3a","38a034","30902e", 0.2f, Air, false, true);
-            def(PineLeaves, "Folhas de Pinheiro","2f6a3e","2a6038","245432", 0.2f, Air, false, true);
-            def(BirchLog,   "Tronco de Bétula","e8e2d4","d8d2c4","e8e2d4", 1f, BirchLog);
-            def(MushStem,   "Caule de Cogumelo","e8dcd0","d8ccc0","c8bcb0", 0.4f, MushStem);
-            def(MushCap,    "Chapéu de Cogumelo","d04a5a","c0404e","a03644", 0.3f, MushCap);
+            Define(ForestGrass,"Grama da Floresta","4f9a3e","6e5e40","6e5236", 0.5f, Dirt, false, false, true);
+            Define(JungleLeaves,"Folhas da Selva","3fae3a","38a034","30902e", 0.2f, Air, false, true);
+            Define(PineLeaves, "Folhas de Pinheiro","2f6a3e","2a6038","245432", 0.2f, Air, false, true);
+            Define(BirchLog,   "Tronco de Bétula","e8e2d4","d8d2c4","e8e2d4", 1f, BirchLog);
+            Define(MushStem,   "Caule de Cogumelo","e8dcd0","d8ccc0","c8bcb0", 0.4f, MushStem);
+            Define(MushCap,    "Chapéu de Cogumelo","d04a5a","c0404e","a03644", 0.3f, MushCap);
 
             // Construção e natureza de bioma (mais tipos para criar — 256 cabem)
-            def(Torch,      "Tocha",         "ffd36a","ffb84a","c08a3a", 0.1f, Torch, true);
-            def(Brick,      "Tijolo",        "b8584a","a84c40","984238", 1.6f, Brick);
-            def(RedSand,    "Areia Vermelha","d88a4a","c87c40","b87038", 0.4f, RedSand);
-            def(Terracotta, "Terracota",     "c06a46","b46040","a4563a", 1.2f, Terracotta);
-            def(SwampGrass, "Grama do Pântano","5a7a3a","5a5236","4e4630", 0.5f, Mud, false, false, true);
-            def(Mud,        "Lama",          "5a4a36","52422e","4a3c2a", 0.45f, Mud);
+            Define(Torch,      "Tocha",         "ffd36a","ffb84a","c08a3a", 0.1f, Torch, true);
+            Define(Brick,      "Tijolo",        "b8584a","a84c40","984238", 1.6f, Brick);
+            Define(RedSand,    "Areia Vermelha","d88a4a","c87c40","b87038", 0.4f, RedSand);
+            Define(Terracotta, "Terracota",     "c06a46","b46040","a4563a", 1.2f, Terracotta);
+            Define(SwampGrass, "Grama do Pântano","5a7a3a","5a5236","4e4630", 0.5f, Mud, false, false, true);
+            Define(Mud,        "Lama",          "5a4a36","52422e","4a3c2a", 0.45f, Mud);
             // Lava: manda Hardness enorme — o jogador nunca a quebra direto (a fonte é o
             // que tem vida na mão). Solid=false: o raycast de mineração passa por cima dela.
-            def(Lava,       "Lava",          "ff7a2a","ff6a1a","e05a14", 999f, Air, true, false, false);
-            def(Obsidian,   "Obsidiana",     "2a2234","241e2e","1e1828", 4f, Obsidian);
-            def(DarkGrass,  "Grama Sombria", "6a4a9a","4a3a5a","3e3050", 0.5f, Dirt, false, false, true);
-            def(DarkLeaves, "Folhas Sombrias","8a4aba","7a40a8","6a3896", 0.2f, Air, false, true);
-            def(GlowShroom, "Cogumelo Brilhante","ff5a7a","e04a6a","c03a5a", 0.3f, GlowShroom, true);
-            def(SnowGrass,  "Grama Nevada",  "eef4fa","8a7a5a","6e5236", 0.5f, Dirt, false, false, true);
-            def(AcaciaLeaves,"Folhas de Acácia","8aa83a","7e9a34","728c2e", 0.2f, Air, false, true);
-            def(Flowers,    "Grama Florida", "7cc44e","7a6a46","7a5a3a", 0.5f, Dirt, false, false, true);  // recolhe como grama
+            Define(Lava,       "Lava",          "ff7a2a","ff6a1a","e05a14", 999f, Air, true, false, false);
+            Define(Obsidian,   "Obsidiana",     "2a2234","241e2e","1e1828", 4f, Obsidian);
+            Define(DarkGrass,  "Grama Sombria", "6a4a9a","4a3a5a","3e3050", 0.5f, Dirt, false, false, true);
+            Define(DarkLeaves, "Folhas Sombrias","8a4aba","7a40a8","6a3896", 0.2f, Air, false, true);
+            Define(GlowShroom, "Cogumelo Brilhante","ff5a7a","e04a6a","c03a5a", 0.3f, GlowShroom, true);
+            Define(SnowGrass,  "Grama Nevada",  "eef4fa","8a7a5a","6e5236", 0.5f, Dirt, false, false, true);
+            Define(AcaciaLeaves,"Folhas de Acácia","8aa83a","7e9a34","728c2e", 0.2f, Air, false, true);
+            Define(Flowers,    "Grama Florida", "7cc44e","7a6a46","7a5a3a", 0.5f, Dirt, false, false, true);  // recolhe como grama
 
             // ---- Bloco novo: gerar no FINAL, nunca no meio (ver VoxelSave).
-            def(GoldOre,     "Minério de Ouro", "f2c84a","e0b63e","cea434", 2.2f, GoldOre);  // amarelo fosco, pontinhos acima do ferro
-            def(BirchLeaves, "Folhas de Bétula", "8ac25a","80b652","76aa4a", 0.2f, Air, false, true);  // verde clarinho, mais leve
-            def(StoneBrick,  "Tijolo de Pedra","9a98a2","8c8a94","7e7c86", 1.6f, StoneBrick);  // cinza-azulado, menos frio que o Brick
+            Define(GoldOre,     "Minério de Ouro", "f2c84a","e0b63e","cea434", 2.2f, GoldOre);  // amarelo fosco, pontinhos acima do ferro
+            Define(BirchLeaves, "Folhas de Bétula", "8ac25a","80b652","76aa4a", 0.2f, Air, false, true);  // verde clarinho, mais leve
+            Define(StoneBrick,  "Tijolo de Pedra","9a98a2","8c8a94","7e7c86", 1.6f, StoneBrick);  // cinza-azulado, menos frio que o Brick
             // Solid for collision and raycast, but IsOpaque reports false for it, so neighbouring
             // faces still render.
-            def(Glass,       "Vidro",         "cfeeff","bfe6ff","afdcf8", 0.3f, Glass, false, false, true);  // transparente em massa: sólido, NÃO-opaco (ver IsOpaque)
+            Define(Glass,       "Vidro",         "cfeeff","bfe6ff","afdcf8", 0.3f, Glass, false, false, true);  // transparente em massa: sólido, NÃO-opaco (ver IsOpaque)
         }
 
         static Color Hex(string h)

@@ -191,7 +191,7 @@ namespace SelvaNex
         /// <summary>Stone basin, rim, lilies, floating motes and water threads at a resolved footprint.</summary>
         void ElfPoolAt(Vector2 p, float g, float R, int hs)
         {
-            cit pr = new cit { rng = new System.Random(hs) };
+            ElfPoolCapture pr = new ElfPoolCapture { rng = new System.Random(hs) };
             float ER = R + 1.2f;
             float basinTop = g - 1.8f;
             Color[] bases = { C("8fdcf0"), C("204f63"), C("1a4354"), C("235868") };
@@ -200,10 +200,10 @@ namespace SelvaNex
                 {
                     if (dx * dx + dz * dz > (R - 0.2f) * (R - 0.2f)) continue;
                     int bi = pr.rng.Next(bases.Length);
-                    Cube(p.x + dx, basinTop, p.y + dz, 1.0f, (g + 0.25f - basinTop) + (opu(ref pr) < 0.15f ? 0.08f : 0f), 1.0f,
+                    Cube(p.x + dx, basinTop, p.y + dz, 1.0f, (g + 0.25f - basinTop) + (PoolNext01(ref pr) < 0.15f ? 0.08f : 0f), 1.0f,
                         bases[bi], true, false, false);
-                    if (opu(ref pr) < 0.12f)
-                        Cube(p.x + dx + (opu(ref pr) - 0.5f) * 0.5f, g + 0.25f, p.y + dz + (opu(ref pr) - 0.5f) * 0.5f,
+                    if (PoolNext01(ref pr) < 0.12f)
+                        Cube(p.x + dx + (PoolNext01(ref pr) - 0.5f) * 0.5f, g + 0.25f, p.y + dz + (PoolNext01(ref pr) - 0.5f) * 0.5f,
                             SeaFloorY, 0.14f, 0.3f, EShellP, false, false, false);   // pearly shell
                 }
             // Stone rim ring with occasional moss caps, and an outer course.
@@ -212,13 +212,13 @@ namespace SelvaNex
                 for (int k = 0; k < n; k++)
                 {
                     float a = k / (float)n * Mathf.PI * 2f;
-                    float rr = R + 0.25f, hgt = g + 0.75f + opu(ref pr) * 0.22f;
-                    Color c = opu(ref pr) < 0.5f ? EStone : (opu(ref pr) < ChunkFadeTime ? EStone2 : EStoneD);
+                    float rr = R + 0.25f, hgt = g + 0.75f + PoolNext01(ref pr) * 0.22f;
+                    Color c = PoolNext01(ref pr) < 0.5f ? EStone : (PoolNext01(ref pr) < ChunkFadeTime ? EStone2 : EStoneD);
                     Cube(p.x + Mathf.Cos(a) * rr, basinTop, p.y + Mathf.Sin(a) * rr, 1.05f, hgt - basinTop, 1.05f,
                         c, true, false, false);
-                    if (opu(ref pr) < 0.4f) Cube(p.x + Mathf.Cos(a) * rr + (opu(ref pr) - 0.5f) * 0.3f, hgt,
-                        p.y + Mathf.Sin(a) * rr + (opu(ref pr) - 0.5f) * 0.3f, 0.7f + opu(ref pr) * 0.3f, 0.1f,
-                        0.7f + opu(ref pr) * 0.3f, opu(ref pr) < 0.5f ? C("2d6b74") : C("6ab0b4"), false, false, false);
+                    if (PoolNext01(ref pr) < 0.4f) Cube(p.x + Mathf.Cos(a) * rr + (PoolNext01(ref pr) - 0.5f) * 0.3f, hgt,
+                        p.y + Mathf.Sin(a) * rr + (PoolNext01(ref pr) - 0.5f) * 0.3f, 0.7f + PoolNext01(ref pr) * 0.3f, 0.1f,
+                        0.7f + PoolNext01(ref pr) * 0.3f, PoolNext01(ref pr) < 0.5f ? C("2d6b74") : C("6ab0b4"), false, false, false);
                     float p2 = R + 1.05f;                                // outer course
                     Cube(p.x + Mathf.Cos(a) * p2, basinTop, p.y + Mathf.Sin(a) * p2, FallSteep, g + 0.3f - basinTop, FallSteep,
                         EStoneD, true, false, false);
@@ -227,20 +227,20 @@ namespace SelvaNex
             int lilies = 2 + pr.rng.Next(3);
             for (int k = 0; k < lilies; k++)
             {
-                float a = opu(ref pr) * Mathf.PI * 2f, rr = (0.2f + opu(ref pr) * 0.55f) * R;
+                float a = PoolNext01(ref pr) * Mathf.PI * 2f, rr = (0.2f + PoolNext01(ref pr) * 0.55f) * R;
                 float lx2 = p.x + Mathf.Cos(a) * rr, lz2 = p.y + Mathf.Sin(a) * rr;
                 Color pc = (k % 2 == 0) ? C("7fe0ff") : C("f3a8c4");
-                Cube(lx2, g + 0.2f, lz2, 0.28f, 0.42f + opu(ref pr) * 0.2f, 0.28f, pc, false, true, false);
+                Cube(lx2, g + 0.2f, lz2, 0.28f, 0.42f + PoolNext01(ref pr) * 0.2f, 0.28f, pc, false, true, false);
                 Cube(lx2 + 0.22f, g + 0.2f, lz2 - 0.12f, 0.2f, 0.28f, 0.2f, pc, false, true, false);
             }
             float waterTop = g + 0.72f;
             int specks = 3 + pr.rng.Next(4);                       // plankton: faint luminous motes
             for (int k = 0; k < specks; k++)
             {
-                float a = opu(ref pr) * Mathf.PI * 2f, rr = (0.25f + opu(ref pr) * ChunkFadeTime) * R;
+                float a = PoolNext01(ref pr) * Mathf.PI * 2f, rr = (0.25f + PoolNext01(ref pr) * ChunkFadeTime) * R;
                 float sx = p.x + Mathf.Cos(a) * rr, sz = p.y + Mathf.Sin(a) * rr;
-                float sl = ChunkFadeTime + opu(ref pr) * SeaFloorY;
-                Color sc = opu(ref pr) < 0.5f ? C("7fd0e8") : C("f0c8e4");
+                float sl = ChunkFadeTime + PoolNext01(ref pr) * SeaFloorY;
+                Color sc = PoolNext01(ref pr) < 0.5f ? C("7fd0e8") : C("f0c8e4");
                 Cube(sx, waterTop, sz, sl, 0.05f, sl * 0.7f, sc, false, false, false);
                 Cube(sx, waterTop, sz, sl * 0.7f, 0.05f, sl, sc, false, false, false);
                 if (k % 2 == 0)
@@ -253,10 +253,10 @@ namespace SelvaNex
             int cat = 2 + pr.rng.Next(3);                          // water-curtain threads at the waterline
             for (int k = 0; k < cat; k++)
             {
-                float a = opu(ref pr) * Mathf.PI * 2f, rr = R - ChunkFadeTime;
+                float a = PoolNext01(ref pr) * Mathf.PI * 2f, rr = R - ChunkFadeTime;
                 float cx = p.x + Mathf.Cos(a) * rr, cz = p.y + Mathf.Sin(a) * rr;
                 for (int t = 0; t < 3; t++)                        // thin threads streaming down
-                    Cube(cx + (t - 1) * 0.16f, g + 0.25f, cz + (opu(ref pr) - 0.5f) * 0.2f, 0.07f, FallSteep + opu(ref pr) * ChunkFadeTime, 0.07f,
+                    Cube(cx + (t - 1) * 0.16f, g + 0.25f, cz + (PoolNext01(ref pr) - 0.5f) * 0.2f, 0.07f, FallSteep + PoolNext01(ref pr) * ChunkFadeTime, 0.07f,
                         Sw(C("8fdcf0"), ChunkFadeTime), false, false, false);
             }
             elfPonds.Add(new Vector4(p.x, g + 0.68f, p.y, R));

@@ -7,7 +7,7 @@ namespace SelvaNex
 {
     public partial class WorldMode : MonoBehaviour
     {
-        private sealed partial class bht
+        private sealed partial class CorruptTunnelScope
         {
             internal void CapTunnel(Vector3 a, Vector3 b)
             {
@@ -22,11 +22,11 @@ namespace SelvaNex
             }
             internal void ExitCorruption()
             {
-                kes.LeaveCorruption(true);
+                owner.LeaveCorruption(true);
             }
             internal bool InCorruptPhaseOne()
             {
-                return kes.corruptPhase == 1;
+                return owner.corruptPhase == 1;
             }
         }
 
@@ -740,7 +740,7 @@ namespace SelvaNex
             }
         }
 
-        private sealed partial class biy
+        private sealed partial class DebugJumpScope
         {
             public Vector3 target;
             public DebugPanelScope panel;

@@ -9,7 +9,7 @@ namespace SelvaNex
 {
     public partial class WorldMode : MonoBehaviour
     {
-        partial class bpk {
+        partial class SkyMapScope {
             internal Vector2 MapToWorld(Vector2 sp)
             {
                 // Inverse of WorldToMap. Screen y grows downward, so the map's vertical axis is
@@ -38,7 +38,7 @@ namespace SelvaNex
                 if (!r.Contains(p)) return;
                 var lb = new Rect(p.x - EgShowR, p.y - TunnelCeil, 300, 28);
                 // The font grows with skyZoom but is clamped between FarCell and 26.
-                bool hov = lb.Contains(mouse); Gui.Text(lb, t, Mathf.RoundToInt(Mathf.Clamp(FarCell + lae.skyZoom * 2f, FarCell, 26f)), hov ? Color.white : c, TextAnchor.MiddleCenter, 2);
+                bool hov = lb.Contains(mouse); Gui.Text(lb, t, Mathf.RoundToInt(Mathf.Clamp(FarCell + owner.skyZoom * 2f, FarCell, 26f)), hov ? Color.white : c, TextAnchor.MiddleCenter, 2);
                 // A click on a label without a nav value falls back to "zoom". The target point is
                 // stored here and handled later.
                 if (hov && click) { pendingNav = nav ?? "zoom"; pendingAt = w; }
@@ -48,7 +48,7 @@ namespace SelvaNex
                 var tp = WorldToMap(tw);
                 // Tips are only collected while their point is inside the map rect. Their pos is
                 // in map space, not world space.
-                if (r.Contains(tp)) lae.mapTips.Add(new MapTip { pos = tp, rad = trad, title = ttl, sub = tsub, col = tcol });
+                if (r.Contains(tp)) owner.mapTips.Add(new MapTip { pos = tp, rad = trad, title = ttl, sub = tsub, col = tcol });
             }
         }
         class BoxPlacer {
@@ -381,7 +381,7 @@ namespace SelvaNex
             public WorldMode owner;
             public float dur;
             public MonsterDef def;
-            private bkg cam;
+            private ShowdownCamera cam;
             private float shot2;
             private float shot3;
             private float shot4;
@@ -398,7 +398,7 @@ namespace SelvaNex
                         return false;
                     case 0:
                         state = -1;
-                        cam = new bkg(); cam.c = c;
+                        cam = new ShowdownCamera(); cam.c = c;
                         // The player stays invulnerable for the whole sequence plus 1.5 s. Any
                         // longer invulnerability already running is kept. Without a player, a
                         // point behind the centre is used.
@@ -411,17 +411,17 @@ namespace SelvaNex
                         cam.side = Vector3.Cross(Vector3.up, cam.toP); cam.H = owner.BossHeightOf(def); cam.maxY = Mathf.Max(5f, owner.InstCeilAt(cam.c) - 2.5f); cam.dist = Mathf.Clamp(cam.H * NormDmg + 12f, AltarTopR, 42f); cam.Y0 = cam.c.y;
                         // Each shot's length is a fraction of dur. Every case yields one CutShot
                         // and then moves on to the next state.
-                        float t1 = dur * 0.23f; shot2 = dur * GlBallR; shot3 = dur * 0.12f; shot4 = dur * 0.29f; current = owner.CutShot(t1, cam.kpz, cam.kqa, 52f, null); state = 1;
+                        float t1 = dur * 0.23f; shot2 = dur * GlBallR; shot3 = dur * 0.12f; shot4 = dur * 0.29f; current = owner.CutShot(t1, cam.OpenShotPos, cam.OpenShotLook, 52f, null); state = 1;
                         return true;
                     case 1:
-                        state = -1; current = owner.CutShot(shot2, cam.kqb, cam.kqc, 46f, null); state = 2;
+                        state = -1; current = owner.CutShot(shot2, cam.OrbitShotPos, cam.OrbitShotLook, 46f, null); state = 2;
                         return true;
                     case 2:
                         // head has to be set before the third shot, which depends on it.
-                        state = -1; cam.head = cam.c + Vector3.up * (cam.H * WorldMode.TrSitHeight); current = owner.CutShot(shot3, cam.kqd, cam.kqe, LairRSafe, null); state = 3;
+                        state = -1; cam.head = cam.c + Vector3.up * (cam.H * WorldMode.TrSitHeight); current = owner.CutShot(shot3, cam.HeadShotPos, cam.HeadShotLook, LairRSafe, null); state = 3;
                         return true;
                     case 3:
-                        state = -1; current = owner.CutShot(shot4, cam.kqf, cam.kqg, 56f, null);
+                        state = -1; current = owner.CutShot(shot4, cam.PullBackShotPos, cam.PullBackShotLook, 56f, null);
                         state = 4;
                         return true;
                     case 4:
@@ -451,17 +451,17 @@ namespace SelvaNex
             }
         }
 
-        partial class byq : IDisposable
+        partial class MaterialRoutine : IDisposable
         {
-            private int lum;
-            private object lun;
-            public WorldMode luo;
+            private int state;
+            private object current;
+            public WorldMode owner;
             private Material lup;
             private Material luq;
             private int lur;
             private int lus;
             [DebuggerHidden]
-            public byq(int a) { lum = a; }
+            public MaterialRoutine(int a) { state = a; }
 
             [DebuggerHidden]
             void IDisposable.Dispose() { }

@@ -64,7 +64,7 @@ namespace SelvaNex
             float Y;                    // altura do chão da caverna (o y0 da Corrupção)
         }
 
-        private sealed partial class bht
+        private sealed partial class CorruptTunnelScope
         {
             internal float Y;           // altura do chão
         }

@@ -1,7 +1,7 @@
 namespace SelvaNex
 {
     // Estado capturado das funções locais de WorldGen.ElfPoolAt (sorteio da lagoa élfica).
-    public struct cit
+    public struct ElfPoolCapture
     {
         public System.Random rng;
     }
