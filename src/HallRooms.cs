@@ -43,7 +43,7 @@ namespace SelvaNex
         private static long FromB36(string s)
         {
             // Empty or invalid stamps decode to long.MaxValue, so a damaged room counts as the
-            // newest and wins in Older.
+            // newest and loses in Older.
             if (string.IsNullOrEmpty(s)) return long.MaxValue;
             long v = 0;
             foreach (char ch in s)
@@ -140,7 +140,7 @@ namespace SelvaNex
             return list;
         }
 
-        /// <summary>Preenche vetor[slot-1] com a sala mais nova de cada slot (null se não houver).</summary>
+        /// <summary>Preenche vetor[slot-1] com a sala mais antiga de cada slot (null se não houver).</summary>
         public static void Fill(Info[] into, List<Info> list)
         {
             // Clears every entry first, so slots with no session end up null even when list is

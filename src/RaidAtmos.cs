@@ -329,8 +329,8 @@ namespace SelvaNex
             else
             {
                 Color tint = Color.Lerp(Color.white, curFog * 6f, 0.25f);
-                // Multiplies the existing ambient each frame rather than setting it, so the result
-                // compounds over frames.
+                // Multiplies the ambient that Background.UpdateVisuals sets anew every frame, so the
+                // tint does not compound over frames.
                 RenderSettings.ambientEquatorColor = RenderSettings.ambientEquatorColor * tint * ambK;
                 RenderSettings.ambientSkyColor = RenderSettings.ambientSkyColor * tint * ambK;
             }
