@@ -1,6 +1,6 @@
 namespace SelvaNex
 {
-    // Alvo do using static de EquipVisuals.9; o material Team que ele usa é MK.Team.
+    // Alvo do using static de EquipVisuals.SetGear; o material Team que ele usa é MK.Team.
     public static class EquipMap
     {
     }

@@ -1,6 +1,6 @@
 namespace SelvaNex
 {
-    // Alvo do using static de WorldMode.42; nenhum membro dele está em uso.
+    // Alvo do using static de WorldMode.Colosseum; nenhum membro dele está em uso.
     public static class Std
     {
     }

@@ -2,7 +2,7 @@ namespace SelvaNex
 {
     public static partial class VoxelFactory
     {
-        // Alvo do alias "Pose" de PartyMode.18; nenhum membro dele está em uso.
+        // Alvo do alias "Pose" de PartyMode.OnlineLobby; nenhum membro dele está em uso.
         public struct Pose
         {
         }

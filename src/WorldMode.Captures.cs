@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace SelvaNex
 {
-    // Estados capturados pelas funções locais (passados por ref aos métodos de WorldMode.197).
+    // Estados capturados pelas funções locais (passados por ref aos métodos de WorldMode.Helpers).
     public partial class WorldMode : MonoBehaviour
     {
         private struct AltarDrawCapture { public Vector3 c; public float y; public Action<Vector3, Vector3, Color, bool, bool> B; }

@@ -1,8 +1,0 @@
-using UnityEngine;
-
-namespace SelvaNex
-{
-    public partial class PartyMode : MonoBehaviour, IHallMode
-    {
-    }
-}
