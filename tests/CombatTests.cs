@@ -11,7 +11,7 @@ namespace SelvaNex.Tests
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "selvanex-combat-" + Guid.NewGuid().ToString("N"));
 
-        public CombatTests() { Application.SetDataFolder(dir); }
+        public CombatTests() { StaticState.Restore(); Application.SetDataFolder(dir); }
 
         public void Dispose()
         {
