@@ -91,6 +91,32 @@ namespace SelvaNex.Tests
             g.Frames(10);
         }
 
+        // Sobe a Himmelstor, abre a bigorna e pula o guia dos primeiros passos.
+        void OpenAnvil()
+        {
+            ToSky();
+            Use("Bigorna");
+            Assert.True(g.Until(() => g.Shows("BIGORNA  ·  "), 300), "a bigorna não abriu");
+            if (g.Shows("PRIMEIROS PASSOS")) g.Click("Pular");
+        }
+
+        // Na aba Armas da bigorna, escolhe a Katana de Cobre.
+        void PickCopperKatana()
+        {
+            ClickExact("Armas");
+            var copper = GUI.Texts.Find(x => x.text == "Cobre").screen.center;       // o nó fica acima do nome
+            Event.QueueClick(new Vector2(copper.x, copper.y - 56f * Gui.Scale));
+            g.Frames(2);
+        }
+
+        // Aprimorar (3D): clica no meio da vista da arma, o que cola voxels nela.
+        void ClickWeaponView(Item wpn)
+        {
+            Rect a = GUI.Texts.FindLast(t => t.text == wpn.name).screen, b = GUI.Texts.Find(t => t.text.StartsWith("Alcance ")).screen;
+            Event.QueueClick(new Vector2((a.x + b.xMax) / 2f, (a.y + b.yMax) / 2f));
+            g.Frames(2);
+        }
+
         // O que o jogador junta minerando e caçando (materiais e Ygras), pelas mesmas funções do jogo.
         static void Stock(int mats = 40, int gold = 20000)
         {
@@ -109,14 +135,8 @@ namespace SelvaNex.Tests
             Stock();
             int ore = SmithBook.Ore[0], n0 = Count("Katana de Cobre"), gold0 = S.gold, xp0 = S.smithXp + S.smithLevel * 100000;
             S.mats[ore] = 0;
-            ToSky();
-            Use("Bigorna");
-            Assert.True(g.Until(() => g.Shows("BIGORNA  ·  "), 300), "a bigorna não abriu");
-            if (g.Shows("PRIMEIROS PASSOS")) g.Click("Pular");
-            ClickExact("Armas");
-            var copper = GUI.Texts.Find(x => x.text == "Cobre").screen.center;       // o nó fica acima do nome
-            Event.QueueClick(new Vector2(copper.x, copper.y - 56f * Gui.Scale));
-            g.Frames(2);
+            OpenAnvil();
+            PickCopperKatana();
             Assert.True(g.Shows("Faltam materiais"));
             g.Click("FORJAR");
             g.Frames(60);
@@ -149,14 +169,8 @@ namespace SelvaNex.Tests
         {
             Stock();
             int ore = SmithBook.Ore[0], n0 = Count("Katana de Cobre"), gold0 = S.gold, ore0 = S.mats[ore];
-            ToSky();
-            Use("Bigorna");
-            Assert.True(g.Until(() => g.Shows("BIGORNA  ·  "), 300), "a bigorna não abriu");
-            if (g.Shows("PRIMEIROS PASSOS")) g.Click("Pular");
-            ClickExact("Armas");
-            var copper = GUI.Texts.Find(x => x.text == "Cobre").screen.center;
-            Event.QueueClick(new Vector2(copper.x, copper.y - 56f * Gui.Scale));
-            g.Frames(2);
+            OpenAnvil();
+            PickCopperKatana();
             g.Click("FORJAR");
             Assert.True(Get<bool>("stationAnim") && S.gold < gold0, "forjar não começou");
             g.Key(KeyCode.Escape);
@@ -173,16 +187,11 @@ namespace SelvaNex.Tests
         public void WeaponEditorPlacesVoxelsAtTheAnvil()
         {
             Stock();
-            ToSky();
-            Use("Bigorna");
-            Assert.True(g.Until(() => g.Shows("BIGORNA  ·  "), 300), "a bigorna não abriu");
-            if (g.Shows("PRIMEIROS PASSOS")) g.Click("Pular");
+            OpenAnvil();
             g.Click("Aprimorar (3D)");
             Item wpn = WeaponEditor.item;
             int n0 = wpn.adornCount;
-            Rect a = GUI.Texts.FindLast(t => t.text == wpn.name).screen, b = GUI.Texts.Find(t => t.text.StartsWith("Alcance ")).screen;
-            Event.QueueClick(new Vector2((a.x + b.xMax) / 2f, (a.y + b.yMax) / 2f));       // o meio da vista da arma
-            g.Frames(2);
+            ClickWeaponView(wpn);
             int n = WeaponEditor.pending.Count;
             Assert.True(n > 0 && g.Shows(n0 + n + " / "), "o clique não colou voxel na arma");
             g.Click("APRIMORAR  (");
@@ -199,16 +208,11 @@ namespace SelvaNex.Tests
         public void LeavingTheAnvilMidStrikeRefundsTheUpgrade()
         {
             Stock();
-            ToSky();
-            Use("Bigorna");
-            Assert.True(g.Until(() => g.Shows("BIGORNA  ·  "), 300), "a bigorna não abriu");
-            if (g.Shows("PRIMEIROS PASSOS")) g.Click("Pular");
+            OpenAnvil();
             g.Click("Aprimorar (3D)");
             Item wpn = WeaponEditor.item;
             int n0 = wpn.adornCount;
-            Rect a = GUI.Texts.FindLast(t => t.text == wpn.name).screen, b = GUI.Texts.Find(t => t.text.StartsWith("Alcance ")).screen;
-            Event.QueueClick(new Vector2((a.x + b.xMax) / 2f, (a.y + b.yMax) / 2f));       // o meio da vista da arma
-            g.Frames(2);
+            ClickWeaponView(wpn);
             Assert.True(WeaponEditor.pending.Count > 0, "o clique não colou voxel na arma");
             int gold0 = S.gold; int[] mats0 = (int[])S.mats.Clone();
             g.Click("APRIMORAR  (");
