@@ -124,7 +124,8 @@ namespace SelvaNex.Tests
             if (WorldSave.Current.gold < gold) WorldData.AddKrw(gold - WorldSave.Current.gold);
         }
 
-        int Count(string name) { int n = 0; foreach (var it in S.items) if (it.name == name) n++; return n; }
+        // Uma obra-prima sai com "★ " antes do nome.
+        int Count(string name) { int n = 0; foreach (var it in S.items) if (it.name == name || it.name == "★ " + name) n++; return n; }
 
         // Job 17: sobe pela Árvore Mãe e usa a bigorna de Himmelstor (F). Sem cobre ela diz o que falta e FORJAR não
         // cobra nada; com o minério forja a Katana de Cobre (cobra e dá experiência de ferreiro); Aprimorar +10 sobe a
