@@ -120,7 +120,7 @@ public partial class WorldMode : MonoBehaviour
      WorldSave.Save(); break;
     case 57: // full list (from my married spouse, or from the founder when I join)
     { List<string> theirFam=ReadFamily(r);
-      if(!Save.family.Contains(who)&&!theirFam.Contains(Save.charName)) break; // not mine / not about me
+      if(!Save.family.Contains(who)) break; // not from my family
       foreach(string na in theirFam)
        if(na!=Save.charName&&!Save.family.Contains(na)&&Save.family.Count<8) Save.family.Add(na);
       if(!Save.family.Contains(who)) Save.family.Add(who);

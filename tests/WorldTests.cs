@@ -334,5 +334,29 @@ namespace SelvaNex.Tests
             Assert.Equal(0u, Get<uint>("tradeWith"));
             NoErrors();
         }
+
+        // Lista da família (57) de quem não é da família não entra, mesmo com o meu nome nela; a de um membro, sim.
+        [Fact]
+        public void FamilyListIsTakenOnlyFromAFamilyMember()
+        {
+            var fam = WorldSave.Current.family;
+            byte[] List(params string[] names)
+            {
+                var ms = new System.IO.MemoryStream();
+                using (var bw = new System.IO.BinaryWriter(ms)) { bw.Write((byte)57); bw.Write((byte)names.Length); foreach (var n in names) bw.Write(n); }
+                return ms.ToArray();
+            }
+            try
+            {
+                fam.Clear();
+                w.OnSocial(9, List("Heroi", "Intrusa"), false);
+                Assert.Empty(fam);
+                fam.Add("jogador");                                  // sem servidor, quem manda se chama "jogador"
+                w.OnSocial(9, List("Heroi", "Ana"), false);
+                Assert.Equal(new[] { "jogador", "Ana" }, fam);
+            }
+            finally { fam.Clear(); }
+            NoErrors();
+        }
     }
 }
