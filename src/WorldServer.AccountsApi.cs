@@ -546,8 +546,8 @@ namespace SelvaNex
                             // have taken them between RunApi's check and this deferred step.
                             string e2 = RegisterTaken(user, email);
                             if (e2 != null) return Json(false, e2);
-                            var a = new Acc { user = user, email = email, salt = Account.NewSaltString() };
-                            a.hash = Hash(a.salt, pass); a.lastLogin = DateTime.UtcNow.Ticks;
+                            var a = new Acc { user = user, email = email, salt = "" };
+                            a.hash = NewPbkdf(pass); a.lastLogin = DateTime.UtcNow.Ticks;
                             // Site sign-ups get access at once and are marked migrated, so
                             // MigrateAccess leaves them alone.
                             a.access = true; a.accessInit = true; a.created = DateTime.UtcNow.Ticks;

@@ -507,5 +507,20 @@ namespace SelvaNex.Tests
             WorldNet.I.SendClaims(2, new List<int> { 345 });
             RawClient.Pump(() => WorldNet.I.spotRealm == 2 && WorldNet.I.spotOwners.TryGetValue(345, out var o) && o == gabi, "o dono do local não chegou", Dump);
         }
+
+        // Conta criada pelo site: a senha vai para o accounts.json no formato PBKDF2 (o mesmo do jogo), não num SHA-256 só.
+        [Fact]
+        public void SiteRegistrationStoresASlowPasswordHash()
+        {
+            StartServer();
+            using (var http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + apiPort) })
+            {
+                Assert.True((bool)Post(http, "/api/register", ("user", "Lia"), ("pass", "senha-forte-13"), ("email", "lia@example.com"))["ok"]);
+                var acc = JObject.Parse(File.ReadAllText(Path.Combine(data, "accounts.json")))["list"].First(a => (string)a["user"] == "Lia");
+                Assert.StartsWith("pbkdf2$", (string)acc["hash"]);
+                Assert.True((bool)Post(http, "/api/login", ("user", "Lia"), ("pass", "senha-forte-13"))["ok"]);
+                Assert.False((bool)Post(http, "/api/login", ("user", "Lia"), ("pass", "senha-errada-13"))["ok"]);
+            }
+        }
     }
 }
