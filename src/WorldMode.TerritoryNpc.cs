@@ -154,7 +154,7 @@ namespace SelvaNex
                 if (agreed && a.npc.model != null)
                     a.npc.model.root.rotation = Quaternion.Slerp(a.npc.model.root.rotation,
                         Quaternion.LookRotation(Combat.Flat(who - pos).normalized + Vector3.forward * 0.0001f), dt * 5f);
-                if (a.wait <= 0f && !agreed) { a.working = false; TerrNextTarget(s, a); }
+                if (a.wait <= 0f && !agreed) { TerrNextTarget(s, a); a.working = false; }
                 return;
             }
             Vector3 d = Combat.Flat(a.target - pos);

@@ -97,5 +97,32 @@ namespace SelvaNex.Tests
             Assert.Equal(1, EmpireBp.CountKind(plot.objs, EmpireBp.Wall));
             Assert.Empty(g.Errors);
         }
+
+        // O lojista do território vende no poste e, acabada a espera, volta para a loja.
+        [Fact]
+        public void TerritoryShopkeeperGoesBackToTheStoreAfterSelling()
+        {
+            var nested = System.Reflection.BindingFlags.NonPublic;
+            object site = System.Activator.CreateInstance(typeof(WorldMode).GetNestedType("TerrNpcSite", nested));
+            object a = System.Activator.CreateInstance(typeof(WorldMode).GetNestedType("TerrNpcActor", nested));
+            Vector3 post = w.player.transform.position + new Vector3(200f, 0f, 0f), store = post + new Vector3(20f, 0f, 0f);
+            WorldFixture.Set(site, "core", post);
+            WorldFixture.Set(site, "store", store);
+            WorldFixture.Get<System.Collections.Generic.List<Vector3>>(site, "nodes").Add(post);
+            var npc = new GameObject("Lojista").AddComponent<Npc>();
+            npc.transform.position = post;
+            WorldFixture.Set(a, "npc", npc);
+            WorldFixture.Set(a, "type", 1);
+            WorldFixture.Set(a, "target", post);
+            try
+            {
+                WorldFixture.Call(w, "TickTerrActor", site, a, 0.1f);     // chegou ao poste: vende
+                Assert.True(WorldFixture.Get<bool>(a, "working"));
+                WorldFixture.Call(w, "TickTerrActor", site, a, 10f);      // a espera acabou
+                Assert.Equal(1, WorldFixture.Get<int>(a, "leg"));
+                Assert.True(Combat.Flat(WorldFixture.Get<Vector3>(a, "target") - store).magnitude < 1.3f, "o lojista não voltou para a loja");
+            }
+            finally { Object.Destroy(npc.gameObject); }
+        }
     }
 }
