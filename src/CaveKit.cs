@@ -152,7 +152,7 @@ namespace SelvaNex
                     P.glowA = H("ff7c40"); P.glowB = H("ffc060"); P.crystal = H("c85a30"); P.crystalCore = H("ffd080");
                     P.torch = H("ff8040");
                     P.bone = H("2a2228"); P.metal = H("2a2424");
-                    P.waterShallow = H("era060"); P.waterDeep = H("8a2c12"); P.waterGlow = H("ffd080");
+                    P.waterShallow = H("e8a060"); P.waterDeep = H("8a2c12"); P.waterGlow = H("ffd080");
                     P.waterEmit = 1.4f; P.waterRipple = 0.4f; P.waterAlpha = 0.97f;
                     P.fog = H("1a100e"); P.fill = new Color(0.45f, 0.32f, 0.28f); P.bounce = new Color(0.50f, 0.25f, 0.15f);
                     P.mossAmt = 0.2f; P.wet = 0f; P.stalChance = 0.5f; P.floraK = 0.2f; P.vineK = 0f;

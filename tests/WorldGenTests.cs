@@ -75,5 +75,15 @@ namespace SelvaNex.Tests
             Assert.True(a.ChunksBuilt > 0, "nenhum trecho montado em volta do santuário");
             Assert.True(a.ChunkReady(Mathf.FloorToInt(at.x / WorldGen.ChunkSize), Mathf.FloorToInt(at.z / WorldGen.ChunkSize)), "o trecho do santuário não ficou pronto");
         }
+
+        // A paleta do vulcão: a superfície da lava (água rasa) é um laranja claro, não o preto de uma cor que não se lê.
+        [Fact]
+        public void VolcanoCaveLavaSurfaceHasItsColour()
+        {
+            var kit = typeof(GameRoot).Assembly.GetType("SelvaNex.CaveKit");
+            object pal = kit.GetMethod("Palette").Invoke(null, new[] { Enum.Parse(kit.GetNestedType("Theme"), "Volcano") });
+            var c = (Color)pal.GetType().GetField("waterShallow").GetValue(pal);
+            Assert.True(c.r > 0.5f && c.g > 0.3f, "lava rasa: " + c);
+        }
     }
 }
