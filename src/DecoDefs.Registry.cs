@@ -68,7 +68,7 @@ namespace SelvaNex
                 Debug.LogWarning("[Draziland] peça de decoração com id fora de " + First + ".." + Last);
                 return;
             }
-            if (types == null) types = new DecoType[128];
+            Ensure();
             if (t.vars == null || t.vars.Length == 0) t.vars = new[] { "" };
             if (types[t.id] != null) order.Remove(types[t.id]);
             types[t.id] = t;

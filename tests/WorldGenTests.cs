@@ -85,5 +85,19 @@ namespace SelvaNex.Tests
             var c = (Color)pal.GetType().GetField("waterShallow").GetValue(pal);
             Assert.True(c.r > 0.5f && c.g > 0.3f, "lava rasa: " + c);
         }
+
+        // Uma peça registrada por fora antes de qualquer consulta não apaga as peças da casa.
+        [Fact]
+        public void DecoAddedFirstKeepsTheBuiltInTypes()
+        {
+            StaticState.Restore();
+            try
+            {
+                DecoDefs.Add(new DecoType { id = DecoDefs.Sleigh, name = "Trenó de teste" });
+                Assert.NotNull(DecoDefs.Get(DecoDefs.Table));
+                Assert.Equal("Trenó de teste", DecoDefs.Get(DecoDefs.Sleigh).name);
+            }
+            finally { StaticState.Restore(); }
+        }
     }
 }
