@@ -210,7 +210,7 @@ public static partial class DecoDefs {
     // Lustre: haste com braços de luminárias.
     static void ChandelierModel(DecoOut o, DecoCtx c) {
         o.rot = 0;
-        UnityEngine.Color m = c.vr == 1 ? H("2a2830") : c.vr == 3 ? H("ffd34d") : c.vr == 2 ? H("e8eef4") : H("2a2830");
+        UnityEngine.Color m = c.vr == 1 ? H("ffd34d") : c.vr == 3 ? H("8a6040") : c.vr == 2 ? H("e8eef4") : H("2a2830");
         o.Cen(8, 8, 0.4f, 0.4f, 9, 16, H("3a3a44")); // corrente
         o.Cen(8, 8, 1.6f, 1.6f, 15.2f, 16, m); // argola no teto
         float r = c.vr == 3 ? 6f : 5.5f; // Roda de Madeira: aro largo

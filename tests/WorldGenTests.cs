@@ -99,5 +99,20 @@ namespace SelvaNex.Tests
             }
             finally { StaticState.Restore(); }
         }
+
+        // O lustre Dourado (variante 1) sai dourado; a Roda de Madeira (variante 3) não.
+        [Fact]
+        public void ChandelierVariantsTakeTheirOwnColours()
+        {
+            Color Ring(int vr)
+            {
+                var o = new DecoOut { list = new System.Collections.Generic.List<DecoBox>() };
+                DecoDefs.Emit(o, new DecoCtx { type = DecoDefs.Chandelier, vr = vr });
+                return o.list.Find(b => Mathf.Abs(b.a.y - 15.2f / 16f) < 1e-4f).c;   // argola no teto
+            }
+            Assert.Equal(VoxelFactory.Hex("ffd34d"), Ring(1));
+            Assert.NotEqual(VoxelFactory.Hex("ffd34d"), Ring(3));
+            Assert.Equal(VoxelFactory.Hex("2a2830"), Ring(0));
+        }
     }
 }
