@@ -123,7 +123,7 @@ namespace SelvaNex
                 float w = f.w, drop = f.y; // x, altura da queda, z, largura
                 for (int band = 0; band < 2; band++)
                 {
-                    GameObject go = GameObject.CreatePrimitive(PrimitiveType.Plane);
+                    GameObject go = GameObject.CreatePrimitive(PrimitiveType.Quad);
                     Collider col = go.GetComponent<Collider>();
                     if (col != null) Destroy(col);
                     go.name = "Cachoeira";

@@ -620,5 +620,19 @@ namespace SelvaNex.Tests
             }
             finally { NetSync.Reset(); }
         }
+
+        // As cachoeiras do fundo do login ficam em pé: cortinas da altura da queda, não folhas deitadas no ar.
+        [Fact]
+        public void LoginBackdropWaterfallsStandUpright()
+        {
+            using var g = StartToLogin();
+            var falls = UnityEngine.Object.FindObjectsByType<MeshFilter>().Where(m => m.gameObject.name == "Cachoeira").ToList();
+            Assert.NotEmpty(falls);
+            foreach (var m in falls)
+            {
+                Vector3 size = Vector3.Scale(m.sharedMesh.bounds.size, m.transform.localScale);
+                Assert.True(size.y > 1f && size.z < 0.01f, "cachoeira deitada: " + size);
+            }
+        }
     }
 }
