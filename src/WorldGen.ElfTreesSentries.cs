@@ -214,7 +214,7 @@ public partial class WorldGen
             // reject large centered tree stems before creating bowl terrain too
             if (!ElfGiantClear(cx, cz, r)) return false;
             if (!InElfCity(cx, cz)) return true;
-            return ElfSolidFree(cx, cz, Mathf.Max(2f, r * ChunkFadeTime)) &&
+            return ElfSolidFree(cx, cz, Mathf.Max(2f, r * 0.6f)) &&
                    ElfTreeFree(cx, g, cz, r); // no stacked trees
         }
         // per-size trunk radius formulas; foliage may overhang the posted ring.
