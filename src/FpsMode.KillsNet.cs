@@ -272,7 +272,7 @@ namespace SelvaNex
 
         static float BotSkill(int level, System.Random r)
         {
-            float baseS = level == 1 ? 0.52f : (level == 0 ? 0.22f : RollCd);
+            float baseS = level == 1 ? 0.52f : (level == 0 ? 0.22f : 0.85f);
             return Mathf.Clamp01(baseS + ((float)r.NextDouble() - 0.5f) * 0.2f);
         }
 
