@@ -170,7 +170,7 @@ namespace SelvaNex
                 case 2: // Metralhadora de Bomba-chave — CAIXA heavyweight (bronze_crate) + cano de diâmetro
                     for (int side = -1; side <= 1; side += 2)
                     {
-                        FBox(main, new Vector3(side * 0.033f, 0.080f, 0.370f), new Vector3(0.006f, NetRate, 0.300f), metal, false);
+                        FBox(main, new Vector3(side * 0.033f, 0.080f, 0.370f), new Vector3(0.006f, 0.050f, 0.300f), metal, false);
                         for (int seam = 0; seam < 5; seam++) FBox(main, new Vector3(side * 0.0365f, 0.080f, 0.250f + seam * 0.058f), new Vector3(0.003f, 0.012f, 0.030f), glow, true);
                     }
                     // cano de diâmetro: 6 anéis + slats.
