@@ -200,7 +200,7 @@ namespace SelvaNex
             S_Ramp(12f, 2.5f);
             S_Gap(6.5f);
             Straight(4f);
-            S_FallTiles(FastSpeed);
+            S_FallTiles(17f);
             Straight(10f, items: true);
             S_Split(44f);
             Straight(6f);
@@ -210,7 +210,7 @@ namespace SelvaNex
             S_Logs(26f, 3);
             S_Turn(90f, 16f);
             IceFloor(26f, true);
-            S_Crushers(SlideCap, 3);
+            S_Crushers(22f, 3);
             Straight(10f, items: true);
             Checkpoint();
             // c4 Cachoeira (esguicho) + Trem-bala do Abismo
