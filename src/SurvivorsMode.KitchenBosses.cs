@@ -365,7 +365,7 @@ namespace SelvaNex
                     if (d.model == MModel.FunIceCream)
                     {
                         float t; mobT.TryGetValue(f, out t); t -= dt;
-                        if (t <= 0f) { t = 1.8f; AddPuddle(p, d.elite ? UltHitRefill : 1.4f, d.color); }
+                        if (t <= 0f) { t = 1.8f; AddPuddle(p, d.elite ? 2f : 1.4f, d.color); }
                         mobT[f] = t;
                     }
                     if (d.boss) BossTick(f, dt);
