@@ -70,7 +70,7 @@ namespace SelvaNex
             {
                 case 0: return OpLook(1, 9, 3, 1, "8a5a3a", "f2d0b0", "5ab0ff", "6a5a4a", "a08060");
                 case 1: return OpLook(0, 59, 2, 1, "dff3d8", "f6e2cf", "5fe0b0", "4a5a4a", "b0a070", 1);
-                default: return OpLook(0, ItemBunting, 6, 3, "4a4a52", "8a8a90", "ffcf3f", "5a4a3a", "8a6a3a", 2);
+                default: return OpLook(0, 65, 6, 3, "4a4a52", "8a8a90", "ffcf3f", "5a4a3a", "8a6a3a", 2);
             }
         }
     }
