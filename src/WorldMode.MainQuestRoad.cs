@@ -206,7 +206,7 @@ namespace SelvaNex
         // Lyra, beside the fountain of Himmelstor.
         void BuildMainQuestSky() {
             mqNpcs[NpcLyra] = MakeNpc(NpcLyra, "Missão Principal", new Vector3(-7f, 170f, -13f),
-                new CharacterLook { gender = 1, hairStyle = PTile, eyeStyle = 3, outfitStyle = 2,
+                new CharacterLook { gender = 1, hairStyle = 11, eyeStyle = 3, outfitStyle = 2,
                     hairO = C("f8f4ec"), skinO = C("ffe0c7"), eyeO = C("f4b8d6"), outfitO = C("f8f4ec"), accentO = C("e0b84a"), accessory = 0 },
                 () => MqTalkFallback(NpcLyra));
         }
@@ -230,7 +230,7 @@ namespace SelvaNex
                 new CharacterLook { hairStyle = 2, eyeStyle = 4, outfitStyle = 3,
                     hairO = C(""), skinO = C("c88f62"), eyeO = C("9ad35a"), outfitO = C(""), accentO = C("b0a070"), accessory = 0 });
             RoadNpc(NpcAeris,
-                new CharacterLook { gender = 1, hairStyle = PTile, eyeStyle = 3, outfitStyle = 2,
+                new CharacterLook { gender = 1, hairStyle = 11, eyeStyle = 3, outfitStyle = 2,
                     hairO = C(""), skinO = C(""), eyeO = C(""), outfitO = C(""), accentO = C(""), accessory = 0 });
             RoadNpc(NpcSolenne,
                 new CharacterLook { gender = 1, hairStyle = 9, eyeStyle = 3, outfitStyle = 2,
