@@ -37,7 +37,7 @@ public partial class WorldGen {
         return true;
       case 3: // ALPES — cristas rochosas, coniferas
         if (beach) { if (r<0.08f) StoneVar(cx,g,cz,x,z,0,1f); else BeachDecor(x,z,cx,cz,g,r,s); return true; }
-        if (g>=FKWallH) {
+        if (g>=34f) {
           if (r<0.06f) StoneVar(cx,g,cz,x,z,0,1.3f);
           else if (r<0.10f) AlpineFlowers(x,z,g);
           else if (r<0.22f) GrassBlades(x,z,g,C("70a06a"),C("a8b090"),0.7f);
@@ -45,7 +45,7 @@ public partial class WorldGen {
         }
         if (NearDeep(x,z,3)) {
           if (r<0.25f) Reeds(x,z,g);
-          else if (r<SeaFloorY) StoneVar(cx,g,cz,x,z,1,1f);
+          else if (r<0.35f) StoneVar(cx,g,cz,x,z,1,1f);
           else if (r<0.7f) TallGrass(x,z,g,C("70a06a"),C("9ad070"),0.9f);
           return true;
         }
