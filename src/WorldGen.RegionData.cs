@@ -251,7 +251,7 @@ namespace SelvaNex
 
             int ns = order.Count;
             trStIdx = new int[ns];
-            trStC = new Vector2[ns];
+            var stC = new Vector2[ns];   // publicado por ultimo: quem ve trStC ja ve a linha inteira
             trStDir = new Vector2[ns];
             trStName = new string[ns];
             for (int k = 0; k < ns; k++)
@@ -262,10 +262,11 @@ namespace SelvaNex
                 Vector2 side = new Vector2(dir.y, -dir.x);
                 bool hub = s == 1;   // a estacao do centro fica sobre o trilho
                 trStIdx[k] = at;
-                trStC[k] = trPath[at] + (hub ? Vector2.zero : side * 16f);
+                stC[k] = trPath[at] + (hub ? Vector2.zero : side * 16f);
                 trStDir[k] = dir;
                 trStName[k] = TrainStationNames[s];
             }
+            trStC = stC;
         }
 
         /// <summary>True onde o terreno deve ficar livre para a plataforma ou as escadas de uma estacao.</summary>

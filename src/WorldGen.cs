@@ -201,7 +201,7 @@ namespace SelvaNex
         public const float TrStationSide = 16f;
         static Vector2[] trPath;
         static int[] trStIdx;
-        static Vector2[] trStC;
+        static volatile Vector2[] trStC;
         static Vector2[] trStDir;
         static string[] trStName;
 

@@ -114,5 +114,31 @@ namespace SelvaNex.Tests
             Assert.NotEqual(VoxelFactory.Hex("ffd34d"), Ring(3));
             Assert.Equal(VoxelFactory.Hex("2a2830"), Ring(0));
         }
+
+        // Tarefas de terreno chamam TrainKeep enquanto a linha do trem é montada pela primeira vez: quem já vê as estações
+        // vê a linha inteira. O centro do mundo fica longe de toda estação: o terreno ali não é guardado para plataforma.
+        [Fact]
+        public void TrainKeepWhileTheTrainLineIsFirstBuilt()
+        {
+            const System.Reflection.BindingFlags F = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+            var path = typeof(WorldGen).GetField("trPath", F); var stC = typeof(WorldGen).GetField("trStC", F);
+            Assert.False(WorldGen.TrainKeep(0f, 0f));
+            for (int round = 0; round < 40; round++)
+            {
+                path.SetValue(null, null); stC.SetValue(null, null);
+                var kept = new bool[4]; var errs = new Exception[4];
+                var th = new System.Threading.Thread[4];
+                for (int i = 0; i < 4; i++)
+                {
+                    int k = i;
+                    th[k] = new System.Threading.Thread(() => { try { while (stC.GetValue(null) == null) { } kept[k] = WorldGen.TrainKeep(0f, 0f); } catch (Exception e) { errs[k] = e; } });
+                    th[k].Start();
+                }
+                WorldGen.TrainKeep(0f, 0f);
+                foreach (var t in th) t.Join();
+                Assert.All(errs, e => Assert.Null(e));
+                Assert.DoesNotContain(true, kept);
+            }
+        }
     }
 }
