@@ -150,16 +150,18 @@ namespace SelvaNex
             }
             BuildSkyRingsAndPortals();
             // horários: ciclo = tempo de viagem + paradas; cada trem entra com 1/3 do ciclo de atraso
+            // viagem de uma perna com as rampas do TrainAt (acelera a 1,3 até TrSpeed e freia igual)
+            double LegDur(float dist) => dist < TrSpeed * TrSpeed / 1.3f ? 2.0 * Math.Sqrt(dist / 1.3f) : dist / TrSpeed + TrSpeed / 1.3f;
             double t0 = 0;
             for (int s = 0; s < S; s++)
             {
                 trainLegs.Add(new TrainLeg { station = s, s0 = stStart[s] + TrStep * 0.25f, s1 = stStart[s] + 78f, t0 = t0, dur = 35.0 });
                 t0 += 35.0;
-                if (s < S - 1) { trainLegs.Add(new TrainLeg { station = -1, s0 = stStart[s] + 78f, s1 = stStart[s + 1], t0 = t0, dur = (stStart[s + 1] - (stStart[s] + 78f)) / TrSpeed }); t0 += trainLegs[trainLegs.Count - 1].dur; }
+                if (s < S - 1) { trainLegs.Add(new TrainLeg { station = -1, s0 = stStart[s] + 78f, s1 = stStart[s + 1], t0 = t0, dur = LegDur(stStart[s + 1] - (stStart[s] + 78f)) }); t0 += trainLegs[trainLegs.Count - 1].dur; }
             }
             for (int s = S - 1; s > 0; s--)
             {
-                trainLegs.Add(new TrainLeg { station = -1, s0 = stStart[s] - 78f, s1 = stStart[s - 1] + TrStep * 0.25f, t0 = t0, dur = (stStart[s] - 78f - (stStart[s - 1] + TrStep * 0.25f)) / TrSpeed }); t0 += trainLegs[trainLegs.Count - 1].dur;
+                trainLegs.Add(new TrainLeg { station = -1, s0 = stStart[s] - 78f, s1 = stStart[s - 1] + TrStep * 0.25f, t0 = t0, dur = LegDur(stStart[s] - 78f - (stStart[s - 1] + TrStep * 0.25f)) }); t0 += trainLegs[trainLegs.Count - 1].dur;
                 if (s - 1 > 0) { trainLegs.Add(new TrainLeg { station = s - 1, s0 = stStart[s - 1] + TrStep * 0.25f, s1 = stStart[s - 1] + 78f, t0 = t0, dur = 35.0 }); t0 += 35.0; }
             }
             trainCycle = t0;
