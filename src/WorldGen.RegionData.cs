@@ -190,7 +190,7 @@ namespace SelvaNex
                 float a1 = Mathf.Atan2(pts[inLast + 1].y, pts[inLast + 1].x);
                 float sweep = Mathf.DeltaAngle(a0 * Mathf.Rad2Deg, a1 * Mathf.Rad2Deg) * Mathf.Deg2Rad;
                 var arc = new List<Vector2>();
-                int segs = Mathf.Max(4, Mathf.CeilToInt(Mathf.Abs(sweep) * 560f / FKCrownR));
+                int segs = Mathf.Max(4, Mathf.CeilToInt(Mathf.Abs(sweep) * 560f / 25f));
                 for (int s = 0; s <= segs; s++)
                 {
                     float ang = a0 + sweep * s / segs;
@@ -286,7 +286,7 @@ namespace SelvaNex
                 Vector2 dir = trStDir[s];
                 float along = Vector2.Dot(d, dir);
                 float side = Vector2.Dot(d, new Vector2(dir.y, -dir.x));
-                if (Mathf.Abs(along) < 182f && side > -22f && side < ElfFloor) return true;
+                if (Mathf.Abs(along) < 182f && side > -22f && side < 14f) return true;
                 if (side <= -22f && side > -100f)
                 {
                     foreach (float stair in StairAlong)

@@ -389,8 +389,8 @@ namespace SelvaNex
             {
                 case 0: // Forest
                     if (r < 0.006f) { AncientColumn(cx, g, cz, s, x, z); break; }
-                    if (r < 0.0105f) { TallOak(cx, g, cz, V * tv * (1.2f + H01(x, z, ElfSpotStoreChest) * 1.4f), C("2a6b2e"), C("a8c890")); break; }
-                    if (r < 0.013f) { Birch(cx, g, cz, V * tv * (1f + H01(x, z, ElfSpotRuneOrb) * 0.5f), C("c8dca8")); break; }
+                    if (r < 0.0105f) { TallOak(cx, g, cz, V * tv * (1.2f + H01(x, z, 14) * 1.4f), C("2a6b2e"), C("a8c890")); break; }
+                    if (r < 0.013f) { Birch(cx, g, cz, V * tv * (1f + H01(x, z, 16) * 0.5f), C("c8dca8")); break; }
                     if (r < 0.05f)
                     {
                         ShrubVar(cx, g, cz, s * 2f, C("2e6a2c"), x, z, H01(x, z, 17) < 0.3f ? (Color?)C("3f8a3f") : null, false);
@@ -404,7 +404,7 @@ namespace SelvaNex
                     break;
                 case 1: // Obsidian
                     if (NearWater(x, z, 3) && r < 0.3f) { Reeds(x, z, g); break; }
-                    if (r < 0.011f) { Willow(cx, g, cz, V * tv * (0.9f + H01(x, z, ElfSpotRuneOrb) * 0.6f), C("6f4f94"), C("f0b8d8")); break; }
+                    if (r < 0.011f) { Willow(cx, g, cz, V * tv * (0.9f + H01(x, z, 16) * 0.6f), C("6f4f94"), C("f0b8d8")); break; }
                     if (r < 0.06f) { Fern(cx, g, cz, s * 2.2f); break; }
                     if (r < 0.08f) { StoneVar(cx, g, cz, x, z, 7, 1.8f); break; }
                     if (r < 0.2f) { FlowerPatch(x, z, g, FKPetals, 3, 1.7f); break; }
