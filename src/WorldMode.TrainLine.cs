@@ -157,11 +157,11 @@ namespace SelvaNex
             {
                 trainLegs.Add(new TrainLeg { station = s, s0 = stStart[s] + TrStep * 0.25f, s1 = stStart[s] + 78f, t0 = t0, dur = 35.0 });
                 t0 += 35.0;
-                if (s < S - 1) { trainLegs.Add(new TrainLeg { station = -1, s0 = stStart[s] + 78f, s1 = stStart[s + 1], t0 = t0, dur = LegDur(stStart[s + 1] - (stStart[s] + 78f)) }); t0 += trainLegs[trainLegs.Count - 1].dur; }
+                if (s < S - 1) { trainLegs.Add(new TrainLeg { station = -1, s0 = stStart[s] + TrStep * 0.25f, s1 = stStart[s + 1], t0 = t0, dur = LegDur(stStart[s + 1] - (stStart[s] + TrStep * 0.25f)) }); t0 += trainLegs[trainLegs.Count - 1].dur; }
             }
             for (int s = S - 1; s > 0; s--)
             {
-                trainLegs.Add(new TrainLeg { station = -1, s0 = stStart[s] - 78f, s1 = stStart[s - 1] + TrStep * 0.25f, t0 = t0, dur = LegDur(stStart[s] - 78f - (stStart[s - 1] + TrStep * 0.25f)) }); t0 += trainLegs[trainLegs.Count - 1].dur;
+                trainLegs.Add(new TrainLeg { station = -1, s0 = stStart[s] + TrStep * 0.25f, s1 = stStart[s - 1] + TrStep * 0.25f, t0 = t0, dur = LegDur(stStart[s] - stStart[s - 1]) }); t0 += trainLegs[trainLegs.Count - 1].dur;
                 if (s - 1 > 0) { trainLegs.Add(new TrainLeg { station = s - 1, s0 = stStart[s - 1] + TrStep * 0.25f, s1 = stStart[s - 1] + 78f, t0 = t0, dur = 35.0 }); t0 += 35.0; }
             }
             trainCycle = t0;
