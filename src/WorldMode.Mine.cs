@@ -10,7 +10,11 @@ namespace SelvaNex
         // Colinas cheias de veio colorido que brilha: clicar quebra e coleta.
         void BuildVeins()
         {
-            foreach (int bi in builtVeins) if (bi < veinObjs.Length && veinObjs[bi] != null) Destroy(veinObjs[bi]);
+            foreach (int bi in builtVeins)
+            {
+                if (bi < veinObjs.Length && veinObjs[bi] != null) Destroy(veinObjs[bi]);
+                if (bi < veinInter.Length && veinInter[bi] != null) interactables.Remove(veinInter[bi]);
+            }
             builtVeins.Clear();
             veinObjs = new GameObject[gen.veins.Count];
             veinInter = new Interactable[gen.veins.Count];

@@ -358,5 +358,26 @@ namespace SelvaNex.Tests
             finally { fam.Clear(); }
             NoErrors();
         }
+
+        // Veios refeitos (sorteio novo): os pontos de mineração antigos saem da lista; só ficam os dos veios de agora.
+        [Fact]
+        public void RebuiltVeinsDropTheOldMiningPrompts()
+        {
+            Vector3 p0 = w.player.transform.position, near = Vector3.zero;
+            float best = float.MaxValue;
+            foreach (var v in w.gen.veins) { float d = (v.pos - p0).magnitude; if (d < best) { best = d; near = v.pos; } }
+            w.player.Teleport(near + new Vector3(3f, 1f, 0f));
+            try
+            {
+                Assert.True(g.Until(() => System.Linq.Enumerable.Any(Get<System.Collections.Generic.IEnumerable<int>>("builtVeins")), 120), "nenhum veio perto");
+                var old = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(Get<Interactable[]>("veinInter"), x => x != null));
+                WorldFixture.Call(w, "BuildVeins");
+                var list = Get<System.Collections.Generic.List<Interactable>>("interactables");
+                Assert.False(old.Exists(list.Contains), "os pontos de mineração antigos ficaram");
+                g.Frames(60);
+                NoErrors();
+            }
+            finally { w.player.Teleport(p0); g.Frames(10); }
+        }
     }
 }
