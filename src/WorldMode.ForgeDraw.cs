@@ -69,8 +69,9 @@ namespace SelvaNex
                 int cx = Mathf.FloorToInt((e.mousePosition.x - gridX) / cs);
                 int cyn = Mathf.FloorToInt((e.mousePosition.y - gridY) / cs);
                 int cz = PStar - cyn; // 0 = base
-                if (e.type == EventType.MouseDown) { forgePainting = e.button == 0; forgeErasing = e.button == 1; e.Use(); }
-                if ((e.type == EventType.MouseDown || e.type == EventType.MouseDrag) && cx >= 0 && cx < 7 && cz >= 0 && cz < 20)
+                EventType et = e.type;
+                if (et == EventType.MouseDown) { forgePainting = e.button == 0; forgeErasing = e.button == 1; e.Use(); }
+                if ((et == EventType.MouseDown || et == EventType.MouseDrag) && cx >= 0 && cx < 7 && cz >= 0 && cz < 20)
                 {
                     int v = forgeErasing ? -1 : (forgePainting ? forgeMat : forgeGrid[cx, cz]);
                     if (forgeGrid[cx, cz] != v) { forgeGrid[cx, cz] = v; forgeDirty = true; if (v >= 0) Sfx.Play(Snd.Mine, AltarStepRise, 1.6f, 0.1f); }

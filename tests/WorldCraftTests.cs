@@ -553,5 +553,25 @@ namespace SelvaNex.Tests
             Assert.True(Get<int>("karaSlot") < 0);
             Assert.Empty(g.Errors);
         }
+
+        // Forja voxel a voxel: um clique (sem arrastar) numa célula vazia da grade a pinta com o material escolhido.
+        [Fact]
+        public void ForgeClickPaintsOneCell()
+        {
+            WorldFixture.Call(w, "OpenForge");
+            g.Frames(2);
+            Assert.True(g.Shows("FORJA  ·  crie sua arma voxel a voxel"), "a forja não abriu");
+            var grid = Get<int[,]>("forgeGrid");
+            int x = 0, z = 19;
+            for (int i = 0; i < 7 * 17 && grid[x, z] >= 0; i++) { x = i % 7; z = 19 - i / 7; }
+            Assert.True(grid[x, z] < 0, "a grade não tem célula vazia");
+            float cs = 36f, gx = Gui.W / 2f - 800f + 330f, gy = 60f + 90f;    // a grade: 7 x 20 células de 36
+            Event.QueueClick(new Vector2((gx + (x + 0.5f) * cs) * Gui.Scale, (gy + (19 - z + 0.5f) * cs) * Gui.Scale));
+            g.Frames(2);
+            Assert.Equal(Get<int>("forgeMat"), grid[x, z]);
+            g.Click("FECHAR");
+            Assert.False(Get<bool>("showForge"), "a forja não fechou");
+            Assert.Empty(g.Errors);
+        }
     }
 }
