@@ -270,7 +270,7 @@ namespace SelvaNex {
                 if (Physics.Raycast(new Vector3(tgt.x, pos.y + 6f, tgt.z), Vector3.down, out var gh, 160f)
                     && gh.point.y > tgt.y + .5f) tgt.y = gh.point.y; // mira no telhado/pico
                 if (p.cmd.aimWorld.sqrMagnitude <= .04f) tgt.y += 3f; // sem mira: cai levemente de volta
-                bool stop = Mathf.Min(pos.x - tgt.x, pos.z - tgt.z) <= 2f;
+                bool stop = Combat.Flat(tgt - pos).magnitude <= 2f;
                 if (!stop) NetRaid.KillFoeAt(0, 1000f, Vector3.zero, tgt, 3.8f, 2000f, false, true);
                 float up = 15.5f * Mathf.Max(1.6f, Companions.Mount(Mathf.Max(0, Save.mount)).speed) * 1.9f;
                 Vector3 v = stop && p.Grounded ? Vector3.zero

@@ -356,6 +356,22 @@ namespace SelvaNex.Tests
                 Assert.Equal(new[] { "jogador", "Ana" }, fam);
             }
             finally { fam.Clear(); }
+        }
+
+        // Mergulho (F): mirando para x positivo, a primeira passada já sai do chão rumo à mira (não para de cara).
+        [Fact]
+        public void FlyDiveAimedTowardPositiveXLeavesTheGround()
+        {
+            Assert.True(g.Until(() => w.player.Grounded, 120), "o herói não está no chão");
+            var dive = (System.Collections.IEnumerator)WorldFixture.Call(w, "FlyDive");
+            try
+            {
+                w.player.cmd.aim = Vector3.right;
+                dive.MoveNext();
+                Assert.True(w.player.knockVel.x > 1f, "o mergulho parou de cara: " + w.player.knockVel);
+            }
+            finally { w.player.knockVel = Vector3.zero; WorldFixture.Set(w, "flyDiving", false); WorldFixture.Set(w, "diveCd", 0f); }
+            g.Frames(2);
             NoErrors();
         }
 
