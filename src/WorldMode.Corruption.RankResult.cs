@@ -366,7 +366,7 @@ namespace SelvaNex
                 d.totalLabel = "Tempo final:";
                 d.totalValue = CorruptClock(corruptClearTime);
             }
-            else d.AddStat("clock", "Tempo da corrida", "0:00", new Color(1f, 0.5f, 0.5f));
+            else d.AddStat("clock", "Tempo da corrida", CorruptClock(corruptElapsed), new Color(1f, 0.5f, 0.5f));
             // Recompensas: só depois que o baú entregou o loot.
             if (win && corruptLootReady)
             {
