@@ -356,6 +356,7 @@ namespace SelvaNex.Tests
                 Assert.Equal(new[] { "jogador", "Ana" }, fam);
             }
             finally { fam.Clear(); }
+            NoErrors();
         }
 
         // Mergulho (F): mirando para x positivo, a primeira passada já sai do chão rumo à mira (não para de cara).
