@@ -131,7 +131,7 @@ public static partial class DecoDefs {
     // Poste de luz: base, haste e cabeça de lampião. É alto (2 blocos).
     static void LampPostModel(DecoOut o, DecoCtx c) {
         o.rot = c.vr == 3 ? o.rot : 0;
-        UnityEngine.Color m = c.vr == 1 ? H("2a2830") : c.vr == 2 ? H("f2f0ea") : H("2a2830");
+        UnityEngine.Color m = c.vr == 1 ? H("8a6040") : c.vr == 2 ? H("f2f0ea") : H("2a2830");
         UnityEngine.Color glow = new UnityEngine.Color(1, 0.9f, 0.62f);
         void Head(float cx, float y) {
             o.Cen(cx, 8, 2.6f, 2.6f, y, y + 0.8f, m);

@@ -100,7 +100,7 @@ namespace SelvaNex.Tests
             finally { StaticState.Restore(); }
         }
 
-        // O lustre Dourado (variante 1) sai dourado; a Roda de Madeira (variante 3) não.
+        // O lustre Dourado (variante 1) sai dourado; a Roda de Madeira (variante 3) não; o poste de Madeira (variante 1) não é de ferro.
         [Fact]
         public void ChandelierVariantsTakeTheirOwnColours()
         {
@@ -113,6 +113,9 @@ namespace SelvaNex.Tests
             Assert.Equal(VoxelFactory.Hex("ffd34d"), Ring(1));
             Assert.NotEqual(VoxelFactory.Hex("ffd34d"), Ring(3));
             Assert.Equal(VoxelFactory.Hex("2a2830"), Ring(0));
+            var post = new DecoOut { list = new System.Collections.Generic.List<DecoBox>() };
+            DecoDefs.Emit(post, new DecoCtx { type = DecoDefs.LampPost, vr = 1 });
+            Assert.NotEqual(VoxelFactory.Hex("2a2830"), post.list[0].c);   // o Poste de Madeira não sai igual ao de ferro
         }
 
         // Tarefas de terreno chamam TrainKeep enquanto a linha do trem é montada pela primeira vez: quem já vê as estações
