@@ -291,11 +291,12 @@ namespace SelvaNex {
                         p.chars[p.target].transform.position = pos;
                         yield return null;
                         if (p != null && p.IsAlive) {
-                            yield return FlyDive();
+                            continue;
                         }
-                        yield break;
+                        break;
                     }
                 }
+                if (stop) break;                                  // chegou ao alvo: fim do rasante
                 yield return null;
             }
             flyDiving = false;

@@ -359,10 +359,12 @@ namespace SelvaNex.Tests
             NoErrors();
         }
 
-        // Mergulho (F): mirando para x positivo, a primeira passada já sai do chão rumo à mira (não para de cara).
+        // Mergulho (F): mirando para x positivo, a primeira passada já sai do chão rumo à mira (não para de cara);
+        // depois da subida o rasante segue no mesmo laço (não recomeça dentro de si) e termina ao chegar ao alvo.
         [Fact]
-        public void FlyDiveAimedTowardPositiveXLeavesTheGround()
+        public void FlyDiveAimedTowardPositiveXLeavesTheGroundAndEndsAtTheTarget()
         {
+            g.Frames(2);                                   // o quadro que sai do menu ainda tem o tempo parado
             Assert.True(g.Until(() => w.player.Grounded, 120), "o herói não está no chão");
             var dive = (System.Collections.IEnumerator)WorldFixture.Call(w, "FlyDive");
             try
@@ -370,6 +372,14 @@ namespace SelvaNex.Tests
                 w.player.cmd.aim = Vector3.right;
                 dive.MoveNext();
                 Assert.True(w.player.knockVel.x > 1f, "o mergulho parou de cara: " + w.player.knockVel);
+                for (int i = 0; i < 20; i++)
+                {
+                    Assert.True(dive.MoveNext());
+                    Assert.False(dive.Current is System.Collections.IEnumerator, "o mergulho recomeçou dentro de si mesmo");
+                }
+                w.player.cmd.aim = Vector3.zero;   // sem mira: o alvo fica embaixo do herói
+                Assert.False(dive.MoveNext(), "o mergulho não terminou ao chegar ao alvo");
+                Assert.False(WorldFixture.Get<bool>(w, "flyDiving"));
             }
             finally { w.player.knockVel = Vector3.zero; WorldFixture.Set(w, "flyDiving", false); WorldFixture.Set(w, "diveCd", 0f); }
             g.Frames(2);
