@@ -291,8 +291,8 @@ namespace SelvaNex
                 float raw = Mathf.Clamp01(rideT / 22.5f);
                 // acelera, cruza e freia no fim
                 float u = raw < 0.12f ? raw * raw / 0.24f
-                        : raw > RiftClose ? 1f - (1f - raw) * (1f - raw) / NarrOut
-                        : (raw - 0.06f) / 0.79f * 0.88f + 0.05f;
+                        : raw > 0.85f ? 1f - (1f - raw) * (1f - raw) / 0.3f
+                        : (raw - 0.12f) / 0.73f * 0.865f + 0.06f;
                 u = Mathf.Clamp01(u);
                 Vector3 nd; Vector3 target = RidePathAt(u * ridePathLen, out nd);
                 float spd = Combat.Flat(target - rideBase).magnitude / Mathf.Max(0.0001f, dt);
