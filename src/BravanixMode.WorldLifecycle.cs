@@ -512,7 +512,7 @@ namespace SelvaNex
 
         void RollMobLoot(Vector3 at)
         {
-            if (rng.NextDouble() < 0.40) SpawnDrop(at, rng.NextDouble() < 0.5 ? (byte)11 : (byte)HandLayer, 1 + rng.Next(2));
+            if (rng.NextDouble() < 0.40) SpawnDrop(at, rng.NextDouble() < 0.5 ? (byte)11 : (byte)28, 1 + rng.Next(2));
             if (rng.NextDouble() < 0.25) SpawnDrop(at, 200, 1 + rng.Next(2));
             if (rng.NextDouble() < 0.08) SpawnDrop(at, 201, 1);
         }
