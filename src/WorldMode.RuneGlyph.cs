@@ -21,7 +21,7 @@ namespace SelvaNex
             for (int i = 0; i < n; i++) if (glyphGrades[i] >= 0) { got++; total += glyphGrades[i] / 3f; }
             Gui.Text(new Rect(r.x + 40f, r.y + 160f, 300f, 30f), "Harmonia  x" + glyphCombo, 20, glyphCombo >= 5 ? Gui.Accent : Color.white, TextAnchor.MiddleLeft, 2);
             Gui.Text(new Rect(r.x + 40f, r.y + 188f, 300f, 24f), "Precisão " + Mathf.RoundToInt(got > 0 ? total / got * 100f : 100f) + "%", 16, new Color(1f, 1f, 1f, 0.75f), TextAnchor.MiddleLeft, 1);
-            Gui.Text(new Rect(r.xMax - 340f, r.y + 160f, 300f, 30f), "Falhas " + glyphMistakes + " / " + honest, PEmber, glyphMistakes >= honest ? new Color(1f, 0.45f, 0.4f) : new Color(1f, 1f, 1f, 0.8f), TextAnchor.MiddleRight, 2);
+            Gui.Text(new Rect(r.xMax - 340f, r.y + 160f, 300f, 30f), "Falhas " + glyphMistakes + " / " + honest, 18, glyphMistakes >= honest ? new Color(1f, 0.45f, 0.4f) : new Color(1f, 1f, 1f, 0.8f), TextAnchor.MiddleRight, 2);
             Gui.Bar(new Rect(r.x + 200f, r.y + 220f, r.width - 400f, 6f), (float)got / n, treeC);
             float sz = Mathf.Min(600f, r.height - 320f);
             var board = new Rect(r.center.x - sz / 2f, r.y + 250f, sz, sz);
