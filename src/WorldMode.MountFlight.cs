@@ -290,10 +290,7 @@ namespace SelvaNex {
                         p.transform.position = pos;
                         p.chars[p.target].transform.position = pos;
                         yield return null;
-                        if (p != null && p.IsAlive) {
-                            continue;
-                        }
-                        break;
+                        continue;
                     }
                 }
                 if (stop) break;                                  // chegou ao alvo: fim do rasante
