@@ -104,18 +104,17 @@ namespace SelvaNex.Tests
         [Fact]
         public void ChandelierVariantsTakeTheirOwnColours()
         {
-            Color Ring(int vr)
+            System.Collections.Generic.List<DecoBox> Boxes(int type, int vr)
             {
                 var o = new DecoOut { list = new System.Collections.Generic.List<DecoBox>() };
-                DecoDefs.Emit(o, new DecoCtx { type = DecoDefs.Chandelier, vr = vr });
-                return o.list.Find(b => Mathf.Abs(b.a.y - 15.2f / 16f) < 1e-4f).c;   // argola no teto
+                DecoDefs.Emit(o, new DecoCtx { type = type, vr = vr });
+                return o.list;
             }
+            Color Ring(int vr) => Boxes(DecoDefs.Chandelier, vr).Find(b => Mathf.Abs(b.a.y - 15.2f / 16f) < 1e-4f).c;   // argola no teto
             Assert.Equal(VoxelFactory.Hex("ffd34d"), Ring(1));
             Assert.NotEqual(VoxelFactory.Hex("ffd34d"), Ring(3));
             Assert.Equal(VoxelFactory.Hex("2a2830"), Ring(0));
-            var post = new DecoOut { list = new System.Collections.Generic.List<DecoBox>() };
-            DecoDefs.Emit(post, new DecoCtx { type = DecoDefs.LampPost, vr = 1 });
-            Assert.NotEqual(VoxelFactory.Hex("2a2830"), post.list[0].c);   // o Poste de Madeira não sai igual ao de ferro
+            Assert.NotEqual(VoxelFactory.Hex("2a2830"), Boxes(DecoDefs.LampPost, 1)[0].c);   // o Poste de Madeira não sai igual ao de ferro
         }
 
         // Tarefas de terreno chamam TrainKeep enquanto a linha do trem é montada pela primeira vez: quem já vê as estações
